@@ -1,0 +1,19 @@
+using Valnelix.IO.Protocols.Interfaces;
+using Valnelix.IO.Results;
+
+namespace Valnelix.IO.Commands.Interfaces.Receivable
+{
+    /// <summary>
+    /// This interface extends the IReceivableCommand interface.
+    /// </summary>
+    /// <see cref="IReceivableCommand"/>
+    [DataProcessingInterfaceVersion(1.0)]
+    internal interface ICircleGetSetUserOverloadProtectionReply :IReceivableCommand, ICircleGetSetUserOverloadProtection
+    {
+        /// <summary>
+        /// Circle Get Set User Overload Protection.
+        /// </summary>
+        PWCircleGetSetUserOverloadProtectionResult CircleGetSetUserOverloadProtectionResult { get; }
+
+    }
+}

@@ -1,0 +1,18 @@
+using Valnelix.IO.Protocols.Interfaces;
+using Valnelix.IO.Results;
+
+namespace Valnelix.IO.Commands.Interfaces.Receivable
+{
+    /// <summary>
+    /// This interface extends the IReceivableCommand interface.
+    /// </summary>
+    /// <see cref="IReceivableCommand"/>
+    [DataProcessingInterfaceVersion(1.0)]
+    internal interface IESWSendReply : IReceivableCommand, IESWSend
+    {
+        /// <summary>
+        /// The current block number.
+        /// </summary>
+        ushort BlockNr { get; }
+    }
+}

@@ -1,0 +1,18 @@
+using Valnelix.IO.Protocols.Interfaces;
+using Valnelix.IO.Results;
+
+namespace Valnelix.IO.Commands.Interfaces.Receivable
+{
+    /// <summary>
+    /// This interface extends the IReceivableCommand interface.
+    /// </summary>
+    /// <see cref="IReceivableCommand"/>
+    [DataProcessingInterfaceVersion(2.0)]
+    internal interface IGetClockReply : IReceivableCommand, IGetClock
+    {
+        /// <summary>
+        /// The Clock info result.
+        /// </summary>
+        PWClockInfoResult Result { get; }
+    }
+}

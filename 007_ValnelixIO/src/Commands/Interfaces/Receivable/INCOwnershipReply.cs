@@ -1,0 +1,20 @@
+using Valnelix.IO.Protocols.Interfaces;
+using Valnelix.IO.Results;
+
+namespace Valnelix.IO.Commands.Interfaces.Receivable
+{
+    /// <summary>
+    /// This interface extends the IReceivableCommand interface.
+    /// </summary>
+    /// <see cref="IReceivableCommand"/>
+
+    [DataProcessingInterfaceVersion(1.0)]
+    internal interface INCOwnershipReply : IReceivableCommand, INCOwnership
+    {
+        /// <summary>
+        /// The Node Ownership result.
+        /// </summary>
+        ushort Result { get; }
+
+    }
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using Valnelix.IO.Protocols.Interfaces;
+using Valnelix.IO.Results;
+
+namespace Valnelix.IO.Commands.Interfaces.Receivable
+{
+    /// <summary>
+    /// This interface extends the IReceivableCommand interface.
+    /// </summary>
+    /// <see cref="IReceivableCommand"/>
+    
+    [DataProcessingInterfaceVersion(1.0)]
+    internal interface IStarStackStatusReport : IReceivableCommand, IStarStackStatus
+    {
+        /// <summary>
+        /// The Star Stack Status Report result.
+        /// </summary>
+        PWStarStackStatusReportResult Result { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Net.Sockets;
+
+namespace Valnelix.IO.Remote
+{
+	public class PWDiscover
+	{
+		public PWDiscover()
+		{
+		}
+	}
+}

@@ -1,0 +1,5 @@
+namespace Valnelix.Net {
+    public class StretchInfo: GatewayInfo {
+        public StretchInfo(string id): base(id) { }
+    }
+}

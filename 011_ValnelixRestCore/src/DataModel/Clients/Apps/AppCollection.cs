@@ -1,0 +1,15 @@
+namespace Valnelix.Rest.Core.DataModel.Clients.Apps {
+    using System;
+    using System.Collections.Generic;
+    using System.Xml.Serialization;
+
+    /// <summary>
+    /// Root element "apps" for a list of app records.
+    /// </summary>
+    [Serializable]
+    [XmlRoot("apps")]
+    [XmlType("apps")]
+    public class AppCollection : List<App> {
+
+    }
+}

@@ -1,0 +1,17 @@
+namespace Valnelix.Rest.Core.DataModel.Logs.IntervalLogs
+{
+    using System;
+    using System.Xml.Serialization;
+
+    [Serializable]
+    [XmlType("interval_log")]
+    [XmlRoot("interval_log")]
+    public class IntervalLog : Log
+    {
+        /// <summary>
+        /// Interval kept as raw text, unparsed.
+        /// </summary>
+        [XmlElement("interval")]
+        public string Interval { get; set; }
+    }
+}

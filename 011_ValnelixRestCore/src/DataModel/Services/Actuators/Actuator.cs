@@ -1,0 +1,14 @@
+namespace Valnelix.Rest.Core.DataModel.Services.Actuators {
+    using System;
+    using System.Xml.Serialization;
+
+    /// <summary>
+    /// Base type for switchable services, serialized as "actuator".
+    /// </summary>
+    [Serializable]
+    [XmlRoot("actuator")]
+    [XmlType("actuator")]
+    public class Actuator : Service {
+
+    }
+}

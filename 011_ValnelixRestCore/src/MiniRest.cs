@@ -1,0 +1,9 @@
+namespace Valnelix.Rest.Core
+{
+    /// <summary>
+    /// A rest client for the mini gateway.
+    /// </summary>
+    public class MiniRest : MainRest
+    {
+    }
+}

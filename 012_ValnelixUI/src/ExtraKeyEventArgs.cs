@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace Valnelix.UI
+{
+  /// <summary>
+  /// Associates extra state with a KeyEventArgs or KeyPressEventArgs instance so every handler that
+  /// sees the same event object shares one Ignore/Busy state.
+  /// </summary>
+  public class ExtraKeyEventArgs
+  {
+    public static ExtraKeyEventArgs GetEventData(KeyEventArgs e)
+    {
+      // Lookup is by reference. At most one expired entry is pruned per call, because removing
+      // during foreach invalidates the enumerator, hence the break.
+      foreach (ExtraKeyEventArgs data in _eventdata)
+        if (data.ke == e)
+          return data;
+        else
+          if (data.Expired)
+          {
+            _eventdata.Remove(data);
+            break;
+          }
+
+      // Reached when no entry matches, including after a prune cut the scan short, so an existing
+      // event may get a second entry.
+      ExtraKeyEventArgs newdata = new ExtraKeyEventArgs(e);
+      _eventdata.Add(newdata);
+      return newdata;
+    }
+
+    public static ExtraKeyEventArgs GetEventData(KeyPressEventArgs e)
+    {
+      foreach (ExtraKeyEventArgs data in _eventdata)
+        if (data.kpe == e)
+          return data;
+        else
+          if (data.Expired)
+          {
+            _eventdata.Remove(data);
+            break;
+          }
+
+      ExtraKeyEventArgs newdata = new ExtraKeyEventArgs(e);
+      _eventdata.Add(newdata);
+      return newdata;
+    }
+
+    /// <summary>
+    /// Entries are removed only when expired and met during a lookup, so the list grows with every
+    /// distinct event.
+    /// </summary>
+    private static List<ExtraKeyEventArgs> _eventdata = new List<ExtraKeyEventArgs>();
+
+    private KeyEventArgs ke = null;
+    private KeyPressEventArgs kpe = null;
+    private bool ignore = false;
+    private bool processing = false;
+    private DateTime timestamp;
+
+    public ExtraKeyEventArgs(KeyEventArgs e)
+    {
+      ke = e;
+      timestamp = DateTime.Now;
+    }
+
+    public ExtraKeyEventArgs(KeyPressEventArgs e)
+    {
+      kpe = e;
+      timestamp = DateTime.Now;
+    }
+
+    public bool Expired
+    {
+      get
+      {
+        // Entries older than 50 seconds count as stale.
+        return DateTime.Now.Subtract(timestamp).TotalSeconds > 50;
+      }
+    }
+
+    public bool Handled
+    {
+      get
+      {
+        return (kpe != null) && (kpe.Handled) ||
+               (ke != null) && (ke.Handled);
+      }
+    }
+
+    public bool Ignore
+    {
+      get
+      {
+        // True while a handler is running, when set explicitly, or once the wrapped event is
+        // handled, so nested bubbling stops.
+        return processing || ignore || Handled;
+      }
+      set
+      {
+        ignore = value;
+      }
+    }
+
+    public bool Busy
+    {
+      get
+      {
+        return processing;
+      }
+      set
+      {
+        processing = value;
+      }
+    }
+  }
+}
