@@ -33,17 +33,17 @@ namespace Valnelix.PWChart
             
             // The 1e-100 value marks this as a placeholder that CleanupValues turns into a gap
             // instead of a zero bar.
-            _nulldata = new PWFormattedLogData(PWEnum.LogDataType.Usage, 1e-100);
-            _nulldatalist = new PWFormattedLogDataList(PWEnum.LogPeriodType.Hour, PWEnum.LogDataType.Usage, 1);
+            _nulldata = new PWFormattedLogData(PWEnum.LogDataType.ElectricityUsage, 1e-100);
+            _nulldatalist = new PWFormattedLogDataList(PWEnum.LogPeriodType.Hour, PWEnum.LogDataType.ElectricityUsage, 1);
             
-            _nullonoffdata = new PWFormattedOnOffData(PWEnum.LogDataType.OnOffLog);
-            _nullonoffdatalist = new PWFormattedOnOffDataList(PWEnum.LogDataType.OnOffLog, 1);            
+            _nullonoffdata = new PWFormattedOnOffData(PWEnum.LogDataType.ScanOnOff);
+            _nullonoffdatalist = new PWFormattedOnOffDataList(PWEnum.LogDataType.ScanOnOff, 1);            
             
-            _nullenvironmentdata = new PWFormattedEnvironmentData(PWEnum.LogDataType.EnvironmentLog);
-            _nullenvironmentdatalist = new PWFormattedEnvironmentDataList(PWEnum.LogDataType.EnvironmentLog, 1);
+            _nullenvironmentdata = new PWFormattedEnvironmentData(PWEnum.LogDataType.Climate);
+            _nullenvironmentdatalist = new PWFormattedEnvironmentDataList(PWEnum.LogDataType.Climate, 1);
 		
-		    _nullminutesdata = new PWFormattedMinutesData(PWEnum.LogDataType.MinutesLog);
-            _nullminutesdatalist = new PWFormattedMinutesDataList(PWEnum.LogDataType.MinutesLog, 1);		
+		    _nullminutesdata = new PWFormattedMinutesData(PWEnum.LogDataType.ScanMinutes);
+            _nullminutesdatalist = new PWFormattedMinutesDataList(PWEnum.LogDataType.ScanMinutes, 1);		
             
             UseNegativeScaleForProduction = false;
 			
@@ -1633,10 +1633,10 @@ namespace Valnelix.PWChart
             int ploth = height - ypad - (showlegend ? (!smallbars && showusage && showproduction ? 60 : 60) : 20) - (skewlbls ? Math.Max(20, maxslbl * 6) : 0);
 
             string unit = "{kWh}";
-            switch (alist.datatype & PWEnum.LogDataType.DataMask)
+            switch (alist.datatype & PWEnum.LogDataType.ValuesMask)
             {
-                case PWEnum.LogDataType.Gasmeter:
-                case PWEnum.LogDataType.Watermeter:
+                case PWEnum.LogDataType.GasUsage:
+                case PWEnum.LogDataType.WaterUsage:
                     unit = "{m<*super*>3<*/*>}";
                     break;
             }

@@ -1126,7 +1126,7 @@ namespace Valnelix.Core
                 }
                 ShowProgress(null);
                 DateTime ddd = PWSetting.GetByName("TarifInfoStartDate").Date.Value;
-                var tar = PWTariff.GetByDate(ddd, PWEnum.LogDataType.Cost);
+                var tar = PWTariff.GetByDate(ddd, PWEnum.LogDataType.ElectricityUsage);
                 tar.StartDate = ddd;
                 tar.Type = (int)PWEnumRecalcInterval.YearEnd;
                 tar.EndDate = ddd.AddYears(10);
@@ -1477,7 +1477,7 @@ namespace Valnelix.Core
             else
                 tar.Delete(); //If nothing is calculated delete
             // Looking up today's tariff ensures a current tariff entry exists.
-            PWTariff.GetByDate(DateTime.Now, PWEnum.LogDataType.Cost); //Prepare next tariff
+            PWTariff.GetByDate(DateTime.Now, PWEnum.LogDataType.ElectricityUsage); //Prepare next tariff
             ShowProgress(null);
 
         }

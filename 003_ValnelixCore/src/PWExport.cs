@@ -33,7 +33,7 @@ namespace Valnelix.Core
 				// An empty room list selects the per-sensor query; otherwise the data is read by
 				// room and senses is ignored.
 				List<Hashtable> _data = (rooms.Count == 0) ? PWSenseLog.GetData(senses, fromdate, todate, pt) : PWSenseLog.GetData(rooms, fromdate, todate, pt);
-				PWFormattedEnvironmentDataList _fdata = PWSenseLog.FormatData(_data, fromdate, todate, periodtype, PWEnum.LogViewType.Readable, PWEnum.LogDataType.All);
+				PWFormattedEnvironmentDataList _fdata = PWSenseLog.FormatData(_data, fromdate, todate, periodtype, PWEnum.LogViewType.Climate, PWEnum.LogDataType.Climate);
 				// Falls back to the current culture's list separator when ExportSeperator is not
 				// set.
 				String _sep = PWSetting.GetByName("ExportSeperator").GetString(CultureInfo.CurrentCulture.TextInfo.ListSeparator);
@@ -80,7 +80,7 @@ namespace Valnelix.Core
 				}
 				// As in the climate export, an empty room list means the scan module list is used.
 				List<Hashtable> _data = (rooms.Count == 0) ? PWScanLog.GetOnOffData(scans, fromdate, todate) : PWScanLog.GetOnOffData(rooms, fromdate, todate);
-				PWFormattedOnOffDataList _fdata = PWScanLog.FormatOnOffData(_data, fromdate, todate, PWEnum.LogPeriodType.Hour, PWEnum.LogViewType.OnOff, PWEnum.LogDataType.Power | PWEnum.LogDataType.Switch);
+				PWFormattedOnOffDataList _fdata = PWScanLog.FormatOnOffData(_data, fromdate, todate, PWEnum.LogPeriodType.Hour, PWEnum.LogViewType.OnOff, PWEnum.LogDataType.ElectricityUsage | PWEnum.LogDataType.ScanOnOff);
 				String _sep = PWSetting.GetByName("ExportSeperator").GetString(CultureInfo.CurrentCulture.TextInfo.ListSeparator);
 				String _line = "\"Name\";\"On\";\"Off\";\"Minutes\"\r\n";
 				if (_sep != ";")
@@ -125,7 +125,7 @@ namespace Valnelix.Core
 				if (_sep != ";")
 					_line = _line.Replace(";", _sep);
 				PWFile.WriteEncodedString(filestream, _line, PWSettings.Language);
-				PWEnum.LogDataType datatype = PWEnum.LogDataType.Single;
+				PWEnum.LogDataType datatype = PWEnum.LogDataType.ElectricityUsage;
 				// A single shared tariff type is used for the query only when every appliance has
 				// it; any mismatch falls back to Single. An empty list also gives Single.
 				if (appliances.Count>0)
@@ -135,7 +135,7 @@ namespace Valnelix.Core
 					{
 						if (appliances[i].TariffType != (int)datatype)
 						{
-							datatype = PWEnum.LogDataType.Single;
+							datatype = PWEnum.LogDataType.ElectricityUsage;
 							break;
 						}
 					}
@@ -194,7 +194,7 @@ namespace Valnelix.Core
 					name = Path.GetFileNameWithoutExtension(name);
 				}
 				String _sep = PWSetting.GetByName("ExportSeperator").GetString(CultureInfo.CurrentCulture.TextInfo.ListSeparator);
-				PWEnum.LogDataType datatype = PWEnum.LogDataType.Single;
+				PWEnum.LogDataType datatype = PWEnum.LogDataType.ElectricityUsage;
 				if (appliances.Count > 0)
 				{
 					datatype = (PWEnum.LogDataType)appliances[0].TariffType;
@@ -202,7 +202,7 @@ namespace Valnelix.Core
 					{
 						if (appliances[i].TariffType != (int)datatype)
 						{
-							datatype = PWEnum.LogDataType.Single;
+							datatype = PWEnum.LogDataType.ElectricityUsage;
 							break;
 						}
 					}
@@ -238,11 +238,11 @@ namespace Valnelix.Core
 					// its resolution; all other periods use the appliance log.
 					switch (periodtype)
 					{
-						case PWEnum.LogPeriodType.Minute1:
-						case PWEnum.LogPeriodType.Minute2:
-						case PWEnum.LogPeriodType.Minute3:
-						case PWEnum.LogPeriodType.Minute5:
-						case PWEnum.LogPeriodType.Minute15:
+						case PWEnum.LogPeriodType.Minute:
+						case PWEnum.LogPeriodType.TwoMinutes:
+						case PWEnum.LogPeriodType.ThreeMinutes:
+						case PWEnum.LogPeriodType.FiveMinutes:
+						case PWEnum.LogPeriodType.QuarterHour:
 							_data = PWMinuteLog.GetData(_apps, fromdate, todate, (int)datatype, (int)periodtype); break;
 						default:
 							_data = PWApplianceLog.GetData(_apps, fromdate, todate, (int)datatype); break;

@@ -2436,7 +2436,7 @@ namespace Valnelix.Core
         internal static PWEnum.PowerUpRelayState GetPowerUpRelayState(PWModule mod)
         {
             PWNRInterface io = GetInterface(mod).Specialized as PWNRInterface; 
-            if (io == null) return PWEnum.PowerUpRelayState.Off;
+            if (io == null) return PWEnum.PowerUpRelayState.Open;
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.GET_POWERUP_RELAY_STATE, mod);
             cmd.ApiHandle = io.GetInitialRelaisStateRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
             cmd.WaitAndRetry(2000, 1);

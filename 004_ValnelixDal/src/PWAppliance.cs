@@ -220,7 +220,7 @@ namespace Valnelix.Dal
 
         public static PWFormattedLogDataList GetAccumulatedUsage(IList<PWAppliance> appls)
         {
-            return PWAppliance.GetAccumulatedUsage(appls, PWEnum.LogPeriodType.Hourly, PWEnum.LogViewType.UsageProduction, PWEnum.LogDataType.Energy);
+            return PWAppliance.GetAccumulatedUsage(appls, PWEnum.LogPeriodType.Hour, PWEnum.LogViewType.Usage, PWEnum.LogDataType.ElectricityUsage);
         }
 
         /// <summary>

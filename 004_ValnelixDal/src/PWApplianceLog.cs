@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Text;
 using Valnelix.Util;
-using Valnelix.Util.PWEnum;
+using static Valnelix.Util.PWEnum;
 
 namespace Valnelix.Dal
     {
@@ -709,21 +709,21 @@ namespace Valnelix.Dal
 
             switch ( resolution )
                 {
-                case LogPeriodType.Minutely: data = PWMinuteLog.FormatDataPerInterval ( list, vtype, dtype, 1, allign ); break;
+                case LogPeriodType.Minute: data = PWMinuteLog.FormatDataPerInterval ( list, vtype, dtype, 1, allign ); break;
 
-                case LogPeriodType.Interval2: data = PWMinuteLog.FormatDataPerInterval ( list, vtype, dtype, 2, allign ); break;
-                case LogPeriodType.Interval3: data = PWMinuteLog.FormatDataPerInterval ( list, vtype, dtype, 3, allign ); break;
-                case LogPeriodType.Interval5: data = PWMinuteLog.FormatDataPerInterval ( list, vtype, dtype, 5, allign ); break;
-                case LogPeriodType.Interval15: data = PWMinuteLog.FormatDataPerInterval ( list, vtype, dtype, 15, allign ); break;
+                case LogPeriodType.TwoMinutes: data = PWMinuteLog.FormatDataPerInterval ( list, vtype, dtype, 2, allign ); break;
+                case LogPeriodType.ThreeMinutes: data = PWMinuteLog.FormatDataPerInterval ( list, vtype, dtype, 3, allign ); break;
+                case LogPeriodType.FiveMinutes: data = PWMinuteLog.FormatDataPerInterval ( list, vtype, dtype, 5, allign ); break;
+                case LogPeriodType.QuarterHour: data = PWMinuteLog.FormatDataPerInterval ( list, vtype, dtype, 15, allign ); break;
 
-                case LogPeriodType.Hourly: data = FormatDataPerHour ( list, vtype, dtype ); break;
-                case LogPeriodType.Daily: data = FormatDataPerDay ( list, vtype, dtype ); break;
-                case LogPeriodType.Weekly: data = FormatDataPerWeek ( list, vtype, dtype ); break;
-                case LogPeriodType.Monthly: data = FormatDataPerMonth ( list, vtype, dtype ); break;
-                case LogPeriodType.Yearly: data = FormatDataPerYear ( list, vtype, dtype ); break;
+                case LogPeriodType.Hour: data = FormatDataPerHour ( list, vtype, dtype ); break;
+                case LogPeriodType.Day: data = FormatDataPerDay ( list, vtype, dtype ); break;
+                case LogPeriodType.Week: data = FormatDataPerWeek ( list, vtype, dtype ); break;
+                case LogPeriodType.Month: data = FormatDataPerMonth ( list, vtype, dtype ); break;
+                case LogPeriodType.Year: data = FormatDataPerYear ( list, vtype, dtype ); break;
 
                 default:
-                    data = new PWFormattedLogDataList ( resolution, LogDataType.Normal, 0 );
+                    data = new PWFormattedLogDataList ( resolution, LogDataType.ElectricityUsage, 0 );
                     break;
                 }
 
@@ -734,8 +734,8 @@ namespace Valnelix.Dal
                 {
                 switch ( ( dtype & LogDataType.ValuesMask ) )
                     {
-                    case LogDataType.Water:
-                    case LogDataType.Thermometer:
+                    case LogDataType.WaterUsage:
+                    case LogDataType.GasUsage:
                         data.unit = "{m<*super*>3<*/*>}";
                         break;
                     default:
@@ -829,7 +829,7 @@ namespace Valnelix.Dal
                 {
                 switch ( info.viewtype )
                     {
-                    case LogViewType.Financial:
+                    case LogViewType.Costs:
                         info.maxvalue = Math.Max ( info.maxvalue, data.costs + data.peakcosts );
                         info.maxvalue = Math.Max ( info.maxvalue, data.revenue + data.peakrevenue );
 
@@ -837,7 +837,7 @@ namespace Valnelix.Dal
                         info.minvalue = Math.Min ( info.minvalue, data.revenue + data.peakrevenue );
                         break;
 
-                    case LogViewType.CO2:
+                    case LogViewType.Emission:
                         info.maxvalue = Math.Max ( info.maxvalue, data.co2emission + data.peakco2emission );
                         info.minvalue = Math.Min ( info.minvalue, data.co2emission + data.peakco2emission );
                         break;
@@ -882,7 +882,7 @@ namespace Valnelix.Dal
 
         public static PWFormattedLogDataList FormatDataPerHour ( List<Hashtable> list, LogViewType vtype, LogDataType dtype )
             {
-            PWFormattedLogDataList ret = new PWFormattedLogDataList ( LogPeriodType.Hourly, dtype, list.Count );
+            PWFormattedLogDataList ret = new PWFormattedLogDataList ( LogPeriodType.Hour, dtype, list.Count );
             ret.viewtype = vtype;
 
             DateTime firstdate = DateTime.MaxValue;
@@ -1019,7 +1019,7 @@ namespace Valnelix.Dal
 
         public static PWFormattedLogDataList FormatDataPerDay ( List<Hashtable> list, LogViewType vtype, LogDataType dtype )
             {
-            PWFormattedLogDataList ret = new PWFormattedLogDataList ( LogPeriodType.Daily, dtype, list.Count );
+            PWFormattedLogDataList ret = new PWFormattedLogDataList ( LogPeriodType.Day, dtype, list.Count );
             ret.viewtype = vtype;
 
             DateTime firstdate = DateTime.MaxValue;
@@ -1120,7 +1120,7 @@ namespace Valnelix.Dal
 
         public static PWFormattedLogDataList FormatDataPerWeek ( List<Hashtable> list, LogViewType vtype, LogDataType dtype )
             {
-            PWFormattedLogDataList ret = new PWFormattedLogDataList ( LogPeriodType.Weekly, dtype, list.Count );
+            PWFormattedLogDataList ret = new PWFormattedLogDataList ( LogPeriodType.Week, dtype, list.Count );
             ret.viewtype = vtype;
 
             DateTime firstdate = DateTime.MaxValue;
@@ -1218,7 +1218,7 @@ namespace Valnelix.Dal
 
         public static PWFormattedLogDataList FormatDataPerMonth ( List<Hashtable> list, LogViewType vtype, LogDataType dtype )
             {
-            PWFormattedLogDataList ret = new PWFormattedLogDataList ( LogPeriodType.Monthly, dtype, list.Count );
+            PWFormattedLogDataList ret = new PWFormattedLogDataList ( LogPeriodType.Month, dtype, list.Count );
             ret.viewtype = vtype;
 
             DateTime firstdate = DateTime.MaxValue;
@@ -1308,7 +1308,7 @@ namespace Valnelix.Dal
 
         public static PWFormattedLogDataList FormatDataPerYear ( List<Hashtable> list, LogViewType vtype, LogDataType dtype )
             {
-            PWFormattedLogDataList ret = new PWFormattedLogDataList ( LogPeriodType.Yearly, dtype, list.Count );
+            PWFormattedLogDataList ret = new PWFormattedLogDataList ( LogPeriodType.Year, dtype, list.Count );
             ret.viewtype = vtype;
 
             DateTime firstdate = DateTime.MaxValue;
@@ -1412,7 +1412,7 @@ namespace Valnelix.Dal
             // Removes the trailing comma after the last hour column.
             fields = fields.Substring ( 0, fields.Length - 1 );
 
-            String sql = fields + String.Format ( " FROM [{0}] WHERE [TariffType]={2} AND {1} AND [ApplianceID] in (", _tablename, SQLBetweenDates ( "LogDate", first, last ), (int) LogDataType.Normal );
+            String sql = fields + String.Format ( " FROM [{0}] WHERE [TariffType]={2} AND {1} AND [ApplianceID] in (", _tablename, SQLBetweenDates ( "LogDate", first, last ), (int) LogDataType.ElectricityUsage );
             int max = appids.Count;
             for ( int i = 0; i < max; i++ )
                     sql += appids[i] + ",";

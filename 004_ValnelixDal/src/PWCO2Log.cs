@@ -86,7 +86,7 @@ namespace Valnelix.Dal
 
             PWEnum.LogViewType vtype = info.viewtype;
 
-            if (vtype == PWEnum.LogViewType.Graph)
+            if (vtype == PWEnum.LogViewType.Climate)
             {
                 if (!double.IsNaN(data.temperature))
                 {

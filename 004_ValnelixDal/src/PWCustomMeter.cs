@@ -321,12 +321,12 @@ namespace Valnelix.Dal
       mod.PowerUsage = mod.HasPowerMeter ? met.CurrentUsage - met.CurrentProduction : 0;
       mod.TotalUsage = met.TotalUsage - met.TotalProduction;
       mod.LastInfoDate = DateTime.Now;
-      if (setlog && mod.LogInterval != (int)PWEnum.LogInterval.Hourly)
+      if (setlog && mod.LogInterval != (int)PWEnum.LogPeriodType.Hour)
       {
         ProcessInterval(mod, mod.LogInterval);
-        if (mod.LogInterval != (int)PWEnum.LogInterval.QuarterHour)
+        if (mod.LogInterval != (int)PWEnum.LogPeriodType.QuarterHour)
         {
-          ProcessInterval( mod, (int)PWEnum.LogInterval.QuarterHour);
+          ProcessInterval( mod, (int)PWEnum.LogPeriodType.QuarterHour);
         }
       }
       try
@@ -413,26 +413,26 @@ namespace Valnelix.Dal
             if (appl.Type != "pwcentral")
             {
               appl.Type = "pwcentral";
-              appl.TariffType = (int)PWEnum.LogDataType.Power;
+              appl.TariffType = (int)PWEnum.LogDataType.ElectricityUsage;
             }
           }
           appl.DoNotSwitchOff = true;
           break;
         case (int)PWEnum.ModuleActLikeType.ModuleMeterpww:
           appl.Type = "pwcentralwater";
-          appl.TariffType = (int)PWEnum.LogDataType.Water;
+          appl.TariffType = (int)PWEnum.LogDataType.WaterUsage;
           appl.SkipInTotals = true;
           appl.DoNotSwitchOff = true;
           break;
         case (int)PWEnum.ModuleActLikeType.ModuleMeterpwg:
           appl.Type = "pwcentralgas";
-          appl.TariffType = (int)PWEnum.LogDataType.Gas;
+          appl.TariffType = (int)PWEnum.LogDataType.GasUsage;
           appl.SkipInTotals = true;
           appl.DoNotSwitchOff = true;
           break;
         case (int)PWEnum.ModuleActLikeType.ModuleMeterpwo:
         case 1005:
-          appl.TariffType = (int)PWEnum.LogDataType.Power;
+          appl.TariffType = (int)PWEnum.LogDataType.ElectricityUsage;
           appl.DoNotSwitchOff = true;
           break;
         default:

@@ -549,7 +549,7 @@ namespace Valnelix.Dal
 
         static public PWFormattedLogDataList FormatDataPerInterval(List<Hashtable> list, PWEnum.LogViewType vtype, PWEnum.LogDataType dtype, int interval, bool allign)
         {
-            PWFormattedLogDataList fdl = new PWFormattedLogDataList(PWEnum.LogPeriodType.per_hour, dtype, list.Count);
+            PWFormattedLogDataList fdl = new PWFormattedLogDataList(PWEnum.LogPeriodType.Hour, dtype, list.Count);
             ((PWFormattedDataList)fdl).viewtype = vtype;
             if (interval < 60)
             {
@@ -651,14 +651,14 @@ namespace Valnelix.Dal
                 }
                 // fill out empty records at the end of the period
                 DateTime end;
-                if (sloghours.TryGetValue(PWEnum.LogDataType.none, out end))
+                if (sloghours.TryGetValue(PWEnum.LogDataType.ElectricityUsage, out end))
                 {
                     // Only the tariff index "none" gets trailing placeholders, up to the end of
                     // the day with allign or one hour after the last row otherwise.
                     DateTime stop = allign ? end.Date.AddDays(1).AddMinutes(1) : end.AddHours(1).AddMinutes(1);
                     for (DateTime d = end.AddMinutes(interval); d < stop; d = d.AddMinutes(interval))
                     {
-                        PWFormattedLogData l = new PWFormattedLogData(PWEnum.LogDataType.none, 1e-100);
+                        PWFormattedLogData l = new PWFormattedLogData(PWEnum.LogDataType.ElectricityUsage, 1e-100);
                         l.date = d;
                         l.index = d.Minute;
                         PWApplianceLog.AddToList(fdl, l);

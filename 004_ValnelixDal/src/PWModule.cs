@@ -1903,7 +1903,7 @@ namespace Valnelix.Dal
                     {
                         if (!Online)
                         {
-                            return PWEnum.SwitchState.TimedOut;
+                            return PWEnum.SwitchState.Offline;
                         }
                         if (!RelayClosed)
                         {
@@ -1916,7 +1916,7 @@ namespace Valnelix.Dal
                     {
                         return PWEnum.SwitchState.None;
                     }
-                    return PWEnum.SwitchState.Alive;
+                    return PWEnum.SwitchState.Awake;
                 }
                 if (IsEnOcean)
                 {
@@ -1924,7 +1924,7 @@ namespace Valnelix.Dal
                     {
                         return PWEnum.SwitchState.None;
                     }
-                    return PWEnum.SwitchState.Alive;
+                    return PWEnum.SwitchState.Awake;
                 }
                 return PWEnum.SwitchState.None;
             }
@@ -3814,7 +3814,7 @@ namespace Valnelix.Dal
         {
             get
             {
-                return (PWEnum.PowerUpRelayState)GetParameter("purs", (int)PWEnum.PowerUpRelayState.on);
+                return (PWEnum.PowerUpRelayState)GetParameter("purs", (int)PWEnum.PowerUpRelayState.Closed);
             }
             set
             {

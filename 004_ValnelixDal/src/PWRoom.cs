@@ -3,7 +3,7 @@ using System.Collections;
 using System;
 
 using Valnelix.Util;
-using Valnelix.Util.PWEnum;
+using static Valnelix.Util.PWEnum;
 
 namespace Valnelix.Dal
 {

@@ -455,7 +455,7 @@ namespace Valnelix.Dal
                 case PWEnum.LogPeriodType.TwoMinutes:
                 case PWEnum.LogPeriodType.ThreeMinutes:
                 case PWEnum.LogPeriodType.FiveMinutes:
-                case PWEnum.LogPeriodType.Quarter:
+                case PWEnum.LogPeriodType.QuarterHour:
                 case PWEnum.LogPeriodType.HalfHour:
                 case PWEnum.LogPeriodType.Hour:
                 // The numeric value of the resolution is used as the interval length in minutes.
@@ -476,7 +476,7 @@ namespace Valnelix.Dal
             if (data == null) { return; }
             switch (info.viewtype)
             {
-                case Valnelix.Util.PWEnum.LogViewType.Time:
+                case Valnelix.Util.PWEnum.LogViewType.OnOff:
                     info.maxvalue = Math.Max(info.maxvalue, data.minutes);
                     info.minvalue = Math.Min(info.minvalue, data.minutes);
                     break;
@@ -500,7 +500,7 @@ namespace Valnelix.Dal
             if (data == null) { return; }
             switch (info.viewtype)
             {
-                case Valnelix.Util.PWEnum.LogViewType.Percentage:
+                case Valnelix.Util.PWEnum.LogViewType.Occupation:
                     info.maxvalue = Math.Max(info.maxvalue, data.minutes);
                     info.minvalue = Math.Min(info.minvalue, data.minutes);
                     info.totalminutes += data.minutes;

@@ -398,10 +398,10 @@ namespace Valnelix.Dal {
                 case PWEnum.LogPeriodType.Minute:
                 case PWEnum.LogPeriodType.Hour:
                 case PWEnum.LogPeriodType.Day:
-                case PWEnum.LogPeriodType.WholeDay:
-                case PWEnum.LogPeriodType.QuarterOfAnHour:
-                case PWEnum.LogPeriodType._15Minutes:
-                case PWEnum.LogPeriodType.HalfAnHour:
+                case PWEnum.LogPeriodType.Month:
+                case PWEnum.LogPeriodType.QuarterHour:
+                case PWEnum.LogPeriodType.FiveMinutes:
+                case PWEnum.LogPeriodType.HalfHour:
                     // The enum value is used directly as the bucket length in minutes.
                     info = FormatDataPerInterval(list, firstdate, lastdate, vtype, dtype, (int)resolution);
                     break;
@@ -429,7 +429,7 @@ namespace Valnelix.Dal {
             PWEnum.LogViewType viewtype = info.viewtype;
             switch (viewtype)
             {
-                case PWEnum.LogViewType.Current: // Sense (no meas/accu)
+                case PWEnum.LogViewType.Climate: // Sense (no meas/accu)
 
                     if (!double.IsNaN(data.temperature))
                     {

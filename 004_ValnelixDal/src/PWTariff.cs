@@ -239,7 +239,7 @@ namespace Valnelix.Dal
 
         static public PWTariff GetByDate(DateTime date)
         {
-            return GetByDate(date,PWEnum.LogDataType.Electricity);
+            return GetByDate(date,PWEnum.LogDataType.ElectricityUsage);
         }
 
         /// <summary>
@@ -320,13 +320,13 @@ namespace Valnelix.Dal
         public int Type
         {
             // A record with no id has no stored Type, so it counts as Electricity.
-            get { return ID>0 ? (int)this["Type"] : (int)PWEnum.LogDataType.Electricity; }
+            get { return ID>0 ? (int)this["Type"] : (int)PWEnum.LogDataType.ElectricityUsage; }
             set { this["Type"] = value; }
         }
 
         public bool IsProducing
         {
-            get { return Type >= (int)PWEnum.LogDataType.Producing; }
+            get { return Type >= (int)PWEnum.LogDataType.ForceProduction; }
         }
 
         public string CompanyName

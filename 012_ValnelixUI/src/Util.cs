@@ -660,7 +660,7 @@ namespace Valnelix.UI
 		public static string GetStretchImage(PWStretch strch, ImageList imgl)
 		{
 			return Valnelix.Images.Util.MakeStatusIcon(imgl, strch.ImageName,
-				strch.Ignore ? PWEnum.SwitchState.Ignore : strch.Status > 0 ? PWEnum.SwitchState.On : PWEnum.SwitchState.Unknown, strch.InUse);
+				strch.Ignore ? PWEnum.SwitchState.Disabled : strch.Status > 0 ? PWEnum.SwitchState.On : PWEnum.SwitchState.Unknown, strch.InUse);
 		}
 
 		public static string GetGatewayImage(PWGateway gway, ImageList imgl)
@@ -677,13 +677,13 @@ namespace Valnelix.UI
 			if( mod.IsSED || mod.IsEnOcean)
 				return Valnelix.Images.Util.MakeStatusIcon( imgl, mod.ImageName,
 					mod.IsPendingLeave || mod.IsPendingDelete ? PWEnum.SwitchState.Off
-					: mod.DoSendParameters || mod.LogNeedsCleared ? PWEnum.SwitchState.Pending : mod.SwitchStatus);
+					: mod.DoSendParameters || mod.LogNeedsCleared ? PWEnum.SwitchState.SettingsPending : mod.SwitchStatus);
 			else
 				return Valnelix.Images.Util.MakeStatusIcon( imgl, mod.ImageName,
 					mod.IsPendingLeave || mod.IsPendingDelete ? PWEnum.SwitchState.Off
 					: mod.Type < 1 ? PWEnum.SwitchState.On
 					: mod.NotInNetWork || !mod.Online ? PWEnum.SwitchState.Unknown
-					: mod.DoSendParameters || mod.LogNeedsCleared ? PWEnum.SwitchState.Pending : mod.SwitchStatus);
+					: mod.DoSendParameters || mod.LogNeedsCleared ? PWEnum.SwitchState.SettingsPending : mod.SwitchStatus);
 		}
 
 		public static string GetApplianceImage(PWAppliance appl, ImageList imgl)
@@ -695,7 +695,7 @@ namespace Valnelix.UI
 					appl.NotInNetwork ?
 						PWEnum.SwitchState.Unknown : appl.Module == null ? PWEnum.SwitchState.On
 						: appl.SwitchStatus,
-					appl.JpIsHazardous ? PWEnum.LockState.Locked : PWEnum.LockState.Unlocked );
+					appl.JpIsHazardous ? PWEnum.LockState.Hazardous : PWEnum.LockState.NotHazardous );
 
 			return Valnelix.Images.Util.MakeStatusIcon( imgl, appl.ImageName,
 				appl.NotInNetwork ?
@@ -713,19 +713,19 @@ namespace Valnelix.UI
 		{
 			// Groups that allow a soft broadcast show as blocked.
 			return Valnelix.Images.Util.MakeStatusIcon( imgl, grp.ImageName,
-				grp.NoSoftBroadcast ? PWEnum.SwitchState.On : PWEnum.SwitchState.Blocked, false, false);
+				grp.NoSoftBroadcast ? PWEnum.SwitchState.On : PWEnum.SwitchState.Disabled, false, false);
 		}
 
 		public static string GetScheduleImage(PWSchedule sched, ImageList imgl)
 		{
 			return Valnelix.Images.Util.MakeStatusIcon( imgl, sched.ImageName,
-				sched.Disabled ? PWEnum.SwitchState.Ignore : PWEnum.SwitchState.On);
+				sched.Disabled ? PWEnum.SwitchState.Disabled : PWEnum.SwitchState.On);
 		}
 
 		public static string GetTriggerImage(PWTrigger trigger, ImageList imgl)
 		{
 			return Valnelix.Images.Util.MakeStatusIcon(imgl, trigger.ImageName,
-				trigger.RecentlyPressed ? PWEnum.SwitchState.Blocked
+				trigger.RecentlyPressed ? PWEnum.SwitchState.Pressed
 				: trigger.RecentlyAwake ? PWEnum.SwitchState.Awake
 				: PWEnum.SwitchState.On);
 		}

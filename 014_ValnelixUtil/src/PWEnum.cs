@@ -8,8 +8,8 @@ namespace Valnelix.Util
 		
 		/// <summary>
 		/// In LogDataType, the low byte is the usage kind and 0x0100 marks production, e.g.
-		/// ELECTRICITY_PRODUCE 0x0101 is PRODUCING | ELECTRICITY_USE. Values with 0x1000 or above
-		/// carry a 0x0F00 subtype.
+		/// ElectricityProduction 0x0101 is ForceProduction | ElectricityUsage. Values with 0x1000 or
+		/// above carry a 0x0F00 subtype.
 		/// </summary>
 		public const int LOGDATATYPE_PRODUCING = 0x0100;
 		
@@ -23,90 +23,116 @@ namespace Valnelix.Util
 
 		public enum PowerUpRelayState
 		{
-			OPEN = 0,
-			CLOSED = 1,
-			LAST_KNOWN = 2
+			Open = 0,
+			Closed = 1,
+			LastKnown = 2
 		}
 
 		public enum UpdateType
 		{
-			NONE,
-			SOFTWARE,
-			FIRMWARE
+			None,
+			Software,
+			Firmware
 		}
 
 		/// <summary>
-		/// Values are lengths in minutes: DAYS 1440, WEEKS 10080, MONTHS 43200 (30 days), YEARS
-		/// 525600. BASE and MINUTES share 1, so they cannot be told apart.
+		/// Values are lengths in minutes: Day 1440, Week 10080, Month 43200 (30 days), Year
+		/// 525600. Base and Minute share 1, so they cannot be told apart.
 		/// </summary>
 		public enum LogPeriodType
 		{
-			UNKNOWN = 0,
-			BASE = 1,
-			MINUTES = 1,
-			TWOS = 2,
-			THREES = 3,
-			FIVES = 5,
-			QUARTERS = 15,
-			HALFS = 30,
-			HOURS = 60,
-			DAYS = 24 * HOURS,
-			WEEKS = 7 * DAYS,
-			MONTHS = 30 * DAYS,
-			YEARS = 365 * DAYS,
+			Unknown = 0,
+			Base = 1,
+			Minute = 1,
+			TwoMinutes = 2,
+			ThreeMinutes = 3,
+			FiveMinutes = 5,
+			QuarterHour = 15,
+			HalfHour = 30,
+			Hour = 60,
+			Day = 24 * Hour,
+			Week = 7 * Day,
+			Month = 30 * Day,
+			Year = 365 * Day,
 		}
 
 		public enum LogViewType
 		{
-			UNKNOWN = 0,
-			USAGE = 1,
-			COSTS = 2,
-			CO2 = 3,
-			CLIMATE = 4,
-			ON_OFF = 5,
-			OCCUPATION = 6,
+			Unknown = 0,
+			Usage = 1,
+			Costs = 2,
+			Emission = 3,
+			Climate = 4,
+			OnOff = 5,
+			Occupation = 6,
 			CO2T = 7
 		}
 
 		public enum LogDataType
 		{
-			UNKNOWN = 0,
+			Unknown = 0,
 			
-			ELECTRICITY_USE = 0x01,
-			GAS_USE = 0x02,
-			WATER_USE  = 0x04,
+			ElectricityUsage = 0x01,
+			GasUsage = 0x02,
+			WaterUsage  = 0x04,
+			ValuesMask = LOGDATATYPE_USING_MASK,
+
+			ForceProduction = LOGDATATYPE_PRODUCING,
+			ElectricityProduction = 0x0101,
 			
-			ELECTRICITY_PRODUCE = 0x0101,
+			RoomTemperature = 0x1100,
+			RoomHumidity = 0x1200,
+			Climate = 0x1300,
+			RoomSetpoint = 0x1400,
 			
-			ROOM_TEMPERATURE = 0x1100,
-			ROOM_HUMIDITY = 0x1200,
-			CLIMATE = 0x1300,
-			
-			SCAN_ON_OFF = 0x2100,
-			SCAN_MINUTES = 0x2200,
-			ANY = 0xffff
+			ScanOnOff = 0x2100,
+			ScanMinutes = 0x2200,
+			Any = 0xffff
 		}
 		
 		public enum SwitchState
 		{
-			NONE = 0,
-			REMOVED = 1,		// Device is removed
-			ON = 2,
-			OFF = 3,
-			UNKNOWN = 4,		// Not yet polled or switched
-			OFFLINE = 5,		// Offline device client
-			DISABLED = 6,
-			PRESSED = 7,
-			AWAKE = 8,
-			SETTINGS_PENDING = 9,
+			None = 0,
+			Removed = 1,		// Device is removed
+			On = 2,
+			Off = 3,
+			Unknown = 4,		// Not yet polled or switched
+			Offline = 5,		// Offline device client
+			Disabled = 6,
+			Pressed = 7,
+			Awake = 8,
+			SettingsPending = 9,
 		}
 
 		public enum LockState 
 		{
-			NONE = 0,
-			LOCKED = 1,
-			HAZARDOUS = 2,
-			NOT_HAZARDOUS = 3
+			None = 0,
+			Locked = 1,
+			Hazardous = 2,
+			NotHazardous = 3
+		}
+
+		/// <summary>
+		/// Module types that a module acts like (PWModule.ActLikeType, equal to its Type except for
+		/// ModBus meters); the values are PWModule's TYPE_ numbers: pwc the central electricity
+		/// meter, pww water, pwg gas, pwo a sub meter, Combi a combined meter.
+		/// </summary>
+		public enum ModuleActLikeType
+		{
+			ModuleMeterpwc = 1001,
+			ModuleMeterpww = 1002,
+			ModuleMeterpwg = 1003,
+			ModuleMeterpwo = 1004,
+			ModuleMeterCombi = 1009
+		}
+
+		/// <summary>
+		/// The Status column of a class object: a new object starts as Online (1); 0 is inactive
+		/// and -1 deleted.
+		/// </summary>
+		public enum Status
+		{
+			Online = 1
 		}
 	}
 }

@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Collections;
 
-using Valnelix.Logging;
 
 namespace Valnelix.Util
 {

@@ -14,8 +14,8 @@ namespace Valnelix.Util
             this.maxvalue = 0.0;
             this.minvalue = 0.0;
             this.avgvalue = 0.0;
-            this.resolution = PWEnum.LogPeriodType.HOURS;
-            this.viewtype = PWEnum.LogViewType.USAGE;
+            this.resolution = PWEnum.LogPeriodType.Hour;
+            this.viewtype = PWEnum.LogViewType.Usage;
             this.datatype = dtp;
             this.legend = new List<string>();
         }

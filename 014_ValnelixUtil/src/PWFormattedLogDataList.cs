@@ -43,7 +43,7 @@ namespace Valnelix.Util
 			list = new List<PWFormattedLogData>(size);
 			indexes = new Dictionary<DateTime, PWFormattedLogData>(size);
 			// Thresholds are 0.001 for consumption and 0.002 for production per hour, scaled by
-			// the period in minutes. QUARTERS gives 0.00025 and 0.0005; DAYS gives 0.024 and
+			// the period in minutes. QuarterHour gives 0.00025 and 0.0005; Day gives 0.024 and
 			// 0.048.
 			minimalconsvalue = 0.001 * ((int)resolution / 60.0);
 			minimalprodvalue = 0.002 * ((int)resolution / 60.0);
@@ -58,16 +58,16 @@ namespace Valnelix.Util
 		}
 		
 		/// <summary>
-		/// At MONTHS resolution, any two dates in the same calendar month compare as 0. Resolutions
-		/// other than WEEKS and MONTHS compare exact instants.
+		/// At Month resolution, any two dates in the same calendar month compare as 0. Resolutions
+		/// other than Week and Month compare exact instants.
 		/// </summary>
 		public int CompareLogDate(DateTime dt1, DateTime dt2)
 		{
 			switch(resolution)
 			{
-				case PWEnum.LogPeriodType.WEEKS:
-					return (dt1.Year * 100 + PWFormat.WeekNumber(dt1)) - (dt1.Year * 100 + PWFormat.WeekNumber(dt2));
-				case PWEnum.LogPeriodType.MONTHS:
+				case PWEnum.LogPeriodType.Week:
+					return (dt1.Year * 100 + PWFormat.WeekNumber(dt1)) - (dt2.Year * 100 + PWFormat.WeekNumber(dt2));
+				case PWEnum.LogPeriodType.Month:
 					return (dt1.Year * 100 + dt1.Month) - (dt2.Year * 100 + dt2.Month);
 				default:
 					return dt1.CompareTo(dt2);

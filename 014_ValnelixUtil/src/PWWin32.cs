@@ -1,4 +1,3 @@
-using Valnelix.Logging;
 using System;
 using System.Runtime.InteropServices;
 using System.Net;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using ICSharpCode.SharpZipLib.Zip;
 
-using Valnelix.Logging;
 
 namespace Valnelix.Util
 {

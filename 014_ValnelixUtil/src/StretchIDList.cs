@@ -77,7 +77,7 @@ namespace Valnelix.Util
         public List<PWFormattedMinutesData> list;
         public int totalminutes;
         /// <summary>
-        /// Default bucket length; 60 fits the base class's default HOURS resolution.
+        /// Default bucket length; 60 fits the base class's default Hour resolution.
         /// </summary>
         public int interval = 60;
         public string xoccupationlbl;

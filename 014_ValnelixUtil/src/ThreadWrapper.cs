@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Diagnostics;
 using System.IO;
 
-using Valnelix.Logging;
 namespace Valnelix.Util
 {
 	public class ThreadWrapper

@@ -158,8 +158,8 @@ namespace NorlaVan
             get
             {
                 if (!IsOnline) return PWEnum.SwitchState.Off;
-                if (!HasRelay) return PWEnum.SwitchState.Fixed;
-                return RelayOpen ? PWEnum.SwitchState.Open : PWEnum.SwitchState.Closed;
+                if (!HasRelay) return PWEnum.SwitchState.None;
+                return RelayOpen ? PWEnum.SwitchState.Off : PWEnum.SwitchState.On;
             }
         }
 

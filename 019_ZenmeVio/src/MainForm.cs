@@ -653,7 +653,7 @@ namespace ZenmeVio
                 string question;
                 if (readmeindex >= 0)
                 {
-                    question = updatetype == PWEnum.UpdateType.Full ? "{Source update available. Read Information?}" : "{Firmware update available. Read Information?}";
+                    question = updatetype == PWEnum.UpdateType.Software ? "{Source update available. Read Information?}" : "{Firmware update available. Read Information?}";
                     switch (PWMessageBox.Show(this, question, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Information, silent ? 20 : 0, DialogResult.Cancel))
                     {
                         case DialogResult.Cancel: return false;
@@ -680,7 +680,7 @@ namespace ZenmeVio
                 }
                 switch (updatetype)
                 {
-                    case PWEnum.UpdateType.Full:
+                    case PWEnum.UpdateType.Software:
                         question = readmeindex >= 0 ? "{Start application update?}" : "{Source update available. Start application update?}";
                         start = PWMessageBox.Show(this, question, MessageBoxButtons.YesNo, MessageBoxIcon.Question, silent ? 20 : 0, DialogResult.No) == DialogResult.Yes;
                         if (!start)

@@ -295,7 +295,7 @@ namespace ObteRen.Pages
 					}
 				}
 				else if (mod.IsSED && !mod.Online)
-					li.ImageKey = Valnelix.Images.Util.MakeStatusIcon(lvModules.SmallImageList, mod.ImageName, Valnelix.Util.PWEnum.SwitchState.Sleeping, false);
+					li.ImageKey = Valnelix.Images.Util.MakeStatusIcon(lvModules.SmallImageList, mod.ImageName, Valnelix.Util.PWEnum.SwitchState.Offline, false);
 
 				if (fu.Phase == "online")
 				{

@@ -102,7 +102,7 @@ namespace ObteRen.Pages
 
                 switch (PWPortal.CheckForSoftwareUpdate(null))
                 {
-                    case Valnelix.Util.PWEnum.UpdateType.Source:
+                    case Valnelix.Util.PWEnum.UpdateType.Software:
                         pbSource.Percentage = 100;
                         Wizard.Status = _F("{{0} Updates found...}", PWPortal.UpdateFiles.Count);
                         CheckReadme();
@@ -197,7 +197,7 @@ namespace ObteRen.Pages
 		{
 			int fileindex = PWPortal.GetReadMeIndex();
 
-			string msg = PWPortal.AvailableUpdateType == Valnelix.Util.PWEnum.UpdateType.Source ?
+			string msg = PWPortal.AvailableUpdateType == Valnelix.Util.PWEnum.UpdateType.Software ?
 						"{Source update available. Read Information?}" :
 						"{Firmware update available. Read Information?}";
 

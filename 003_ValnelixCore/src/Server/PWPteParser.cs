@@ -9,7 +9,7 @@ using Valnelix.Net.PTE.Parser;
 using Valnelix.Net.PTE.Objects;
 using Valnelix.Dal;
 using Valnelix.Util;
-using Valnelix.Util.PWEnum;
+using static Valnelix.Util.PWEnum;
 using Valnelix.Net.Virtual;
 using Valnelix.IO;
 using Valnelix.Data;

@@ -389,7 +389,7 @@ namespace Valnelix.Core.Server
             DateTime from = DateTime.Now.Date;
             DateTime to = DateTime.Now.Date;
             LogPeriodType pdiff = LogPeriodType.Hour;
-            LogViewType graphview = LogViewType.Detailed;
+            LogViewType graphview = LogViewType.Usage;
             int width = 600, height = 400;
             bool showlegend = false;
             string title = "";
@@ -461,23 +461,23 @@ namespace Valnelix.Core.Server
                             switch (i)
                             {
                                 case 1: pdiff = LogPeriodType.Minute; break;
-                                case 3: pdiff = LogPeriodType.To3Minutes; break;
-                                case 5: pdiff = LogPeriodType.To5Minutes; break;
-                                case 15: pdiff = LogPeriodType.Quarter; break;
+                                case 3: pdiff = LogPeriodType.ThreeMinutes; break;
+                                case 5: pdiff = LogPeriodType.FiveMinutes; break;
+                                case 15: pdiff = LogPeriodType.QuarterHour; break;
                                 default: pdiff = LogPeriodType.Hour; break;
                             }
                         break;
                     case "view":
                         switch (v.ToLower()[0])
                         {
-                            case 'c': graphview = LogViewType.Compressed; break;
+                            case 'c': graphview = LogViewType.Costs; break;
                             case 'd': break;
-                            case 'e': graphview = LogViewType.Total; break;
-                            case 'm': graphview = LogViewType.Gantt; break;
+                            case 'e': graphview = LogViewType.Emission; break;
+                            case 'm': graphview = LogViewType.OnOff; break;
                             case 'n': /* normal */ break;
-                            case 'o': graphview = LogViewType.Curves; break;
+                            case 'o': graphview = LogViewType.Occupation; break;
                             case 't': graphview = LogViewType.Climate; break;
-                            case 'u': graphview = LogViewType.Detailed; break;
+                            case 'u': graphview = LogViewType.Usage; break;
 
                         }
                         break;
@@ -628,17 +628,17 @@ namespace Valnelix.Core.Server
                 case LogViewType.Climate:
 
                     var envarlist = PWSenseLog.GetData(roomlist, from, to, (int)pdiff);
-                    var climatedata = PWSenseLog.FormatData(envarlist, from, to, pdiff, LogViewType.Climate, (LogDataType)((int)LogDataType.Temperature | (int)LogDataType.Humidity | (int)LogDataType.Setpoint));
+                    var climatedata = PWSenseLog.FormatData(envarlist, from, to, pdiff, LogViewType.Climate, (LogDataType)((int)LogDataType.RoomTemperature | (int)LogDataType.RoomHumidity | (int)LogDataType.RoomSetpoint));
                     climatedata.title = title;
                     if (PWGraph.SaveClimateXYGraph(tempfile, climatedata, width, height, showlegend, zoom, colorScheme))
                         return tempfile;
 
                     break;
 
-                case LogViewType.Gantt:
+                case LogViewType.OnOff:
 
                     var onoffdatalist = PWScanLog.GetOnOffData(roomlist, from, to);
-                    PWFormattedOnOffDataList graphdata = PWScanLog.FormatOnOffData(onoffdatalist, from, to, LogPeriodType.Hour, LogViewType.Gantt, (LogDataType)((int)LogDataType.OnOff | (int)LogDataType.HomeOn));
+                    PWFormattedOnOffDataList graphdata = PWScanLog.FormatOnOffData(onoffdatalist, from, to, LogPeriodType.Hour, LogViewType.OnOff, (LogDataType)((int)LogDataType.ScanOnOff | (int)LogDataType.ElectricityUsage));
 
                     graphdata.firstdate = from; graphdata.lastdate = to;
                     graphdata.legend.Add(PWTranslate.T("{On}"));
@@ -649,7 +649,7 @@ namespace Valnelix.Core.Server
 
                     break;
                 default:
-                    LogDataType tariffType = LogDataType.Energy;
+                    LogDataType tariffType = LogDataType.ElectricityUsage;
                     if (applist.Count > 0)
                     {
                         tariffType = (LogDataType)applist[0].TariffType;
@@ -658,7 +658,7 @@ namespace Valnelix.Core.Server
                             if (applist[i].TariffType != (int)tariffType)
                             {
                                 // comparing apps which have different tariff types is not possible
-                                tariffType = LogDataType.Energy;
+                                tariffType = LogDataType.ElectricityUsage;
                                 break;
                             }
                         }

@@ -200,7 +200,7 @@ namespace Valnelix.Core.Server
             PWDBObject.Trace("Export", "Group={0}", ag.Name);
             var fs = File.OpenWrite(file);
             PWExport.CreateCSV
-              (fs, start, end, (PWEnum.LogPeriodType)unit, PWEnum.LogViewType.Period, ag.Appliances, name);
+              (fs, start, end, (PWEnum.LogPeriodType)unit, PWEnum.LogViewType.Usage, ag.Appliances, name);
 
             return true;
           }

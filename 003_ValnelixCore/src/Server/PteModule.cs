@@ -114,11 +114,11 @@ namespace Valnelix.Core.Server {
                 case "imagename":
                     return mo.ModuleTypeName;
                 case "isclosed":
-                    return (mo.SwitchStatus == PWEnum.SwitchState.Closed);
+                    return (mo.SwitchStatus == PWEnum.SwitchState.On);
                 case "isonline":
                     return mo.Online;
                 case "isopen":
-                    return (mo.SwitchStatus == PWEnum.SwitchState.Opened);
+                    return (mo.SwitchStatus == PWEnum.SwitchState.Off);
                 case "lastcompletedlogindex":
                     return mo.LastCompleteAddress;
                 case "lastseendate":
@@ -142,8 +142,8 @@ namespace Valnelix.Core.Server {
                 case "relaystate":
                     // Any switch state other than closed or opened is reported as "unknown".
                     switch (mo.SwitchStatus) {
-                        case PWEnum.SwitchState.Closed: return "closed";
-                        case PWEnum.SwitchState.Opened: return "open";
+                        case PWEnum.SwitchState.On: return "closed";
+                        case PWEnum.SwitchState.Off: return "open";
                     }
                     return "unknown";
                 case "remove":

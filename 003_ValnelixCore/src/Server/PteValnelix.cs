@@ -1062,7 +1062,7 @@ namespace Valnelix.Core.Server
             int mType = (int)row["ti"];
 
             PWTariff ptrf = PWTariff.GetByDate(mDate, (PWEnum.LogDataType)mType);
-            PWTariff ptrf2 = PWTariff.GetByDate(mDate, (PWEnum.LogDataType)(mType + (int)PWEnum.LogDataType.PRODUCTION));
+            PWTariff ptrf2 = PWTariff.GetByDate(mDate, (PWEnum.LogDataType)(mType + (int)PWEnum.LogDataType.ForceProduction));
 
             PWArray list = new PWArray();
             list.Set("Date", mDate);
@@ -1196,7 +1196,7 @@ namespace Valnelix.Core.Server
 
             if (netUse < 0)
             {
-                ptrf2 = PWTariff.GetByDate(mDate, (PWEnum.LogDataType)(mType + (int)PWEnum.LogDataType.PRODUCTION));
+                ptrf2 = PWTariff.GetByDate(mDate, (PWEnum.LogDataType)(mType + (int)PWEnum.LogDataType.ForceProduction));
                 if (ptrf2.Id == 0)
                 {
                     ptrf2 = ptrf;
@@ -1257,11 +1257,11 @@ namespace Valnelix.Core.Server
         {
             switch (tarifftype)
             {
-                case (int)PWEnum.LogDataType.TEMPERATURE:		// Temperature log
+                case (int)PWEnum.LogDataType.RoomTemperature:		// Temperature log
                     return GetClimateLogData(room, startdate, enddate, interval);
-                case (int)PWEnum.LogDataType.OCCUPATIONPIR:		// Occupation log
+                case (int)PWEnum.LogDataType.ScanMinutes:		// Occupation log
                     return GetOccupationLogData(room, startdate, enddate, interval);
-                case (int)PWEnum.LogDataType.ONOFFSCAN:		// OnOff log
+                case (int)PWEnum.LogDataType.ScanOnOff:		// OnOff log
                     return GetOnOffLogData(room, startdate, enddate);
                 default:
                     if (interval >= 60)
@@ -1368,11 +1368,11 @@ namespace Valnelix.Core.Server
             }
             catch
             {
-                logPeriodType = PWEnum.LogPeriodType.INTERVAL_HOUR;
+                logPeriodType = PWEnum.LogPeriodType.Hour;
             }
 
             List<Hashtable> rows = PWSenseLog.GetData(rooms, startdate, enddate, interval);
-            PWFormattedEnvironmentDataList formattedEnvironmentDataList = (PWFormattedEnvironmentDataList)PWSenseLog.FormatData(rows, startdate, enddate, logPeriodType, PWEnum.LogViewType.CLIMATE, PWEnum.LogDataType.TEMPERATURE);
+            PWFormattedEnvironmentDataList formattedEnvironmentDataList = (PWFormattedEnvironmentDataList)PWSenseLog.FormatData(rows, startdate, enddate, logPeriodType, PWEnum.LogViewType.Climate, PWEnum.LogDataType.RoomTemperature);
 
             int count = 0;
             PWArray feds = new PWArray();
@@ -1414,7 +1414,7 @@ namespace Valnelix.Core.Server
             }
             catch
             {
-                logPeriodType = PWEnum.LogPeriodType.INTERVAL_HOUR;
+                logPeriodType = PWEnum.LogPeriodType.Hour;
             }
 
             List<Hashtable> rows = PWScanLog.GetMinutesData(rooms, startdate, enddate, 60);
@@ -1422,8 +1422,8 @@ namespace Valnelix.Core.Server
                 rows,
                 startdate,
                 enddate,
-                PWEnum.LogViewType.MOVEMENT,
-                PWEnum.LogDataType.OCCUPATIONPIR,
+                PWEnum.LogViewType.Occupation,
+                PWEnum.LogDataType.ScanMinutes,
                 (int)logPeriodType
                 );
 
@@ -1462,9 +1462,9 @@ namespace Valnelix.Core.Server
                 rows,
                 startdate,
                 enddate,
-                PWEnum.LogPeriodType.INTERVAL_HOUR,
-                PWEnum.LogViewType.ONOFF,
-                PWEnum.LogDataType.ONOFFSCAN);
+                PWEnum.LogPeriodType.Hour,
+                PWEnum.LogViewType.OnOff,
+                PWEnum.LogDataType.ScanOnOff);
             int count = 0;
             PWArray ons = new PWArray();
             PWArray on;

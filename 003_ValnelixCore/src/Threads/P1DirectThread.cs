@@ -10,7 +10,7 @@ using Valnelix.Debug;
 using Valnelix.Settings;
 using System.Text.RegularExpressions;
 using System.Globalization;
-using Valnelix.Util.PWEnum;
+using static Valnelix.Util.PWEnum;
 using Valnelix.Core.Server;
 
 namespace Valnelix.Core.Threads

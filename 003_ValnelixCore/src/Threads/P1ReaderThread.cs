@@ -647,14 +647,14 @@ namespace Valnelix.Core.Threads
                 if (waterserialnumber != null)
                 {
                     PWCustomMeter p1met = PWCustomMeter.CheckMeter(1002, "W_", waterserialnumber, null, watertimestamp);
-                    PWCustomMeter.CheckMeterUsage(p1met, watertimestamp, watertotalusage, Valnelix.Util.PWEnum.LogDataType.PowerBuffer);
+                    PWCustomMeter.CheckMeterUsage(p1met, watertimestamp, watertotalusage, Valnelix.Util.PWEnum.LogDataType.WaterUsage);
                     PWCustomMeter.ProcessMeter(p1met, true);
                 }
 
                 if (gasserialnumber != null)
                 {
                     PWCustomMeter p1met = PWCustomMeter.CheckMeter(1003, "G_", gasserialnumber, null, gastimestamp);
-                    PWCustomMeter.CheckMeterUsage(p1met, gastimestamp, gastotalusage, Valnelix.Util.PWEnum.LogDataType.Gas);
+                    PWCustomMeter.CheckMeterUsage(p1met, gastimestamp, gastotalusage, Valnelix.Util.PWEnum.LogDataType.GasUsage);
                     PWCustomMeter.ProcessMeter(p1met, true);
                 }
 
@@ -664,7 +664,7 @@ namespace Valnelix.Core.Threads
                 {
                     // The electricity meter stores net usage, total usage minus production, for
                     // example 5.0 - 1.5 = 3.5.
-                    PWCustomMeter.CheckMeterUsage(_p1met, p1timestamp, totusage - totprod, Valnelix.Util.PWEnum.LogDataType.Clock);
+                    PWCustomMeter.CheckMeterUsage(_p1met, p1timestamp, totusage - totprod, Valnelix.Util.PWEnum.LogDataType.ElectricityUsage);
                     PWCustomMeter.ProcessMeter(_p1met, true);
                 }
             } // try

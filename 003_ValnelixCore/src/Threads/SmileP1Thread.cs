@@ -149,13 +149,13 @@ namespace Valnelix.Core.Threads
             {
               case "gas_consumed": type = PWEnum.LogDataType.GasUsage; usages = meterRead.Value; break;
               case "water_consumed": type = PWEnum.LogDataType.WaterUsage; usages = meterRead.Value; break;
-              case "electricity_consumed": type = PWEnum.LogDataType.EnergyUsage; usages = meterRead.Value; break;
+              case "electricity_consumed": type = PWEnum.LogDataType.ElectricityUsage; usages = meterRead.Value; break;
               // Production is subtracted from the series already in usages, so
               // electricity_consumed must have been seen first; keys are sorted, and
               // "electricity_consumed" sorts before "electricity_produced". With no consumed
               // series, usages is null and the exception ends all processing silently.
               case "electricity_produced":
-                type = PWEnum.LogDataType.EnergyProduction;
+                type = PWEnum.LogDataType.ElectricityProduction;
                 foreach (var p in meterRead.Value)
                   if (usages.ContainsKey(p.Key))
                     usages[p.Key] = usages[p.Key] - p.Value;

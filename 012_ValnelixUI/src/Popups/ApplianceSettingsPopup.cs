@@ -178,7 +178,7 @@ namespace Valnelix.UI.Popups {
                 rooms.Insert(0, new PWItem(null, _T("{ }")));
                 // Electricity with bit 0x100 set asks for a production tariff. The production
                 // column is only added when one exists for today.
-                bool hasTariff = PWTariff.GetByDate(DateTime.Now, (PWEnum.LogDataType)((int)PWEnum.LogDataType.ELECTRICITY | 0x100)).Id > 0;
+                bool hasTariff = PWTariff.GetByDate(DateTime.Now, (PWEnum.LogDataType)((int)PWEnum.LogDataType.ElectricityUsage | 0x100)).Id > 0;
 
                 lvAppliances.LargeImageList = Valnelix.Images.Util.GetImageList(32);
                 lvAppliances.SmallImageList = Valnelix.Images.Util.GetImageList(20);
@@ -283,11 +283,11 @@ namespace Valnelix.UI.Popups {
             double totalUsage = 0.0;
             // The tariff type stays electricity unless some appliance has another type. In that
             // case the last such appliance decides the units.
-            int tariffType = (int)PWEnum.LogDataType.ELECTRICITY;
+            int tariffType = (int)PWEnum.LogDataType.ElectricityUsage;
             foreach (PWAppliance appl in _appliances) {
                 actualUsage += appl.CurrentUsage;
                 totalUsage += appl.TotalUsage;
-                if (appl.TariffType != (int)PWEnum.LogDataType.ELECTRICITY) {
+                if (appl.TariffType != (int)PWEnum.LogDataType.ElectricityUsage) {
                     tariffType = appl.TariffType;
                 }
             }
@@ -303,7 +303,7 @@ namespace Valnelix.UI.Popups {
             }
             // The low byte holds the log type and bit 0x100 marks production (see Save). Masking
             // with 0xFF treats a producing electricity appliance as electricity too.
-            if ((tariffType & 0xFF) == (int)PWEnum.LogDataType.ELECTRICITY) {
+            if ((tariffType & 0xFF) == (int)PWEnum.LogDataType.ElectricityUsage) {
                 double useUsage;
                 lbUnit.Text = PWTranslate.Usage(actualUsage, out useUsage);
                 tbUsage.Value = (actualUsage < 0.0 ? -useUsage : useUsage);
@@ -325,7 +325,7 @@ namespace Valnelix.UI.Popups {
                 lbImage.ImageKey = Valnelix.Images.Util.MakeStatusIcon(
                     lbImage.ImageList,
                     _appliance.Type == cbType.SelectedValue.ToString() ? _appliance.ImageName : cbType.SelectedValue.ToString(),
-                    (ckNotInNetwork.Checked ? PWEnum.SwitchState.NotInNetwork : (_appliance.Module == null ? PWEnum.SwitchState.Undefined : _appliance.SwitchStatus)),
+                    (ckNotInNetwork.Checked ? PWEnum.SwitchState.Removed : (_appliance.Module == null ? PWEnum.SwitchState.None : _appliance.SwitchStatus)),
                     ckDoNotSwitchOff.Checked);
             }
             // Skip-in-totals cannot be edited for central meter types (types starting with
@@ -503,7 +503,7 @@ namespace Valnelix.UI.Popups {
             btSchedule.Enabled = (tbSchedule.Text != "");
             // Only electricity appliances can be marked as producers, judged by the first
             // appliance.
-            if ((_appliances[0].TariffType & 0xFF) != (int)PWEnum.LogDataType.ELECTRICITY) {
+            if ((_appliances[0].TariffType & 0xFF) != (int)PWEnum.LogDataType.ElectricityUsage) {
                 ckProducesEnergy.Enabled = false;
             }
             // The refresh interval grows by one second per appliance and is clamped to 5 to 60

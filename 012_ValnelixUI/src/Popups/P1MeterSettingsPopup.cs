@@ -422,15 +422,15 @@ namespace Valnelix.UI.Popups
             SettingsPopup popup;
             switch (mod.Type)
             {
-                case (int)PWEnum.GenericType.P1_Smart_Meter:
-                case (int)PWEnum.GenericType.Current_Cost:
-                case (int)PWEnum.GenericType.XML_Logger:
+                case (int)PWEnum.ModuleActLikeType.ModuleMeterpwc:
+                case (int)PWEnum.ModuleActLikeType.ModuleMeterpww:
+                case (int)PWEnum.ModuleActLikeType.ModuleMeterpwg:
                     popup = new P1MeterSettingsPopup(mod);
                     break;
-                case (int)PWEnum.GenericType.ModBus_P1meter:
+                case (int)PWEnum.ModuleActLikeType.ModuleMeterpwo:
                     popup = new ModBusMeterSettingsPopup(mod);
                     break;
-                case (int)PWEnum.GenericType.P1_Combined_Meter:
+                case (int)PWEnum.ModuleActLikeType.ModuleMeterCombi:
                     popup = new CombinedMeterSettingsPopup(mod);
                     break;
                 default:
@@ -500,12 +500,12 @@ namespace Valnelix.UI.Popups
 
             if (PWApplication.F_5IntervalSubmeters)
             {
-                cbLogInterval.Items.Add(new PWItem(PWEnum.LogPeriodType.Minutes_5, _T("{5}")));
+                cbLogInterval.Items.Add(new PWItem(PWEnum.LogPeriodType.FiveMinutes, _T("{5}")));
                 cbLogInterval.Enabled = !ReadOnly || PartialEdit;
             }
             if (PWApplication.F_15IntervalSubmeters)
             {
-                cbLogInterval.Items.Add(new PWItem(PWEnum.LogPeriodType.Minutes_15, _T("{15}")));
+                cbLogInterval.Items.Add(new PWItem(PWEnum.LogPeriodType.QuarterHour, _T("{15}")));
                 cbLogInterval.Enabled = !ReadOnly || PartialEdit;
             }
             cbLogInterval.Items.Add(new PWItem(PWEnum.LogPeriodType.Hour, _T("{60}")));
@@ -550,7 +550,7 @@ namespace Valnelix.UI.Popups
         {
             switch (mod.Type)
             {
-                case (int)PWEnum.GenericType.P1_Smart_Meter:
+                case (int)PWEnum.ModuleActLikeType.ModuleMeterpwc:
                     if (_meter == null)
                         return;
                     tbUsage.Value = _meter.CurrentUsage;
@@ -560,8 +560,8 @@ namespace Valnelix.UI.Popups
 
                     lbTotalUsageUnit.Text = lbTotalProductionUnit.Text = _T("{kWh}");
                     break;
-                case (int)PWEnum.GenericType.Current_Cost:
-                case (int)PWEnum.GenericType.XML_Logger:
+                case (int)PWEnum.ModuleActLikeType.ModuleMeterpww:
+                case (int)PWEnum.ModuleActLikeType.ModuleMeterpwg:
                     if (_meter == null)
                         return;
                     tbTotalUsage.Value = _meter.TotalUsage;

@@ -189,7 +189,7 @@ namespace Valnelix.UI.Popups
     {
       // The icon follows the checkbox, not the stored flag, so it previews the disabled state
       // before saving.
-      lbImage.ImageKey = Valnelix.Images.Util.MakeStatusIcon(lbImage.ImageList, _schedule.ImageName, ckDisabled.Checked ? Valnelix.Util.PWEnum.SwitchState.ScheduleOff : Valnelix.Util.PWEnum.SwitchState.ScheduleOn, false);
+      lbImage.ImageKey = Valnelix.Images.Util.MakeStatusIcon(lbImage.ImageList, _schedule.ImageName, ckDisabled.Checked ? Valnelix.Util.PWEnum.SwitchState.Disabled : Valnelix.Util.PWEnum.SwitchState.On, false);
     }
 
     protected override void FillForm()

@@ -32,7 +32,7 @@ namespace Valnelix.UI.Popups
 
             // A tariff with Id > 0 for today's date means production data exists, which adds a
             // Production column to the member list.
-            _hasProducers = PWTariff.GetByDate(DateTime.Now, PWEnum.LogDataType.E_OR_V1).Id > 0;
+            _hasProducers = PWTariff.GetByDate(DateTime.Now, PWEnum.LogDataType.ElectricityProduction).Id > 0;
 
             lvMembers.LargeImageList = ImageUtil.GetImageList(32);
             lvMembers.SmallImageList = ImageUtil.GetImageList(20);
@@ -92,7 +92,7 @@ namespace Valnelix.UI.Popups
             // Hold takes precedence over Awake; a trigger that is neither is drawn as Off.
             lbImage.ImageKey = ImageUtil.MakeStatusIcon(lbImage.ImageList, 
                 _trigger.ImageName, 
-                _trigger.RecentlyPressed ? PWEnum.SwitchState.Hold : _trigger.RecentlyAwake? PWEnum.SwitchState.Awake : PWEnum.SwitchState.Off, false);
+                _trigger.RecentlyPressed ? PWEnum.SwitchState.Pressed : _trigger.RecentlyAwake? PWEnum.SwitchState.Awake : PWEnum.SwitchState.Off, false);
         }
 
         /// <summary>

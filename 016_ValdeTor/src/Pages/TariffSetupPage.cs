@@ -514,13 +514,13 @@ namespace ValdeTor.Pages
 			_currentTariff = tar;
 			
 			// Also save the tariff for Production if does not exists.
-			PWTariff tarP = PWTariff.GetByDate(DateTime.Now, PWEnum.LogDataType.Production);
+			PWTariff tarP = PWTariff.GetByDate(DateTime.Now, PWEnum.LogDataType.ElectricityProduction);
 			// A production tariff is added only when none covers now. An existing one is left
 			// unchanged.
 			if (tarP.Id == 0)
 			{
 				tarP = tar.Clone() as PWTariff;
-				tarP.Type = (int)PWEnum.LogDataType.Production;
+				tarP.Type = (int)PWEnum.LogDataType.ElectricityProduction;
 				tarP.Name = string.Format("{0} ({1})", tar.Name, _T("{Production}"));
 				// The production copy stores no CO2 figure.
 				tarP.CO2PerkWh = 0;

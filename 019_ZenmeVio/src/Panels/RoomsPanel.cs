@@ -225,7 +225,7 @@ namespace ZenmeVio.Panels
             // Production columns are shown only when a tariff exists for the current date with an
             // Id above zero. This must be set before the column build below, because
             // btListView_Click reads it.
-            _hasProducers = PWTariff.GetByDate(DateTime.Now, PWEnum.LogDataType.PMins).Id > 0;
+            _hasProducers = PWTariff.GetByDate(DateTime.Now, PWEnum.LogDataType.ElectricityProduction).Id > 0;
 
             // Columns are built only while the view has none. Building them also loads the list,
             // so later Init calls keep the user's chosen view.

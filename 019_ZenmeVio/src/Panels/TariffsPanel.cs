@@ -212,7 +212,7 @@ namespace ZenmeVio.Panels
                 tbTariff.Value = tar.Tariff;
                 // Only the low byte of the type is compared, so any type whose low byte equals E
                 // counts as electricity for the split-tariff fields.
-                if ((tar.Type & 0x000000FF) == (int)PWEnum.LogDataType.E && tar.HasPeakTariff)
+                if ((tar.Type & 0x000000FF) == (int)PWEnum.LogDataType.ElectricityUsage && tar.HasPeakTariff)
                 {
                     ckPeak.Checked = true;
                     tbPeakTariff.Value = tar.PeakTariff;
@@ -457,8 +457,8 @@ namespace ZenmeVio.Panels
             {
                 // B and W types are priced per cubic metre and cannot be split, so the split
                 // option is turned off and unchecked.
-                case (int)PWEnum.LogDataType.B:
-                case (int)PWEnum.LogDataType.W:
+                case (int)PWEnum.LogDataType.GasUsage:
+                case (int)PWEnum.LogDataType.WaterUsage:
                     lbTariffUnit.Text = _T("{€/m³}");
                     lbEmisionUnit.Text = _T("{kg/m³}");
                     ckPeak.Enabled = false;
