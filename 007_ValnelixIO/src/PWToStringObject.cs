@@ -11,8 +11,6 @@ using Valnelix.IO.Commands;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Commands.Interfaces.Sendable;
-using Valnelix.IO.Sending;
-using Valnelix.IO.Commands.Responses;
 using Valnelix.IO.DataTypes.EventArguments;
 
 namespace Valnelix.IO

@@ -245,7 +245,7 @@ namespace Valnelix.IO.Commands
         /// <param name="Data">The data to be parsed</param>
         /// <param name="pvObjects">All the variables to be filled with the parsed data</param>
         /// <returns>The given object array with the filled data</returns>
-        internal object[] ParseData(string Data, object[] pvObjects)
+        internal object[] ParseData(string Data, params object[] pvObjects)
         {
             // Index into Data in hex characters; each byte takes 2 of them.
             int dataStringPosition = 0;

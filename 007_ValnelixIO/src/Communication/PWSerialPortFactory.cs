@@ -21,6 +21,9 @@ namespace Valnelix.IO.Communication
             _reg = new Dictionary<string, Type>();
 
             Register("com", typeof(PWSerialPortInterface));
+            // Under Mono serial ports are device paths such as /dev/ttyUSB0, which is also what
+            // SerialPort.GetPortNames returns there.
+            Register("/", typeof(PWSerialPortInterface));
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using Valnelix.IO.DataTypes;
 using Valnelix.IO.DataTypes.MSPBootload;
 using Valnelix.IO.Protocols;
 using Valnelix.IO.Protocols.Interfaces;
-using Valnelix.IO.Network.Interfaces;
 using Valnelix.IO.DataTypes.EventArguments;
 using Valnelix.IO.Data;
 using Valnelix.IO.Commands;

@@ -1529,6 +1529,14 @@ namespace Valnelix.IO.Network
 
         #region protocol checks (internal)
 
+        /// <summary>
+        /// Commands for a power module go out through the stick, so the port must be open.
+        /// </summary>
+        internal void ThrowCommandCheck(Boolean isPowerModule)
+        {
+            ThrowCommandCheck(isPowerModule, false);
+        }
+
         internal void ThrowCommandCheck(Boolean pvCheckCommunication, Boolean pvCheckNCknown)
         {
             if (pvCheckCommunication)

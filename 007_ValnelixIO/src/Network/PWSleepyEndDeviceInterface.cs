@@ -4,9 +4,7 @@ namespace Valnelix.IO.Network
 {
     using System;
     using Valnelix.IO.Data;
-    using Valnelix.IO.Switchpoints;
     using Valnelix.IO.Commands.Interfaces.Sendable;
-    using Valnelix.IO.Commands.Interfaces.Received;
     using Valnelix.IO.Protocols.Interfaces;
     using Valnelix.IO.Commands;
     using Valnelix.IO.Utilities;

@@ -5,7 +5,6 @@ using Valnelix.IO.Commands.V20;
 using Valnelix.IO.Data;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.DataTypes.EventArguments;
-using Valnelix.IO.Logic;
 using Valnelix.IO.Results;
 using Valnelix.IO.Utilities;
 

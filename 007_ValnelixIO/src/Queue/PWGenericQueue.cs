@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Valnelix.IO.Protocols.Interfaces;
-using Valnelix.IO.Protocols.Base.SendProto;
 
 namespace Valnelix.IO.Queue
 {

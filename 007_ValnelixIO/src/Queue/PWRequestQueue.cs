@@ -193,7 +193,7 @@ namespace Valnelix.IO.Queue
                     {
                         // When the head item is already Sent, that priority is skipped and its
                         // item stays queued.
-                        if (_NormalQueues[(PWRequestPriority)i].Peek().RequestProtocol.CommandState != PWCommandState.Sent)
+                        if (_NormalQueues[(PWRequestPriority)i].Peek().RequestProtocol.CommandState != PWCommandState.Sending)
                         {
                             if (_NormalQueues != null)
                                 return _NormalQueues[(PWRequestPriority)i].Dequeue();
@@ -211,7 +211,7 @@ namespace Valnelix.IO.Queue
             {
                 if (_RealTimeQueue != null)
                 {
-                    if (_RealTimeQueue.HasItems && _RealTimeQueue.Peek().RequestProtocol.CommandState != PWCommandState.Sent)
+                    if (_RealTimeQueue.HasItems && _RealTimeQueue.Peek().RequestProtocol.CommandState != PWCommandState.Sending)
                         return (_RealTimeQueue.Dequeue());
                     else
                         return null;

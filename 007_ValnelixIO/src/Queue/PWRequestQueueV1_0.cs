@@ -50,7 +50,7 @@ namespace Valnelix.IO.Queue
             }
 
             //If we have a realtime command, process it
-            if (_RealTimeCommand != null && _RealTimeCommand.RequestProtocol.CommandState != PWCommandState.Idle)
+            if (_RealTimeCommand != null && _RealTimeCommand.RequestProtocol.CommandState != PWCommandState.Init)
             {
                 //Prepare next part or null if done with this one
                 _RealTimeCommand =
@@ -58,7 +58,7 @@ namespace Valnelix.IO.Queue
                         ? _RealTimeCommand
                         : null;
             }
-            else if (_NormalCommand != null && _NormalCommand.RequestProtocol.CommandState != PWCommandState.Idle)
+            else if (_NormalCommand != null && _NormalCommand.RequestProtocol.CommandState != PWCommandState.Init)
             {
                 //Else if we have a normal command, process it                
                 _NormalCommand =

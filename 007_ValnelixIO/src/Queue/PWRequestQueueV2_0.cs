@@ -4,8 +4,6 @@ using System.Threading;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Exceptions;
 using Valnelix.IO.Protocols.Interfaces;
-using Valnelix.IO.Readers;
-using Valnelix.IO.Writers;
 
 namespace Valnelix.IO.Queue
 {
@@ -57,7 +55,7 @@ namespace Valnelix.IO.Queue
                     (DefaultHasItems() == false &&  RealTimeHasItems() == false)))
                 {
                     if ((c == null) ||
-                        (!c.ExecuteAlone && c.RequestProtocol.Sender.ModuleType != PWModuleType.Circle))
+                        (!c.ExecuteAlone && c.RequestProtocol.Sender.ModuleType != PWModuleType.NR))
                         return false;
                     else
                         return (_CommandsOnline.Count == 0 || _SendingQueue.HasItems);
@@ -125,7 +123,7 @@ namespace Valnelix.IO.Queue
                 if (cmd != null && 
                     (
                         _CommandsOnline.Contains(cmd.RequestProtocol.Sender.MacId) || 
-                        ((cmd.ExecuteAlone || cmd.RequestProtocol.Sender.ModuleType == PWModuleType.Circle) &&  _CommandsOnline.Count > 0)
+                        ((cmd.ExecuteAlone || cmd.RequestProtocol.Sender.ModuleType == PWModuleType.NR) &&  _CommandsOnline.Count > 0)
                     ))                    
                 {
                     AssignAndSend();
@@ -141,7 +139,7 @@ namespace Valnelix.IO.Queue
                     // Commands that run alone or target a Circle are driven through all parts on
                     // this worker thread, bypassing the pool, and block it for the post-send
                     // delay.
-                    if (cmd.ExecuteAlone || cmd.RequestProtocol.Sender.ModuleType == PWModuleType.Circle)
+                    if (cmd.ExecuteAlone || cmd.RequestProtocol.Sender.ModuleType == PWModuleType.NR)
                     {
                         while (cmd.RequestProtocol.ProcessNextPart())
                         {
@@ -272,9 +270,9 @@ namespace Valnelix.IO.Queue
             if (_NormalCommand == null && DefaultHasItems())
                 _NormalCommand = DequeueNormal();
 
-            if (_RealTimeCommand != null && _RealTimeCommand.RequestProtocol.CommandState != PWCommandState.Idle)
+            if (_RealTimeCommand != null && _RealTimeCommand.RequestProtocol.CommandState != PWCommandState.Init)
                 _RealTimeCommand = _RealTimeCommand.RequestProtocol.ProcessNextPart() ? _RealTimeCommand : null;
-            else if (_NormalCommand != null && _NormalCommand.RequestProtocol.CommandState != PWCommandState.Idle)
+            else if (_NormalCommand != null && _NormalCommand.RequestProtocol.CommandState != PWCommandState.Init)
                 _NormalCommand = _NormalCommand.RequestProtocol.ProcessNextPart() ? _NormalCommand : null;
             else
                 Thread.Sleep(50);

@@ -1,9 +1,6 @@
 using System;
 using Valnelix.IO.Utilities;
-using Valnelix.IO.Communication.Interfaces;
-using Valnelix.IO.Packet.Serial;
 using Valnelix.IO.Protocols.Interfaces;
-using Valnelix.IO.Protocols.Base.SendableProto;
 using Valnelix.IO.Results;
 using Valnelix.IO.DataTypes;
 

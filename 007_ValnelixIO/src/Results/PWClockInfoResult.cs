@@ -4,7 +4,6 @@ using Valnelix.IO.Utilities;
 using Valnelix.IO.Network;
 using Valnelix.IO.DataTypes.MSPBootload;
 using Valnelix.IO.Exceptions;
-using Valnelix.IO.DataTypes.HAN;
 using System.IO;
 
 namespace Valnelix.IO.Results

@@ -125,7 +125,7 @@ namespace Valnelix.IO.Utilities
 		/// </summary>
 		/// <param name="pvValue">the value to convert to a hex string</param>
 		/// <returns>a hex string equals to the given value, big-endian</returns>
-		public static string UInt16ToHexString(ushort pvValue)
+		public static string UInt16ToHexString(this ushort pvValue)
 		{
 			return PWHexEncoding.ToString(PWHexEncoding.UInt16ToByteArray(pvValue));
 		}
@@ -353,7 +353,7 @@ namespace Valnelix.IO.Utilities
 		/// </summary>
 		/// <param name="pvValue">UInt64 value</param>
 		/// <returns>The hex string</returns>
-		public static string UInt64ToHexString(UInt64 pvValue)
+		public static string UInt64ToHexString(this UInt64 pvValue)
 		{
 			return PWHexEncoding.ToString(PWHexEncoding.UInt64ToByteArray(pvValue));
 		}
@@ -375,7 +375,7 @@ namespace Valnelix.IO.Utilities
 		/// </summary>
 		/// <param name="pvValue">the hexstring</param>
 		/// <returns></returns>
-		public static UInt64 HexStringToUInt64(String pvValue)
+		public static UInt64 HexStringToUInt64(this String pvValue)
 		{
 			UInt64 value = 0;
 			int discarded = 0;

@@ -479,7 +479,7 @@ namespace Valnelix.IO.Utilities
         /// <param name="ModuleInfo">The node on which the command is executed</param>
         /// <param name="pvCommand">The command number of the CommandType</param>
         /// <returns>The class that represents the CommandType</returns>
-        internal Type GetCommandImplementation(Type CommandType, Results.PWModuleInfoResult ModuleInfo, string pvCommand)
+        internal Type GetCommandImplementation(Type CommandType, Results.PWModuleInfoResult ModuleInfo, string pvCommand = null)
         {
             if (ModuleInfo == null)
             {
@@ -546,7 +546,7 @@ namespace Valnelix.IO.Utilities
         /// <param name="ForcedVersion">The forced version.</param>
         /// <param name="pvCommand">The command number of the CommandType</param>
         /// <returns>The class implementation of the interface for the given command.</returns>
-        internal Type GetCommandImplementation(Type CommandType, PWSimpleVersion ForcedVersion, string pvCommand)
+        internal Type GetCommandImplementation(Type CommandType, PWSimpleVersion ForcedVersion, string pvCommand = null)
         {
             // An unknown version makes the indexer throw KeyNotFoundException before this null
             // check runs.

@@ -18,7 +18,7 @@ namespace Valnelix.IO.Utilities
 		/// <param name="pvClass">The class that needs to be checked.</param>
 		/// <param name="pvInterface">The interface that needs to be implemented.</param>
 		/// <returns>Depending on the type checking, the value is false or true.</returns>
-		public static bool ClassImplementsInterface(Type pvClass, Type pvInterface)
+		public static bool ClassImplementsInterface(this Type pvClass, Type pvInterface)
 		{
 			// Null arguments return false without any checks. Non-null arguments that are the
 			// wrong kind of type throw instead.

@@ -53,7 +53,7 @@ namespace Valnelix.IO.Commands.V10
 			Data = RequestProtocol.BuildData(RequestProtocol.Sender.MacId, (Byte)RequestProtocol.Sender.ModuleType, Delay);
 			// A Circle is sent the command without waiting for a reply, while other module types
 			// must acknowledge it.
-			if(RequestProtocol.Sender.ModuleType == PWModuleType.Circle)
+			if(RequestProtocol.Sender.ModuleType == PWModuleType.NR)
 				RequestProtocol.SendCommandToPort(RequestProtocol.Sender.Settings.SendEswActivateTimeout, false);
 			else
 				RequestProtocol.SendCommandToPort(RequestProtocol.Sender.Settings.SendEswActivateTimeout, true, new PWCommandFilterItem<IAckReply>(AckReceived));

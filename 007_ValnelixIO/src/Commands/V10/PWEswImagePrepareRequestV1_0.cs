@@ -7,8 +7,6 @@ using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Results;
 using System.IO;
 using Valnelix.IO.DataTypes;
-using Valnelix.IO.DataTypes.DataItems;
-using Valnelix.IO.DataTypes.DataItems.Interfaces;
 using Valnelix.IO.Communication;
 using Valnelix.IO.DataTypes.EventArguments;
 using Valnelix.IO.Protocols.Base.ReceivedProto;
@@ -214,7 +212,7 @@ namespace Valnelix.IO.Commands.V10
             // A failed transfer records size 0.
             this.RequestProtocol.NetworkInterface.LastPreparedImageSize = success ? Image.Length : 0;
 
-            this.RequestProtocol.CommandState = success ? PWCommandState.Success : PWCommandState.Failed;
+            this.RequestProtocol.CommandState = success ? PWCommandState.Success : PWCommandState.Error;
 
             // Returning false tells the caller there is no further part. PrepareNextPart is never
             // needed.

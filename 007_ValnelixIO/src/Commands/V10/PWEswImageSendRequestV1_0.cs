@@ -1,5 +1,4 @@
 using System;
-using Valnelix.IO.Contracts;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Commands.Interfaces.Sendable;
 using Valnelix.IO.Commands.Interfaces.Receivable;

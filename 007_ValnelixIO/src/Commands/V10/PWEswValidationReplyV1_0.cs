@@ -2,7 +2,6 @@ using System;
 using Valnelix.IO.Commands.Interfaces;
 using Valnelix.IO.Commands.Interfaces.Receivable;
 using Valnelix.IO.DataTypes;
-using Valnelix.IO.Information;
 using Valnelix.IO.Network;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Results;

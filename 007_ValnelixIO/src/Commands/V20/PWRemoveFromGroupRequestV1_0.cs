@@ -1,6 +1,5 @@
 using System;
 
-using Valnelix.IO.Contracts;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Network;
 using Valnelix.IO.Commands.Interfaces.Sendable;

@@ -1,5 +1,4 @@
 using System;
-using Valnelix.IO.Commands.Base;
 using Valnelix.IO.Commands.Interfaces;
 using Valnelix.IO.Commands.Interfaces.Receivable;
 using Valnelix.IO.Commands.Interfaces.Sendable;

@@ -1,5 +1,4 @@
 using Valnelix.IO.DataTypes;
-using Valnelix.IO.DataTypes.Tuples;
 using Valnelix.IO.Network;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Results;

@@ -1,5 +1,4 @@
 using System;
-using Valnelix.IO.Protocols.Base.SendableProto;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Queue;
 using Valnelix.IO.Results;
@@ -18,7 +17,7 @@ namespace Valnelix.IO.Commands.V21
         {
             // The stick gets no ack filter, so it completes on timeout; other nodes finish on a
             // role change ack.
-            if (this.RequestProtocol.Sender.ModuleType == PWNodeType.Stick)
+            if (this.RequestProtocol.Sender.ModuleType == PWModuleType.MC)
             {
                 Data = RequestProtocol.BuildData(RequestProtocol.Sender.MacId, (byte)RequestProtocol.Sender.ModuleType, TimeOut);
                 RequestProtocol.SendCommandToPort(RequestProtocol.Sender.Settings.SendResetRequestTimeout, true);

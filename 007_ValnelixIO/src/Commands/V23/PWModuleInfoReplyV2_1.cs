@@ -1,7 +1,5 @@
 using System;
 using Valnelix.IO.DataTypes;
-using Valnelix.IO.Commands.Base;
-using Valnelix.IO.Units;
 using Valnelix.IO.Network;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Commands.V20;

@@ -1,6 +1,5 @@
 using System;
 using Valnelix.IO.Protocols.Interfaces;
-using Valnelix.IO.Protocols.Base.SendableProto;
 using Valnelix.IO.Commands.Interfaces.Sendable;
 using Valnelix.IO.Queue;
 using Valnelix.IO.Results;

@@ -1,7 +1,5 @@
 using System;
-using Valnelix.IO.Communication.Interfaces;
 using Valnelix.IO.Communication;
-using Valnelix.IO.Packet.Serial;
 using Valnelix.IO.Queue;
 using Valnelix.IO.Protocols.Base.ReceivedProto;
 using Valnelix.IO.Protocols.Interfaces;

@@ -1,10 +1,8 @@
-using Valnelix.IO.Protocols.Base.SentProto;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Utilities;
 using Valnelix.IO.Commands.Interfaces.Receivable;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Network;
-using Valnelix.IO.DataTypes.Exceptions;
 using Valnelix.IO.Results;
 
 namespace Valnelix.IO.Commands.V26

@@ -6,7 +6,6 @@ using Valnelix.IO.Commands.Interfaces.Receivable;
 using Valnelix.IO.Commands.Interfaces;
 using Valnelix.IO.Utilities;
 using Valnelix.IO.Protocols.Base.ReceivedProto;
-using Valnelix.IO.DataTypes.Exceptions;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Queue;
 using Valnelix.IO.Commands.Interfaces.Sendable;

@@ -1,6 +1,4 @@
 using System;
-using Valnelix.IO.DataTypes.Exceptions;
-using Valnelix.IO.Protocols.Base.SentProto;
 using Valnelix.IO.Queue;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Utilities;

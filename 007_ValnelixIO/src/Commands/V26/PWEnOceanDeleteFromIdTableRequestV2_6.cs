@@ -4,7 +4,6 @@ using Valnelix.IO.Commands.Interfaces.Sendable;
 using Valnelix.IO.Commands.Interfaces.Receivable;
 using Valnelix.IO.Network;
 using Valnelix.IO.Protocols.Interfaces;
-using Valnelix.IO.Protocols.HAN;
 using Valnelix.IO.Protocols.Base.ReceivedProto;
 using Valnelix.IO.Protocols;
 using Valnelix.IO.Results;

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Valnelix.IO.Communication.Interfaces;
 using Valnelix.IO.Communication;
 using Valnelix.IO.Commands;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Utilities;
 using Valnelix.IO.Results;
 using Valnelix.IO.Queue;
-using Valnelix.IO.Protocols.Base.SendableProto;
 using Valnelix.IO.Protocols.Base.ReceivedProto;
 using Valnelix.IO.Commands.Interfaces.Sendable;
 using Valnelix.IO.DataTypes;

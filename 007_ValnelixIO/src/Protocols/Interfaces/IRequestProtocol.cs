@@ -51,7 +51,7 @@ namespace Valnelix.IO.Protocols.Interfaces
 		/// <summary>
 		/// pvItems is a params array, so the call may pass no filter items at all.
 		/// </summary>
-		void SendCommandToPort(int pvTimeout , bool pvCheckCommandAck, params IPWCommandFilterItem[] pvItems);
+		void SendCommandToPort(int pvTimeout , bool pvCheckCommandAck = true, params IPWCommandFilterItem[] pvItems);
 		string BuildData(params object[] pvObjects);
         void CommandAckReceived();
 		object FilterSyncObject { get; }

@@ -1,9 +1,6 @@
 using System;
-using Valnelix.IO.Packet.Binary;
-using Valnelix.IO.Communication.Interfaces;
 using Valnelix.IO.Network;
 using Valnelix.IO.Protocols.Interfaces;
-using Valnelix.IO.Protocols.Base.SendableProto;
 using Valnelix.IO.Communication;
 using Valnelix.IO.Commands;
 using Valnelix.IO.Results;

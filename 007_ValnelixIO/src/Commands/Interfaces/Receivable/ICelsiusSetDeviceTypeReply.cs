@@ -1,5 +1,6 @@
 using System;
 using Valnelix.IO.Results;
+using Valnelix.IO.Protocols.Interfaces;
 
 namespace Valnelix.IO.Commands.Interfaces.Receivable
 {

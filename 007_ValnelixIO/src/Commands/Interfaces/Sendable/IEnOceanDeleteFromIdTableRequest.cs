@@ -1,5 +1,6 @@
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Queue;
+using Valnelix.IO.DataTypes;
 using Valnelix.IO.Commands.Interfaces.Receivable;
 
 namespace Valnelix.IO.Commands.Interfaces.Sendable

@@ -3,6 +3,7 @@ using Valnelix.IO.DataTypes.MSPBootload;
 using Valnelix.IO.Protocols.Interfaces;
 using Valnelix.IO.Commands.Interfaces.Receivable;
 using Valnelix.IO.Queue;
+using Valnelix.IO.DataTypes;
 
 namespace Valnelix.IO.Commands.Interfaces.Sendable
 {

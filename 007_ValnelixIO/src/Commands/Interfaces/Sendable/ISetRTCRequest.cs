@@ -12,7 +12,7 @@ namespace Valnelix.IO.Commands.Interfaces.Sendable
     /// <see cref="ISetRTC"/>
 
     [DataProcessingInterfaceVersion(2.0)]
-    [ReplyType(typeof(Results.PWGetRTCInformationResult))]
+    [ReplyType(typeof(Results.PWClockInfoResult))]
     [PWQueueable(true, PWRequestPriority.Normal, 1)]
     [PostSendDelay(true, ConfigurationArgumentType.ScanParseDelay)]
     internal interface ISetRTCRequest : ISendableCommand, IPWQueueable, ISetRTC
