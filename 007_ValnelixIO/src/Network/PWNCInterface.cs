@@ -215,7 +215,7 @@ namespace Valnelix.IO.Network
 					// is being enumerated.
 					foreach (var module in tempList)
 					{
-						this.Module.NetworkInterface.ModuleList.Remove(module);
+						this.Module.NetworkInterface.RemoveModuleFromList(module.MacId);
 					}
 					foreach (var newNode in availableNodes)
 					{
