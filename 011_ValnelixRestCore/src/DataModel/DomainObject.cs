@@ -1,31 +1,31 @@
 namespace Valnelix.Rest.Core.DataModel
 {
-	[System.Serializable()]
-	[System.Xml.Serialization.XmlType("domain_object")]
-	[System.Xml.Serialization.XmlRoot("domain_object")]
-	public class DomainObject : System.ICloneable, System.IComparable, System.IComparable<DomainObject>, System.IDisposable, System.IEquatable<DomainObject>
+	[global::System.Serializable()]
+	[global::System.Xml.Serialization.XmlType("domain_object")]
+	[global::System.Xml.Serialization.XmlRoot("domain_object")]
+	public class DomainObject : global::System.ICloneable, global::System.IComparable, global::System.IComparable<DomainObject>, global::System.IDisposable, global::System.IEquatable<DomainObject>
 	{
-		[System.Xml.Serialization.XmlAttribute("id")]
+		[global::System.Xml.Serialization.XmlAttribute("id")]
 		public string Id {get;set;}
 		
 		/// <summary>
 		/// The dates are kept as text so XML carries them as written; the DateTime properties below
 		/// convert on each access.
 		/// </summary>
-		[System.Xml.Serialization.XmlElement("created_date")]
+		[global::System.Xml.Serialization.XmlElement("created_date")]
 		public string _CreatedDate {get;set;}
-		[System.Xml.Serialization.XmlElement("modified_date")]
+		[global::System.Xml.Serialization.XmlElement("modified_date")]
 		public string _ModifiedDate {get;set;}
-		[System.Xml.Serialization.XmlElement("deleted_date")]
+		[global::System.Xml.Serialization.XmlElement("deleted_date")]
 		public string _DeletedDate {get;set;}
 		
-		[System.Xml.Serialization.XmlIgnore]
-		public System.DateTime? CreatedDate {
+		[global::System.Xml.Serialization.XmlIgnore]
+		public global::System.DateTime? CreatedDate {
 			get {
 				// Text that does not parse makes this getter throw, whereas ModifiedDate returns
 				// null for the same input.
 				if(!string.IsNullOrEmpty(_CreatedDate))
-					return System.DateTime.Parse(_CreatedDate);
+					return global::System.DateTime.Parse(_CreatedDate);
 				return null;
 			}
 			set {
@@ -36,11 +36,11 @@ namespace Valnelix.Rest.Core.DataModel
 			}
 		}
 		
-		[System.Xml.Serialization.XmlIgnore]
-		public System.DateTime? ModifiedDate {
+		[global::System.Xml.Serialization.XmlIgnore]
+		public global::System.DateTime? ModifiedDate {
 			get {
-				System.DateTime parsedDate;
-				if(!string.IsNullOrEmpty(_ModifiedDate) && System.DateTime.TryParse(_ModifiedDate, out parsedDate))
+				global::System.DateTime parsedDate;
+				if(!string.IsNullOrEmpty(_ModifiedDate) && global::System.DateTime.TryParse(_ModifiedDate, out parsedDate))
 					return parsedDate;
 				return null;
 			}
@@ -52,11 +52,11 @@ namespace Valnelix.Rest.Core.DataModel
 			}
 		}
 		
-		[System.Xml.Serialization.XmlIgnore]
-		public System.DateTime? DeletedDate {
+		[global::System.Xml.Serialization.XmlIgnore]
+		public global::System.DateTime? DeletedDate {
 			get {
 				if(!string.IsNullOrEmpty(_DeletedDate))
-					return System.DateTime.Parse(_DeletedDate);
+					return global::System.DateTime.Parse(_DeletedDate);
 				return null;
 			}
 			set {
@@ -71,13 +71,13 @@ namespace Valnelix.Rest.Core.DataModel
 		/// Each rule subtype needs its own element name here for the serializer to read and write
 		/// it.
 		/// </summary>
-		[System.Xml.Serialization.XmlArray("rules")]
-		[System.Xml.Serialization.XmlArrayItem(ElementName="rule", Type = typeof(Valnelix.Rest.Core.DataModel.Rules.Rule))]
-		[System.Xml.Serialization.XmlArrayItem(ElementName="thermo_rule", Type = typeof(Valnelix.Rest.Core.DataModel.Rules.ThermoRule))]
-		[System.Xml.Serialization.XmlArrayItem(ElementName="schedule_rule", Type = typeof(Valnelix.Rest.Core.DataModel.Rules.ScheduleRule))]
-		[System.Xml.Serialization.XmlArrayItem(ElementName="hygro_rule", Type = typeof(Valnelix.Rest.Core.DataModel.Rules.HygroRule))]
-		[System.Xml.Serialization.XmlArrayItem(ElementName="motion_rule", Type = typeof(Valnelix.Rest.Core.DataModel.Rules.MotionRule))]
-		[System.Xml.Serialization.XmlArrayItem(ElementName="switch_rule", Type = typeof(Valnelix.Rest.Core.DataModel.Rules.SwitchRule))]
+		[global::System.Xml.Serialization.XmlArray("rules")]
+		[global::System.Xml.Serialization.XmlArrayItem(ElementName="rule", Type = typeof(Valnelix.Rest.Core.DataModel.Rules.Rule))]
+		[global::System.Xml.Serialization.XmlArrayItem(ElementName="thermo_rule", Type = typeof(Valnelix.Rest.Core.DataModel.Rules.ThermoRule))]
+		[global::System.Xml.Serialization.XmlArrayItem(ElementName="schedule_rule", Type = typeof(Valnelix.Rest.Core.DataModel.Rules.ScheduleRule))]
+		[global::System.Xml.Serialization.XmlArrayItem(ElementName="hygro_rule", Type = typeof(Valnelix.Rest.Core.DataModel.Rules.HygroRule))]
+		[global::System.Xml.Serialization.XmlArrayItem(ElementName="motion_rule", Type = typeof(Valnelix.Rest.Core.DataModel.Rules.MotionRule))]
+		[global::System.Xml.Serialization.XmlArrayItem(ElementName="switch_rule", Type = typeof(Valnelix.Rest.Core.DataModel.Rules.SwitchRule))]
 		public Valnelix.Rest.Core.DataModel.Rules.RuleCollection Rules {get;set;}
 #region Clone Implementation
 		public object Clone()
@@ -113,7 +113,7 @@ namespace Valnelix.Rest.Core.DataModel
 		}
 #endregion
 #region IDisposable Implementation
-		[System.Xml.Serialization.XmlIgnore]
+		[global::System.Xml.Serialization.XmlIgnore]
 		public bool Disposed {get;internal set;}
 		public void Dispose()
 		{
@@ -124,7 +124,7 @@ namespace Valnelix.Rest.Core.DataModel
 		    // take this object off the finalization queue
 		    // and prevent finalization code for this object
 		    // from executing a second time.
-		    System.GC.SuppressFinalize(this);
+		    global::System.GC.SuppressFinalize(this);
 		}
 		
 		protected virtual void Dispose(bool disposing)  
@@ -167,7 +167,7 @@ namespace Valnelix.Rest.Core.DataModel
 	    		return other.Id == null;
 		}
 		
-		public bool Equals(DomainObject other, System.StringComparison comparisonType)
+		public bool Equals(DomainObject other, global::System.StringComparison comparisonType)
 		{
 			if (other == null)
 	        	return false;

@@ -8,6 +8,7 @@ using System.Web;
 using Valnelix.Rest.Core.DataModel;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Groups;
+using GroupCollection = Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Groups.GroupCollection;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Locations;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Modules;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Projects;
@@ -179,7 +180,7 @@ namespace Valnelix.Rest.Core.Helpers
         /// "1X.34.5-beta" becomes "1.34.5". Only the first ".." is collapsed per pass, so "1...2"
         /// still gives "1..2".
         /// </summary>
-        public static string ExtractVersionNumber(string str)
+        public static string ExtractVersionNumber(this string str)
         {
             if (str == null)
             {
@@ -247,7 +248,7 @@ namespace Valnelix.Rest.Core.Helpers
         /// Entries that fail to parse become 0, so "1,x,3" gives {1,0,3} and the array length
         /// always equals the entry count.
         /// </summary>
-        public static int[] StringToIntArray(string str)
+        public static int[] StringToIntArray(this string str)
         {
             if (string.IsNullOrEmpty(str))
             {
@@ -265,7 +266,7 @@ namespace Valnelix.Rest.Core.Helpers
             return nums;
         }
 
-        public static string IntArrayToString(int[] nums)
+        public static string IntArrayToString(this int[] nums)
         {
             if (nums == null)
             {
@@ -371,7 +372,7 @@ namespace Valnelix.Rest.Core.Helpers
             return dt;
         }
 
-        public static DateTime? UtcToDateTime(string str)
+        public static DateTime? UtcToDateTime(this string str)
         {
             if (string.IsNullOrEmpty(str))
             {

@@ -12,7 +12,7 @@ namespace Valnelix.Rest.Core.Helpers
         /// </summary>
         /// <param name="byteCount"></param>
         /// <returns></returns>
-        public static string FormatDataSize(long byteCount)
+        public static string FormatDataSize(this long byteCount)
         {
             // Negative counts stop here, so only positive values reach the logarithm below.
             if (byteCount < 0) return "Unknown";

@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using Valnelix.Rest.Core.DataModel.Dictionary;
 
 namespace Valnelix.Rest.Core.Helpers
 {

@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 using Valnelix.Rest.Core.DataModel.DirectObjects;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Groups;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances;
-using Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Circles;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Modules;
 using Valnelix.Rest.Core.DataModel.Protocols.HomeNetworkSystem;
 using Valnelix.Rest.Core.DataModel.Services.Actuators;

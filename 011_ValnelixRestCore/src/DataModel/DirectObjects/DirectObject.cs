@@ -15,7 +15,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects
     /// <summary>
     /// Representation of the base landscape object
     /// </summary>
-    [System.Serializable()]
+    [global::System.Serializable()]
     [XmlRoot("direct_object")]
     [XmlType("direct_object")]
     public class DirectObject : DomainObject

@@ -1,8 +1,8 @@
 namespace Valnelix.Rest.Core.DataModel.Logs
 {
-    using System.Collections.Generic;
-    using System.ComponentModel;
-    using System.Reflection;
+    using global::System.Collections.Generic;
+    using global::System.ComponentModel;
+    using global::System.Reflection;
     using DirectObjects;
 
     /// <summary>

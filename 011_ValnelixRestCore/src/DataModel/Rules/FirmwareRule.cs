@@ -2,9 +2,6 @@
 
 using System;
 using System.Xml.Serialization;
-using Valnelix.Rest.Core.DataModel.Actions;
-using Valnelix.Rest.Core.DataModel.Effects;
-using Valnelix.Rest.Core.DataModel.Rules.Schedules;
 using Valnelix.Rest.Core.Helpers;
 
 #endregion

@@ -6,7 +6,7 @@ namespace Valnelix.Rest.Core.DataModel.Rules
     /// <summary>
     /// Semantic representations of rules
     /// </summary>
-    [System.Serializable()]
+    [global::System.Serializable()]
     [XmlRoot("rule")]
     [XmlType("rule")]
     [XmlInclude(typeof(FirmwareRule))]

@@ -1,7 +1,7 @@
 namespace Valnelix.Rest.Core.DataModel.Rules
 {
-    using System;
-    using System.Xml.Serialization;
+    using global::System;
+    using global::System.Xml.Serialization;
 
     /// <summary>
     /// Rule with separate upward and downward boundaries; the empty namespace keeps the type

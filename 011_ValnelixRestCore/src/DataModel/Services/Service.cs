@@ -6,7 +6,7 @@ namespace Valnelix.Rest.Core.DataModel.Services
     /// <summary>
     /// Representation of services with a list of meters and/or actuators
     /// </summary>
-    [System.Serializable()]
+    [global::System.Serializable()]
     [XmlRoot("services")]
     [XmlType("service")]
     public class Service : DomainObject

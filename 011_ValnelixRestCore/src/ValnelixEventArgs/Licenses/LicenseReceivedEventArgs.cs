@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Licenses;
+using License = Valnelix.Rest.Core.DataModel.DirectObjects.Licenses.License;
 
 namespace Valnelix.Rest.Core.ValnelixEventArgs.Licenses
 {

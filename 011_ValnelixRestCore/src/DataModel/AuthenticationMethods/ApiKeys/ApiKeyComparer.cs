@@ -6,7 +6,6 @@ using System.ComponentModel;
 using Valnelix.Rest.Core.DataModel.Clients;
 using Valnelix.Rest.Core.Helpers;
 using Valnelix.Rest.Core.ValnelixEventArgs;
-using Valnelix.Rest.Core.ValnelixEventArgs.Organizations;
 
 #endregion
 

@@ -1,7 +1,7 @@
 namespace Valnelix.Rest.Core.DataModel.AuthenticationMethods.Certificates {
-    using System;
-    using System.Collections.Generic;
-    using System.Xml.Serialization;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Xml.Serialization;
 
     /// <summary>
     /// Root element "certificates" for a list of certificates.

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Valnelix.Rest.Core.DataModel.DirectObjects;
-using Valnelix.Rest.Core.DataModel.Organizations;
 
 #endregion
 

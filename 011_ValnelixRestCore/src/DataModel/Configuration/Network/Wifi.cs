@@ -1,5 +1,6 @@
 using System;
 using System.Xml.Serialization;
+using Valnelix.Rest.Core.DataModel.System.NetworkInterfaces;
 
 namespace Valnelix.Rest.Core.DataModel.Configuration.Network
 {

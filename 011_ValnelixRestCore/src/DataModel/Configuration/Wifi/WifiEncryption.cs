@@ -1,6 +1,6 @@
 namespace Valnelix.Rest.Core.DataModel.Configuration.Wifi {
-    using System;
-    using System.Xml.Serialization;
+    using global::System;
+    using global::System.Xml.Serialization;
 
     /// <summary>
     /// Wi-Fi encryption settings; the key travels as plain element text.

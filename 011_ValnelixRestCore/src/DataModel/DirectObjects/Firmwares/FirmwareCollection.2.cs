@@ -1,14 +1,12 @@
 namespace Valnelix.Rest.Core.DataModel.DirectObjects.Firmwares {
-    using System;
-    using System.Collections.Generic;
-    using System.Xml.Serialization;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Xml.Serialization;
 
     /// <summary>
     /// Holds mixed firmware subclasses; Update's attributes decide which element names are read.
     /// </summary>
-    [Serializable]
-    [XmlRoot("firmware_list")]
-    [XmlType("firmware_list")]
-    public class FirmwareCollection : List<Firmware>{
+    // One copy of FirmwareCollection: its XML names ("firmwares") stand in FirmwareCollection.cs.
+    public partial class FirmwareCollection : List<Firmware>{
     }
 }

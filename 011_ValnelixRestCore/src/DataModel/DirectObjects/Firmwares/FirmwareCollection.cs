@@ -10,7 +10,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Firmwares
 	[Serializable]
 	[XmlRoot("firmwares")]
     [XmlType("firmwares")]
-	public class FirmwareCollection : List<Firmware>
+	public partial class FirmwareCollection : List<Firmware>
 	{
 	}
 }

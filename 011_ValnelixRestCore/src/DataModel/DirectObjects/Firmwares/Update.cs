@@ -1,7 +1,7 @@
 namespace Valnelix.Rest.Core.DataModel.DirectObjects.Firmwares
 {
-    using System;
-    using System.Xml.Serialization;
+    using global::System;
+    using global::System.Xml.Serialization;
     using DirectObjects;
 
     /// <summary>

@@ -6,7 +6,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.LicenseGroups
     /// <summary>
     /// Representation of a group of licenses
     /// </summary>
-    [System.Serializable()]
+    [global::System.Serializable()]
     [XmlRoot("license_group")]
     [XmlType("license_group")]
     public class LicenseGroup : DomainObject

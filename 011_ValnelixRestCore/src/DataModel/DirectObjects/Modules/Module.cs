@@ -1,17 +1,17 @@
 namespace Valnelix.Rest.Core.DataModel.DirectObjects.Modules
 {
-    using System;
+    using global::System;
 
-    using System.Xml.Serialization;
+    using global::System.Xml.Serialization;
     using DirectObjects;
-    using Logs.CumulativeLogs;
-    using Logs.IntervalLogs;
-    using Logs.PointLogs;
+    using DataModel.Logs.CumulativeLogs;
+    using DataModel.Logs.IntervalLogs;
+    using DataModel.Logs.PointLogs;
     using Protocols;
     using Protocols.DutchSmartMeterRequirements;
     using Protocols.HomeNetworkSystem;
     using Protocols.HomeNetworkSystem.Nodes;
-    using System.Drawing;
+    using global::System.Drawing;
 
 
     /// <summary>
@@ -102,7 +102,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Modules
         [XmlArrayItem(ElementName = "s0gas", Type = typeof(S0Gas))]
         [XmlArrayItem(ElementName = "p1", Type = typeof(P1))]
         [XmlArrayItem(ElementName = "p0", Type = typeof(P0))]
-        [XmlArrayItem(ElementName = "portal", Type = typeof(Portal))]
+        [XmlArrayItem(ElementName = "portal", Type = typeof(Protocols.Portal))]
         [XmlArrayItem(ElementName = "ethernet", Type = typeof(Ethernet))]
         [XmlArrayItem(ElementName = "network", Type = typeof(Network))]
         [XmlArrayItem(ElementName = "core", Type = typeof(Core))]

@@ -8,7 +8,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Modules
 	/// </summary>
 	[XmlRoot("modules")]
 	[XmlType("modules")]
-	[System.Serializable]
+	[global::System.Serializable]
 	public class ModuleCollection : List<Module>
 	{
 		public ModuleCollection()

@@ -1,8 +1,8 @@
 namespace Valnelix.Rest.Core.DataModel.DirectObjects.Projects
 {
-    using System;
+    using global::System;
 
-    using System.Xml.Serialization;
+    using global::System.Xml.Serialization;
     using Clients.Gateways;
     using DirectObjects;
 

@@ -8,7 +8,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Projects
 	/// </summary>
 	[XmlRoot("projects")]
 	[XmlType("projects")]
-	[System.Serializable]
+	[global::System.Serializable]
 	public class ProjectCollection : List<Project>
 	{
 		public ProjectCollection()

@@ -1,7 +1,7 @@
 namespace Valnelix.Rest.Core.DataModel.DirectObjects.Projects
 {
-    using System.Collections.Generic;
-    using System.ComponentModel;
+    using global::System.Collections.Generic;
+    using global::System.ComponentModel;
     using DirectObjects;
 
     /// <summary>

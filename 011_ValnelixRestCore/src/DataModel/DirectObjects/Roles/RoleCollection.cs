@@ -3,10 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Valnelix.Rest.Core.DataModel.Actions;
-using Valnelix.Rest.Core.DataModel.Effects;
 using Valnelix.Rest.Core.DataModel.Rules;
-using Valnelix.Rest.Core.DataModel.Rules.Schedules;
 using Valnelix.Rest.Core.Helpers;
 
 #endregion

@@ -2,7 +2,6 @@
 
 using System;
 using System.Xml.Serialization;
-using Valnelix.Rest.Core.DataModel.Utilities;
 
 #endregion
 namespace Valnelix.Rest.Core.DataModel.Features.Wrappers

@@ -1,7 +1,7 @@
 namespace Valnelix.Rest.Core.DataModel.Logs.IntervalLogs
 {
-    using System;
-    using System.Xml.Serialization;
+    using global::System;
+    using global::System.Xml.Serialization;
 
     [Serializable]
     [XmlType("interval_log")]

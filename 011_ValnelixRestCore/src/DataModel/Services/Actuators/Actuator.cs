@@ -1,6 +1,6 @@
 namespace Valnelix.Rest.Core.DataModel.Services.Actuators {
-    using System;
-    using System.Xml.Serialization;
+    using global::System;
+    using global::System.Xml.Serialization;
 
     /// <summary>
     /// Base type for switchable services, serialized as "actuator".

@@ -1,7 +1,7 @@
 namespace Valnelix.Rest.Core.DataModel.Services.Actuators
 {
-    using System;
-    using System.Xml.Serialization;
+    using global::System;
+    using global::System.Xml.Serialization;
 
     /// <summary>
     /// Relay service; state, lock and date go through string-backed properties so empty or missing

@@ -9,7 +9,7 @@ namespace Valnelix.Rest.Core.DataModel.Services.Meters
     /// <summary>
     /// Model representation of meters
     /// </summary>
-    [System.Serializable()]
+    [global::System.Serializable()]
     [XmlType("meter")]
     [XmlRoot("meter")]
     public class Meter : Service

@@ -7,7 +7,7 @@ namespace Valnelix.Rest.Core.DataModel.Services.Triggers
 	/// </summary>
 	[XmlRoot("services")]
 	[XmlType("button")]
-	[System.Serializable]
+	[global::System.Serializable]
 	public class ButtonTrigger : Trigger
 	{
 		public ButtonTrigger()

@@ -5,6 +5,7 @@ namespace Valnelix.Rest.Core.DataModel.Update.Firmware
     using global::System.Linq;
     using global::System.Text;
     using global::System.Xml.Serialization;
+    using Valnelix.Rest.Core.DataModel.DirectObjects.Firmwares;
 
     /// <summary>
     /// The <b>update</b>
@@ -20,7 +21,7 @@ namespace Valnelix.Rest.Core.DataModel.Update.Firmware
         /// </summary>
         [XmlArray("firmware")]
         [XmlArrayItem(ElementName = "current", Type = typeof(CurrentFirmware))]
-        [XmlArrayItem(ElementName = "upgrade", Type = typeof(UpgradeFirmware))]
+        [XmlArrayItem(ElementName = "upgrade", Type = typeof(DirectObjects.Firmwares.UpgradeFirmware))]
         public FirmwareCollection Firmware { get; set; }
 
         /// <summary>
@@ -49,7 +50,7 @@ namespace Valnelix.Rest.Core.DataModel.Update.Firmware
         /// Returns the first upgrade entry, or null when none is present.
         /// </summary>
         [global::System.Xml.Serialization.XmlIgnore]
-        public UpgradeFirmware Upgrade
+        public DirectObjects.Firmwares.UpgradeFirmware Upgrade
         {
             get
             {
@@ -57,9 +58,9 @@ namespace Valnelix.Rest.Core.DataModel.Update.Firmware
 
                 foreach(var fw in Firmware)
                 {
-                    if (fw is UpgradeFirmware)
+                    if (fw is DirectObjects.Firmwares.UpgradeFirmware)
                     {
-                        return (UpgradeFirmware)fw;
+                        return (DirectObjects.Firmwares.UpgradeFirmware)fw;
                     }
                 }
 

@@ -68,7 +68,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Groups
         [XmlArrayItem(ElementName = "dsmr", Type = typeof(Dsmr))]
         [XmlArrayItem(ElementName = "ethernet", Type = typeof(Ethernet))]
         [XmlArrayItem(ElementName = "core", Type = typeof(Protocols.Core))]
-        [XmlArrayItem(ElementName = "portal", Type = typeof(Portal))]
+        [XmlArrayItem(ElementName = "portal", Type = typeof(Protocols.Portal))]
         [XmlArrayItem(ElementName = "p0", Type = typeof(Protocols.P0))]
         [XmlArrayItem(ElementName = "s0electricity", Type = typeof(Protocols.S0Electricity))]
         [XmlArrayItem(ElementName = "dsmrgas", Type = typeof(Protocols.DutchSmartMeterRequirements.DsmrGas))]

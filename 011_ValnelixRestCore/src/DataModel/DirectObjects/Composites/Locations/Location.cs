@@ -20,7 +20,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Locations
     /// <summary>
     /// Representation of the location landscape node containing locations, appliances or messages
     /// </summary>
-    [System.Serializable()]
+    [global::System.Serializable()]
     [XmlType("location")]
     [XmlRoot("location")]
     public class Location : Composite
@@ -94,7 +94,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Locations
         [XmlArrayItem(ElementName = "p1", Type = typeof(P1))]
         [XmlArrayItem(ElementName = "ethernet", Type = typeof(Ethernet))]
         [XmlArrayItem(ElementName = "core", Type = typeof(Protocols.Core))]
-        [XmlArrayItem(ElementName = "portal", Type = typeof(Portal))]
+        [XmlArrayItem(ElementName = "portal", Type = typeof(Protocols.Portal))]
         [XmlArrayItem(ElementName = "network", Type = typeof(Network))]
         [XmlArrayItem(ElementName = "node", Type = typeof(Node))]
         [XmlArrayItem(ElementName = "network_coordinator", Type = typeof(NetworkCoordinator))]

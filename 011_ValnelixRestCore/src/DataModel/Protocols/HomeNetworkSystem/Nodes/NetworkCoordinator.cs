@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Valnelix.Rest.Core.DataModel.Protocols.HomeNetworkSystem.Node.Attributes;
 
 namespace Valnelix.Rest.Core.DataModel.Protocols.HomeNetworkSystem.Nodes
 {

@@ -5,7 +5,7 @@ namespace Valnelix.Rest.Core.DataModel.Services.Meters.IntervalMeters
     /// <summary>
     /// Representation of interval meters
     /// </summary>
-    [System.Serializable()]
+    [global::System.Serializable()]
     [XmlRoot("interval_meter")]
     [XmlType("interval_meter")]
     public class IntervalMeter : Meter
@@ -15,7 +15,7 @@ namespace Valnelix.Rest.Core.DataModel.Services.Meters.IntervalMeters
     /// <summary>
     /// Representation of gas interval meters
     /// </summary>
-    [System.Serializable()]
+    [global::System.Serializable()]
     [XmlRoot("gas_interval_meter")]
     [XmlType("gas_interval_meter")]
     public class GasIntervalMeter : IntervalMeter
