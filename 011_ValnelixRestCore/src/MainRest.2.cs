@@ -639,7 +639,7 @@ namespace Valnelix.Rest.Core
 			// The Delete method is set explicitly, because a queued request without a method is
 			// not used for removals in this file.
 			ValnelixWebRequest by = new ValnelixWebRequest();
-			by.Method = Valnelix.Rest.Core.CommunicationsClient.RequestMethod.Delete;
+			by.Method = RequestMethod.Delete;
 			by.Type = typeof(Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances.ApplianceCollection);
 			by.Url = url;
 			by.UserState = userState;
@@ -791,7 +791,7 @@ namespace Valnelix.Rest.Core
 
 			// The request has no body, and the expected result type is ApplianceCollection.
 			ValnelixWebRequest by = new ValnelixWebRequest();
-			by.Method = Valnelix.Rest.Core.CommunicationsClient.RequestMethod.Post;
+			by.Method = RequestMethod.Post;
 			by.Type = typeof(Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances.ApplianceCollection);
 			by.Url = url;
 			by.UserState = userState;
@@ -939,7 +939,7 @@ namespace Valnelix.Rest.Core
 				return;
 
 			ValnelixWebRequest by = new ValnelixWebRequest();
-			by.Method = Valnelix.Rest.Core.CommunicationsClient.RequestMethod.Delete;
+			by.Method = RequestMethod.Delete;
 			by.Type = typeof(Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances.ApplianceCollection);
 			by.Url = url;
 			by.UserState = userState;

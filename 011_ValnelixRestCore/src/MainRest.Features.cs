@@ -1,5 +1,4 @@
 using Valnelix.Rest.Core.CommunicationsClient;
-using Valnelix.Rest.Core.DataModel.ComponentModel;
 using Valnelix.Rest.Core.DataModel.Features;
 using Valnelix.Rest.Core.DataModel.Features.Wrappers;
 using System;

@@ -1,10 +1,7 @@
 using Valnelix.Rest.Core.CommunicationsClient;
-using Valnelix.Rest.Core.DataModel.ComponentModel;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Groups;
 using System;
 using System.IO;
-using Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Groups.Operations;
-using Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Groups.Wrappers;
 using Valnelix.Rest.Core.DataModel.Logs.CumulativeLogs;
 using Valnelix.Rest.Core.DataModel.Logs.IntervalLogs;
 using Valnelix.Rest.Core.DataModel.Logs.PointLogs;

@@ -1,9 +1,7 @@
-using Valnelix.Rest.Core.DataModel.ComponentModel;
 using Valnelix.Rest.Core.DataModel.Logs.CumulativeLogs;
 using Valnelix.Rest.Core.DataModel.Logs.IntervalLogs;
 using Valnelix.Rest.Core.DataModel.Logs.PointLogs;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances;
-using Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances.Wrappers;
 using System;
 
 namespace Valnelix.Rest.Core

@@ -1,9 +1,6 @@
 using Valnelix.Rest.Core.CommunicationsClient;
-using Valnelix.Rest.Core.DataModel.ComponentModel;
 using Valnelix.Rest.Core.DataModel.Services;
-using Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Groups.Wrappers;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances;
-using Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances.Wrappers;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Modules;
 using System;
 using System.Net;

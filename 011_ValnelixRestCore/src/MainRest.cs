@@ -6,18 +6,9 @@ using System.Net;
 using Valnelix.Rest.Core.DataModel.Clients.Gateways;
 using System.IO;
 using System.Xml.Serialization;
-using Valnelix.Rest.Core.DataModel.Clients.Features.Actions;
-using Valnelix.Rest.Core.DataModel.Clients.Features.Events;
 using Valnelix.Rest.Core.CommunicationsClient;
 using Valnelix.Rest.Core.Helpers;
-using Valnelix.Rest.Core.DataModel.DirectObjects.Schedules;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Users;
-using Valnelix.Rest.Core.DataModel.Clients.Gateways.Valnelix_2;
-using Valnelix.Rest.Core.DataModel.Clients.Appliances;
-using Valnelix.Rest.Core.DataModel.Clients.Locations;
-using Valnelix.Rest.Core.DataModel.Clients.Groups;
-using Valnelix.Rest.Core.DataModel.Clients.Modules;
-using Valnelix.Rest.Core.DataModel.Clients.Rules;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using System.Threading;
@@ -31,34 +22,61 @@ namespace Valnelix.Rest.Core
 	public partial class MainRest : Gateway, IDisposable
 	{
 		#region Events
+		// Backing fields of the events below; the partial files raise the events through them.
+		private StatusChangedEventHandler m;
+		private StatusChangedEventHandler n;
+		private DownloadDataCompletedEventHandler o;
+		private StatusChangedEventHandler p;
+		private UploadDataCompletedEventHandler q;
+		private ValnelixWebRequestSent r;
+		private ValnelixWebResponseReceived s;
+		private ApplianceReceivedEventHandler t;
+		private AppliancesReceivedEventHandler u;
+		private BackupReceivedEventHandler v;
+		private BackupsReceivedEventHandler w;
+		private FeatureReceivedEventHandler x;
+		private FeaturesReceivedEventHandler y;
+		private GatewayReceivedEventHandler z;
+		private GatewaysReceivedEventHandler aa;
+		private GroupReceivedEventHandler ab;
+		private GroupsReceivedEventHandler ac;
+		private LicenseReceivedEventHandler ad;
+		private LicensesReceivedEventHandler ae;
+		private LocationReceivedEventHandler af;
+		private LocationsReceivedEventHandler ag;
+		private ModuleReceivedEventHandler ah;
+		private ModulesReceivedEventHandler ai;
+		private RuleReceivedEventHandler aj;
+		private RulesReceivedEventHandler ak;
 
-		public event StatusChangedEventHandler StatusChanged;
-		public event StatusChangedEventHandler DownloadStatusChanged;
-		public event DownloadDataCompletedEventHandler DownloadCompleted;
-		public event StatusChangedEventHandler UploadStatusChanged;
-		public event UploadDataCompletedEventHandler UploadCompleted;
 
-		public event ValnelixWebRequestSent RequestSent;
-		public event ValnelixWebResponseReceived ResponseReceived;
+		public event StatusChangedEventHandler StatusChanged { add { m += value; } remove { m -= value; } }
+		public event StatusChangedEventHandler DownloadStatusChanged { add { n += value; } remove { n -= value; } }
+		public event DownloadDataCompletedEventHandler DownloadCompleted { add { o += value; } remove { o -= value; } }
+		public event StatusChangedEventHandler UploadStatusChanged { add { p += value; } remove { p -= value; } }
+		public event UploadDataCompletedEventHandler UploadCompleted { add { q += value; } remove { q -= value; } }
 
-		public event ApplianceReceivedEventHandler ApplianceReceived;
-		public event AppliancesReceivedEventHandler AppliancesReceived;
-		public event BackupReceivedEventHandler BackupReceived;
-		public event BackupsReceivedEventHandler BackupsReceived;
-		public event FeatureReceivedEventHandler FeatureReceived;
-		public event FeaturesReceivedEventHandler FeaturesReceived;
-		public event GatewayReceivedEventHandler GatewayReceived;
-		public event GatewaysReceivedEventHandler GatewaysReceived;
-		public event GroupReceivedEventHandler GroupReceived;
-		public event GroupsReceivedEventHandler GroupsReceived;
-		public event LicenseReceivedEventHandler LicenseReceived;
-		public event LicensesReceivedEventHandler LicensesReceived;
-		public event LocationReceivedEventHandler LocationReceived;
-		public event LocationsReceivedEventHandler LocationsReceived;
-		public event ModuleReceivedEventHandler ModuleReceived;
-		public event ModulesReceivedEventHandler ModulesReceived;
-		public event RuleReceivedEventHandler RuleReceived;
-		public event RulesReceivedEventHandler RulesReceived;
+		public event ValnelixWebRequestSent RequestSent { add { r += value; } remove { r -= value; } }
+		public event ValnelixWebResponseReceived ResponseReceived { add { s += value; } remove { s -= value; } }
+
+		public event ApplianceReceivedEventHandler ApplianceReceived { add { t += value; } remove { t -= value; } }
+		public event AppliancesReceivedEventHandler AppliancesReceived { add { u += value; } remove { u -= value; } }
+		public event BackupReceivedEventHandler BackupReceived { add { v += value; } remove { v -= value; } }
+		public event BackupsReceivedEventHandler BackupsReceived { add { w += value; } remove { w -= value; } }
+		public event FeatureReceivedEventHandler FeatureReceived { add { x += value; } remove { x -= value; } }
+		public event FeaturesReceivedEventHandler FeaturesReceived { add { y += value; } remove { y -= value; } }
+		public event GatewayReceivedEventHandler GatewayReceived { add { z += value; } remove { z -= value; } }
+		public event GatewaysReceivedEventHandler GatewaysReceived { add { aa += value; } remove { aa -= value; } }
+		public event GroupReceivedEventHandler GroupReceived { add { ab += value; } remove { ab -= value; } }
+		public event GroupsReceivedEventHandler GroupsReceived { add { ac += value; } remove { ac -= value; } }
+		public event LicenseReceivedEventHandler LicenseReceived { add { ad += value; } remove { ad -= value; } }
+		public event LicensesReceivedEventHandler LicensesReceived { add { ae += value; } remove { ae -= value; } }
+		public event LocationReceivedEventHandler LocationReceived { add { af += value; } remove { af -= value; } }
+		public event LocationsReceivedEventHandler LocationsReceived { add { ag += value; } remove { ag -= value; } }
+		public event ModuleReceivedEventHandler ModuleReceived { add { ah += value; } remove { ah -= value; } }
+		public event ModulesReceivedEventHandler ModulesReceived { add { ai += value; } remove { ai -= value; } }
+		public event RuleReceivedEventHandler RuleReceived { add { aj += value; } remove { aj -= value; } }
+		public event RulesReceivedEventHandler RulesReceived { add { ak += value; } remove { ak -= value; } }
 
 		#endregion
 

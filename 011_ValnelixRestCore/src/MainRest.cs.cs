@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Cache;
-using System.Reflection;
 using System.Xml.Serialization;
 using Valnelix.Rest.Core.CommunicationsClient;
 using Valnelix.Rest.Core.DataModel;
@@ -545,7 +544,6 @@ namespace Valnelix.Rest.Core
 			// Signs out after the client is disposed and the queues are cleared.
 			Unauthenticate();
 
-			base.Dispose(disposing);
 		}
 	}
 }

@@ -7,8 +7,6 @@ using Valnelix.Rest.Core.DataModel;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Locations;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Groups;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances;
-using Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Circles;
-using Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Switches;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Licenses;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Modules;
 using Valnelix.Rest.Core.DataModel.Protocols.HomeNetworkSystem;

@@ -18,10 +18,6 @@ using Valnelix.Rest.Core.Helpers;
 using Valnelix.Rest.Core.ValnelixEventArgs.Projects;
 
 namespace Valnelix.Rest.Core {
-    #region Delegates
-    public delegate void ProjectReceivedEventHandler(object sender, ProjectReceivedEventArgs e);
-    public delegate void ProjectsReceivedEventHandler(object sender, ProjectsReceivedEventArgs e);
-    #endregion
 
     public class Portal : MainRest {
 

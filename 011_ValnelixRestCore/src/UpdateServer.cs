@@ -14,11 +14,7 @@ using Valnelix.Rest.Core.DataModel.Services.Actuators;
 using Valnelix.Rest.Core.DataModel.Services.Meters.CumulativeMeters;
 using Valnelix.Rest.Core.Helpers;
 using Valnelix.Rest.Core.ValnelixEventArgs.Firmwares;
-using Valnelix.Rest.Core.ValnelixEventArgs.LicenseGroups;
-using Valnelix.Rest.Core.ValnelixEventArgs.Logs;
-using Valnelix.Rest.Core.ValnelixEventArgs.Services;
 using Valnelix.Rest.Core.ValnelixEventArgs.Users;
-using Attribute = Valnelix.Rest.Core.DataModel.Protocols.HomeNetworkSystem.Node.Attributes.Attribute;
 using Group = Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Groups.Group;
 
 namespace Valnelix.Rest.Core
