@@ -38,7 +38,8 @@ namespace Valnelix.ExternalDevices
         /// </summary>
         Import = 0b00000000,
         Export = 0b01000000,
-        Unknown = 0b00000001
+        Unknown = 0b00000001,
+        NoReturnStatus = 0b10000000
     }
 
     public enum LineType : byte
@@ -48,7 +49,15 @@ namespace Valnelix.ExternalDevices
         L2 = 0b00000010,
         L3 = 0b00000100,
         N = 0b00001000,
-        PE = 0b00010000
+        PE = 0b00010000,
+        /// <summary>
+        /// Between two lines (line-to-line values).
+        /// </summary>
+        L12 = L1 | L2,
+        L32 = L3 | L2,
+        OneDimensional = 0b00100000,
+        Total = 0b01000000,
+        NoReturnStatus = 0b10000000
     }
 
     public enum TariffType : byte
@@ -60,7 +69,8 @@ namespace Valnelix.ExternalDevices
         Total = 0b00000000,
         Tariff1 = 0b00010000,
         Tariff2 = 0b00100000,
-        Unknown = 0b00000001
+        Unknown = 0b00000001,
+        NoReturnStatus = 0b10000000
     }
     #endregion
 

@@ -147,7 +147,7 @@ namespace Valnelix.ExternalDevices.Manufacturer.Abb
             }
 
             // Prints the response's control function, not the request's.
-            logText("Request frame function: " + response.ControlFunction.ToString(), Color.Black);
+            LogText("Request frame function: " + response.ControlFunction.ToString(), Color.Black);
             LogText("Response frame type: " + response.Type.ToString(), Color.Black);
             // Must stay before the general single-character branch, or an acknowledgement to
             // initialize would also start a data request.

@@ -87,5 +87,28 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
         Point2Point = 0xFE,
         Broadcast = 0xFF
     }
+
+    /// <summary>
+    /// Medium byte of the variable data header.
+    /// </summary>
+    public enum MediumType : byte
+    {
+        Other = 0x00,
+        Oil = 0x01,
+        Electricity = 0x02,
+        Gas = 0x03,
+        Heat = 0x04,
+        Steam = 0x05,
+        HotWater = 0x06,
+        Water = 0x07,
+        HeatCostAllocator = 0x08,
+        CompressedAir = 0x09,
+        CoolingOutlet = 0x0A,
+        CoolingInlet = 0x0B,
+        HeatInlet = 0x0C,
+        HeatAndCooling = 0x0D,
+        Bus = 0x0E,
+        Unknown = 0x0F
+    }
     #endregion
 }

@@ -1,11 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Valnelix.Utils;
 using Valnelix.Utils.Conversions;
-using Valnelix.ExternalDevices.Protocols.MeterBus.Layers;
-using Valnelix.ExternalDevices.Protocols.MeterBus.Layers.Link;
-using Valnelix.ExternalDevices.Protocols.MeterBus.Layers.Network;
-using Valnelix.ExternalDevices.Protocols.MeterBus.Layers.Application;
 using System.Text;
 
 namespace Valnelix.ExternalDevices.Protocols.MeterBus

@@ -1,9 +1,7 @@
 namespace Valnelix.ExternalDevices.Protocols.ModBus
 {
     using System;
-    using Valnelix.ExternalDevices.Devices;
     using Valnelix.IO.Ports;
-    using Valnelix.IO.Ports.Serial;
 
     /// <summary>
     /// Register map for one Modbus meter: four optional readings (energy and power, usage and
