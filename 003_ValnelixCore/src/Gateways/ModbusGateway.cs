@@ -11,6 +11,7 @@ using Valnelix.ExternalDevices.Helpers;
 using Valnelix.ExternalDevices.Systems.Modbus;
 using Valnelix.Settings;
 using Valnelix.Util;
+using ModbusMeter = Valnelix.Core.Meters.ModbusMeter;
 
 namespace Valnelix.Core.Gateways {
 	public class ModbusGateway : ModbusDevice {
@@ -175,16 +176,16 @@ namespace Valnelix.Core.Gateways {
 				Tracing.Trace ( Gateway.Name + "_" + e.Response.Address, " <-- ", e.Response.ToString ( ).Split ( new char[ ] { '{', '}' } ) [ 1 ] + "\r\n." );
 
 			switch ( e.Response.DataType ) {
-			case DataType.CurrentUsage:
+			case DataType.kW:
 				switch ( e.Response.DirectionType ) {
-				case DirectionType.Consume:
+				case DirectionType.Import:
 					// The incoming value is multiplied by 1000, for example 2.5 becomes 2500.
 					// Setting the other direction to 0 means each reading reflects only one
 					// direction.
 					meter.CurrentUsage = (double) e.Response.Value * 1000;
 					meter.CurrentProduction = 0;
 					break;
-				case DirectionType.Produce:
+				case DirectionType.Export:
 					meter.CurrentUsage = 0;
 					meter.CurrentProduction = (double) e.Response.Value * 1000;
 					break;
@@ -194,12 +195,12 @@ namespace Valnelix.Core.Gateways {
 				}
 				break;
 
-			case DataType.ConsumptionData:
+			case DataType.kWh:
 				switch ( e.Response.DirectionType ) {
-				case DirectionType.Consume:
+				case DirectionType.Import:
 					meter.TotalUsage = (double) e.Response.Value;
 					break;
-				case DirectionType.Produce:
+				case DirectionType.Export:
 					meter.TotalProduction = (double) e.Response.Value;
 					break;
 				}

@@ -349,12 +349,12 @@ namespace LanmeNex.Pages
         {
             switch (e.Response.DataType)
             {
-                case DataType.Power:
+                case DataType.kW:
                     // The response value is scaled by 1000 and shown as whole watts, so 1.234 is
                     // shown as "1234 W".
                     _testPower = String.Format("{0:#} W", (double)e.Response.Value * 1000);
                     break;
-                case DataType.Energy:
+                case DataType.kWh:
                     // Shows three decimals at most, followed by the DataType name as the unit.
                     _testEnergy = String.Format("{0:#.###} {1}", e.Response.Value, e.Response.DataType);
                     break;
