@@ -5,6 +5,7 @@ using System.Diagnostics;
 using Microsoft.Win32;
 using System.Management;
 using System.IO;
+using System.Reflection;
 
 namespace Valnelix.Util
 {
@@ -55,11 +56,29 @@ namespace Valnelix.Util
             System.Diagnostics.Trace.WriteLine(message, "#" + DateTime.Now.ToLongTimeString() + ": PWProcess");
         }
 
+        /// <summary>
+        /// Mono's Process.Responding is always false, so there a live process counts as responding.
+        /// </summary>
+        static readonly bool _isMono = Type.GetType("Mono.Runtime") != null;
+
+        /// <summary>
+        /// The program's own file: the entry assembly, since under Mono Process.MainModule is the
+        /// mono binary.
+        /// </summary>
+        static string ProgramFileName
+        {
+            get
+            {
+                Assembly a = Assembly.GetEntryAssembly();
+                return a != null ? a.Location : Process.GetCurrentProcess().MainModule.FileName;
+            }
+        }
+
         internal static DateTime GetSystemBootTime()
         {
-            // Falls back to the current time if WMI fails. Since heartbeats are then never later
-            // than this fallback, callers treat every registration as stale.
-            DateTime dt = DateTime.Now;
+            // Where WMI fails (Mono has none), the boot time comes from the milliseconds since
+            // boot (Environment.TickCount, which wraps after 24.9 days).
+            DateTime dt = DateTime.Now.AddMilliseconds(-(Environment.TickCount & int.MaxValue));
             try
             {
                 SelectQuery query = new SelectQuery("SELECT LastBootUpTime FROM Win32_OperatingSystem WHERE Primary='true'");
@@ -111,8 +130,8 @@ namespace Valnelix.Util
                 Process p = Process.GetCurrentProcess();
                 RegistryKey key = Registry.LocalMachine.CreateSubKey(RegistryKeyPath + id, RegistryKeyPermissionCheck.ReadWriteSubTree);
                 key.SetValue("Id", p.Id);
-                key.SetValue("Name", p.MainModule.ModuleName);
-                key.SetValue("FileName", p.MainModule.FileName);
+                key.SetValue("Name", Path.GetFileName(ProgramFileName));
+                key.SetValue("FileName", ProgramFileName);
                 key.SetValue("Arguments", cmdline);
                 key.SetValue("WorkingDirectory", startuppath);
                 key.SetValue("Path", startuppath);
@@ -121,6 +140,7 @@ namespace Valnelix.Util
                 // it back with DateTime.FromBinary.
                 key.SetValue("HeartBeat", DateTime.UtcNow.ToBinary(), RegistryValueKind.QWord);
                 key.SetValue("StartTime", DateTime.UtcNow.ToBinary(), RegistryValueKind.QWord);
+                key.Close();
                 return true;
             }
             catch (Exception ) { }
@@ -140,8 +160,11 @@ namespace Valnelix.Util
                     Process fnd = Process.GetProcessById((int)key.GetValue("Id"));
                     // Only a live, responding process counts as registered; a hung process is
                     // killed and its entry removed.
-                    if (fnd != null && !fnd.HasExited && fnd.Responding)
+                    if (fnd != null && !fnd.HasExited && (_isMono || fnd.Responding))
+                    {
+                        key.Close();
                         return fnd;
+                    }
                     fnd.Kill();
                     Thread.Sleep(1000);
                 }
@@ -149,6 +172,7 @@ namespace Valnelix.Util
             catch (Exception ) { }
             if (key != null)
             {
+                key.Close();
                 try
                 {
                     Registry.LocalMachine.DeleteSubKeyTree(RegistryKeyPath + id);
@@ -159,22 +183,16 @@ namespace Valnelix.Util
         }
 
         /// <summary>
-        /// Heartbeat keys are cached per id and kept open, so each beat avoids reopening the
-        /// registry.
+        /// The key is closed after each beat: Mono's file-backed registry keeps an open key's values
+        /// in memory, so a Stop flag set by another process would be neither seen nor kept.
         /// </summary>
-        static Dictionary<string, RegistryKey> _heartbeatkeys = new Dictionary<string, RegistryKey>();
-
         public static bool SetHeartBeat(string id)
         {
-            RegistryKey key;
             try
             {
-                if (!_heartbeatkeys.TryGetValue(id, out key))
-                {
-                    key = Registry.LocalMachine.CreateSubKey(RegistryKeyPath + id, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    _heartbeatkeys[id] = key;
-                }
+                RegistryKey key = Registry.LocalMachine.CreateSubKey(RegistryKeyPath + id, RegistryKeyPermissionCheck.ReadWriteSubTree);
                 key.SetValue("HeartBeat", DateTime.UtcNow.ToBinary(), RegistryValueKind.QWord);
+                key.Close();
                 return true;
             }
             catch
@@ -238,9 +256,11 @@ namespace Valnelix.Util
             int mypid = Process.GetCurrentProcess().Id;
             foreach(string subkey in subkeys)
             {
+                // Each key is closed again: Mono's registry keeps an open key's values in memory.
+                RegistryKey app = null;
                 try
                 {
-                    RegistryKey app = key.OpenSubKey(subkey);
+                    app = key.OpenSubKey(subkey);
                     DateTime lastbeat = DateTime.FromBinary((long)GetRegisterValue(subkey, "HeartBeat", new DateTime(2000, 1, 1).ToBinary())).ToLocalTime();
                     // Only entries with a heartbeat after boot can still belong to running
                     // processes; older entries are just deleted.
@@ -262,6 +282,7 @@ namespace Valnelix.Util
                     }
                 }
                 catch { }
+                finally { if (app != null) app.Close(); }
                 try
                 {
                     // Every entry seen is deleted, including this process's own entry and entries
@@ -270,6 +291,7 @@ namespace Valnelix.Util
                 }
                 catch { }
             }
+            key.Close();
         }
 
         public static void CleanupDeadRegistrations()
@@ -280,9 +302,11 @@ namespace Valnelix.Util
             int mypid = Process.GetCurrentProcess().Id;
             foreach (string subkey in subkeys)
             {
+                // Each key is closed again: Mono's registry keeps an open key's values in memory.
+                RegistryKey app = null;
                 try
                 {
-                    RegistryKey app = key.OpenSubKey(subkey);
+                    app = key.OpenSubKey(subkey);
                     DateTime lastbeat = DateTime.FromBinary((long)GetRegisterValue(subkey, "HeartBeat", new DateTime(2000, 1, 1).ToBinary())).ToLocalTime();
                     if (lastbeat > sysboottime)
                     {
@@ -294,12 +318,14 @@ namespace Valnelix.Util
                     }
                 }
                 catch { }
+                finally { if (app != null) app.Close(); }
                 try
                 {
                     Registry.LocalMachine.DeleteSubKeyTree(RegistryKeyPath + subkey);
                 }
                 catch { }
             }
+            key.Close();
         }
 
         public static ProcessStartInfo GetStartInfo(string id)

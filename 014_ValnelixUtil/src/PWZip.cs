@@ -36,9 +36,9 @@ namespace Valnelix.Util
 
 				while((theEntry = zis.GetNextEntry()) != null)
 				{
-					// Slashes become backslashes, and FileInfo resolves "..", so the containment
-					// check sees the real target.
-					string pathToCreate = new FileInfo(pvDirectory.FullName + "\\" + theEntry.Name.Replace("/", "\\")).FullName;
+					// Slashes and backslashes become the system's separator, and FileInfo resolves
+					// "..", so the containment check sees the real target.
+					string pathToCreate = new FileInfo(pvDirectory.FullName + Path.DirectorySeparatorChar + theEntry.Name.Replace('/', Path.DirectorySeparatorChar).Replace('\\', Path.DirectorySeparatorChar)).FullName;
 
 					if(!IsInsideDirectory(pvDirectory, pathToCreate))
 					{
