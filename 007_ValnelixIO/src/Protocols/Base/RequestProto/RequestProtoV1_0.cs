@@ -28,12 +28,14 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
         private const string HEADER = "\x05\x05\x03\x03";
 
         private readonly object _filterSyncObject = new object();
+        private readonly object _listenLock = new object();
         private readonly object _commandStateLock = new object();
         private readonly ManualResetEvent _ackSyncObject = new ManualResetEvent(false);
         private PWCommandState _commandState = PWCommandState.Init;
         private PWCommandFilterV1_0 _filter;
         private bool _listening;
         private bool _checkCommandAck;
+        private volatile bool _partDone;
         private int _timeToWait;
         private NetworkHandleCallbackDelegate _netHandler;
 
@@ -84,7 +86,8 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
         }
 
         /// <summary>
-        /// Setting the state reports it to the result handlers. A final state first releases the
+        /// Setting the state reports it to the result handlers. A final state, or Sending while
+        /// waiting for a response (a multi-part command's part is answered), first releases the
         /// wait in ProcessNextPart; when a handler sets Retry on a failed state the command is
         /// queued again.
         /// </summary>
@@ -106,11 +109,15 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
                     {
                         return;
                     }
+                    if (value == PWCommandState.Sending && _commandState == PWCommandState.WaitingResponse)
+                    {
+                        _partDone = true;
+                    }
                     _commandState = value;
                     lvArgs = SendableCommand.GetNewResultEventArgs();
                 }
 
-                if (IsFinal(value))
+                if (IsFinal(value) || _partDone)
                 {
                     Filter.FinalStateReached();
                 }
@@ -258,7 +265,7 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
                 return false;
             }
 
-            if (!IsFinal(CommandState) && !Filter.WaitForFinalState(_timeToWait) && !IsFinal(CommandState))
+            if (!IsFinal(CommandState) && !_partDone && !Filter.WaitForFinalState(_timeToWait) && !IsFinal(CommandState) && !_partDone)
             {
                 if (string.IsNullOrEmpty(SendableCommand.ErrorMessage))
                 {
@@ -268,7 +275,7 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
             }
             StopListening();
 
-            if (lvMoreParts && CommandState == PWCommandState.Success)
+            if (lvMoreParts && (_partDone || CommandState == PWCommandState.Success))
             {
                 SendableCommand.PrepareNextPart();
                 return true;
@@ -285,6 +292,7 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
         {
             _timeToWait = pvTimeout;
             _checkCommandAck = pvCheckCommandAck;
+            _partDone = false;
 
             _ackSyncObject.Reset();
             Filter.Clear();
@@ -299,14 +307,15 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
             StartListening();
             BeforeSend();
             CommandState = PWCommandState.Sending;
-            NetworkInterface.SendCommandToPort(SendableCommand);
-
             if (!pvCheckCommandAck)
             {
+                // Set before the frame goes out, since the reply may come in at once.
                 CommandState = PWCommandState.WaitingResponse;
+                NetworkInterface.SendCommandToPort(SendableCommand);
                 CallNetHandler();
                 return;
             }
+            NetworkInterface.SendCommandToPort(SendableCommand);
 
             if (!Filter.WaitCommandAck(Sender.Settings.WaitForAckTimeout))
             {
@@ -373,7 +382,7 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
 
         private void StartListening()
         {
-            lock (_filterSyncObject)
+            lock (_listenLock)
             {
                 if (!_listening)
                 {
@@ -385,7 +394,8 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
 
         private void StopListening()
         {
-            lock (_filterSyncObject)
+            // Not the filter lock: result handlers run under that one on the receiving thread.
+            lock (_listenLock)
             {
                 if (_listening && NetworkInterface != null)
                 {

@@ -1,0 +1,217 @@
+// Stand-in: one simulated module of the stick's network (the stick itself, the network
+// coordinator or a plug). It keeps its own MAC, relay, load, clock, calibration and meter log;
+// StickSimulator computes every reply from this state.
+using System;
+using System.Collections.Generic;
+
+namespace StickStandIn
+{
+    public class SimulatedModule
+    {
+        /// <summary>
+        /// Meter pulses per watt-second at unit calibration.
+        /// </summary>
+        public const double PulsesPerWattSecond = 0.4689385193;
+
+        /// <summary>
+        /// Flash address of the first log entry; each entry (one hour) takes 8 address units.
+        /// </summary>
+        public const uint LogBase = 278528;
+
+        public const byte TypeStick = 0;
+        public const byte TypeCoordinator = 1;
+        public const byte TypePlug = 2;
+
+        private readonly object _lock = new object();
+        private readonly List<KeyValuePair<DateTime, double>> _powerChanges = new List<KeyValuePair<DateTime, double>>();
+        private bool _relayOn;
+        private DateTime _logStart;
+
+        public SimulatedModule(ulong pvMac, byte pvType, double pvLoadWatts, bool pvRelayOn, DateTime pvFirmwareDate, string pvHardware)
+        {
+            Mac = pvMac;
+            Type = pvType;
+            LoadWatts = pvLoadWatts;
+            FirmwareDate = pvFirmwareDate;
+            HardwareVersion = pvHardware;
+            GainA = 1.0f;
+            SignalStrength = 70;
+            _relayOn = pvRelayOn;
+
+            // The module has been metering for a while: eight complete hours are in its log.
+            DateTime now = DateTime.UtcNow;
+            _logStart = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0, DateTimeKind.Utc).AddHours(-8);
+            _powerChanges.Add(new KeyValuePair<DateTime, double>(_logStart.AddDays(-1), PowerWatts));
+        }
+
+        public ulong Mac { get; private set; }
+
+        public byte Type { get; private set; }
+
+        /// <summary>
+        /// What the appliance on the plug draws while the relay is on.
+        /// </summary>
+        public double LoadWatts { get; private set; }
+
+        public DateTime FirmwareDate { get; private set; }
+
+        /// <summary>
+        /// Twelve digits, sent as the module's hardware (part) number.
+        /// </summary>
+        public string HardwareVersion { get; private set; }
+
+        public float GainA { get; set; }
+        public float GainB { get; set; }
+        public float OffsetTotal { get; set; }
+        public float OffsetNoise { get; set; }
+
+        /// <summary>
+        /// Received signal strength reported by ping.
+        /// </summary>
+        public byte SignalStrength { get; set; }
+
+        /// <summary>
+        /// The module clock runs this far from the real (UTC) time.
+        /// </summary>
+        public TimeSpan ClockOffset { get; set; }
+
+        public DateTime Now
+        {
+            get { return DateTime.UtcNow + ClockOffset; }
+        }
+
+        public bool RelayOn
+        {
+            get { lock (_lock) return _relayOn; }
+        }
+
+        public double PowerWatts
+        {
+            get { lock (_lock) return _relayOn ? LoadWatts : 0; }
+        }
+
+        public void SetRelay(bool pvOn)
+        {
+            lock (_lock)
+            {
+                _relayOn = pvOn;
+                _powerChanges.Add(new KeyValuePair<DateTime, double>(DateTime.UtcNow, PowerWatts));
+            }
+        }
+
+        /// <summary>
+        /// Sets the module clock; with pvRestartLog the log starts again at the current hour.
+        /// </summary>
+        public void SetClock(DateTime pvNow, bool pvRestartLog)
+        {
+            lock (_lock)
+            {
+                ClockOffset = pvNow - DateTime.UtcNow;
+                if (pvRestartLog)
+                {
+                    DateTime now = Now;
+                    _logStart = DateTime.UtcNow - new TimeSpan(0, now.Minute, now.Second);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Index of the log entry (hour) now being filled.
+        /// </summary>
+        public int CurrentLogIndex
+        {
+            get { lock (_lock) return (int)Math.Floor((DateTime.UtcNow - _logStart).TotalHours); }
+        }
+
+        public uint CurrentLogAddress
+        {
+            get { return LogBase + (uint)CurrentLogIndex * 8; }
+        }
+
+        /// <summary>
+        /// Energy drawn between two real times, in watt-seconds.
+        /// </summary>
+        public double Energy(DateTime pvFrom, DateTime pvTo)
+        {
+            lock (_lock)
+            {
+                double energy = 0;
+                for (int i = 0; i < _powerChanges.Count; i++)
+                {
+                    DateTime start = _powerChanges[i].Key > pvFrom ? _powerChanges[i].Key : pvFrom;
+                    DateTime end = i + 1 < _powerChanges.Count && _powerChanges[i + 1].Key < pvTo ? _powerChanges[i + 1].Key : pvTo;
+                    if (end > start)
+                    {
+                        energy += _powerChanges[i].Value * (end - start).TotalSeconds;
+                    }
+                }
+                return energy;
+            }
+        }
+
+        /// <summary>
+        /// Raw meter pulses per second for a power, undoing the module's calibration
+        /// (corrected = GainB * (raw + noise)^2 + GainA * (raw + noise) + offset).
+        /// </summary>
+        public double RawPulseRate(double pvWatts)
+        {
+            if (pvWatts == 0)
+            {
+                return 0;
+            }
+            double corrected = pvWatts * PulsesPerWattSecond - OffsetTotal;
+            double x = GainB == 0
+                ? corrected / GainA
+                : (-GainA + Math.Sqrt(GainA * GainA + 4 * GainB * corrected)) / (2 * GainB);
+            return x - OffsetNoise;
+        }
+
+        /// <summary>
+        /// Raw pulses counted since the log started.
+        /// </summary>
+        public uint TotalPulses
+        {
+            get
+            {
+                DateTime start;
+                lock (_lock) start = _logStart;
+                DateTime now = DateTime.UtcNow;
+                double seconds = (now - start).TotalSeconds;
+                return seconds <= 0 ? 0 : (uint)Math.Round(RawPulseRate(Energy(start, now) / seconds) * seconds);
+            }
+        }
+
+        /// <summary>
+        /// The log entry at a flash address as it stands in flash: module time of the hour
+        /// (year since 2000, month, minutes into the month) and the raw pulses of that hour.
+        /// Entries not written yet read as erased flash.
+        /// </summary>
+        public string LogEntry(uint pvAddress)
+        {
+            int index = (int)((long)pvAddress - LogBase) / 8;
+            DateTime start;
+            lock (_lock) start = _logStart;
+            if (pvAddress < LogBase || index >= CurrentLogIndex)
+            {
+                return "FFFFFFFFFFFFFFFF";
+            }
+            DateTime from = start.AddHours(index);
+            DateTime moduleTime = from + ClockOffset;
+            int pulses = (int)Math.Round(RawPulseRate(Energy(from, from.AddHours(1)) / 3600.0) * 3600.0);
+            return Hex.U8(moduleTime.Year - 2000) + Hex.U8(moduleTime.Month) + Hex.U16(MinutesOfMonth(moduleTime)) + Hex.U32(unchecked((uint)pulses));
+        }
+
+        public static int MinutesOfMonth(DateTime pvTime)
+        {
+            return ((pvTime.Day - 1) * 24 + pvTime.Hour) * 60 + pvTime.Minute;
+        }
+
+        /// <summary>
+        /// Monday 1 .. Sunday 7.
+        /// </summary>
+        public static int DayOfWeek(DateTime pvTime)
+        {
+            return pvTime.DayOfWeek == System.DayOfWeek.Sunday ? 7 : (int)pvTime.DayOfWeek;
+        }
+    }
+}
