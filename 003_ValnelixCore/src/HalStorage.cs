@@ -89,7 +89,7 @@ namespace Valnelix.Core
                         }
                         switch (rt)
                         {
-                            case PWModuleType.Sense:
+                            case PWModuleType.SEDSense:
                                 {
                                     ncdata.Properties.Add("AutoRemove", true);
                                     break;

@@ -787,7 +787,7 @@ namespace Valnelix.Core
                     // shell is used.
                     if (strch.UserName == "smile")
                     {
-                        var netiface = PWNetworks.Instance.OpenPWNetworkInterface(strch.ConnectionString, PWSendingMode.SMILE_AND_QUEUE);
+                        var netiface = PWNetworks.Instance.OpenPWNetworkInterface(strch.ConnectionString, PWSendingMode.Serial);
                         if (netiface != null && netiface.IsPortOpen)
                         {
                             strch.StatusMessage = "Success";
@@ -833,7 +833,7 @@ namespace Valnelix.Core
                         // It is then closed and unregistered again.
                         if (!strch.InUse)
                         {
-                            var netiface = PWNetworks.Instance.OpenPWNetworkInterface(strch.ConnectionString, PWSendingMode.DIRECT);
+                            var netiface = PWNetworks.Instance.OpenPWNetworkInterface(strch.ConnectionString, PWSendingMode.Parallel);
                             if (netiface != null)
                             {
                                 strch.MCMac = netiface.MacId > 0 ? PWBin.UInt64ToHexString(netiface.MacId) : "";
@@ -1099,7 +1099,7 @@ namespace Valnelix.Core
                         var mc = PWModule.GetByAddress(setting_mcmac.String);
                         if (mc.Id == 0)
                         {
-                            mc.Type = (int)PWModuleType.MCType;
+                            mc.Type = (int)PWModuleType.MC;
                             mc.Store();
                         }
                         if (setting_ncmac.String.Length > 0)
@@ -1107,7 +1107,7 @@ namespace Valnelix.Core
                             var nc = PWModule.GetByAddress(setting_ncmac.String);
                             if (nc.Id == 0)
                             {
-                                nc.Type = (int)PWModuleType.CirclePlus;
+                                nc.Type = (int)PWModuleType.NC;
                                 nc.Store();
                             }
 
@@ -1395,8 +1395,8 @@ namespace Valnelix.Core
         {
             // Only Circle and Circle+ modules, and types 1000 and above, get an appliance
             // attached.
-            if((mod.Type != (int)PWModuleType.CirclePlus)
-            && (mod.Type != (int)PWModuleType.Circle)
+            if((mod.Type != (int)PWModuleType.NC)
+            && (mod.Type != (int)PWModuleType.NR)
             && (mod.Type < 1000))
                 return null;
             var appl = AddNewAppliance();
@@ -1778,10 +1778,10 @@ namespace Valnelix.Core
             int retries = 4;
             switch (mod.Type)
             {
-                case (int)PWModuleType.Circle: retries = 30; break;
-                case (int)PWModuleType.Switch:
-                case (int)PWModuleType.Stealth:
-                case (int)PWModuleType.Scan:
+                case (int)PWModuleType.NR: retries = 30; break;
+                case (int)PWModuleType.SEDSwitch:
+                case (int)PWModuleType.StealthZE:
+                case (int)PWModuleType.SEDScan:
                     retries = 2;
                     break;
             }
@@ -2136,16 +2136,16 @@ namespace Valnelix.Core
                 var t = (obj as PWModule).Type;
                 switch(t)
                 {
-                    case (int)PWModuleType.CirclePlus:
-                    case (int)PWModuleType.Circle:
-                        if ((obj as PWModule).RealType == (int)PWModuleType.ZPlug)
+                    case (int)PWModuleType.NC:
+                    case (int)PWModuleType.NR:
+                        if ((obj as PWModule).RealType == (int)PWModuleType.ThirdParty)
                             tps = new string[] { "swtc=Switching", "pwr0=Zero usage", "pwru=Power usage", "onln=Online status", "rawd=Raw data"};
                         else
                             tps = new string[] { "swtc=Switching", "pwr0=Zero usage", "pwru=Power usage", "onln=Online status"};
                         break;
-                    case (int)PWModuleType.Switch: tps = new string[] {"bcst=Broadcast"}; break;
-                    case (int)PWModuleType.Stealth: tps = new string[] { "rprt=Report", "bcst=Broadcast" }; break;
-                    case (int)PWModuleType.Scan: tps = new string[] { "bcst=Broadcast"}; break;
+                    case (int)PWModuleType.SEDSwitch: tps = new string[] {"bcst=Broadcast"}; break;
+                    case (int)PWModuleType.StealthZE: tps = new string[] { "rprt=Report", "bcst=Broadcast" }; break;
+                    case (int)PWModuleType.SEDScan: tps = new string[] { "bcst=Broadcast"}; break;
                     case 1001:
                     case 1002:
                     case 1003: tps = new string[] {"pwr0=Zero usage","pwru=Power usage","onln=Online status", "mesg=Message" }; break;

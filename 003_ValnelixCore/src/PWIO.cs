@@ -160,20 +160,20 @@ namespace Valnelix.Core
                 {
                     // Errors go to Trace only, and like fatal messages they are not written to the
                     // port log.
-                    case PWMessageType.Error:
+                    case PWMessageType.IOException:
                         // always write these messages to the voor PWLibrary
                         Trace.WriteLine(String.Format("{1}: {0}", e.Message, e.MessageType));
                         return;
-                    case PWMessageType.Warning:
-                    case PWMessageType.Success:
-                    case PWMessageType.Failure:
+                    case PWMessageType.IOWarning:
+                    case PWMessageType.IOMessage:
+                    case PWMessageType.HostException:
                         // always write these messages to the calling app
                         PWCore.dbgWrite(String.Format("{1}: {0}", e.Message, e.MessageType));
                         break;
                     // Fatal or aborted messages only queue the interface for closing by
                     // CheckClosedNetworks.
-                    case PWMessageType.Fatal:
-                    case PWMessageType.Aborted:
+                    case PWMessageType.IOFatalException:
+                    case PWMessageType.IOAborted:
                         // the connection is lost: close this network
                         PWCore.dbgWrite(String.Format("{1}: {0}", e.Message, e.MessageType));
                         PWIO.AddAbortedNetwork(iofm);
@@ -187,10 +187,10 @@ namespace Valnelix.Core
                         string dir = " ??? ";
                         switch (e.MessageType)
                         {
-                            case PWMessageType.Msg_Sent:
+                            case PWMessageType.DebugRawDataOut:
                                 dir = " --> ";
                                 break;
-                            case PWMessageType.Msg_Received:
+                            case PWMessageType.DebugRawDataIn:
                                 dir = " <-- ";
                                 break;
                             default:

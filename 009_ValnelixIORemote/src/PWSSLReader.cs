@@ -59,7 +59,7 @@ namespace Valnelix.IO.Remote
                 string strData = System.Text.Encoding.ASCII.GetString(data, offset, length);
 
                 if (!this.sshInterface._isConnected && GlobalSettings.WriteRawDataToDebug)
-                    sshInterface.LogMessageSsh(strData, PWMessageType.Raw);
+                    sshInterface.LogMessageSsh(strData, PWMessageType.DebugRawDataIn);
 
                 // the command has already been sent and the 'command-processor-started' message has been found as the last command echo
                 // so beginning from here it's registered, that no more command-prompt detection takes place
@@ -102,7 +102,7 @@ namespace Valnelix.IO.Remote
 					{
 						// outdated, close this one
 						sshInterface.Close();
-						sshInterface.LogMessageSsh(string.Format("SSH:OnData: {0}: post closed", _hostname), PWMessageType.Warning);
+						sshInterface.LogMessageSsh(string.Format("SSH:OnData: {0}: post closed", _hostname), PWMessageType.IOWarning);
 						return;
 					}
 
@@ -132,7 +132,7 @@ namespace Valnelix.IO.Remote
 								sshInterface.DataIn(unicastin); }
 							catch (Exception ex) {
 								if (sshInterface.NetworkInterface != null) {
-									sshInterface.LogMessageSsh(string.Format("SSH:OnData: {0}: {1} on '{2}'", _hostname, ex.Message, _buffer), PWMessageType.Warning); }
+									sshInterface.LogMessageSsh(string.Format("SSH:OnData: {0}: {1} on '{2}'", _hostname, ex.Message, _buffer), PWMessageType.IOWarning); }
 								sshInterface.Reopen(); }
 							_buffer = "";
 						}
@@ -144,7 +144,7 @@ namespace Valnelix.IO.Remote
             catch (Exception ex)
             {
                 if (sshInterface.NetworkInterface != null) {
-                    sshInterface.LogMessageSsh(string.Format("SSH:OnData: {0}: {1}", _hostname, ex.Message), PWMessageType.Warning); }
+                    sshInterface.LogMessageSsh(string.Format("SSH:OnData: {0}: {1}", _hostname, ex.Message), PWMessageType.IOWarning); }
             }
 		}
 
@@ -158,20 +158,20 @@ namespace Valnelix.IO.Remote
 
 		public void OnAuthenticationPrompt(string[] msg) {
             if (sshInterface.NetworkInterface != null) {
-                sshInterface.LogMessageSsh(string.Format("SSH:OnAuthenticationPrompt: {0}: {1}", _hostname, msg[0]), PWMessageType.Info); }
+                sshInterface.LogMessageSsh(string.Format("SSH:OnAuthenticationPrompt: {0}: {1}", _hostname, msg[0]), PWMessageType.IOMessage); }
 
 		}
 
 		public void OnError(Exception error, String msg) {
             if (sshInterface.NetworkInterface != null) {
-                sshInterface.LogMessageSsh(string.Format("SSH:OnError: {0}: {1}", _hostname, msg), PWMessageType.Warning); }
+                sshInterface.LogMessageSsh(string.Format("SSH:OnError: {0}: {1}", _hostname, msg), PWMessageType.IOWarning); }
 			if (onError != null) onError(this, new PWErrorEventArgs(new System.IO.IOException(string.Format("SSH:OnError: {0}: {1}", _hostname, msg)), this.sshInterface.NetworkInterface));
 		}
 
 		public void OnChannelClosed()
 		{
             if (sshInterface.NetworkInterface != null) {
-                sshInterface.LogMessageSsh(string.Format("SSH:ChannelClosed: {0}", _hostname), PWMessageType.Info); }
+                sshInterface.LogMessageSsh(string.Format("SSH:ChannelClosed: {0}", _hostname), PWMessageType.IOMessage); }
 			_conn.Disconnect("");
 		}
 
@@ -197,7 +197,7 @@ namespace Valnelix.IO.Remote
         public void OnChannelError(Exception error, String msg)
         {
             if (sshInterface.NetworkInterface != null) {
-                sshInterface.LogMessageSsh(string.Format("SSH:ChannelError: {0}: {1}", _hostname, msg), PWMessageType.Warning); }
+                sshInterface.LogMessageSsh(string.Format("SSH:ChannelError: {0}: {1}", _hostname, msg), PWMessageType.IOWarning); }
         }
 
 		public void OnMiscPacket(byte type, byte[] data, int offset, int length)

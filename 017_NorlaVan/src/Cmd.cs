@@ -76,7 +76,7 @@ namespace NorlaVan
         {
             get
             {
-                return ((result != null) && (result.CommandState == PWCommandState.Finished));
+                return ((result != null) && (result.CommandState == PWCommandState.Success));
             }
         }
 
@@ -88,15 +88,15 @@ namespace NorlaVan
                 // handler may still resend the request.
                 switch (state)
                 {
-                    case PWCommandState.Finished:
+                    case PWCommandState.Success:
                         return true;
                     case PWCommandState.Timeout:
-                    case PWCommandState.ReceiveError:
+                    case PWCommandState.Error:
                         if (retries <= 0)
                             return true;
                         break;
-                    case PWCommandState.Cancelled:
-                    case PWCommandState.ProtocolError:
+                    case PWCommandState.Canceled:
+                    case PWCommandState.ErrorQueuing:
                         return true;
                     default:
                         break;
@@ -124,14 +124,14 @@ namespace NorlaVan
                 cmd.state = e.CommandState;
                 switch (e.CommandState)
                 {
-                    case PWCommandState.InProgress:
+                    case PWCommandState.WaitingResponse:
                         // InProgress only reports part progress and never sets the signal; the
                         // waiter keeps waiting.
                         Core._partcnt = string.Format("{0}/{1}", e.PartIndex, e.PartCount);
                         break;
-                    case PWCommandState.ProtocolError:
-                    case PWCommandState.Cancelled:
-                    case PWCommandState.ReceiveError:
+                    case PWCommandState.ErrorQueuing:
+                    case PWCommandState.Canceled:
+                    case PWCommandState.Error:
                         Core._partcnt = "ERR";
                         Core._status = string.Format("Error requesting {0} for {1}", cmd.name, module.Name);
                         module.FailedCount++;
@@ -154,7 +154,7 @@ namespace NorlaVan
                         cmd.signal.Set();
                         break;
 
-                    case PWCommandState.Finished:
+                    case PWCommandState.Success:
                         Core._partcnt = "OK";
                         Core._status = string.Format("Finished requesting {0} for {1}", cmd.name, module.Name);
                         // A finished command clears the failure count, so FailedCount counts
@@ -248,7 +248,7 @@ namespace NorlaVan
             Core._status = string.Format("Scanning port {0}", port);
             // This Cmd is never sent, so nothing waits on it.
             Cmd cmd = new Cmd("ScanPort", null);
-            PWNetworkInterface ionetw = PWNetworks.Instance.OpenPWNetworkInterface(port, PWSendingMode.SendingAndReceiving);
+            PWNetworkInterface ionetw = PWNetworks.Instance.OpenPWNetworkInterface(port, PWSendingMode.Serial);
             return ionetw;
         }
 

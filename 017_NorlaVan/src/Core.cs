@@ -98,13 +98,13 @@ namespace NorlaVan
             {
                 switch (e.MessageType)
                 {
-                    case PWMessageType.WriteException:
-                    case PWMessageType.Exception:
-                    case PWMessageType.CacheException:
+                    case PWMessageType.IOException:
+                    case PWMessageType.HostException:
+                    case PWMessageType.HostDataException:
                         _status = string.Format("{1}: {0}", e.Message, e.MessageType);
                         break;
-                    case PWMessageType.Info:
-                    case PWMessageType.Debug:
+                    case PWMessageType.IOMessage:
+                    case PWMessageType.DebugCommandDetailIn:
                         _status = string.Format("{1}: {0}", e.Message, e.MessageType);
                         break;
                     default:
@@ -113,10 +113,10 @@ namespace NorlaVan
                             string message = " ??? ";
                             switch (e.MessageType)
                             {
-                                case PWMessageType.Received:
+                                case PWMessageType.DebugRawDataIn:
                                     message = " ->  ";
                                     break;
-                                case PWMessageType.Sent:
+                                case PWMessageType.DebugRawDataOut:
                                     message = "  <- ";
                                     break;
                                 // Only sent and received frames are traced; other message types
@@ -236,7 +236,7 @@ namespace NorlaVan
                     Module mod = Module.Get(_ionetw);
                     // Commands are sent at once instead of being queued, so the waits below see
                     // the replies.
-                    _ionetw.SetSendingMode(PWSendingMode.DoImmediately);
+                    _ionetw.SetSendingMode(PWSendingMode.Parallel);
                     RequestFullInfo(mod);
                     // The stick's own info reports whether the stack is up. Only then is the
                     // network coordinator queried.

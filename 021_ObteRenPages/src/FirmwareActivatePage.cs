@@ -140,21 +140,21 @@ namespace ObteRen.Pages
                         {
                             switch (module.Type)
                             {
-                                case PWModuleType.MasterCircle:
+                                case PWModuleType.MC:
                                     this._mcs.Add(module);
                                     break;
 
-                                case PWModuleType.NodeCircle:
+                                case PWModuleType.NC:
                                     this._ncs.Add(module);
                                     break;
 
-                                case PWModuleType.NodeRange:
+                                case PWModuleType.NR:
                                     this._nrs.Add(module);
                                     break;
 
-                                case PWModuleType.SED:
-                                case PWModuleType.NodeScan:
-                                case PWModuleType.NodeSwitch:
+                                case PWModuleType.SEDUnknown:
+                                case PWModuleType.SEDScan:
+                                case PWModuleType.SEDSwitch:
                                     this._seds.Add(module);
                                     break;
                             }

@@ -158,18 +158,18 @@ namespace ObteRen.Pages
 
                 switch (mod.Type)
                 {
-                    case PWModuleType.Circle:
+                    case PWModuleType.NR:
                         // The key is the Name, so a second module with the same Name is skipped.
                         // Types not listed in the switch are not sent at all.
                         if (!_updatemcs.ContainsKey(mod.Name)) _updatemcs.Add(mod.Name, mod);
                         break;
-                    case PWModuleType.Stick:
+                    case PWModuleType.MC:
                         if (!_updatencs.ContainsKey(mod.Name)) _updatencs.Add(mod.Name, mod);
                         break;
-                    case PWModuleType.Scan:
-                    case PWModuleType.Sense:
-                    case PWModuleType.Switch:
-                    case PWModuleType.SEDInfo:
+                    case PWModuleType.SEDScan:
+                    case PWModuleType.SEDSense:
+                    case PWModuleType.SEDSwitch:
+                    case PWModuleType.SEDUnknown:
                         if (!_updatenrs.ContainsKey(mod.Name)) _updatenrs.Add(mod.Name, mod);
                         break;
                 }
@@ -451,10 +451,10 @@ namespace ObteRen.Pages
                 {
                     switch (mod.Type)
                     {
-                        case PWModuleType.Circle:
+                        case PWModuleType.NR:
                             mc = true;
                             continue;
-                        case PWModuleType.Stick:
+                        case PWModuleType.MC:
                             nc = true;
                             continue;
                     }

@@ -181,12 +181,12 @@ namespace ObteRen.Pages
 					{
 						switch (mod.Type)
 						{
-						case PWModuleType.MotionSensor:  _mcs.Add(mod); break;
-						case PWModuleType.NetworkCoordinator:  _ncs.Add(mod); break;
-						case PWModuleType.Node:
-						case PWModuleType.SenseNode:
-						case PWModuleType.SmallAppliance:
-						case PWModuleType.Circle:  _nrs.Add(mod); break;
+						case PWModuleType.MC:  _mcs.Add(mod); break;
+						case PWModuleType.NC:  _ncs.Add(mod); break;
+						case PWModuleType.NRSwitch:
+						case PWModuleType.CelsiusNR:
+						case PWModuleType.StealthZE:
+						case PWModuleType.NR:  _nrs.Add(mod); break;
 						}
 					}
 				}

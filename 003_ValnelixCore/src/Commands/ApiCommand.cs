@@ -158,7 +158,7 @@ namespace Valnelix.Core.Commands
                 else if (cmd.IsFinished)
                     h++;
                 else
-                    cmd.ForceState(PWCommandState.CANCELED);
+                    cmd.ForceState(PWCommandState.Canceled);
             }
             // Clear drops the finished commands that the loop stepped over without removing them.
             _allCommands.Clear();
@@ -196,7 +196,7 @@ namespace Valnelix.Core.Commands
                         PWCore.dbgWrite("{0}: Canceling all commands from this network", netw.Name);
                         first = false;
                     }
-                    cmd.ForceState(PWCommandState.CANCELED);
+                    cmd.ForceState(PWCommandState.Canceled);
                 }
             }
         }
@@ -376,7 +376,7 @@ namespace Valnelix.Core.Commands
             List<ApiCommand> tempL = new List<ApiCommand>(list);
             foreach (ApiCommand cmd in tempL)
                 if (!cmd.IsFinished)
-                    cmd.ForceState(PWCommandState.CANCELED);
+                    cmd.ForceState(PWCommandState.Canceled);
         }
         /// <summary>
         /// Find shortest delay for next command in queue
@@ -481,7 +481,7 @@ namespace Valnelix.Core.Commands
                             cmd.Module.Network != null ? cmd.Module.Network.Name : "[null]",
                             cmd.Module.Name,
                             cmd.Name);
-                        cmd.ForceState(PWCommandState.CANCELED);
+                        cmd.ForceState(PWCommandState.Canceled);
                     }
                     foreach (KeyValuePair<PWNetworkInterface, double> kvp in interfaceDurations)
                         if (kvp.Value > remainingQueueTime)
@@ -544,7 +544,7 @@ namespace Valnelix.Core.Commands
             // with the current time. Only the WAITING part-0 event sets it again.
             SentTime = Constant.VALNELIX_MINDATE;
             FinishedSignal = new System.Threading.AutoResetEvent(false);
-            Prestate = State = PWCommandState.NEW;
+            Prestate = State = PWCommandState.Init;
             Milliseconds = 0;
             Retries = 0;
             Progress = 0;
@@ -685,38 +685,38 @@ namespace Valnelix.Core.Commands
             {
                 // Prestate is written by the result-processing thread before State is committed,
                 // so this can be true while IsFinished is still false.
-                return Prestate == PWCommandState.CANCELED ||
-                       Prestate == PWCommandState.COMPLETED ||
-                       Prestate == PWCommandState.ERROR ||
-                       Prestate == PWCommandState.EXPIRED ||
-                       Prestate == PWCommandState.INTERNAL_FAIL;
+                return Prestate == PWCommandState.Canceled ||
+                       Prestate == PWCommandState.Success ||
+                       Prestate == PWCommandState.Error ||
+                       Prestate == PWCommandState.Timeout ||
+                       Prestate == PWCommandState.ErrorQueuing;
             }
         }
         internal bool IsFinished
         {
             get
             {
-                return State == PWCommandState.CANCELED           ||
-                       State == PWCommandState.COMPLETED          ||
-                       State == PWCommandState.ERROR              ||
-                       State == PWCommandState.EXPIRED            ||
-                       State == PWCommandState.INTERNAL_FAIL;
+                return State == PWCommandState.Canceled           ||
+                       State == PWCommandState.Success          ||
+                       State == PWCommandState.Error              ||
+                       State == PWCommandState.Timeout            ||
+                       State == PWCommandState.ErrorQueuing;
             }
         }
-        internal bool IsNew     { get { return State == PWCommandState.NEW;         } }
+        internal bool IsNew     { get { return State == PWCommandState.Init;         } }
         /// <summary>
         /// Also counts as success once the processing thread has seen COMPLETED, before State is
         /// committed.
         /// </summary>
-        internal bool IsSuccess { get { return State == PWCommandState.COMPLETED || Prestate == PWCommandState.COMPLETED; } }
+        internal bool IsSuccess { get { return State == PWCommandState.Success || Prestate == PWCommandState.Success; } }
         internal bool IsError
         {
             get
             {
-                return State == PWCommandState.CANCELED ||
-                       State == PWCommandState.EXPIRED  ||
-                       State == PWCommandState.ERROR    ||
-                       State == PWCommandState.INTERNAL_FAIL;
+                return State == PWCommandState.Canceled ||
+                       State == PWCommandState.Timeout  ||
+                       State == PWCommandState.Error    ||
+                       State == PWCommandState.ErrorQueuing;
             }
         }
         internal bool ForceState(PWCommandState stt)
@@ -729,12 +729,12 @@ namespace Valnelix.Core.Commands
             {
                 switch (stt)
                 {
-                    case PWCommandState.NEW:         break;
-                    case PWCommandState.COMPLETED:   break;
-                    case PWCommandState.CANCELED:
-                    case PWCommandState.EXPIRED:
-                    case PWCommandState.ERROR:
-                    case PWCommandState.INTERNAL_FAIL:
+                    case PWCommandState.Init:         break;
+                    case PWCommandState.Success:   break;
+                    case PWCommandState.Canceled:
+                    case PWCommandState.Timeout:
+                    case PWCommandState.Error:
+                    case PWCommandState.ErrorQueuing:
                         // A failed or canceled command also cancels its follow-up command, which
                         // depends on it.
                         if (FollowUp != null)
@@ -759,9 +759,9 @@ namespace Valnelix.Core.Commands
                     ApiResult = e.CommandResult;
                     // Results for a deleted module are turned into a cancellation, so no module
                     // state is updated for it.
-                    if (Module.IsDeleted && Prestate != PWCommandState.CANCELED)
+                    if (Module.IsDeleted && Prestate != PWCommandState.Canceled)
                     {
-                        ForceState(PWCommandState.CANCELED);
+                        ForceState(PWCommandState.Canceled);
                         return true;
                     }
                     // Update progress
@@ -769,14 +769,14 @@ namespace Valnelix.Core.Commands
                     // Interpret
                     switch (Prestate)
                     {
-                        #region PWCommandState.PENDING
-                        case PWCommandState.PENDING:
+                        #region PWCommandState.Queued
+                        case PWCommandState.Queued:
                             if (Module.InfoCount == 0)
                                 PWCore.SetShortModuleTimings(Module);
                             break;
                         #endregion
-                        #region PWCommandState.WAITING
-                        case PWCommandState.WAITING:
+                        #region PWCommandState.WaitingResponse
+                        case PWCommandState.WaitingResponse:
                             if (e.PartIndex == 0)
                             {
                                 // Part 0 of WAITING marks the actual send. Timing starts here, and
@@ -793,8 +793,8 @@ namespace Valnelix.Core.Commands
                             }
                             break;
                         #endregion
-                        #region PWCommandState.COMPLETED
-                        case PWCommandState.COMPLETED:
+                        #region PWCommandState.Success
+                        case PWCommandState.Success:
                             bool _online = Module.Online;
                             Module.Network.ErrorCount = 0;
                             Module.FailedCount = 0;
@@ -821,14 +821,14 @@ namespace Valnelix.Core.Commands
                                 Module.Network.MC.LastSeenDate = DateTime.Now;
                             break;
                         #endregion
-                        #region PWCommandState.EXPIRED
-                        case PWCommandState.EXPIRED:
+                        #region PWCommandState.Timeout
+                        case PWCommandState.Timeout:
                             Milliseconds = (int)DateTime.Now.Subtract(SentTime).TotalMilliseconds;
                             Module.FailedCount++;
                             break;
                         #endregion
                         #region PWCommandState.INTERANAL_ERROR
-                        case PWCommandState.INTERNAL_FAIL:
+                        case PWCommandState.ErrorQueuing:
                             try
                             {
                                 if (IOModule.NetworkInterface.IsPortOpen)
@@ -837,8 +837,8 @@ namespace Valnelix.Core.Commands
                             } catch {}
                             break;
                         #endregion
-                        #region PWCommandState.ERROR
-                        case PWCommandState.ERROR:
+                        #region PWCommandState.Error
+                        case PWCommandState.Error:
                             PWCore.dbgWrite("{0}-{1}: API error '{2}'.", Module.Network.Name, Module.Name, e.ErrorMessage);
                             Milliseconds = (int)DateTime.Now.Subtract(SentTime).TotalMilliseconds;
                             if (e.ErrorMessage.Contains("BOOTLOAD ABORTED") && Module.FirmwareUpdate != null)
@@ -877,7 +877,7 @@ namespace Valnelix.Core.Commands
                                                 // Prestate is set back to PENDING so the command is
                                                 // not treated as finished. Returning false leaves
                                                 // State unchanged while the queue manager re-sends.
-                                                Prestate = PWCommandState.PENDING;
+                                                Prestate = PWCommandState.Queued;
                                                 return false;
                                             }
                                         }
@@ -888,8 +888,8 @@ namespace Valnelix.Core.Commands
                             }
                             break;
                         #endregion
-                        #region PWCommandState.CANCELED
-                        case PWCommandState.CANCELED:
+                        #region PWCommandState.Canceled
+                        case PWCommandState.Canceled:
                             break;
                         #endregion
                     }
@@ -897,7 +897,7 @@ namespace Valnelix.Core.Commands
                     // module updates for this result are done.
                     if (IsPreFinished)
                     {
-                        if (Prestate != PWCommandState.COMPLETED &&
+                        if (Prestate != PWCommandState.Success &&
                             FollowUp != null)
                             FollowUp.Cancel();
                         State = Prestate;

@@ -200,7 +200,7 @@ namespace Valnelix.Core.Threads {
                     }
                     // Circle and CirclePlus modules return here, before the allowed and expected
                     // bookkeeping below.
-                    if(m.Type == PWModuleType.Circle || m.Type == PWModuleType.CirclePlus)
+                    if(m.Type == PWModuleType.NR || m.Type == PWModuleType.NC)
                         return;
                     int nn = PWFormat.FindMac(_unknownMacs, m.MACAddress);
                     if(nn >= 0)
@@ -456,7 +456,7 @@ namespace Valnelix.Core.Threads {
                     PWIO.ResetModule(mod);
                 else if(mod.IsPendingLeave && !mod.IsLeaving && !mod.HasLeft)
                     PWIO.LeaveNetwork(mod);
-                else if(mod.Type < PWModuleType.Switch) {
+                else if(mod.Type < PWModuleType.SEDSwitch) {
                     if(force || mod.Expired || !mod.Online)
                         QueryNodeThread.QueryNodeInfoDirect(mod, 4, 0);
                 }
@@ -653,13 +653,13 @@ namespace Valnelix.Core.Threads {
 
                                 // Some post-connect actions (request switch intialization)
                                 switch(m.Type) {
-                                    case PWModuleType.Circle:
-                                    case PWModuleType.Stealth:
+                                    case PWModuleType.NR:
+                                    case PWModuleType.StealthZE:
                                         PWCore.CheckAndCreateNewAppliance(m);
                                         break;
-                                    case PWModuleType.Switch:
-                                    case PWModuleType.Sense:
-                                    case PWModuleType.Scan:
+                                    case PWModuleType.SEDSwitch:
+                                    case PWModuleType.SEDSense:
+                                    case PWModuleType.SEDScan:
                                         PWCore.CheckTrigger(m, 1);
                                         break;
                                 }

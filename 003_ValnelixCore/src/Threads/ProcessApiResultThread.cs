@@ -198,7 +198,7 @@ namespace Valnelix.Core.Threads
                         {
                             // A post-handling failure marks the command as Exception instead of
                             // stopping the worker.
-                            cmd.ForceState(PWCommandState.Exception);
+                            cmd.ForceState(PWCommandState.Error);
                         }
                     }
                     if (_stopThread)

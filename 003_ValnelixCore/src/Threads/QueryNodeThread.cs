@@ -227,7 +227,7 @@ namespace Valnelix.Core.Threads
 				{
 					case ApiCommand.APICOMMAND.PING:
 						// Circle modules are never pinged through the queue.
-						if (iomod.ModuleType == PWModuleType.Circle)
+						if (iomod.ModuleType == PWModuleType.NR)
 						{
 							return null;
 						}
@@ -1028,7 +1028,7 @@ namespace Valnelix.Core.Threads
 											}
 											break;
 										case ApiCommand.APICOMMAND.X_SET_CLOCK:
-											cmd.ForceState(SetTimeAndWait(cmd.Module) ? PWCommandState.Success : PWCommandState.Failed);
+											cmd.ForceState(SetTimeAndWait(cmd.Module) ? PWCommandState.Success : PWCommandState.Error);
 											break;
 										case ApiCommand.APICOMMAND.RESET:
 										case ApiCommand.APICOMMAND.GET_FEATURES:
@@ -1213,7 +1213,7 @@ namespace Valnelix.Core.Threads
 					{
 						// Cancelled commands, and commands that were given retries, never go to
 						// the failed list.
-						if (c.State != PWCommandState.Cancelled && c.Retries == 0
+						if (c.State != PWCommandState.Canceled && c.Retries == 0
 							&& !(qnt._failedcommands.Contains(c)))
 						{
 							qnt._failedcommands.Add(c);
@@ -1260,7 +1260,7 @@ namespace Valnelix.Core.Threads
 							cmd.IOModule = cmd.IOModule.NetworkInterface.AddModuleByMacId(mod.MACId);
 							// An INFO answer without a module makes the code rebuild the interface
 							// from the MAC id and set the command back to in progress.
-							cmd.State = PWCommandState.InProgress;
+							cmd.State = PWCommandState.WaitingResponse;
 							break;
 						}
 						mod = PWIO.GetModule(mod_info.Module);

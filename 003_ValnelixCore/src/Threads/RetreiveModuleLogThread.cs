@@ -286,14 +286,14 @@ namespace Valnelix.Core.Threads
 
             switch (mod.Type)
             {
-                case PWModuleType.Circle:
-                case PWModuleType.CirclePlus:
+                case PWModuleType.NR:
+                case PWModuleType.NC:
                     llac.ApiHandle = ((iomod.Specialized as PWNRInterface)).SendPowerMeterLogRequest(llac, ApiCommand.ApiResultHandler, PWRequestPriority.Priority, llac.BlockNr);
                     break;
-                case PWModuleType.Sense:
+                case PWModuleType.SEDSense:
                     llac.ApiHandle = ((iomod.Specialized as PWSenseInterface)).SendSenseLogRequest(llac, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, llac.BlockNr);
                     break;
-                case PWModuleType.Scan:
+                case PWModuleType.SEDScan:
                     llac.ApiHandle = ((iomod.Specialized as PWScanInterface)).SendScanLogRequest(llac, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, llac.BlockNr);
                     break;
             }
@@ -318,8 +318,8 @@ namespace Valnelix.Core.Threads
 
                     switch (mod.Type)
                     {
-                        case PWModuleType.Circle:
-                        case PWModuleType.CirclePlus:
+                        case PWModuleType.NR:
+                        case PWModuleType.NC:
                             {
                                 if (mod.IgonoreFirstLogEntry && le.index == 0)
                                     continue;
@@ -327,10 +327,10 @@ namespace Valnelix.Core.Threads
                                 success = success && ProcessPowerLogResult(mod, logE as PWCircleLogDataFlashEntry, laddress, le as PWPowerModuleLog.PowerLogEntry);
                             }
                             break;
-                        case PWModuleType.Sense:
+                        case PWModuleType.SEDSense:
                             success = success && ProcessSenseLogResult(mod, logE as PWSenseLogDataFlashEntry, laddress, le as PWSensorModuleLog.SensorLogEntry);
                             break;
-                        case PWModuleType.Scan:
+                        case PWModuleType.SEDScan:
                             success = success && ProcessScanLogResult(mod, logE as PWScanLogDataFlashEntry, laddress, le as PWSensorModuleLog.SensorLogEntry);
                             break;
                         default:

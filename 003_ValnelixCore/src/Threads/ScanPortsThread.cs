@@ -106,7 +106,7 @@ namespace Valnelix.Core.Threads {
                     } else if (ion.PortName == pn) return ion;
                 }
 
-                return PWNetworks.Instance.OpenPWNetworkInterface(portname, PWSendingMode.Direct);
+                return PWNetworks.Instance.OpenPWNetworkInterface(portname, PWSendingMode.Parallel);
             }
         }
 
@@ -116,10 +116,10 @@ namespace Valnelix.Core.Threads {
         /// </summary>
         internal static void onEvent(Object Sender, UInt64 CommandHandle, PWCommandResultEventArgs e) {
             ApiCommand cmd = (ApiCommand)e.Tag;
-            if (e.CommandState == PWCommandState.Finished && e.CommandResult is PWLocateMCResult) {
+            if (e.CommandState == PWCommandState.Success && e.CommandResult is PWLocateMCResult) {
                 IList<PWPort> ports = ((PWLocateMCResult)e.CommandResult).Ports;
                 foreach (PWPort pw in ports) {
-                    try { cmd.IONetwork = PWNetworks.Instance.AddPWNetworkInterface(pw, PWSendingMode.Direct); } catch (Exception) { }
+                    try { cmd.IONetwork = PWNetworks.Instance.AddPWNetworkInterface(pw, PWSendingMode.Parallel); } catch (Exception) { }
                 }
             }
             if (cmd != null) cmd.Set();
@@ -267,7 +267,7 @@ namespace Valnelix.Core.Threads {
                 } else {
                     PWCore.dbgWrite("Known network '{0}' (MC[hash={1}] status={2})", netw.Name, mc.GetHashCode(), mc.Online ? "Online" : "Offline");
                 }
-                if (netw.MC.ProtocolMajorVersionNumber > 1) ionetw.SetSendingMode(PWSendingMode.Direct);
+                if (netw.MC.ProtocolMajorVersionNumber > 1) ionetw.SetSendingMode(PWSendingMode.Parallel);
                 return netw;
             } catch (Exception) {
                 return null;

@@ -512,7 +512,7 @@ namespace Valnelix.Core.Threads {
                                             case ApiCommand.APICOMMAND.SET_RELAY:
                                                 PWNRInterface module1 = command.IOModule.Specialized as PWNRInterface;
                                                 if (module1 == null) {
-                                                    command.ForceState(PWCommandState.FAILED);
+                                                    command.ForceState(PWCommandState.Error);
                                                     continue;
                                                 }
                                                 _commands.Add(command);
@@ -573,7 +573,7 @@ namespace Valnelix.Core.Threads {
             // this keeps a command from entering the failed list twice.
             if (!sc.IsSuccess) {
                 lock (_failedcommands)
-                    if (c.State != PWCommandState.FAILED && c.Retries == 0 && !_failedcommands.Contains(c)) {
+                    if (c.State != PWCommandState.Error && c.Retries == 0 && !_failedcommands.Contains(c)) {
                         _failedcommands.Add(c);
                     }
             }

@@ -161,7 +161,7 @@ namespace Valnelix.IO.Communication
                         _open = false;
                         if (NetworkInterface != null)
                         {
-                            NetworkInterface.LogMessage("Port " + PortIdentifier + " closed: " + ex.Message, PWMessageType.IOException);
+                            NetworkInterface.LogMessage("Port " + PortIdentifier + " closed: " + ex.Message, PWMessageType.IOAborted);
                         }
                     }
                     break;

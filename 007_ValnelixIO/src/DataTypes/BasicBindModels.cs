@@ -73,7 +73,8 @@ namespace Valnelix.IO.DataTypes
 
     #region Class PWMessageType
     /// <summary>
-    /// Values 0 to 5 cover IO and host messages, and 6 to 11 are the Debug kinds.
+    /// Values 0 to 5 cover IO and host messages, 6 to 11 are the Debug kinds, and 12 is a lost
+    /// connection.
     /// </summary>
     public enum PWMessageType : int
     {
@@ -88,7 +89,11 @@ namespace Valnelix.IO.DataTypes
         DebugRequestStateChange = 8,
         DebugRequestStateTTL = 9,
         DebugCommandDetailIn = 10,
-        DebugCommandDetailOut = 11
+        DebugCommandDetailOut = 11,
+        /// <summary>
+        /// The connection to the stick was lost; the network can no longer send.
+        /// </summary>
+        IOAborted = 12
     }
     #endregion
 
