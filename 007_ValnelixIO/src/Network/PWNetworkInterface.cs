@@ -1786,12 +1786,16 @@ namespace Valnelix.IO.Network
             }
             else
             {
-                if (!_settings.ContainsKey(pvModuleType) || _settings[pvModuleType] == null)
+                // Commands sent in parallel ask for settings from several threads at once.
+                lock (_settings)
                 {
-                    // Settings for each module type are created on first request and then reused.
-                    _settings[pvModuleType] = new PWModuleSettings(pvModuleType);
+                    if (!_settings.ContainsKey(pvModuleType) || _settings[pvModuleType] == null)
+                    {
+                        // Settings for each module type are created on first request and then reused.
+                        _settings[pvModuleType] = new PWModuleSettings(pvModuleType);
+                    }
+                    return _settings[pvModuleType];
                 }
-                return _settings[pvModuleType];
             }
             
             

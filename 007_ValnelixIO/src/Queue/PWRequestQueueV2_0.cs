@@ -332,7 +332,7 @@ namespace Valnelix.IO.Queue
                 get { return _CantAssignUntil; }
                 set {
                         _CantAssignUntil = value;
-                    System.Diagnostics.Trace.WriteLine(string.Format("Post delay ({2:mm:ss.fff}): Start: {0:mm:ss.fff} Until {1:mm:ss.fff}", DateTime.Now, value,(value-DateTime.Now) ));
+                    System.Diagnostics.Trace.WriteLine(string.Format("Post delay ({2:mm\\:ss\\.fff}): Start: {0:mm:ss.fff} Until {1:mm:ss.fff}", DateTime.Now, value,(value-DateTime.Now) ));
                 }
             }
 

@@ -260,8 +260,11 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
             catch (Exception ex)
             {
                 StopListening();
-                SendableCommand.ErrorMessage = ex.Message;
-                CommandState = PWCommandState.Error;
+                if (!IsFinal(CommandState))
+                {
+                    SendableCommand.ErrorMessage = ex.Message;
+                    CommandState = PWCommandState.Error;
+                }
                 return false;
             }
 
