@@ -180,6 +180,37 @@ namespace Valnelix.Tests.IO
         }
 
         [Fact]
+        public void Retry_AsksForTheCommandAgain()
+        {
+            PWModuleInterface ghost = _fixture.Network.AddModuleByMacId(0x00A1B2C3000000ED);
+            int timeouts = 0;
+
+            PWCommandResultEventArgs last = StickFixture.Run(h => ghost.SendModuleInfoRequest(null, (s, c, e) =>
+            {
+                if (e.CommandState == PWCommandState.Timeout && ++timeouts == 1)
+                {
+                    e.Retry = true;
+                    return;
+                }
+                h(s, c, e);
+            }, PWRequestPriority.Normal));
+
+            Assert.Equal(2, timeouts);
+            Assert.Equal(1, last.Retries);
+        }
+
+        [Fact]
+        public void CommandTheStickRefuses_EndsInError()
+        {
+            PWModuleInterface plug = _fixture.Plug(PowerPlug);
+
+            PWCommandResultEventArgs refused = StickFixture.Run(h => plug.SendGetFeatureSetRequest(null, h, PWRequestPriority.Normal));
+
+            Assert.Equal(PWCommandState.Error, refused.CommandState);
+            Assert.Contains("HN_COMMAND_INVALID", refused.ErrorMessage);
+        }
+
+        [Fact]
         public void UnknownMac_TimesOut_AndTheQueueGoesOn()
         {
             PWNetworkInterface network = _fixture.Network;
