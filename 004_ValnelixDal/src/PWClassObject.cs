@@ -2255,7 +2255,12 @@ namespace Valnelix.Dal {
 
         public virtual PWClassObject Clone()
         {
-            return Clone(null);
+            return Clone((string[])null);
+        }
+
+        public PWClassObject Clone(string excludecol)
+        {
+            return Clone(new string[] { excludecol });
         }
 
         /// <summary>
@@ -2425,6 +2430,11 @@ namespace Valnelix.Dal {
         public List<Int32> FetchIds(String whr, String ordr, Int32 limit)
         {
             return FetchIds(this.GetType(), whr, ordr, limit);
+        }
+
+        public List<Int32> FetchIds(String whr, String ordr)
+        {
+            return FetchIds(whr, ordr, 0);
         }
 
         public virtual int Store()
@@ -2926,6 +2936,16 @@ namespace Valnelix.Dal {
             lock (Parameters)
                 return (Parameters.TryGetValue(name, out sv) && PWDBObject.TryParse(sv, out d))
                         ? d : dflt;            
+        }
+
+        public T GetParameter<T>(string name, T dflt) {
+            // Hands on to the typed overload of the default's type; other types read as text.
+            object d = dflt;
+            if (d is DateTime) return (T)(object)GetParameter(name, (DateTime)d);
+            if (d is double) return (T)(object)GetParameter(name, (double)d);
+            if (d is int) return (T)(object)GetParameter(name, (int)d);
+            if (d is bool) return (T)(object)GetParameter(name, (bool)d);
+            return (T)(object)GetParameter(name, d == null ? null : d.ToString());
         }
 
         public void SetParameter(string name, DateTime value) {

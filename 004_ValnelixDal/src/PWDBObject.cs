@@ -1061,6 +1061,11 @@ namespace Valnelix.Dal
         /// <param name="key">the unique id name in the table (skipped in the insert)</param>
         /// <returns>returns a query with the correct syntax for an SQL driver</returns>
 
+        public static string BuildInsert(string tablename, Hashtable row)
+        {
+            return BuildInsert(tablename, row, null);
+        }
+
         public static string BuildInsert(string tablename, Hashtable row, string key)
         {
             string names = "";

@@ -147,6 +147,11 @@ namespace Valnelix.Dal
             return FetchRow(query);
         }
 
+        protected static Hashtable FetchRow(Type clss, string whr)
+        {
+            return FetchRow(clss, whr, null);
+        }
+
         protected static Hashtable FetchRow(Type clss, string whr, string ordr)
         {
             string query = BuildQuery(GetTableName(clss), null, whr, ordr, 0);

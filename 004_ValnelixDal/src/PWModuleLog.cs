@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Collections;
 using System.Collections.Generic;
 using Valnelix.Util;
-using Valnelix.Util.TypeConversion;
 
 namespace Valnelix.Dal
 {

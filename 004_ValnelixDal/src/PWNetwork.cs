@@ -244,11 +244,11 @@ namespace Valnelix.Dal
                     if ( mc.Id>0 ) {
                         // A module found at the MC address whose type is below MC is promoted to
                         // MC and stored before the type check, so only a type above MC throws.
-                        if ( mc.Type<(int)PWModuleType.MC ) {
-                            mc.Type = (int)PWModuleType.MC;
+                        if ( mc.Type<PWModule.TYPE_MC ) {
+                            mc.Type = PWModule.TYPE_MC;
                             mc.Store();
                         }
-                        if ( mc.Type!=(int)PWModuleType.MC ) {
+                        if ( mc.Type!=PWModule.TYPE_MC ) {
                             throw new PWDataException(this.GetType(),"Wrong module type for MC");
                         }
                         // The coordinator is attached to this network if it is stored under
@@ -268,15 +268,15 @@ namespace Valnelix.Dal
             }
             set {
                 _MC = null;
-                if ( value.Type==(int)PWModuleType.Unknown ) {
+                if ( value.Type==PWModule.TYPE_UNKNOWN ) {
                     // A new module is stored first so it has an Id, then stored again with its
                     // type set to MC.
                     if ( value.Id==0 ) {
                         value.Store();
                     }
-                    value.Type = (int)PWModuleType.MC;
+                    value.Type = PWModule.TYPE_MC;
                     value.Store();
-                } else if ( value.Type!=(int)PWModuleType.MC ) {
+                } else if ( value.Type!=PWModule.TYPE_MC ) {
                     throw new PWDataException(this.GetType(),"Wrong module type for MC");
                 }
                 this["MCMACAddress"] = value.MACAddress;
@@ -299,11 +299,11 @@ namespace Valnelix.Dal
                     if ( nc.Id>0 ) {
                         // Any linked module below MC is set to NC here, although the query only
                         // selects rows with Type 1.
-                        if ( nc.Type<(int)PWModuleType.MC ) {
-                            nc.Type = (int)PWModuleType.NC;
+                        if ( nc.Type<PWModule.TYPE_MC ) {
+                            nc.Type = PWModule.TYPE_NC;
                             nc.Store();
                         }
-                        if ( nc.Type!=(int)PWModuleType.NC ) {
+                        if ( nc.Type!=PWModule.TYPE_NC ) {
                             throw new PWDataException(this.GetType(),"Wrong module type for NC");
                         }
                     }
@@ -329,11 +329,11 @@ namespace Valnelix.Dal
                     _NC = null;
                     return;
                 }
-                if ( value.Type!=(int)PWModuleType.NC ) {
+                if ( value.Type!=PWModule.TYPE_NC ) {
                     if ( value.Id==0 ) {
                         value.Store();
                     }
-                    value.Type = (int)PWModuleType.NC;
+                    value.Type = PWModule.TYPE_NC;
                     value.Store();
                 }
                 this["NCMACAddress"] = value.MACAddress;
@@ -415,7 +415,7 @@ namespace Valnelix.Dal
                         foreach ( PWModule mod in PWModule.List ) {
                             // Only ZigBee modules, plus modules whose type is still Unknown, are
                             // kept here, and only when they belong to this network.
-                            if ( (!mod.IsZigBee && mod.Type!=(int)PWModuleType.Unknown) || mod.Network!=this ) {
+                            if ( (!mod.IsZigBee && mod.Type!=PWModule.TYPE_UNKNOWN) || mod.Network!=this ) {
                                 continue;
                             }
                             _modules.Add(mod);
