@@ -266,7 +266,7 @@ namespace Valnelix.Settings {
         {
             get
             {
-                return TraceToWindowFlags == TraceFlags.ALL;
+                return TraceToWindowFlags == TraceFlags.All;
             }
         }
 
@@ -274,25 +274,25 @@ namespace Valnelix.Settings {
 
         public enum TraceFlags
         {
-            NONE = 0,
-            ALL = -1,
+            None = 0,
+            All = -1,
 
-            HTTPD = 0x01,
-            VALNELIX = 0x02,
+            Http = 0x01,
+            Valnelix = 0x02,
 
-            LEGRAND = 0x04,
+            Legrand = 0x04,
 
-            ZIGBEE = VALNELIX | LEGRAND | 0x180, // plus sniff
-            ENOCEAN = 0x08,
+            Zigbee = Valnelix | Legrand | 0x180, // plus sniff
+            Enocean = 0x08,
 
-            SMILE = 0x10,
-            STRETCH = 0x20,
+            Smile = 0x10,
+            Stretch = 0x20,
 
-            BROADCASTS = 0x40,
+            NetBroadcast = 0x40,
 
-            SENSE = 0x80,
-            SCAN = 0x100,
-            SED = SCAN | SENSE
+            Sense = 0x80,
+            NetScan = 0x100,
+            SED = NetScan | Sense
         }
 
         public static bool TraceHttpServer { get; set; } // trace http server
@@ -429,7 +429,7 @@ namespace Valnelix.Settings {
             {
                 if (_applicationPath == null || _applicationPath.Length == 0)
                 {
-                    _applicationPath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+                    _applicationPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
                 }
                 if (!_applicationPath.EndsWith("\\"))
                 {
