@@ -7,6 +7,7 @@ using System.Data.OleDb;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using Mono.Data.Sqlite;
 using Valnelix.Util;
 
 namespace Valnelix.Dal
@@ -181,7 +182,7 @@ namespace Valnelix.Dal
             {
                 if (_dbStaticConnection == null)
                 {
-                    _dbStaticConnection = new OleDbConnection(_dbSourceString);
+                    _dbStaticConnection = IsSqlite ? (IDbConnection)new SqliteConnection(_dbSourceString) : new OleDbConnection(_dbSourceString);
                     _dbStaticConnection.Open();
                 }
                 return _dbStaticConnection;
@@ -192,6 +193,16 @@ namespace Valnelix.Dal
         }
 
         protected static string _dbSourceString;
+
+        /// <summary>
+        /// Builds a command for the query on the current thread's connection (OleDb or SQLite).
+        /// </summary>
+        protected static IDbCommand CreateCommand(string q)
+        {
+            IDbCommand cmd = dbConnection.CreateCommand();
+            cmd.CommandText = q;
+            return cmd;
+        }
 
         public static void ThreadExitHandler(PWThread pwtrd, Thread systhrd)
         {
@@ -749,7 +760,7 @@ namespace Valnelix.Dal
                 _fetchRowQCount++;
                 DateTime start = DateTime.Now;
 
-                OleDbCommand cmd = new OleDbCommand(q, dbConnection as OleDbConnection);
+                IDbCommand cmd = CreateCommand(q);
                 SelectQueryCount++;
                 IDataReader reader = cmd.ExecuteReader(CommandBehavior.SingleRow);
                 Hashtable values = FetchRow(reader);
@@ -792,7 +803,7 @@ namespace Valnelix.Dal
             {
                 _readQueryCount++;
                 DateTime start = DateTime.Now;
-                OleDbCommand cmd = new OleDbCommand(q, dbConnection as OleDbConnection);
+                IDbCommand cmd = CreateCommand(q);
                 SelectQueryCount++;
                 IDataReader r = cmd.ExecuteReader();
 
@@ -820,7 +831,7 @@ namespace Valnelix.Dal
             if (q.Length == 0)
                 return 0;
             DateTime start = DateTime.Now;
-            OleDbCommand cmd = new OleDbCommand(q, dbConnection as OleDbConnection);
+            IDbCommand cmd = CreateCommand(q);
             DateTime timeToRetry = DateTime.Now.AddMilliseconds(200);
             do
             {
@@ -836,6 +847,16 @@ namespace Valnelix.Dal
                     if (e.ErrorCode == -2147467259)
                     {
                         // this error indicates that ISAM driver wasn't able to lock the db fast enough
+                        Thread.Sleep(50);
+                        continue;
+                    }
+                    throw new PWDBException(e.Message + ": " + q, e);
+                }
+                catch (SqliteException e)
+                {
+                    if (e.ErrorCode == SQLiteErrorCode.Busy || e.ErrorCode == SQLiteErrorCode.Locked)
+                    {
+                        // the database file is locked by another connection; retry as for the ISAM driver
                         Thread.Sleep(50);
                         continue;
                     }
@@ -865,7 +886,7 @@ namespace Valnelix.Dal
                 DateTime start = DateTime.Now;
                 if (q.Length > 0)
                 {
-                    OleDbCommand cmd = new OleDbCommand(q, dbConnection as OleDbConnection);
+                    IDbCommand cmd = CreateCommand(q);
                     WriteQueryCount++;
                     cmd.ExecuteNonQuery();
                     if (TraceSql) Trace(start, q);
@@ -887,7 +908,11 @@ namespace Valnelix.Dal
 
             string sql = "";
             String cmdtext;
-            if (!IsSql)
+            if (IsSqlite)
+            {
+                cmdtext = "SELECT last_insert_rowid()";
+            }
+            else if (!IsSql)
             {
                 cmdtext = "SELECT @@IDENTITY";
             }
@@ -897,7 +922,7 @@ namespace Valnelix.Dal
                 sql = q;
                 cmdtext = q;
             }
-            OleDbCommand cmd = new OleDbCommand(cmdtext, dbConnection as OleDbConnection);
+            IDbCommand cmd = CreateCommand(cmdtext);
             SelectQueryCount++;
             object id = cmd.ExecuteScalar();
 

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.Common;
 using System.Data.OleDb;
 using System.Collections;
 using System.Collections.Generic;
@@ -122,10 +123,11 @@ namespace Valnelix.Dal
             List<String> names = new List< string>();
             try
             {
-                OleDbConnection c = dbConnection as OleDbConnection;
                 // Restriction array order is catalog, schema, table, column; only the table name
                 // is constrained.
-                DataTable schema = c.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] {null, null, tablename, null});
+                DataTable schema = IsSqlite
+                    ? ((DbConnection)dbConnection).GetSchema("Columns", new string[] {null, null, tablename, null})
+                    : (dbConnection as OleDbConnection).GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] {null, null, tablename, null});
                 DataColumn nameColumn = schema.Columns["COLUMN_NAME"];
                 foreach (DataRow row in schema.Rows)
                     names.Add(row[nameColumn].ToString());
