@@ -7,7 +7,6 @@ using Valnelix.IO;
 using Valnelix.IO.Utilities;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Data;
-using Valnelix.IO.Parser;
 using Valnelix.Dal;
 
 namespace Valnelix.Core

@@ -451,7 +451,20 @@ namespace Valnelix.Core
             {
                 // The id combines the running exe name and database path, so the same program on
                 // another database registers separately.
-                return PWProcess.CreateApplicationId(Process.GetCurrentProcess().MainModule.ModuleName, PWSettings.DatabasePath);
+                return PWProcess.CreateApplicationId(ModuleName, PWSettings.DatabasePath);
+            }
+        }
+
+        /// <summary>
+        /// The program's own file name, from the entry assembly: under Mono Process.MainModule is
+        /// the mono binary.
+        /// </summary>
+        private static string ModuleName
+        {
+            get
+            {
+                var entry = System.Reflection.Assembly.GetEntryAssembly();
+                return entry != null ? Path.GetFileName(entry.Location) : Process.GetCurrentProcess().MainModule.ModuleName;
             }
         }
 
@@ -502,7 +515,7 @@ namespace Valnelix.Core
             if (process == null) return null;
             // Another program registered under the same id is not treated as a running copy of
             // this one.
-            if (process.MainModule.ModuleName != Process.GetCurrentProcess().MainModule.ModuleName) return null;
+            if (!ModuleName.Equals(GetRegisterValue("Name", "") as string, StringComparison.OrdinalIgnoreCase)) return null;
             return process;
         }
 

@@ -230,7 +230,6 @@ namespace Valnelix.Core
             ShowProgress(null);
             try
             {
-                var useole = DatabaseSource.ToLower().Contains("microsoft.jet");
                 String newver = PWValnelix.PreinitClasses(DatabaseSource, PWSettings.Language, new PWTranslate.Translator());
                 // A FeatureFormat of 0 marks expiration dates in the old format. They are copied
                 // over once and the format is set to 1.
@@ -250,9 +249,6 @@ namespace Valnelix.Core
                 }
                 if (!_reInitiating)
                     OriginalDatabaseVersion = newver;
-                // Only the Jet database gets language and type lists and the upgrade pipeline. MS
-                // SQL and SQLite sources return straight after pre-initialization.
-                if (!useole) return;
                 dbgWrite("Initializing...");
                 UpdateLanguages(false);
                 var closest = PWTranslate.ClosestSupportedLanguage(PWSettings.Language);

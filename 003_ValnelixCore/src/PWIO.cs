@@ -14,19 +14,14 @@ using Valnelix.IO.DataTypes;
 using Valnelix.Core.Commands;
 using Valnelix.Core.Threads;
 using Valnelix.IO.Utilities;
-using Valnelix.Core.Collections;
 using Valnelix.IO.Remote;
-using Valnelix.Core.Jobs;
 using Valnelix.Util;
-using Valnelix.Core.WatchDog;
 using Valnelix.ExternalDevices;
 using Valnelix.IO.Queue;
 using Valnelix.IO.DataTypes.Sense;
 using Valnelix.IO.DataTypes.Scan;
-using Valnelix.Core.TimeAndRelays;
 using Valnelix.IO.Results;
 using Valnelix.Utils;
-using PresentationWindows.Other;
 using System.Xml;
 using Valnelix.ExternalDevices.Helpers;
 
@@ -107,7 +102,7 @@ namespace Valnelix.Core
             catch (Exception) { }
         }
 
-        private static bool IsTracing(TraceSystemFlag flags)
+        private static bool IsTracing(PWSettings.TraceFlags flags)
         {
             return (PWSettings.TraceToWindowFlags & flags) != 0;
         }
@@ -182,7 +177,7 @@ namespace Valnelix.Core
 
                 if (PWApplication.F_MultipleNetworks)
                 {
-                    if (PWSettings.TracePorts || PWSettings.DiagMode || (PWSettings.TraceToWindowFlags & (TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent)) != 0)
+                    if (PWSettings.TracePorts || PWSettings.DiagMode || (PWSettings.TraceToWindowFlags & (PWSettings.TraceFlags.Valnelix)) != 0)
                     {
                         string dir = " ??? ";
                         switch (e.MessageType)
@@ -196,7 +191,7 @@ namespace Valnelix.Core
                             default:
                                 return;
                         }
-                        if ((PWSettings.TraceToWindowFlags & (TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent)) != 0)
+                        if ((PWSettings.TraceToWindowFlags & (PWSettings.TraceFlags.Valnelix)) != 0)
                         {
                             Tracing.Trace(iofm.PortName, dir, e.Message);
                         }
@@ -299,7 +294,7 @@ namespace Valnelix.Core
             PWModule mod = GetModule(e.Module.Module);
             mod.LastSeenDate = DateTime.Now;
             string id = PWBin.UInt32ToHexString(e.Id);
-            if (IsTracing(TraceSystemFlag.EnOcean))
+            if (IsTracing(PWSettings.TraceFlags.Enocean))
                 Tracing.Trace("ZE_" + mod.Name, "RPRT", id);
             PWModule enmod = PWModule.GetByAddress("EN" + id);
             // Same two-step address lookup as in frame processing. If neither exists, the empty
@@ -336,7 +331,7 @@ namespace Valnelix.Core
                 if (enmod.Id == 0) enmod = PWModule.GetByAddress(mod.MACAddress.Substring(12) + "EN" + id);
                 if (enmod.Id > 0)
                 {
-                    if (IsTracing(TraceSystemFlag.EnOcean))
+                    if (IsTracing(PWSettings.TraceFlags.Enocean))
                         Tracing.Trace("ZE_" + mod.Name, "RAW", enmod.Name + ": " + rawdata);
                     enmod.LastSeenDate = DateTime.Now;
                     // Payload decoding needs at least 36 characters. Shorter frames for a known
@@ -434,7 +429,7 @@ namespace Valnelix.Core
                                 // changes the module type.
                                 if ((db0 & 128) == 0)
                                 {
-                                    if (IsTracing(TraceSystemFlag.EnOcean))
+                                    if (IsTracing(PWSettings.TraceFlags.Enocean))
                                         Tracing.Trace("ZE_" + mod.Name, "4BS", "{0} {1} {2} {3} {4}", db3, db2, db1, db0, data);
                                     DateTime now = DateTime.Now;
                                     switch (enmod.Type)
@@ -456,7 +451,7 @@ namespace Valnelix.Core
                                             // Milliseconds are not removed.
                                             PWCO2Log co2log = new PWCO2Log(enmod, now.AddSeconds(-now.Second), enmod.CO2ppm, enmod.Temperature, enmod.Humidity, false);
                                             co2log.Store(enmod);
-                                            if (IsTracing(TraceSystemFlag.EnOcean))
+                                            if (IsTracing(PWSettings.TraceFlags.Enocean))
                                                 Tracing.Trace(mod.Network.Name, enmod.Name, "{0}-{1}: Report: tem={2}, hum={3}, co2={4}", enmod.Type, enmod.RoomName, enmod.Temperature, enmod.Humidity, enmod.CO2ppm);
                                             break;
                                         case 2005:
@@ -468,7 +463,7 @@ namespace Valnelix.Core
                                             enmod.DoEvent("rprt", new object[] { enmod.Temperature });
                                             PWSenseLog senselog = new PWSenseLog(enmod, DateTime.Now, enmod.Temperature, 0d, false);
                                             senselog.Store(enmod);
-                                            if (IsTracing(TraceSystemFlag.EnOcean))
+                                            if (IsTracing(PWSettings.TraceFlags.Enocean))
                                                 Tracing.Trace(mod.Network.Name, enmod.Name, "{0}-{1}: Report: tem={2}", enmod.Type, enmod.RoomName, enmod.Temperature);
                                             break;
                                     }
@@ -499,7 +494,7 @@ namespace Valnelix.Core
             }
             if (enmod == null || enmod.Id == 0)
             {
-                if (IsTracing(TraceSystemFlag.EnOcean))
+                if (IsTracing(PWSettings.TraceFlags.Enocean))
                     Tracing.Trace(mod.Name, "RAW", rawdata);
             }
             return enmod;
@@ -530,7 +525,7 @@ namespace Valnelix.Core
             // hour is stored under one hour-aligned timestamp. Milliseconds are not removed.
             PWSenseLog log = new PWSenseLog(mod, now.AddMinutes(-now.Minute).AddSeconds(-now.Second), mod.Temperature, mod.Humidity, true);
             log.StoreTemp(mod);
-            if (IsTracing(TraceSystemFlag.Msgs_Received))
+            if (IsTracing(PWSettings.TraceFlags.Valnelix))
                 Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: Report: tem={2}, hum={3}", mod.Type, mod.RoomName, (int)e.Result.Temperature, (int)e.Result.Humidity);
             TraceSED(mod, "{0}|{1}|Report|T={2}|H={3}\r\n", PWFormat.ISODateTimeString(DateTime.Now), mod.Name, Math.Round(e.Result.Temperature, 1), Math.Round(e.Result.Humidity, 1));
         }
@@ -541,7 +536,7 @@ namespace Valnelix.Core
             PWNetwork netw = GetNetwork(ionetw);
             if (netw.Id == 0) return;
             string grpmac = e.GroupMac.ToString("X16");
-            if (IsTracing(TraceSystemFlag.Broadcast))
+            if (IsTracing(PWSettings.TraceFlags.NetBroadcast))
             {
                 string values = "";
                 foreach (KeyValuePair<PWPortMask, byte> item in e.Values)
@@ -613,7 +608,7 @@ namespace Valnelix.Core
             foreach (KeyValuePair<PWPortMask, byte> item in e.Values)
             {
                 bool on = item.Value > 0;
-                if (IsTracing(TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+                if (IsTracing(PWSettings.TraceFlags.Valnelix))
                     Tracing.Trace(netw.Name, mod.Name, "{0}-{1}: Broadcast={2}:{3}={4}", mod.Type, mod.RoomName, grpmac, item.Key, on ? "On" : "Off");
                 foreach (byte portnr in PortMaskCalculator.ActivePortNumbers(item.Key))
                 {
@@ -784,7 +779,7 @@ namespace Valnelix.Core
                     dbgWrite("New in this network: {0}:{1}-{2}:{3}", netw.Name, mod.Id, mod.MACAddress, mod.Type);
                     AddModuleToNetwork(netw, mod);
                 }
-                if (IsTracing(TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+                if (IsTracing(PWSettings.TraceFlags.Valnelix))
                     Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: Awake : reason={2}", mod.Type, mod.RoomName, e.Reason);
                 TraceSED(mod, "{0}|{1}|Awake|{2}\r\n", PWFormat.ISODateTimeString(DateTime.Now), mod.Name, e.Reason);
 
@@ -929,7 +924,7 @@ namespace Valnelix.Core
                     }
                     catch (Exception ex)
                     {
-                        if (IsTracing(TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+                        if (IsTracing(PWSettings.TraceFlags.Valnelix))
                             Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: PWIO.AnnounceAwake Exception {2}", mod.Type, mod.RoomName, ex.Message);
                     }
                 }
@@ -972,7 +967,7 @@ namespace Valnelix.Core
             PWModuleInterface ionc = GetInterface(mod.Network.NC);
             if (ionc == null || !(ionc.Specialized is PWNCInterface) || ionc.NetworkInterface == null || !ionc.NetworkInterface.IsPortOpen) return;
             PWNCInterface nc = ionc.Specialized as PWNCInterface;
-            if (IsTracing(TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+            if (IsTracing(PWSettings.TraceFlags.Valnelix))
                 Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: Removing module from NC {2}", mod.Type, ModuleLabel(mod), mod.Network.NC.Name);
             RemoveFromBroadcastLists(mod);
             AcceptModulesThread.RemoveAllowed(mod.Network, mod.MACAddress);
@@ -991,7 +986,7 @@ namespace Valnelix.Core
             PWModuleInterface ionc = GetInterface(netw.NC);
             if (ionc == null || !(ionc.Specialized is PWNCInterface)) return;
             PWNCInterface nc = ionc.Specialized as PWNCInterface;
-            if (IsTracing(TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+            if (IsTracing(PWSettings.TraceFlags.Valnelix))
                 Tracing.Trace(netw.Name, mod.Name, "{0}-{1}: Removing registration of module from NC {2}", mod.Type, ModuleLabel(mod), mod.Network.NC.Name);
             RemoveFromBroadcastLists(mod);
             AcceptModulesThread.RemoveAllowed(mod.Network, mod.MACAddress);
@@ -1024,7 +1019,7 @@ namespace Valnelix.Core
             // An already reset module is not reset twice. Its removal is driven by
             // LeaveNetworkHandler or the wake-up path.
             if (mod.IsReset) return;
-            if (IsTracing(TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+            if (IsTracing(PWSettings.TraceFlags.Valnelix))
                 Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: Resetting module...", mod.Type, ModuleLabel(mod));
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.RESET, mod);
             cmd.RealTimeHandler = new ApiCommand.ApiCommandHandler(LeaveNetworkHandler);
@@ -1162,7 +1157,7 @@ namespace Valnelix.Core
         {
             if (!cmd.IsFinished) return;
             PWModule mod = cmd.Module;
-            if (IsTracing(TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+            if (IsTracing(PWSettings.TraceFlags.Valnelix))
                 Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: SetSleepHandler {2} {3}", mod.Type, ModuleLabel(mod), cmd.Command, cmd.State);
             TraceSED(mod, "{0}|{1}|SleepSet|{2}\r\n", PWFormat.ISODateTimeString(DateTime.Now), mod.Name, cmd.IsSuccess);
             if (!cmd.IsSuccess) return;
@@ -1178,7 +1173,7 @@ namespace Valnelix.Core
         {
             if (!cmd.IsFinished) return;
             PWModule mod = cmd.Module;
-            if (IsTracing(TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+            if (IsTracing(PWSettings.TraceFlags.Valnelix))
                 Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: LeaveNetworkHandler {2} {3}", mod.Type, ModuleLabel(mod), cmd.Command, cmd.State);
             mod.IsLeaving = false;
             switch (cmd.Command)
@@ -1206,7 +1201,7 @@ namespace Valnelix.Core
                     if (mod.IsPendingDelete)
                     {
                         mod.IsPendingDelete = false;
-                        if (IsTracing(TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+                        if (IsTracing(PWSettings.TraceFlags.Valnelix))
                             Tracing.Trace(netw.Name, mod.Name, "{0}-{1}: LeaveNetworkHandler Module deleted from database", mod.Type, ModuleLabel(mod));
                         // Negative-type records are hard deleted, while all others use the normal
                         // delete.
@@ -1221,7 +1216,7 @@ namespace Valnelix.Core
 
         internal static void ClearModuleLog(PWModule mod, PWModuleInterface iomod)
         {
-            if (IsTracing(TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+            if (IsTracing(PWSettings.TraceFlags.Valnelix))
                 Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: Log needs erasing. Current index is: {2}", mod.Type, mod.RoomName, mod.LogAddress);
             PWCore.dbgWrite("ClearModuleLog: {0}-{1}: Clearing log. Current index is: {2}", mod.Network.Name, mod.Name, mod.LogAddress);
             PWClockInfo clock = new PWClockInfo(DateTime.Now.ToUniversalTime());
@@ -1251,7 +1246,7 @@ namespace Valnelix.Core
         {
             if (!cmd.IsFinished) return;
             PWModule mod = cmd.Module;
-            bool tracing = IsTracing(TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent);
+            bool tracing = IsTracing(PWSettings.TraceFlags.Valnelix);
             if (tracing)
                 Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: LogErasedHandler {2} {3}", mod.Type, ModuleLabel(mod), cmd.Command, cmd.State);
             if (!cmd.IsSuccess) return;
@@ -1310,7 +1305,7 @@ namespace Valnelix.Core
         {
             if (!cmd.IsFinished) return;
             PWModule mod = cmd.Module;
-            if (IsTracing(TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+            if (IsTracing(PWSettings.TraceFlags.Valnelix))
                 Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: SetIntervalHandler {2} {3}", mod.Type, ModuleLabel(mod), cmd.Command, cmd.State);
             if (!cmd.IsSuccess) return;
             dbgWrite("{0}:{1} Interval set. type={2}", mod.Network.Name, mod.MACAddress, mod.Type);
@@ -1320,7 +1315,7 @@ namespace Valnelix.Core
         {
             if (!cmd.IsFinished) return;
             PWModule mod = cmd.Module;
-            if (IsTracing(TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+            if (IsTracing(PWSettings.TraceFlags.Valnelix))
                 Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: SetParametersHandler {2} {3}", mod.Type, ModuleLabel(mod), cmd.Command, cmd.State);
             if (!cmd.IsSuccess) return;
             mod.DoSendParameters = false;
@@ -1331,7 +1326,7 @@ namespace Valnelix.Core
         {
             if (!cmd.IsFinished) return;
             PWModule mod = cmd.Module;
-            if (IsTracing(TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+            if (IsTracing(PWSettings.TraceFlags.Valnelix))
                 Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: DoCalibrateHandler {2} {3}", mod.Type, ModuleLabel(mod), cmd.Command, cmd.State);
             if (!cmd.IsSuccess) return;
             mod.ScanDoCalibration = false;
@@ -1343,7 +1338,7 @@ namespace Valnelix.Core
             if (!cmd.IsFinished) return;
             PWModule mod = cmd.Module;
             mod.LastClockSetCommand = DateTime.Now;
-            if (IsTracing(TraceSystemFlag.Software | TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+            if (IsTracing(PWSettings.TraceFlags.Valnelix))
                 Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: SetClockHandler {2} {3}", mod.Type, ModuleLabel(mod), cmd.Command, cmd.State);
             if (!cmd.IsSuccess) return;
             dbgWrite("{0}:{1} Clock set. type={2}", mod.Network.Name, mod.MACAddress, mod.Type);
@@ -1364,7 +1359,7 @@ namespace Valnelix.Core
             }
             PWModuleInterface iomod = GetInterface(mod);
             if (iomod == null || !(iomod.Specialized is PWSleepyEndDeviceInterface)) return;
-            if (IsTracing(TraceSystemFlag.Msgs_Received | TraceSystemFlag.Msgs_Sent))
+            if (IsTracing(PWSettings.TraceFlags.Valnelix))
                 Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: Setting sleep behaviour: wu={2}, nwu={3}, wui={4}", mod.Type, ModuleLabel(mod), awaketime, nextwakeup, wakupinterval);
             TraceSED(mod, "{0}|{1}|SetSleep|{2}|{3}|{4}\r\n", PWFormat.ISODateTimeString(DateTime.Now), mod.Name, awaketime, nextwakeup, wakupinterval);
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.SET_SLEEP_BEHAVIOR, mod);

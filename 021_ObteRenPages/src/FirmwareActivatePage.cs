@@ -320,7 +320,7 @@ namespace ObteRen.Pages
 
                 case STAGE.GET_LOGDATA:
                     base.Wizard.Status = "{Retrieving last log data...}";
-                    OTAThread.StartThread(base.Network, base.ModulesToUpdate, PWPortal.FirmwareUpdates, OTAThread.OTASTAGE.GET_LOGDATA);
+                    OTAThread.StartThread(base.Network, base.ModulesToUpdate, PWPortal.FirmwareUpdates, OTAThread.OTASTAGE.GetLogData);
                     this._status = 2;
                     break;
 
@@ -332,7 +332,7 @@ namespace ObteRen.Pages
                         break;
                     }
                     base.Wizard.Status = "{Activating firmware on nodes...}";
-                    OTAThread.StartThread(base.Network, base.ModulesToUpdate, PWPortal.FirmwareUpdates, OTAThread.OTASTAGE.UPDATE_SEDS);
+                    OTAThread.StartThread(base.Network, base.ModulesToUpdate, PWPortal.FirmwareUpdates, OTAThread.OTASTAGE.UpdateSeds);
                     this._status = 3;
                     break;
 
@@ -371,7 +371,7 @@ namespace ObteRen.Pages
                     }
                     else
                     {
-                        OTAThread.StartThread(base.Network, base.ModulesToUpdate, PWPortal.FirmwareUpdates, OTAThread.OTASTAGE.UPDATE_NRS);
+                        OTAThread.StartThread(base.Network, base.ModulesToUpdate, PWPortal.FirmwareUpdates, OTAThread.OTASTAGE.UpdateNrs);
                         this._status = 4;
                     }
                     break;
@@ -460,7 +460,7 @@ namespace ObteRen.Pages
                     {
                         // The coordinator thread is started only when it has something to activate
                         // or reset, but the stage moves on to 5 in any case.
-                        OTAThread.StartThread(base.Network, null, null, OTAThread.OTASTAGE.UPDATE_NC);
+                        OTAThread.StartThread(base.Network, null, null, OTAThread.OTASTAGE.UpdateNc);
                     }
                     this._status = 5;
                     break;
@@ -507,7 +507,7 @@ namespace ObteRen.Pages
                             dl = PWPortal.GetFirmwareUpdate(base.Network.MC);
                             if ((dl != null) && (dl.ReadyForReset || dl.ReadyForActivate))
                             {
-                                OTAThread.StartThread(base.Network, null, null, OTAThread.OTASTAGE.UPDATE_MC);
+                                OTAThread.StartThread(base.Network, null, null, OTAThread.OTASTAGE.UpdateMc);
                             }
                             this.tmStatus.Interval = 0x3e8;
                             // After the main plug starts, its result is not checked for 60

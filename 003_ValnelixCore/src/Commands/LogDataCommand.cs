@@ -1,9 +1,7 @@
 using Valnelix.Util;
 using Valnelix.IO;
-using Valnelix.IO.Messages;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Utilities;
-using Valnelix.IO.Parser;
 using Valnelix.IO.Results;
 using Valnelix.Dal;
 using Valnelix.Core.Threads;

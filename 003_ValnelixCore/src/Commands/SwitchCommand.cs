@@ -1,6 +1,5 @@
 using System;
 using Valnelix.IO.DataTypes;
-using Valnelix.IO.DataPackets;
 using Valnelix.IO;
 using Valnelix.Dal;
 using Valnelix.Settings;

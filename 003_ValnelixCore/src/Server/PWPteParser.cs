@@ -10,22 +10,10 @@ using Valnelix.Net.PTE.Objects;
 using Valnelix.Dal;
 using Valnelix.Util;
 using static Valnelix.Util.PWEnum;
-using Valnelix.Net.Virtual;
 using Valnelix.IO;
-using Valnelix.Data;
-using Valnelix.Device;
 using Valnelix.Debug;
 using Valnelix.Settings;
-using Valnelix.Chart;
-using Valnelix.Net.IO;
 using Valnelix.Net;
-using Valnelix.Chart.EventAnalyse;
-using Valnelix.Chart.DayAnalyse;
-using Valnelix.Chart.HoursAnalyse;
-using Valnelix.External.Billing;
-using Valnelix.External.Grid;
-using Valnelix.External.Environemnt;
-using Valnelix.External.Weather;
 
 namespace Valnelix.Core.Server
 {

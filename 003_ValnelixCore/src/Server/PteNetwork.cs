@@ -11,15 +11,12 @@ using Valnelix.Net;
 using Valnelix.Net.PTE;
 using Valnelix.Net.PTE.Objects;
 using Valnelix.Net.PTE.Parser;
-using Valnelix.Net.PTE.Syntax;
-using Valnelix.Net.PTE.Handlers;
 
 using Valnelix.IO;
 using Valnelix.IO.Utilities;
 using Valnelix.Dal;
 using Valnelix.Settings;
 using Valnelix.Util;
-using Valnelix.Chart;
 
 namespace Valnelix.Core.Server
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Valnelix.Net.PTE;
 using Valnelix.Net.PTE.Parser;
 using Valnelix.Net.PTE.Objects;
-using Valnelix.Net.PTE.Consumer;
 using Valnelix.Util;
 using Valnelix.Dal;
 

@@ -2,7 +2,6 @@ using System;
 using Valnelix.Net.PTE;
 using Valnelix.Net.PTE.Parser;
 using Valnelix.Net.PTE.Objects;
-using Valnelix.Net.PTE.Consumer;
 using Valnelix.Util;
 using Valnelix.Dal;
 

@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Valnelix.Conversions;
 using Valnelix.IO;
 using Valnelix.Util;
-using Valnelix.Measurements;
-using Valnelix.Exceptions;
-using Valnelix.Controllers;
-using Valnelix.Device;
 using Valnelix.Dal;
 using Valnelix.Net.PTE.Objects;
 using Valnelix.Net.PTE.Parser;

@@ -1,12 +1,10 @@
 using System.IO.Ports;
 
 using Valnelix.Util;
-using Valnelix.Protocol;
 using Valnelix.IO;
 using Valnelix.Dal;
 using Valnelix.Debug;
 using Valnelix.Net;
-using Valnelix.Net.Reply;
 using Valnelix.ExternalDevices;
 
 namespace Valnelix.Core.Threads

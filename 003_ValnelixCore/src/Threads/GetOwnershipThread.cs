@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Valnelix.Core.Commands;
-using Valnelix.Core.Devices;
 using Valnelix.Dal;
 using Valnelix.Util;
 using Valnelix.IO.Results;
-using Valnelix.IO.Serial;
 using Valnelix.IO.Network;
 using Valnelix.Settings;
 

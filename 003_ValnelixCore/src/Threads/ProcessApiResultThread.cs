@@ -5,15 +5,12 @@ using System.Collections.Generic;
 using Valnelix.Util;
 using Valnelix.IO;
 using Valnelix.IO.DataTypes;
-using Valnelix.IO.Constants;
 using Valnelix.IO.Results;
-using Valnelix.IO.Messages;
 using Valnelix.IO.Utilities;
 using Valnelix.Dal;
 using Valnelix.Core.Commands;
 
 using Debug = System.Diagnostics.Debug;
-using Valnelix.IO.Localization;
 
 namespace Valnelix.Core.Threads
 {

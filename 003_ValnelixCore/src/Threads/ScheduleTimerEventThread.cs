@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Valnelix.Util;
 using Valnelix.Dal;
-using Valnelix.Protocol;
 using Valnelix.Debug;
 using Valnelix.Settings;
 

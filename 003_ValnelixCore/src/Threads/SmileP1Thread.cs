@@ -9,7 +9,6 @@ using Valnelix.Dal;
 using Valnelix.Net;
 using Valnelix.Debug;
 using Valnelix.Settings;
-using Valnelix.Conversions;
 using Valnelix.Rest.Core;
 
 namespace Valnelix.Core.Threads
