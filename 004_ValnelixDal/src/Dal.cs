@@ -131,7 +131,7 @@ namespace Valnelix.Dal
                 if ( ! _sensorloglastdate.TryGetValue(mod, out ld))
                 {
                     Hashtable row = PWDBObject.FetchRow(string.Format(
-                        "SELECT MAX([LogDate]) AS ld FROM [{0}] WHERE [ModuleId]={1}", _tablename, mod.Id));
+                        (PWDBObject.IsSqlite ? "TYPES DATETIME;" : "") + "SELECT MAX([LogDate]) AS ld FROM [{0}] WHERE [ModuleId]={1}", _tablename, mod.Id));
                     // A module with no rows gets MAX() back as null, so the cast here can fail.
                     // Date is only used when no row is returned at all.
                     ld = _sensorloglastdate[mod] = row != null ? (DateTime)row["ld"] : date;
@@ -391,7 +391,7 @@ namespace Valnelix.Dal
 
         static public DateTime[] GetLogPeriod()
         {
-            string query = string.Format("SELECT MIN([LogDate]) AS [min], MAX([LogDate]) AS [max] FROM [{0}] WHERE [Logdate] BETWEEN {1} AND {2}"
+            string query = string.Format((PWDBObject.IsSqlite ? "TYPES DATETIME,DATETIME;" : "") + "SELECT MIN([LogDate]) AS [min], MAX([LogDate]) AS [max] FROM [{0}] WHERE [Logdate] BETWEEN {1} AND {2}"
                 , _tablename, PWDBObject.ToSQLDate(Constant.VALNELIX_MINDATE), PWDBObject.SQLNow);
             Hashtable row = PWDBObject.FetchRow(query);
             // With no rows the period is Now to Today, so start is later than end. Min or max at

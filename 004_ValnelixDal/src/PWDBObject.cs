@@ -358,10 +358,13 @@ namespace Valnelix.Dal
             IsSqlite = true;
             ShuttingDown = false;
 
-            if (_dbSourceString == null)
+            // Another file (or a source opened before as Jet) gets its own connection string; the
+            // same file keeps the connection it has.
+            string sourceString = $"Data Source={source};Version=3;UseUTF16Encoding=True;FailIfMissing=True;";
+            if (_dbSourceString != sourceString)
             {
                 dbgWrite("Opening data source '{0}'", source);
-                _dbSourceString = $"Data Source={source};Version=3;UseUTF16Encoding=True;FailIfMissing=True;";
+                _dbSourceString = sourceString;
                 dbConnection = CreateDbConnection();
                 // set some pragma commands to make querying faster
                 ForceQuery("PRAGMA temp_store=MEMORY");
@@ -1405,7 +1408,8 @@ namespace Valnelix.Dal
         /// </summary>
         public static string SQLWeekDay(string arg)
         {
-            return string.Format(IsSqlite ? "strftime('%w',{0})" : IsSql ? "DATEPART(WEEKDAY,{0})" : "WEEKDAY({0})", arg);
+            // strftime('%w') is text from 0 (Sunday); the number 1+ matches WEEKDAY's 1 (Sunday) to 7.
+            return string.Format(IsSqlite ? "1+strftime('%w',{0})" : IsSql ? "DATEPART(WEEKDAY,{0})" : "WEEKDAY({0})", arg);
         }
 
         /// <summary>
@@ -1539,7 +1543,9 @@ namespace Valnelix.Dal
             StringBuilder strb = new StringBuilder(row.Count);
             foreach (DictionaryEntry kv in row)
             {
-                strb.AppendFormat("\b{0}", BuildValue(kv.Value));
+                // Dates are written with the '#' marker MakeRow reads them by (SQLite would quote them).
+                DateTime? dt = kv.Value as DateTime?;
+                strb.AppendFormat("\b{0}", dt != null && dt.Value.Year >= 10 ? dt.Value.ToString("#yyyy-MM-dd HH:mm:ss#", CultureInfo.InvariantCulture) : BuildValue(kv.Value));
             }
             return strb.ToString().Substring(1);
         }

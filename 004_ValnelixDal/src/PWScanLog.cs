@@ -400,7 +400,10 @@ namespace Valnelix.Dal
             // Grouping is by module and rounded start. The whole length of each period is credited
             // to that one bucket, and FormatMinutesDataPerInterval later spreads it over the
             // following buckets.
-            string select = "SELECT [ModuleID] as md, {0} AS ond, SUM(DATEDIFF('n',[SwitchOnDate],[SwitchOffDate])) as mn FROM [{1}],[{2}] WHERE {3} GROUP BY [ModuleID], {0} ORDER BY {0},[ModuleID]";
+            // SQLite: minutes from the epoch seconds; TYPES gives the rounded start and the sum their types.
+            string select = PWDBObject.IsSqlite
+                ? "TYPES INTEGER,DATETIME,DOUBLE;SELECT [ModuleID] as md, {0} AS ond, SUM((strftime('%s',[SwitchOffDate])-strftime('%s',[SwitchOnDate]))/60) as mn FROM [{1}],[{2}] WHERE {3} GROUP BY [ModuleID], {0} ORDER BY {0},[ModuleID]"
+                : "SELECT [ModuleID] as md, {0} AS ond, SUM(DATEDIFF('n',[SwitchOnDate],[SwitchOffDate])) as mn FROM [{1}],[{2}] WHERE {3} GROUP BY [ModuleID], {0} ORDER BY {0},[ModuleID]";
             select = string.Format(select, round, PWModule._instance.TableName, tbl, where);
             return PWDBObject.FetchList(select);
         }
@@ -421,7 +424,10 @@ namespace Valnelix.Dal
             string round = PWDBObject.IsSqlite
 				? string.Format("DateTime(Round(strftime('%s',[SwitchOnDate])/{0}.0)*{0},'unixepoch')", interval * 60)
 				: string.Format("DATEADD('n',ROUND(DATEDIFF('n',{1},[SwitchOnDate])/{0})*{0},{1})", interval, PWDBObject.ToSQLDate(Constant.VALNELIX_MINDATE));
-            string select = "SELECT [ModuleID] as md, {0} AS ond, SUM(DATEDIFF('n',[SwitchOnDate],[SwitchOffDate])) as mn FROM [{1}],[{2}] WHERE {3} GROUP BY [ModuleID], {0} ORDER BY {0},[ModuleID]";
+            // SQLite: minutes from the epoch seconds; TYPES gives the rounded start and the sum their types.
+            string select = PWDBObject.IsSqlite
+                ? "TYPES INTEGER,DATETIME,DOUBLE;SELECT [ModuleID] as md, {0} AS ond, SUM((strftime('%s',[SwitchOffDate])-strftime('%s',[SwitchOnDate]))/60) as mn FROM [{1}],[{2}] WHERE {3} GROUP BY [ModuleID], {0} ORDER BY {0},[ModuleID]"
+                : "SELECT [ModuleID] as md, {0} AS ond, SUM(DATEDIFF('n',[SwitchOnDate],[SwitchOffDate])) as mn FROM [{1}],[{2}] WHERE {3} GROUP BY [ModuleID], {0} ORDER BY {0},[ModuleID]";
             select = string.Format(select, round, PWModule._instance.TableName, tbl, where);
             return PWDBObject.FetchList(select);
         }
@@ -823,7 +829,7 @@ namespace Valnelix.Dal
 
         public static DateTime[] GetLogPeriod()
         {
-            string query = string.Format("SELECT MIN([SwitchOnDate]) AS [min], MAX([SwitchOffDate]) AS [max] FROM [{0}] WHERE [SwitchOndate] BETWEEN {1} AND {2}", _tablename, PWDBObject.ToSQLDate(Constant.VALNELIX_MINDATE), PWDBObject.SQLNow);
+            string query = string.Format((PWDBObject.IsSqlite ? "TYPES DATETIME,DATETIME;" : "") + "SELECT MIN([SwitchOnDate]) AS [min], MAX([SwitchOffDate]) AS [max] FROM [{0}] WHERE [SwitchOndate] BETWEEN {1} AND {2}", _tablename, PWDBObject.ToSQLDate(Constant.VALNELIX_MINDATE), PWDBObject.SQLNow);
             Hashtable row = PWDBObject.FetchRow(query);
             // With no rows at all, the pair returned is now and today.
             if (row == null) { return new DateTime[] { DateTime.Now, DateTime.Today }; }

@@ -85,7 +85,7 @@ namespace Valnelix.Dal {
                 if (!_sensloglastdate.TryGetValue(mod, out lastdate))
                 {
                     // get last date from database
-                    string sql = "SELECT MAX([LogDate]) AS ld FROM [{0}] WHERE [ModuleId]={1}";
+                    string sql = (PWDBObject.IsSqlite ? "TYPES DATETIME;" : "") + "SELECT MAX([LogDate]) AS ld FROM [{0}] WHERE [ModuleId]={1}";
                     Hashtable row = PWDBObject.FetchRow(string.Format(sql,_tablename,mod.Id));
                     // An empty table returns the incoming date as the last date, so the first
                     // reading after start-up in that hour is rejected.
@@ -127,7 +127,7 @@ namespace Valnelix.Dal {
                 if (!_sensloglastdate.TryGetValue(mod, out lastdate))
                 {
                     // get last date from database
-                    string sql = "SELECT MAX([LogDate]) AS ld FROM [{0}] WHERE [ModuleId]={1}";
+                    string sql = (PWDBObject.IsSqlite ? "TYPES DATETIME;" : "") + "SELECT MAX([LogDate]) AS ld FROM [{0}] WHERE [ModuleId]={1}";
                     Hashtable row = PWDBObject.FetchRow(string.Format(sql, _tablename, mod.Id));
                     lastdate = _sensloglastdate[mod] = row != null ? (DateTime)row["ld"] : date;
                 }
@@ -597,7 +597,7 @@ namespace Valnelix.Dal {
 
         public static DateTime[] GetLogPeriod()
         {
-            string query = string.Format("SELECT MIN([LogDate]) AS [min], MAX([LogDate]) AS [max] FROM [{0}] WHERE [Logdate] BETWEEN {1} AND {2}",
+            string query = string.Format((PWDBObject.IsSqlite ? "TYPES DATETIME,DATETIME;" : "") + "SELECT MIN([LogDate]) AS [min], MAX([LogDate]) AS [max] FROM [{0}] WHERE [Logdate] BETWEEN {1} AND {2}",
                 _tablename, PWDBObject.ToSQLDate(Constant.VALNELIX_MINDATE), PWDBObject.SQLNow);
             Hashtable row = PWDBObject.FetchRow(query);
             // With no row the pair is (now, today), so the start is later than the end.

@@ -54,7 +54,8 @@ namespace Valnelix.Dal {
             updatedData.Clear();
             _nspace = nspace == null ? "MainForm" : nspace;
             _code = code;
-            string whr = string.Format("STRCOMP([Form],'{0}')=0 AND STRCOMP([Code],'{1}')=0", PWDBObject.Escape(_nspace), PWDBObject.Escape(_code));
+            // SQLite compares text case-sensitively with '=' already.
+            string whr = string.Format(PWDBObject.IsSqlite ? "[Form]='{0}' AND [Code]='{1}'" : "STRCOMP([Form],'{0}')=0 AND STRCOMP([Code],'{1}')=0", PWDBObject.Escape(_nspace), PWDBObject.Escape(_code));
             string query = "SELECT * FROM [" + _tablename + "] WHERE " + whr;
             List<Hashtable> rows = PWDBObject.FetchList(query);
             // The SQL filter is repeated in code with exact, case-sensitive string equality; only

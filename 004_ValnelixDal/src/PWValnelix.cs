@@ -1841,7 +1841,7 @@ namespace Valnelix.Dal
                 // Update appliances with '' or null type
                 PWDBObject.ForceQuery(string.Format("UPDATE [Appliance] SET [Type]='zz_misc' WHERE [Type] IS NULL OR TRIM([Type])=''"));
                 PWDBObject.ForceQuery(string.Format("UPDATE [Appliance] SET [TariffType]=257 WHERE [TariffType]=256")); // logger node to sampling usage
-                PWDBObject.ForceQuery("UPDATE [Appliance] SET [Type]=LCASE([Type])");
+                PWDBObject.ForceQuery(PWDBObject.IsSqlite ? "UPDATE [Appliance] SET [Type]=lower([Type])" : "UPDATE [Appliance] SET [Type]=LCASE([Type])");
                 PWDBObject.ForceQuery("UPDATE [Appliance] SET [FirstSeenDate]=[CreatedDate] WHERE [FirstSeenDate]<[CreatedDate]");
                 // Log rows dated before the epoch, or with no date, are dropped from every usage
                 // log.
