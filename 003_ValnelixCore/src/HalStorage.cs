@@ -66,7 +66,7 @@ namespace Valnelix.Core
                     ncdata = new PWModuleData();
                     ncdata.MacId = lmod.MACId;
                     ncdata.NetworkMacId = netwuid;
-                    rt = lmod.RealType;
+                    rt = (PWModuleType)lmod.RealType;
                     // Only modules with a non-negative real type are returned.
                     if ((int)rt >= 0)
                     {

@@ -354,7 +354,7 @@ namespace Valnelix.Core
 
         public static Process StartAdminProgram(FileInfo exe, string pars)
         {
-            var proc = new PWProcess(exe.FullName, pars);
+            var proc = new PWProcess(exe.FullName, pars, null);
             proc.StartInfo.Verb = "runas";
             proc.StartInfo.UseShellExecute = true;
             proc.StartInThread();
@@ -364,7 +364,7 @@ namespace Valnelix.Core
 
         public static Process StartShellProgram(string path, string pars)
         {
-            var proc = new PWProcess(path, pars);
+            var proc = new PWProcess(path, pars, null);
             proc.StartInfo.UseShellExecute = true;
             proc.StartInThread();
             ProcessError = proc.Error;
@@ -398,7 +398,7 @@ namespace Valnelix.Core
             }
             try
             {
-                var proc = new PWProcess(exe.FullName, pars);
+                var proc = new PWProcess(exe.FullName, pars, null);
                 proc.StartInThread();
                 ProcessError = proc.Error;
                 return proc.ProcessInfo;

@@ -173,7 +173,7 @@ namespace Valnelix.Core
         public static void InitDatabase()
         {
             InitDatabase(false); 
-            if (PWSettings.F_Submetering || PWSettings.F_CalberixModbus)
+            if (PWSettings.F_Submetering || PWSettings.F_LegrandModbus)
                 ConvertModbusMetersXml();
         }
 
@@ -910,13 +910,13 @@ namespace Valnelix.Core
 
         public static void StopModBusThreads()
         {
-            if (!PWSettings.F_Submetering && !PWSettings.F_CalberixModbus) return;
+            if (!PWSettings.F_Submetering && !PWSettings.F_LegrandModbus) return;
             ModbusThread.StopThreads();
         }
 
         public static void StartModBusThreads()
         {
-            if (!PWSettings.F_Submetering && !PWSettings.F_CalberixModbus) return;
+            if (!PWSettings.F_Submetering && !PWSettings.F_LegrandModbus) return;
             ConvertModbusMetersXml();
             foreach (var mod in PWGateway.ListByType("modbus"))
                 try
@@ -1124,7 +1124,7 @@ namespace Valnelix.Core
                 DateTime ddd = PWSetting.GetByName("TarifInfoStartDate").Date.Value;
                 var tar = PWTariff.GetByDate(ddd, PWEnum.LogDataType.ElectricityUsage);
                 tar.StartDate = ddd;
-                tar.Type = (int)PWEnumRecalcInterval.YearEnd;
+                tar.Type = (int)PWEnum.LogDataType.ElectricityUsage;
                 tar.EndDate = ddd.AddYears(10);
                 tar.FirstPeakHour = PWSetting.GetByName("TarifInfoFirstPeakHour").Int;
                 tar.LastPeakHour = PWSetting.GetByName("TarifInfoLastPeakHour").Int;
@@ -1137,7 +1137,7 @@ namespace Valnelix.Core
                 tar.Name = PWTranslate.T("{Tariff 1}");
                 tar.CompanyName = PWTranslate.T("{Valnelix}");
                 tar.ProductName = PWTranslate.T("{Existing settings}");
-                tar.Status = (int)PWEnumStatus.Actual;
+                tar.Status = (int)PWEnum.Status.Online;
                 tar.Store();
                 ReconstructTariffs(tar);
             }
@@ -1358,7 +1358,7 @@ namespace Valnelix.Core
             var sched = PWSchedule.Get(0);
             name = sched.FindNextName(name!=null?name:PWTranslate.T("{Schedule 1}"));
             sched.Name = name;
-            sched.Status = (int)PWEnumStatus.Actual;
+            sched.Status = (int)PWEnum.Status.Online;
             StringBuilder sb = new StringBuilder(96);
             // A day holds 96 quarter-hour slots, all -1. Removing the leading ';' gives
             // "-1;-1;...;-1".
@@ -1378,11 +1378,11 @@ namespace Valnelix.Core
             tar.CompanyName = PWTranslate.T("{Valnelix}");
             tar.ProductName = PWTranslate.T("{Tariff}");
             tar.Name = tar.FindNextName(PWTranslate.T("{Tariff 1}"));
-            tar.Type = (int)PWEnumRecalcInterval.YearEnd;
+            tar.Type = (int)PWEnum.LogDataType.ElectricityUsage;
             tar.StartDate = DateTime.Now.Date;
             tar.EndDate = tar.StartDate.AddYears(1);
             tar.FirstPeakHour = tar.LastPeakHour = -1;
-            tar.Status = (int)PWEnumStatus.Desired;
+            tar.Status = (int)PWEnum.Status.Online;
             tar.Store();
             return tar;
         }
@@ -1441,7 +1441,7 @@ namespace Valnelix.Core
                     // Otherwise it is reused in place.
                     if (tar.StartDate.CompareTo(dt) < 0)
                     {
-                        tar.Type = (int)PWEnumRecalcInterval.YearEnd;
+                        tar.Type = (int)PWEnum.LogDataType.ElectricityUsage;
                         tar.Store();
                         tar = AddNewTariff(); //new period
                         ShowProgress(null);
@@ -1467,7 +1467,7 @@ namespace Valnelix.Core
             // A period that never spanned more than one day is deleted instead of stored.
             if (tar.EndDate > tar.StartDate)
             {
-                tar.Type = (int)PWEnumRecalcInterval.YearEnd;
+                tar.Type = (int)PWEnum.LogDataType.ElectricityUsage;
                 tar.Store();
             }
             else
@@ -1597,10 +1597,10 @@ namespace Valnelix.Core
                 UInt16 pulse;
                 if (n > 0)
                 {
-                    double corrpulses = CalcPulses.WattToCorrectedPulses(n, PowerConsumptionTimeSpan.Second);
+                    double corrpulses = CalcPulses.WattToCorrectedPulses(n, PowerConsumptionTimeSpan.OneSecond);
                     // (i & 1) adds 1 to odd slots. Two neighbouring slots with the same wattage
                     // then produce different pulse values, so the CRC changes with slot position.
-                    pulse = (UInt16)((i & 1) + (UInt16)CalcPulses.UncorrectPulses(corrpulses, PowerConsumptionTimeSpan.Second, PowerConsumptionTimeSpan.Second, Noise, Offset, GainA, GainB));
+                    pulse = (UInt16)((i & 1) + (UInt16)CalcPulses.UncorrectPulses(corrpulses, PowerConsumptionTimeSpan.OneSecond, PowerConsumptionTimeSpan.OneSecond, Noise, Offset, GainA, GainB));
                 }
                 else if (n < 0)
                     pulse = 0xFFFF;
@@ -2147,11 +2147,14 @@ namespace Valnelix.Core
                     case 1003: tps = new string[] {"pwr0=Zero usage","pwru=Power usage","onln=Online status", "mesg=Message" }; break;
                     case 1004: tps = new string[] { "pwr0=Zero usage", "pwru=Power usage", "onln=Online status" }; break;
                     case 1009: tps = new string[] { "swtc=Switching", "pwr0=Zero usage", "pwru=Power usage", "onln=Online status" }; break;
-                    case (int)PWModuleType.EnOceanGateway: tps = new string[] { "swch=Switch", "bcst=Broadcast", "rawd=Raw data"}; break;
-                    case (int)PWModuleType.EnOcean: tps = new string[] { "swch=Switch", "bcst=Broadcast", "rawd=Raw data" }; break;
-                    case (int)PWModuleType.EnOceanGatewayFlash: tps = new string[] { "swch=Switch", "bcst=Broadcast", "rawd=Raw data" }; break;
-                    case (int)PWModuleType.EnOceanSensor: tps = new string[] { "rprt=Report", "rawd=Raw data" }; break;
-                    case (int)PWModuleType.EnOceanSensorFlash: tps = new string[] { "rprt=Report", "rawd=Raw data" }; break;
+                    // EnOcean module types as stored (PWModule.TYPE_ENOCEAN...): the gateway and
+                    // switches, then the sensors.
+                    case PWModule.TYPE_ENOCEAN:
+                    case PWModule.TYPE_ENOCEAN_SWITCH: tps = new string[] { "swch=Switch", "bcst=Broadcast", "rawd=Raw data"}; break;
+                    case PWModule.TYPE_ENOCEAN_CO2T:
+                    case PWModule.TYPE_ENOCEAN_CONTACT:
+                    case PWModule.TYPE_ENOCEAN_POSITION:
+                    case PWModule.TYPE_ENOCEAN_T: tps = new string[] { "rprt=Report", "rawd=Raw data" }; break;
                     default:
                         return null;
                 }

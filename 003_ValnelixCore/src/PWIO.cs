@@ -282,7 +282,7 @@ namespace Valnelix.Core
             PWNetworks.Instance.EnOceanReceiveRawData += new EventHandler<PWEnOceanReceiveRawDataEventArgs>(Instance_EnOceanReceiveRawData);
             PWNetworks.Instance.EnOceanReportId += new EventHandler<PWEnOceanReportIdEventArgs>(Instance_EnOceanReportId);
             Valnelix.IO.Communication.PWSerialPortFactory.Register("ssh://", typeof(Valnelix.IO.Remote.PWSerialSSHInterface));
-            Valnelix.IO.Communication.PWSerialPortFactory.Register("newssh://", typeof(Valnelix.IO.Remote.PWSerialRebexSSHInterface));
+            Valnelix.IO.Communication.PWSerialPortFactory.Register("newssh://", typeof(Valnelix.IO.Remote.PWSerialSSHInterface));
         }
 
         #endregion
@@ -723,9 +723,9 @@ namespace Valnelix.Core
             // where the fallback is low rather than off.
             if (mod.FirmwareVersion < _oldScanFirmwareDate)
             {
-                if (mod.GetScanSensitivity().Contains("medium")) return PWScanSensitivityMode.LegacyMedium;
-                if (mod.GetScanSensitivity().Contains("high")) return PWScanSensitivityMode.LegacyHigh;
-                return PWScanSensitivityMode.LegacyLow;
+                if (mod.GetScanSensitivity().Contains("medium")) return PWScanSensitivityMode.Old_Medium;
+                if (mod.GetScanSensitivity().Contains("high")) return PWScanSensitivityMode.Old_High;
+                return PWScanSensitivityMode.Old_Off;
             }
             if (mod.GetScanSensitivity().Contains("medium")) return PWScanSensitivityMode.Medium;
             if (mod.GetScanSensitivity().Contains("high")) return PWScanSensitivityMode.High;
@@ -864,7 +864,7 @@ namespace Valnelix.Core
                                     // sleep behaviour above.
                                     if (mod.WakeUpInterval == 0) mod.DoSendParameters = false;
                                     break;
-                                case PWModule.Sense:
+                                case PWModule.TYPE_SENSE:
                                     {
                                         ApiCommand intervalcmd = new ApiCommand(ApiCommand.APICOMMAND.SENSE_SETINTERVAL, mod);
                                         intervalcmd.RealTimeHandler = new ApiCommand.ApiCommandHandler(SetIntervalHandler);
@@ -874,8 +874,8 @@ namespace Valnelix.Core
                                         // switches off and the minimum switches on. "on" is the
                                         // reverse, and neither gives no action. "off" is tested
                                         // first, since it also contains "o".
-                                        PWSenseBoundaryAction maxaction = mod.GetSenseBoundaryAction().Contains("off") ? PWSenseBoundaryAction.Off : mod.GetSenseBoundaryAction().Contains("on") ? PWSenseBoundaryAction.On : PWSenseBoundaryAction.None;
-                                        PWSenseBoundaryAction minaction = mod.GetSenseBoundaryAction().Contains("off") ? PWSenseBoundaryAction.On : mod.GetSenseBoundaryAction().Contains("on") ? PWSenseBoundaryAction.Off : PWSenseBoundaryAction.None;
+                                        PWSenseBoundaryAction maxaction = mod.GetSenseBoundaryAction().Contains("off") ? PWSenseBoundaryAction.SwitchOff : mod.GetSenseBoundaryAction().Contains("on") ? PWSenseBoundaryAction.SwitchOn : PWSenseBoundaryAction.Disabled;
+                                        PWSenseBoundaryAction minaction = mod.GetSenseBoundaryAction().Contains("off") ? PWSenseBoundaryAction.SwitchOn : mod.GetSenseBoundaryAction().Contains("on") ? PWSenseBoundaryAction.SwitchOff : PWSenseBoundaryAction.Disabled;
                                         // The boundary command is chained as follow-up of the
                                         // interval command. Only the boundary handler clears
                                         // DoSendParameters.
@@ -883,11 +883,11 @@ namespace Valnelix.Core
                                         PWSenseInterface iosense = iomod.Specialized as PWSenseInterface;
                                         intervalcmd.ApiHandle = iosense.SendSenseSetReportIntervalRequest(intervalcmd, new PWCommandResultHandler(ProcessApiResultThread.ApiResultHandler), PWRequestPriority.Normal, (byte)mod.GetLogInterval());
                                         boundarycmd.ApiHandle = iosense.SendSenseSetSwitchBoundariesRequest(boundarycmd, new PWCommandResultHandler(ProcessApiResultThread.ApiResultHandler), PWRequestPriority.Normal,
-                                            mod.SenseBoundaryIsHumidity ? PWSenseBoundaryType.Humidity : PWSenseBoundaryType.Temperature,
+                                            mod.SenseBoundaryIsHumidity ? PWSenseBoundaryType.HumidityBoundary : PWSenseBoundaryType.TemperatureBoundary,
                                             (double)mod.GetSenseBoundaryMax(), maxaction, (double)mod.GetSenseBoundaryMin(), minaction);
                                     }
                                     break;
-                                case PWModule.Scan:
+                                case PWModule.TYPE_SCAN:
                                     {
                                         ApiCommand paramcmd = new ApiCommand(ApiCommand.APICOMMAND.SCAN_SETPARAMETERS, mod);
                                         paramcmd.RealTimeHandler = new ApiCommand.ApiCommandHandler(SetParametersHandler);
@@ -1046,8 +1046,8 @@ namespace Valnelix.Core
                     return;
                 case 2:
                 case 3:
-                case PWModule.Sense:
-                case PWModule.Scan:
+                case PWModule.TYPE_SENSE:
+                case PWModule.TYPE_SCAN:
                 case 100:
                     AcceptModulesThread.RemoveAllowed(mod.Network, mod.MACAddress);
                     // A pending reset is turned into a pending leave of an already reset module.
@@ -1082,8 +1082,8 @@ namespace Valnelix.Core
                     PWModule parent = mod.ZEParentModule;
                     if (parent != null) PWCore.EnOceanRemoveId(parent, mod);
                     return;
-                case PWModule.MC:
-                case PWModule.NC:
+                case PWModule.TYPE_MC:
+                case PWModule.TYPE_NC:
                     return;
             }
             // Types below 1000 not handled above are kept. From 1000 upward the record is deleted,
@@ -1388,12 +1388,12 @@ namespace Valnelix.Core
                     case 100:
                         name = port == 1u ? "{Switch_{0}_T}" : "{Switch_{0}_B}";
                         break;
-                    case PWModule.Sense:
+                    case PWModule.TYPE_SENSE:
                         // A sense with an empty boundary action gets no trigger.
                         if (mod.SenseBoundaryAction == "") return null;
                         name = "{Sense_{0}_{1}}";
                         break;
-                    case PWModule.Scan:
+                    case PWModule.TYPE_SCAN:
                         name = "{Scan_{0}}";
                         break;
                     default:
@@ -1718,7 +1718,7 @@ namespace Valnelix.Core
                 // The name is the MAC from position 10, which is the last 6 characters of a
                 // 16-character MAC.
                 mod.Name = mod.MACAddress.Substring(10);
-                mod.Type = PWModule.NC;
+                mod.Type = PWModule.TYPE_NC;
                 mod.Store();
                 netw.AddModule(mod);
                 mod = netw.NC;
@@ -1734,7 +1734,7 @@ namespace Valnelix.Core
             {
                 mod = PWModule.GetByAddress(ionetw.MacId);
                 mod.Name = mod.MACAddress.Substring(10);
-                mod.Type = PWModule.MC;
+                mod.Type = PWModule.TYPE_MC;
                 mod.Store();
                 netw.AddModule(mod);
                 mod = netw.MC;
@@ -2034,7 +2034,7 @@ namespace Valnelix.Core
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.REQUEST_OWNERSHIP, netw.MC);
             // A new owner requests with the unused key, a returning owner with the requested key.
             // The reply is awaited for up to 60 s.
-            cmd.ApiHandle = ionetw.SendNCOwnershipRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, ninfo, newowner ? PWOwnershipKey.Unused : PWOwnershipKey.Requested);
+            cmd.ApiHandle = ionetw.SendNCOwnershipRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, ninfo, newowner ? PWOwnershipKey.New : PWOwnershipKey.Existing);
             cmd.Wait(60000);
             return cmd.IsSuccess;
         }
@@ -2227,14 +2227,14 @@ namespace Valnelix.Core
                 // returns null.
                 switch (mod.Type)
                 {
-                    case PWModule.NC:
-                    case PWModule.Circle:
+                    case PWModule.TYPE_NC:
+                    case PWModule.TYPE_NR:
                         cmd.ApiHandle = (iomod.Specialized as PWNRInterface).SendSetYearMonthAndFlashAddressRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, new PWClockInfo(DateTime.Now), false);
                         break;
-                    case PWModule.Sense:
+                    case PWModule.TYPE_SENSE:
                         cmd.ApiHandle = (iomod.Specialized as PWSenseInterface).SendSetYearMonthAndFlashAddressRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, new PWClockInfo(DateTime.Now), false);
                         break;
-                    case PWModule.Scan:
+                    case PWModule.TYPE_SCAN:
                         cmd.ApiHandle = (iomod.Specialized as PWScanInterface).SendSetYearMonthAndFlashAddressRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, new PWClockInfo(DateTime.Now), false);
                         break;
                     default:
@@ -2276,7 +2276,7 @@ namespace Valnelix.Core
         internal static PWStealthZEInterface EnOceanGetInterface(PWModule mod)
         {
             // Only stealth modules carry the EnOcean interface, and any other type throws.
-            if (mod.RealType != PWModule.Stealth) { throw new PWException(String.Format("EnOceanEnableTeachMode: {0}, Wrong module type {1}, expected {2}", mod.Name, mod.RealType, PWModule.Stealth)); }
+            if (mod.RealType != PWModule.TYPE_STZE) { throw new PWException(String.Format("EnOceanEnableTeachMode: {0}, Wrong module type {1}, expected {2}", mod.Name, mod.RealType, PWModule.TYPE_STZE)); }
             PWModuleInterface iofm = GetInterface(mod);
             if (iofm == null) { return null; }
             PWStealthZEInterface iozec1 = iofm.Specialized as PWStealthZEInterface;

@@ -798,13 +798,13 @@ namespace Valnelix.Core
 
             // NB: Changed counting of PWApplianceLog to increase query speed.
             countElement = XmlEditor.AddChildElement(metaInfo, "Appliance_Log");
-            XmlEditor.AddAttribute(countElement, "Count", PWDataObject.Count(typeof(PWApplianceLog)).ToString());
+            XmlEditor.AddAttribute(countElement, "Count", PWDataObject.Count(typeof(PWApplianceLog), null).ToString());
 
             countElement = XmlEditor.AddChildElement(metaInfo, "Sense_Log");
-            XmlEditor.AddAttribute(countElement, "Count", PWDataObject.Count(typeof(PWSenseLog)).ToString());
+            XmlEditor.AddAttribute(countElement, "Count", PWDataObject.Count(typeof(PWSenseLog), null).ToString());
 
             countElement = XmlEditor.AddChildElement(metaInfo, "Scan_Log");
-            XmlEditor.AddAttribute(countElement, "Count", PWDataObject.Count(typeof(PWScanLog)).ToString());
+            XmlEditor.AddAttribute(countElement, "Count", PWDataObject.Count(typeof(PWScanLog), null).ToString());
 
             return metaInfo;
         }

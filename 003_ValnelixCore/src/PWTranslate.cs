@@ -9,7 +9,6 @@ namespace Valnelix.Core {
     using System.Text.RegularExpressions;
     using System.IO;
     using Valnelix.Net;
-    using Valnelix.Chart;
     using Valnelix.Settings;
     using System.Xml;
     using Valnelix.Core.Resources;

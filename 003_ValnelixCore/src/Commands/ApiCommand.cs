@@ -549,7 +549,7 @@ namespace Valnelix.Core.Commands
             Retries = 0;
             Progress = 0;
             EventTime = SentTime = DateTime.Now;
-            Priority = PWRequestPriority.NORMAL;
+            Priority = PWRequestPriority.Normal;
             // The creating thread is kept so trace names can identify which caller issued the
             // command.
             SenderThread = System.Threading.Thread.CurrentThread; // remember the senderthread

@@ -43,7 +43,7 @@ namespace Valnelix.Core.Commands
             BroadcastPort = port;
 
             // highest priority
-            this.Priority = PWRequestPriority._00_CriticalReply;
+            this.Priority = PWRequestPriority.Immediately;
 
             // The display name is only built when tracing is on. Otherwise Name keeps whatever the
             // base class set.

@@ -22,7 +22,7 @@ namespace Valnelix.Core.Commands
 		{
 			SwitchOn = switchon;
 			PostPowerQuery = false;
-			Priority = PWRequestPriority.CommandExecute;
+			Priority = PWRequestPriority.High;
 			// Name is only built when module or error tracing is on, so it stays unset otherwise.
 			if ((PWSettings.TraceModules) || (PWSettings.TraceErrors))
 			{

@@ -34,7 +34,7 @@ namespace Valnelix.Core.Meters
             if (mod.Type <= 0)
             {
                 // Legacy! Assign type here as we did not set it before 2.40!
-                mod.Type = (int)Dal.PWClassObject.ClassTypes.ModbusMeter;
+                mod.Type = Dal.PWModule.TYPE_MODBUSMETER;
             }
 
             // Reuses the cached wrapper for this module, so Init below runs again on an existing
@@ -122,7 +122,7 @@ namespace Valnelix.Core.Meters
             // may differ from the argument.
             if (mod.Id == 0)
             {
-                _customMeter = Dal.PWCustomMeter.CheckMeter((int)Dal.PWClassObject.ClassTypes.ModbusMeter, mod.UUId, mod.Name, DateTime.MinValue);
+                _customMeter = Dal.PWCustomMeter.CheckMeter(Dal.PWModule.TYPE_MODBUSMETER, mod.UUId, mod.Name, DateTime.MinValue);
                 mod = _customMeter.Module;
             }
             else
@@ -130,7 +130,7 @@ namespace Valnelix.Core.Meters
                 _customMeter = Dal.PWCustomMeter.CheckMeter(mod, DateTime.MinValue);
             }
             // Runs after CheckMeter, so a wrong type throws only after the custom meter lookup.
-            if (mod.Type != (int)Dal.PWClassObject.ClassTypes.ModbusMeter)
+            if (mod.Type != Dal.PWModule.TYPE_MODBUSMETER)
             {
                 throw new Util.PWException(string.Format("{0}: Wrong module type: {1}", "ModbusMeter", mod));
             }

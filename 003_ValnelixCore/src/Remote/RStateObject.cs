@@ -100,7 +100,7 @@ namespace Valnelix.Core.Remote
         /// Returns null only when both sides are null. The constructor relies on the remote object,
         /// so a null remote with a non-null local still throws.
         /// </summary>
-        public static RStateObject Set(DirectObject robj, PWClassObject lobj)
+        public static RStateObject Set(DirectObject robj, PWClassObject lobj = null)
         {
             if (lobj == null && robj == null)
             {

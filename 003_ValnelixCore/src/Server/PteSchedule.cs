@@ -1,6 +1,7 @@
 using System;
 
 using Valnelix.Dal;
+using Valnelix.Util;
 using Valnelix.Core.Threads;
 
 using Valnelix.Net.PTE;
@@ -99,7 +100,7 @@ namespace Valnelix.Core.Server {
 
 			case "send":
 				PWPteParser.CheckConfigFeature ( );
-				expr.ExpectArgs ( _type.Name + "." + name );
+				expr.ExpectArgs ( _type.Name + "." + name, new Type [ 0 ] );
 				return SendScheduleThread.SendSchedules ( sched.AssignedAppliances );
 
 			case "statusimagename":

@@ -200,7 +200,7 @@ namespace Valnelix.Core.Threads {
                     }
                     // Circle and CirclePlus modules return here, before the allowed and expected
                     // bookkeeping below.
-                    if(m.Type == PWModuleType.NR || m.Type == PWModuleType.NC)
+                    if(m.Type == (int)PWModuleType.NR || m.Type == (int)PWModuleType.NC)
                         return;
                     int nn = PWFormat.FindMac(_unknownMacs, m.MACAddress);
                     if(nn >= 0)
@@ -456,7 +456,7 @@ namespace Valnelix.Core.Threads {
                     PWIO.ResetModule(mod);
                 else if(mod.IsPendingLeave && !mod.IsLeaving && !mod.HasLeft)
                     PWIO.LeaveNetwork(mod);
-                else if(mod.Type < PWModuleType.SEDSwitch) {
+                else if(mod.Type < (int)PWModuleType.SEDSwitch) {
                     if(force || mod.Expired || !mod.Online)
                         QueryNodeThread.QueryNodeInfoDirect(mod, 4, 0);
                 }
@@ -652,7 +652,7 @@ namespace Valnelix.Core.Threads {
                                     _allowedMacs.Remove(m.MACAddress);
 
                                 // Some post-connect actions (request switch intialization)
-                                switch(m.Type) {
+                                switch((PWModuleType)m.Type) {
                                     case PWModuleType.NR:
                                     case PWModuleType.StealthZE:
                                         PWCore.CheckAndCreateNewAppliance(m);

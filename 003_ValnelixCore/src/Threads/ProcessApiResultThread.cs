@@ -105,7 +105,7 @@ namespace Valnelix.Core.Threads
                 {
                     return;
                 }
-                APIResult ar = cmd.ApiResult;
+                PWCommandResult ar = cmd.ApiResult;
                 // Commands with a PostTimeHandler are queued for the worker; the rest are
                 // post-handled right away on the calling thread.
                 if (cmd.PreHandle(e))

@@ -573,7 +573,7 @@ namespace Valnelix.Core.Threads
 
 				cmd = new ApiCommand(ApiCommand.APICOMMAND.INFO, mod);
 				cmd.PostTimeHandler = ProcessCommandResult;
-				cmd.ApiHandle = iomod.SendModuleInfoRequest(cmd, ApiCommand.ApiResultHandler);
+				cmd.ApiHandle = iomod.SendModuleInfoRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
 				// These direct calls bypass the worker queue and block until the answer arrives or
 				// all retries run out.
 				cmd.WaitAndRetry(timeoutsec * 1000, retries);
@@ -598,7 +598,7 @@ namespace Valnelix.Core.Threads
 							{
 								cmd = new ApiCommand(ApiCommand.APICOMMAND.GET_CALIBRATION, mod);
 								cmd.PostTimeHandler = ProcessCommandResult;
-								cmd.ApiHandle = ((PWNRInterface)iomod.Specialized).SendModuleCalibrationInfoRequest(cmd, ApiCommand.ApiResultHandler);
+								cmd.ApiHandle = ((PWNRInterface)iomod.Specialized).SendModuleCalibrationInfoRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
 								cmd.WaitAndRetry(timeoutsec * 1000, retries);
 							}
 						}
@@ -609,7 +609,7 @@ namespace Valnelix.Core.Threads
 						{
 							cmd = new ApiCommand(ApiCommand.APICOMMAND.GET_FEATURES, mod);
 							cmd.PostTimeHandler = ProcessCommandResult;
-							cmd.ApiHandle = ((PWNRInterface)iomod.Specialized).Module.SendGetFeatureSetRequest(cmd, ApiCommand.ApiResultHandler);
+							cmd.ApiHandle = ((PWNRInterface)iomod.Specialized).Module.SendGetFeatureSetRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
 							cmd.WaitAndRetry(timeoutsec * 1000, retries);
 						}
 					}
@@ -659,7 +659,7 @@ namespace Valnelix.Core.Threads
 
 				ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.INFO, mod);
 				cmd.PostTimeHandler = ProcessCommandResult;
-				cmd.ApiHandle = iomod.SendModuleInfoRequest(cmd, ApiCommand.ApiResultHandler);
+				cmd.ApiHandle = iomod.SendModuleInfoRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
 				return cmd;
 			}
 			catch (IOException)
@@ -713,7 +713,7 @@ namespace Valnelix.Core.Threads
 				}
 				cmd.PostTimeHandler = ProcessCommandResult;
 				cmd.Retries = retries;
-				cmd.ApiHandle = iomod.SendPingRequest(cmd, ApiCommand.ApiResultHandler);
+				cmd.ApiHandle = iomod.SendPingRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
 				return cmd;
 			}
 			catch (IOException)
@@ -863,7 +863,7 @@ namespace Valnelix.Core.Threads
 					}
 					cmd = new ApiCommand(ApiCommand.APICOMMAND.GET_POWER, mod);
 					cmd.PostTimeHandler = ProcessCommandResult;
-					cmd.ApiHandle = iomod_nr.SendPowerMeterInfoRequest(cmd, ApiCommand.ApiResultHandler);
+					cmd.ApiHandle = iomod_nr.SendPowerMeterInfoRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
 					cmd.WaitAndRetry(timeoutsec * 1000, retries);
 				}
 				// No power request (not a power-reading module, or a protocol mismatch) counts as
@@ -1003,13 +1003,13 @@ namespace Valnelix.Core.Threads
 											if (iomod_nc != null)
 											{
 												PWClockInfo clock = new PWClockInfo(DateTime.Now.ToUniversalTime());
-												cmd.ApiHandle = iomod_nc.SendSetRTCClockInfoRequest(this, ApiCommand.ApiResultHandler, PWRequestPriority.Status, clock);
+												cmd.ApiHandle = iomod_nc.SendSetRTCClockInfoRequest(this, ApiCommand.ApiResultHandler, PWRequestPriority.Low, clock);
 											}
 											break;
 										case ApiCommand.APICOMMAND.SET_TIME_BROADCAST:
 											if (iomod_nc != null)
 											{
-												cmd.ApiHandle = iomod_nc.SendSetTimeBroadcastIntervalRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Command, (byte)PWSettings.TimeSyncInterval, true);
+												cmd.ApiHandle = iomod_nc.SendSetTimeBroadcastIntervalRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, (byte)PWSettings.TimeSyncInterval, true);
 											}
 											break;
 										case ApiCommand.APICOMMAND.SCHEDULE_ENABLE:
@@ -1178,14 +1178,14 @@ namespace Valnelix.Core.Threads
 
 				cmd = new ApiCommand(ApiCommand.APICOMMAND.SET_RTC, mod);
 				PWNCInterface iomod_nc = iomod.Specialized as PWNCInterface;
-				cmd.ApiHandle = iomod_nc.SendSetRTCClockInfoRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Command, new PWClockInfo(DateTime.Now));
+				cmd.ApiHandle = iomod_nc.SendSetRTCClockInfoRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, new PWClockInfo(DateTime.Now));
 				if (!cmd.Wait(3000))
 				{
 					return false;
 				}
 
 				cmd = new ApiCommand(ApiCommand.APICOMMAND.SET_TIME_BROADCAST, mod);
-				cmd.ApiHandle = iomod_nc.SendSetTimeBroadcastIntervalRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Command, (byte)PWSettings.TimeSyncInterval, true);
+				cmd.ApiHandle = iomod_nc.SendSetTimeBroadcastIntervalRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, (byte)PWSettings.TimeSyncInterval, true);
 				bool res = cmd.Wait(3000);
 				return res;
 			}
@@ -1375,7 +1375,7 @@ namespace Valnelix.Core.Threads
 			int delay;
 			PWClockInfoResult mod_clock = cmd.ApiResult as PWClockInfoResult;
 			DateTime now = mod_clock.Moment.Value.ToUniversalTime();
-			double dt = Math.Abs(now.Subtract((DateTime)mod_clock.ClockInfo).TotalSeconds);
+			double dt = Math.Abs(now.Subtract(mod_clock.ClockInfo.Value).TotalSeconds);
 			string msg = String.Format("{0}-{1}: {2} Clock Module={3}, local={4} (diff={5}s)", cmd.Module.Network.Name, cmd.Module.Name, cmd.Name,
 				PWFormat.ISODateTimeString(mod_clock.ClockInfo.Value),
 				PWFormat.ISODateTimeString(now),
@@ -1434,7 +1434,7 @@ namespace Valnelix.Core.Threads
 					{
 						cmd = new ApiCommand(ApiCommand.APICOMMAND.SCHEDULE_DISABLE, mod, cmd.IOModule);
 						cmd.RealTimeHandler = DisableScheduleHandler;
-						cmd.ApiHandle = ((PWNRInterface)cmd.IOModule.Specialized).SendScheduleEnableDisableRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Status, false);
+						cmd.ApiHandle = ((PWNRInterface)cmd.IOModule.Specialized).SendScheduleEnableDisableRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Low, false);
 					}
 					else
 					{

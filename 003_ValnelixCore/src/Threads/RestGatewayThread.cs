@@ -18,6 +18,7 @@ using Valnelix.Rest.Core.DataModel.Logs;
 using Valnelix.Rest.Core.DataModel.Logs.IntervalLogs;
 using Valnelix.Rest.Core.DataModel.Logs.Measurements;
 using Valnelix.Rest.Core.DataModel.Protocols;
+using Valnelix.Rest.Core.DataModel.Protocols.DutchSmartMeterRequirements;
 using Valnelix.Rest.Core.DataModel.Services;
 using Valnelix.Rest.Core.DataModel.Services.Meters;
 using Valnelix.Rest.Core.DataModel.System.Status;
@@ -66,6 +67,35 @@ namespace Valnelix.Core.Threads
         private const int LogTypeGas = 1003;
         private const int LogTypeElectricityProduced = 1004;
         private const int LogTypeAny = 1004;
+
+        /// <summary>
+        /// The meter type of a gateway module from the protocols it speaks (gas and water meters by
+        /// their DSMR or S0 protocol, other DSMR, P1 and S0 meters are electricity), else deflt.
+        /// A module without a meter type gets the type found; the result is the module's type, or
+        /// deflt when none is found (not a meter when deflt is LogTypeNone).
+        /// </summary>
+        private static int DetermineMeterType(PWGateway gway, Module mod, PWModule pwm, int deflt)
+        {
+            int type = deflt;
+            foreach (Protocol prot in mod.Protocols)
+            {
+                if (prot is DsmrGas || prot is S0Gas)
+                    type = LogTypeGas;
+                else if (prot is S0Water)
+                    type = LogTypeWater;
+                else if (type <= 0 && (prot is Dsmr || prot is P1 || prot is S0))
+                    type = LogTypeElectricity;
+            }
+            if (type <= 0)
+                return type;
+            if (pwm.Type < LogTypeElectricity)
+            {
+                pwm.Type = type;
+                pwm.HardwareVersion = mod.VendorModel;
+                pwm.Store();
+            }
+            return pwm.Type;
+        }
 
         /// <summary>
         /// Retrieve the thread status.
@@ -358,13 +388,13 @@ namespace Valnelix.Core.Threads
                         }
                         if (double.TryParse(log.LatestValue, NumberStyles.Any, PWDBObject.NFI, out cons))
                         {
-                            if (log.Unit == LogUnit.Watt || log.Unit == LogUnit.Watts)
+                            if (log.Unit == LogUnit.WattsPerHour || log.Unit == LogUnit.Watts)
                             {
                                 cons *= 0.001d;
                             }
-                            // A negative reading or a push-generated counter counts as produced,
+                            // A negative reading or an electricity production log counts as produced,
                             // and its magnitude is added to Produced.
-                            if (cons < 0 || log.Type == LogType.CounterPushGenerated)
+                            if (cons < 0 || log.Type == LogType.ElectricityProduced)
                             {
                                 vals.Produced += Math.Abs(cons);
                             }
@@ -952,14 +982,14 @@ namespace Valnelix.Core.Threads
                     double mult = 1;
                     switch (l.Unit)
                     {
-                        case LogUnit.Watt:
+                        case LogUnit.WattsPerHour:
                         case LogUnit.Watts:
                             mult = 0.001;
                             break;
                     }
-                    // Push-generated logs count as production and are stored as negative values.
-                    if (l.Type == LogType.CounterPushGenerated || l.Type == LogType.MeterPushGenerated ||
-                        l.Type == LogType.SensorPushGenerated)
+                    // Production logs count as production and are stored as negative values.
+                    if (l.Type == LogType.ElectricityProduced || l.Type == LogType.GasProduced ||
+                        l.Type == LogType.WaterProduced)
                     {
                         mult *= -1;
                     }

@@ -284,11 +284,11 @@ namespace Valnelix.Core.Threads
             llac.Retries = 0;
             llac.PostTimeHandler = new ApiCommand.ApiCommandHandler(ProcessPowerLogCommandResult);
 
-            switch (mod.Type)
+            switch ((PWModuleType)mod.Type)
             {
                 case PWModuleType.NR:
                 case PWModuleType.NC:
-                    llac.ApiHandle = ((iomod.Specialized as PWNRInterface)).SendPowerMeterLogRequest(llac, ApiCommand.ApiResultHandler, PWRequestPriority.Priority, llac.BlockNr);
+                    llac.ApiHandle = ((iomod.Specialized as PWNRInterface)).SendPowerMeterLogRequest(llac, ApiCommand.ApiResultHandler, PWRequestPriority.High, llac.BlockNr);
                     break;
                 case PWModuleType.SEDSense:
                     llac.ApiHandle = ((iomod.Specialized as PWSenseInterface)).SendSenseLogRequest(llac, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, llac.BlockNr);
@@ -299,6 +299,24 @@ namespace Valnelix.Core.Threads
             }
 
             return llac;
+        }
+
+        /// <summary>
+        /// Post handler of a log request: hands the log records of a circle, sense or scan reply to
+        /// ProcessModuleLogResult; a failed request leaves its address missing for a later try.
+        /// </summary>
+        static void ProcessPowerLogCommandResult(ApiCommand cmd)
+        {
+            IEnumerable<PWLogDataFlashEntry> data = null;
+            if (cmd.ApiResult is PWCircleLogDataResult)
+                data = ((PWCircleLogDataResult)cmd.ApiResult).LogData;
+            else if (cmd.ApiResult is PWSenseLogDataResult)
+                data = ((PWSenseLogDataResult)cmd.ApiResult).LogData;
+            else if (cmd.ApiResult is PWScanLogDataResult)
+                data = ((PWScanLogDataResult)cmd.ApiResult).LogData;
+            if (!cmd.IsSuccess || data == null)
+                return;
+            ProcessModuleLogResult(cmd.Module, new List<PWLogDataFlashEntry>(data));
         }
 
         static void ProcessModuleLogResult(PWModule mod, List<PWLogDataFlashEntry> ldata)
@@ -316,7 +334,7 @@ namespace Valnelix.Core.Threads
                     le.index = (laddress << 2) + ix;
                     le.logDate = logE.YearMonthMinute.Value;
 
-                    switch (mod.Type)
+                    switch ((PWModuleType)mod.Type)
                     {
                         case PWModuleType.NR:
                         case PWModuleType.NC:

@@ -346,7 +346,7 @@ namespace Valnelix.Core.Threads
 
 			PWNetwork netw = (PWNetwork) ((object[])data)[0];
 
-            Valnelix.IO.Network.PWNetworkInterface networkif = Valnelix.IO.PWIO.GetInterface(netw);
+            Valnelix.IO.Network.PWNetworkInterface networkif = PWIO.GetInterface(netw);
 
             if (null == networkif)
             {
@@ -445,12 +445,12 @@ namespace Valnelix.Core.Threads
                                                 {
                                                     maskList[trigger.BroadcastMac] =
                                                         maskList[trigger.BroadcastMac] |
-                                                        ((1 == trigger.PortMask) ? PWPortMask.One : PWPortMask.Two);
+                                                        ((1 == trigger.PortMask) ? PWPortMask.Port1 : PWPortMask.Port2);
                                                 }
                                                 else
                                                 {
                                                     macList.Add(trigger.BroadcastMac);
-                                                    maskList.Add(trigger.BroadcastMac, (1 == trigger.PortMask) ? PWPortMask.One : PWPortMask.Two);
+                                                    maskList.Add(trigger.BroadcastMac, (1 == trigger.PortMask) ? PWPortMask.Port1 : PWPortMask.Port2);
                                                 }
 											}
 										}
@@ -461,7 +461,7 @@ namespace Valnelix.Core.Threads
                                         if (!macList.Contains(group.BroadcastMac))
                                         {
                                             macList.Add(group.BroadcastMac);
-                                            maskList.Add(group.BroadcastMac, (1 == group.BroadcastPort) ? PWPortMask.One : PWPortMask.Two);
+                                            maskList.Add(group.BroadcastMac, (1 == group.BroadcastPort) ? PWPortMask.Port1 : PWPortMask.Port2);
                                         }
 									}
 								}

@@ -43,7 +43,7 @@ namespace Valnelix.Core.Threads {
 
             public static bool IsEcho(string mac, uint port, bool switchon) {
                 ulong macid = PWHexEncoding.HexStringToUInt64(mac);
-                return IsEcho(macid, port == 1 ? PWPortMask.PORT_1 : PWPortMask.PORT_2, (byte)(switchon ? 1 : 0));
+                return IsEcho(macid, port == 1 ? PWPortMask.Port1 : PWPortMask.Port2, (byte)(switchon ? 1 : 0));
             }
 
             public static bool IsEcho(ulong macid, PWPortMask portmask, byte cmd) {
@@ -532,12 +532,12 @@ namespace Valnelix.Core.Threads {
                                                 // single relays.
                                                 bool switchon = !comm2.SwitchOn;
                                                 PWIO.dbgWrite("******************** Broadcast received: {0}:{1:X16}:{2}:{3}", module2.PortName, macid, port, switchon );
-                                                command.ApiHandle = module2.SendSetBroadcastGroupRelayPositionRequest(command, ApiCommand.ApiResultHandler, command.Priority, macid, switchon, port == 1 ? PWPortMask.PORT_1 : PWPortMask.PORT_2);
+                                                command.ApiHandle = module2.SendSetBroadcastGroupRelayPositionRequest(command, ApiCommand.ApiResultHandler, command.Priority, macid, switchon, port == 1 ? PWPortMask.Port1 : PWPortMask.Port2);
                                                 // The recorded byte is the inverse of the sent
                                                 // relay-open flag, so it equals 1 for a switch-on,
                                                 // the same encoding IsEcho(string, uint, bool)
                                                 // builds from switchon; the entry lives 3 seconds.
-                                                SentSwitchBroadcast.Add(macid, port == 1 ? PWPortMask.PORT_1 : PWPortMask.PORT_2, (byte)(switchon ? 0 : 1), 3);
+                                                SentSwitchBroadcast.Add(macid, port == 1 ? PWPortMask.Port1 : PWPortMask.Port2, (byte)(switchon ? 0 : 1), 3);
                                                 break;
                                             default:
                                                 break;
@@ -586,10 +586,10 @@ namespace Valnelix.Core.Threads {
                     // A power query is queued after switching; a closed relay also gets a second
                     // query, while an opened relay has its usage set to 0 at once.
                     ApiCommand c2 = QueryNodeThread.QueryPowerInfo(module, 2);
-                    c2.Priority = PWRequestPriority.HIGH;
+                    c2.Priority = PWRequestPriority.High;
                     if (module.RelayClosed) {
                         c2 = QueryNodeThread.QueryPowerInfo(module, 9);
-                        c2.Priority = PWRequestPriority.HIGH;
+                        c2.Priority = PWRequestPriority.High;
                     }
                     else
                         module.PowerUsage = 0;
