@@ -67,12 +67,13 @@ namespace Valnelix.Core.Server {
                 case "closerelay": {
                         // Both numeric arguments are truncated to int before being passed on; a
                         // value of 2.9 becomes 2.
-                        PWArray a = expr.ExpectArgs(_type.Name + "." + name, new Type[] { typeof(PWFloat), typeof(PWFloat) });
+                        PWArray a = expr.ExpectArgs(_type.Name + "." + name, 
+                            typeof(PWFloat), typeof(PWFloat));
                         return PWCore.SwitchModuleWait(mo, true, (int)(double)
                             a[0].Value, (int)(double) a[1].Value);
                     }
                 case "openrelay":  {
-                        PWArray a = expr.ExpectArgs(_type.Name + "." + name, new Type[] { typeof(PWFloat), typeof(PWFloat) });
+                        PWArray a = expr.ExpectArgs(_type.Name + "." + name, typeof(PWFloat), typeof(PWFloat));
                         // An appliance flagged DoNotSwitchOff blocks opening the relay and the
                         // call returns false without contacting the plug; closing has no such
                         // guard.
@@ -94,13 +95,15 @@ namespace Valnelix.Core.Server {
                     return mo.FirstSeenLogAddress;
 
                 case "getinfo": {
-                            PWArray a = expr.ExpectArgs(_type.Name + "." + name, new Type[] { typeof(PWFloat), typeof(PWFloat) });
+                            PWArray a = expr.ExpectArgs(_type.Name + "." + name, 
+                                typeof(PWFloat), typeof(PWFloat));
                             return PWCore.QueryInfoWait(mo, (int)(double) a[0].Value, 
                                 (int)(double) a[1].Value);
 
                         }                        
                 case "getpowerusage": {
-                        PWArray a = expr.ExpectArgs(_type.Name + "." + name, new Type[] { typeof(PWFloat), typeof(PWFloat) });
+                        PWArray a = expr.ExpectArgs(_type.Name + "." + name, 
+                            typeof(PWFloat), typeof(PWFloat));
                         return PWCore.QueryUsageWait(mo, (int)(double) a[0].Value, 
                             (int)(double) a[1].Value);
                     }

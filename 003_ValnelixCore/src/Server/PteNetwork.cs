@@ -138,7 +138,7 @@ namespace Valnelix.Core.Server
                         // the script timer is reset before and after to keep the call from
                         // counting against the script time limit.
                         expr.Parser.ResetTimer();
-                        IPWValue arg = expr.ExpectArgs(_type.Name + "." + name, new Type[0]);
+                        IPWValue arg = expr.ExpectArgs(_type.Name + "." + name);
                         // Only the first list of the returned table is used.
                         IList<PWModule> mods = PWIO.GetNCTable(nw)[0];
                         PWArray array = new PWArray(mods.Count);
@@ -208,7 +208,7 @@ namespace Valnelix.Core.Server
                 case "switchon":
                 case "switchoff":
                     {
-                        expr.ExpectArgs(_type.Name + "." + name, new Type[0]);
+                        expr.ExpectArgs(_type.Name + "." + name);
                         // Both names share one path; the switch direction comes from the member
                         // name.
                         PWCore.SwitchModules(nw.Modules, name == "switchon");

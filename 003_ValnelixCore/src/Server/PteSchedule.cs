@@ -100,7 +100,7 @@ namespace Valnelix.Core.Server {
 
 			case "send":
 				PWPteParser.CheckConfigFeature ( );
-				expr.ExpectArgs ( _type.Name + "." + name, new Type [ 0 ] );
+				expr.ExpectArgs ( _type.Name + "." + name );
 				return SendScheduleThread.SendSchedules ( sched.AssignedAppliances );
 
 			case "statusimagename":
