@@ -46,6 +46,17 @@ namespace Valnelix.Net
         }
 
         /// <summary>
+        /// No manual proxy: requests go direct, or through the system proxy once UseAutoProxy is
+        /// set.
+        /// </summary>
+        public static IWebProxy SetupProxy()
+        {
+            _defaultProxy = null;
+            UseProxy = UseAutoProxy;
+            return null;
+        }
+
+        /// <summary>
         /// The url argument is not used, so every url gets the same proxy. Calling this sets
         /// UseProxy for all later requests. Without a configured proxy, the system proxy is cached
         /// on first use.

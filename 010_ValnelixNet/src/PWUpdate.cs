@@ -49,7 +49,7 @@ namespace Valnelix.Net
 			if (key.Length != 29)
 				return "";
 			else
-				return Util.PWBin.MD5("xx" + key) + Util.PWBin.MD5(Util.PWBin.Reverse("yy" + key));
+				return Valnelix.Util.PWBin.MD5("xx" + key) + Valnelix.Util.PWBin.MD5(Valnelix.Util.PWBin.Reverse("yy" + key));
 		}
 
 		public static String Sum(String key, String seed)
@@ -126,7 +126,7 @@ namespace Valnelix.Net
 			String val = pvRoot.Attributes["Date"].Value;
 			val += ConcatinateValues(pvRoot);
 			val = token + val + token;
-			return Util.PWBin.MD5(val);
+			return Valnelix.Util.PWBin.MD5(val);
 		}
 
 		/// <summary>
@@ -197,8 +197,8 @@ namespace Valnelix.Net
 			language = PWSettings.Language;
 			XmlEditor.AddAttribute(root, "Version", version);
 			XmlEditor.AddAttribute(root, "Language", language);
-            XmlEditor.AddAttribute(root, "Release", Util.PWFormat.ISODateTimeString(PWSettings.ApplicationBuildVersion));
-            XmlEditor.AddAttribute(root, "Date", Util.PWFormat.ISODateStringTZ(DateTime.Now));
+            XmlEditor.AddAttribute(root, "Release", Valnelix.Util.PWFormat.ISODateTimeString(PWSettings.ApplicationBuildVersion));
+            XmlEditor.AddAttribute(root, "Date", Valnelix.Util.PWFormat.ISODateStringTZ(DateTime.Now));
 			XmlEditor.AddAttribute(root, "Instance", PWSettings.ApplicationLicenseUUid);
 			if (PWSettings.ApplicationBrandName.Length > 0)
 			{
@@ -334,7 +334,7 @@ namespace Valnelix.Net
 
 		public static bool AddFeatureLicense(XmlElement parent, PWLicense lic, object tag)
 		{
-			String fldata = Util.PWBin.MD5("xy" + tag.ToString()) + Util.PWBin.MD5(Util.PWBin.Reverse("yx" + tag.ToString()));
+			String fldata = Valnelix.Util.PWBin.MD5("xy" + tag.ToString()) + Valnelix.Util.PWBin.MD5(Valnelix.Util.PWBin.Reverse("yx" + tag.ToString()));
 			XmlEditor.AddChildElementText(parent, "FeatureInfo", fldata);
 			return true;
 		}

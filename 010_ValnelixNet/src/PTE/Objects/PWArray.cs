@@ -6,7 +6,6 @@ using System.Text;
 using System.Globalization;
 
 using Valnelix.Net.PTE.Parser;
-using Valnelix.Net.PTE.Engine;
 
 
 

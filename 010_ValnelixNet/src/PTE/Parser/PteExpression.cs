@@ -494,6 +494,11 @@ namespace Valnelix.Net.PTE.Parser
             return args[index];
         }
 
+        public IPWValue Expect1Arg(string caller)
+        {
+            return Expect1Arg(caller, null);
+        }
+
         public IPWValue Expect1Arg(string caller, Type type)
         {
             PWArray args = ParseArguments(_context, caller, 1, 1);
@@ -513,7 +518,7 @@ namespace Valnelix.Net.PTE.Parser
             return ret;
         }
 
-        public PWArray ExpectArgs(string caller, Type[] types)
+        public PWArray ExpectArgs(string caller, params Type[] types)
         {
             return ExpectArgs(caller, types, types.Length);
         }

@@ -256,6 +256,11 @@ namespace Valnelix.Net.PTE.Parser
       return false;
     }
 
+    internal Dictionary<string, object> PostVars()
+    {
+      return DecodePost();
+    }
+
     public override void Exit()
     {
       base.Exit();
