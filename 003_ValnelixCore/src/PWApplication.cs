@@ -1093,7 +1093,7 @@ namespace Valnelix.Core
         {
             // set the defaults first...
             PWSettings.WebServerSettings["server.port"] = PWSetting.GetByName("WebserverPort").Int;
-            PWSettings.WebServerSettings["server.root"] = PWSetting.GetByName("WebserverRoot").String;
+            PWSettings.WebServerSettings["server.root"] = WebServerRootFolder;
             PWSettings.WebServerSettings["server.user"] = PWSetting.GetByName("WebserverUsername").String;
             PWSettings.WebServerSettings["server.password"] = PWSetting.GetByName("WebserverPassword").String;
             PWSettings.WebServerSettings["server.usehttps"] = PWSetting.GetByName("WebserverUseHttps").Bool;

@@ -301,9 +301,10 @@ namespace Valnelix.Core
                 {
                     switch (Path.GetExtension(file))
                     {
-                        // Database files and temp copies (.tmp, from a copied backup) both become
-                        // the target database file.
+                        // Database files (Jet or SQLite) and temp copies (.tmp, from a copied
+                        // backup) all become the target database file.
                         case ".mdb":
+                        case ".db3":
                         case ".tmp":
                             {
                                 PWFile.Move(file, dbfilename, true);

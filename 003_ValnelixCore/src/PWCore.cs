@@ -32,6 +32,7 @@ using Valnelix.Rest.Core.DataModel.System.Status;
 using Valnelix.Rest.Core.Helpers;
 using Valnelix.Settings;
 using Valnelix.Util;
+using PWFile = Valnelix.Util.PWFile;
 
 namespace Valnelix.Core
 {

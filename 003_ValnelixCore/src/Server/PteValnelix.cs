@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Valnelix.Util;
+using PWFile = Valnelix.Util.PWFile;
 using Valnelix.Core.Threads;
 using Valnelix.PWChart;
 using Valnelix.Settings;
@@ -121,7 +122,7 @@ namespace Valnelix.Core.Server
                         }
                         entryarr = new PWArray(2);
                         entryarr["date"] = new PWDateTime(timestamp);
-                        entryarr["text"] = message;
+                        entryarr.Set("text", message);
                         entriesarr.Add(entryarr);
                         return;
                     }
@@ -129,7 +130,7 @@ namespace Valnelix.Core.Server
                 entriesarr = new PWArray(1);
                 entryarr = new PWArray(2);
                 entryarr["date"] = new PWDateTime(timestamp);
-                entryarr["text"] = message;
+                entryarr.Set("text", message);
                 entriesarr.Add(entryarr);
                 _messageList[source] = entriesarr;
             }
@@ -186,9 +187,9 @@ namespace Valnelix.Core.Server
                             foreach (KeyValuePair<string, PWType> kvp in PWAppliance.TypeList)
                             {
                                 PWArray typearr = new PWArray(2);
-                                typearr["Name"] = kvp.Key;
-                                typearr["Title"] = kvp.Value.Title;
-                                typearr["Image"] = kvp.Value.ImageName;
+                                typearr.Set("Name", kvp.Key);
+                                typearr.Set("Title", kvp.Value.Title);
+                                typearr.Set("Image", kvp.Value.ImageName);
                                 _applianceTypes[kvp.Key] = typearr;
                             }
                         }
@@ -428,9 +429,9 @@ namespace Valnelix.Core.Server
                             foreach (KeyValuePair<string, PWType> kvp in PWRoom.TypeList)
                             {
                                 PWArray typearr = new PWArray(2);
-                                typearr["Name"] = kvp.Key;
-                                typearr["Title"] = kvp.Value.Title;
-                                typearr["Image"] = kvp.Value.ImageName;
+                                typearr.Set("Name", kvp.Key);
+                                typearr.Set("Title", kvp.Value.Title);
+                                typearr.Set("Image", kvp.Value.ImageName);
                                 _roomTypes[kvp.Key] = typearr;
                             }
                         }
@@ -591,10 +592,10 @@ namespace Valnelix.Core.Server
                             if (infox.Type != "I")
                             {
                                 PWArray infovalarr = new PWArray(3);
-                                infovalarr["Name"] = infox.Name;
-                                infovalarr["Title"] = translist.ContainsKey(infoname) ? translist[infoname].Substring(3).Replace("\\n", "\n") : infoname;
-                                infovalarr["Type"] = infox.Type;
-                                infovalarr["Value"] = infox.Value;
+                                infovalarr.Set("Name", infox.Name);
+                                infovalarr.Set("Title", translist.ContainsKey(infoname) ? translist[infoname].Substring(3).Replace("\\n", "\n") : infoname);
+                                infovalarr.Set("Type", infox.Type);
+                                infovalarr.Set("Value", infox.Value);
                             
                                 infoarr[infoname] = infovalarr;
                             }
@@ -778,10 +779,10 @@ namespace Valnelix.Core.Server
                                                 infox.Store();
 
                                                 PWArray infovalarr = new PWArray(3);
-                                                infovalarr["Name"] = infox.Name;
-                                                infovalarr["Title"] = infotranslist.ContainsKey(infoname) ? infotranslist[infoname].Substring(3).Replace("\\n", "\n") : infoname;
-                                                infovalarr["Type"] = infox.Type;
-                                                infovalarr["Value"] = infox.Value;
+                                                infovalarr.Set("Name", infox.Name);
+                                                infovalarr.Set("Title", infotranslist.ContainsKey(infoname) ? infotranslist[infoname].Substring(3).Replace("\\n", "\n") : infoname);
+                                                infovalarr.Set("Type", infox.Type);
+                                                infovalarr.Set("Value", infox.Value);
 
                                                 infoarr2[infoname] = infovalarr;
                                             }
@@ -1306,7 +1307,7 @@ namespace Valnelix.Core.Server
             }
 
             PWArray stats = new PWArray(fstats);
-            stats["ApplianceCount"] = appls.Count;
+            stats.Set("ApplianceCount", appls.Count);
             root["Stats"] = stats;
 
             return root;
@@ -1350,7 +1351,7 @@ namespace Valnelix.Core.Server
             }
 
             PWArray stats = new PWArray(fstats);
-            stats["ApplianceCount"] = appls.Count;
+            stats.Set("ApplianceCount", appls.Count);
             root["Stats"] = stats;
 
             return root;
@@ -1380,23 +1381,23 @@ namespace Valnelix.Core.Server
             foreach (PWFormattedEnvironmentData formattedEnvironmentData in formattedEnvironmentDataList.list)
             {
                 fed = new PWArray();
-                fed["Date"] = formattedEnvironmentData.logdate;
-                fed["Temperature"] = formattedEnvironmentData.temperature;
-                fed["Humidity"] = formattedEnvironmentData.humidity;
+                fed.Set("Date", formattedEnvironmentData.logdate);
+                fed.Set("Temperature", formattedEnvironmentData.temperature);
+                fed.Set("Humidity", formattedEnvironmentData.humidity);
                 feds[formattedEnvironmentData.logdate.ToString("yyyy-MM-dd HH:mm:00")] = fed;
                 count++;
             }
 
             PWArray stats = new PWArray();
-            stats["FirstDate"] = formattedEnvironmentDataList.firstdate;
-            stats["LastDate"] = formattedEnvironmentDataList.lastdate;
-            stats["MinTemperature"] = formattedEnvironmentDataList.mintemperature;
-            stats["MaxTemperature"] = formattedEnvironmentDataList.maxtemperature;
-            stats["MinHumidity"] = formattedEnvironmentDataList.minhumidity;
-            stats["MaxHumidity"] = formattedEnvironmentDataList.maxhumidity;
-            stats["AvgTemperature"] = formattedEnvironmentDataList.averagetemperature;
-            stats["AvgHumidity"] = formattedEnvironmentDataList.averagehumidity;
-            stats["DataCount"] = count;
+            stats.Set("FirstDate", formattedEnvironmentDataList.firstdate);
+            stats.Set("LastDate", formattedEnvironmentDataList.lastdate);
+            stats.Set("MinTemperature", formattedEnvironmentDataList.mintemperature);
+            stats.Set("MaxTemperature", formattedEnvironmentDataList.maxtemperature);
+            stats.Set("MinHumidity", formattedEnvironmentDataList.minhumidity);
+            stats.Set("MaxHumidity", formattedEnvironmentDataList.maxhumidity);
+            stats.Set("AvgTemperature", formattedEnvironmentDataList.averagetemperature);
+            stats.Set("AvgHumidity", formattedEnvironmentDataList.averagehumidity);
+            stats.Set("DataCount", count);
             feds["Stats"] = stats;
 
             return feds;
@@ -1433,20 +1434,20 @@ namespace Valnelix.Core.Server
             foreach (PWFormattedMinutesData formattedMinutesData in formattedMinutesDataList.list)
             {
                 fed = new PWArray();
-                fed["Date"] = formattedMinutesData.logdate;
-                fed["Minutes"] = formattedMinutesData.minutes;
-                fed["Occupation"] = formattedMinutesData.occupation;
+                fed.Set("Date", formattedMinutesData.logdate);
+                fed.Set("Minutes", formattedMinutesData.minutes);
+                fed.Set("Occupation", formattedMinutesData.occupation);
                 feds[formattedMinutesData.logdate.ToString("yyyy-MM-dd HH:mm:00")] = fed;
                 count++;
             }
 
             PWArray stats = new PWArray();
-            stats["FirstDate"] = formattedMinutesDataList.firstdate;
-            stats["LastDate"] = formattedMinutesDataList.lastdate;
-            stats["MinOccupation"] = Math.Round(((double) formattedMinutesDataList.minvalue/60)*100, 2);
-            stats["MaxOccupation"] = Math.Round(((double) formattedMinutesDataList.maxvalue / 60) * 100, 2);
-            stats["AvgOccupation"] = formattedMinutesDataList.avgvalue;
-            stats["DataCount"] = count;
+            stats.Set("FirstDate", formattedMinutesDataList.firstdate);
+            stats.Set("LastDate", formattedMinutesDataList.lastdate);
+            stats.Set("MinOccupation", Math.Round(((double) formattedMinutesDataList.minvalue/60)*100, 2));
+            stats.Set("MaxOccupation", Math.Round(((double) formattedMinutesDataList.maxvalue / 60) * 100, 2));
+            stats.Set("AvgOccupation", formattedMinutesDataList.avgvalue);
+            stats.Set("DataCount", count);
             feds["Stats"] = stats;
 
             return feds;
@@ -1477,12 +1478,12 @@ namespace Valnelix.Core.Server
                 foreach (PWFormattedOnOffData formattedonoffdata in formattedOnOffData.Value)
                 {
                     on = new PWArray();
-                    on["OnDate"] = formattedonoffdata.ondate;
-                    on["OffDate"] = formattedonoffdata.offdate;
-                    on["Minutes"] = formattedonoffdata.minutes;
+                    on.Set("OnDate", formattedonoffdata.ondate);
+                    on.Set("OffDate", formattedonoffdata.offdate);
+                    on.Set("Minutes", formattedonoffdata.minutes);
                     if (formattedonoffdata.special > 0)
                     {
-                        on["special"] = formattedonoffdata.special;
+                        on.Set("special", formattedonoffdata.special);
                     }
                     ons[formattedonoffdata.ondate.ToString("yyyy-MM-dd HH:mm:00")] = on;
                     if (formattedonoffdata.minutes < minminutes)
@@ -1507,11 +1508,11 @@ namespace Valnelix.Core.Server
             }
 
             PWArray stats = new PWArray();
-            stats["FirstDate"] = firstdate;
-            stats["LastDate"] = lastdate;
-            stats["MinMinutes"] = minminutes;
-            stats["MaxMinutes"] = maxminutes;
-            stats["DataCount"] = count;
+            stats.Set("FirstDate", firstdate);
+            stats.Set("LastDate", lastdate);
+            stats.Set("MinMinutes", minminutes);
+            stats.Set("MaxMinutes", maxminutes);
+            stats.Set("DataCount", count);
             ons["Stats"] = stats;
             return ons;
         }
