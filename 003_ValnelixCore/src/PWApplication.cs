@@ -464,7 +464,7 @@ namespace Valnelix.Core
             get
             {
                 var entry = System.Reflection.Assembly.GetEntryAssembly();
-                return entry != null ? Path.GetFileName(entry.Location) : Process.GetCurrentProcess().MainModule.ModuleName;
+                return Path.GetFileName(entry != null ? entry.Location : Process.GetCurrentProcess().MainModule.FileName);
             }
         }
 

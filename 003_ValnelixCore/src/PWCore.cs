@@ -308,6 +308,8 @@ namespace Valnelix.Core
                     }
                     if (!PWSettings.UseMsSql && !PWSettings.UseSqLite)
                         CompactDatabase();
+                    else
+                        PWSetting.GetByName("DBCompactDate").Date = DateTime.Now;
                     // The flag marks the second pass. That pass keeps OriginalDatabaseVersion and
                     // the current language, and passes "no cleanup" to FinishUpgrade.
                     _reInitiating = true;

@@ -295,10 +295,12 @@ namespace Valnelix.Core.Server
         {
             try
             {
-                string full = Path.GetFullPath(candidate).TrimEnd('\\');
-                string root = _rootpath.TrimEnd('\\');
+                // Under Mono the full path separates with '/', so both separators count.
+                string full = Path.GetFullPath(candidate).TrimEnd('\\', '/');
+                string root = _rootpath.TrimEnd('\\', '/');
                 return string.Equals(full, root, StringComparison.OrdinalIgnoreCase) ||
-                    full.StartsWith(root + @"\", StringComparison.OrdinalIgnoreCase);
+                    full.StartsWith(root + @"\", StringComparison.OrdinalIgnoreCase) ||
+                    full.StartsWith(root + "/", StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception)
             {
@@ -792,7 +794,9 @@ namespace Valnelix.Core.Server
                     if (_mimeTypes.ContainsKey(extension))
                     {
                         string mime = _mimeTypes[extension];
-                        ctx.Response.AddHeader("Content-Type", mime);
+                        // Set as the response's content type: Mono drops a Content-Type header
+                        // added by name.
+                        ctx.Response.ContentType = mime;
                     }
 
                     string content = "";
