@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using Valnelix.Net.PTE.Parser;
+using Xunit;
+
+namespace Valnelix.Tests.Net
+{
+    /// <summary>
+    /// Renders .pte templates the way 003's PWWebServer.Parse drives its PWPteParser: preprocess,
+    /// cache, Run, Flush.
+    /// </summary>
+    public class PteTemplateTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "ptetest_" + Guid.NewGuid().ToString("N"));
+
+        public PteTemplateTests()
+        {
+            Directory.CreateDirectory(_root);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_root, true);
+        }
+
+        private string Render(string template)
+        {
+            string path = Path.Combine(_root, "page.pte");
+            File.WriteAllText(path, template);
+            Valnelix.Net.Parser.ClearCache("/page.pte");
+            PteParser pte = new PteParser(null, Guid.NewGuid().ToString("N"), _root, path, null);
+            string cache = pte.SetCache(path, "s", pte.Preprocess(File.ReadAllText(path)));
+            pte.Run(cache);
+            return pte.Flush();
+        }
+
+        [Fact]
+        public void Template_ValuesBranchesLoopsAndFunctions()
+        {
+            string output = Render(
+                "<% function twice($n) %><% return $n * 2; %><% /function %>" +
+                "<% $name = \"plug\"; $count = 3; %>Name: <%= $name %>|" +
+                "<% if ($count == 1) %>one<% elseif ($count == 3) %>three<% else %>other<% /if %>|" +
+                "<% $i = 0;\n" +
+                "while ($i < 10)\n" +
+                "  $i += 1;\n" +
+                "  if ($i == 2)\n" +
+                "    continue;\n" +
+                "  /if\n" +
+                "  if ($i == 5)\n" +
+                "    break;\n" +
+                "  /if\n" +
+                "  echo $i, \",\";\n" +
+                "/while %>|" +
+                "<% foreach {\"a\", \"b\", \"c\"} as $v %>[<%= $_index %>:<%= $v %>]<% /foreach %>|" +
+                "<%= twice(21) %>");
+
+            Assert.Equal("Name: plug|three|1,3,4,|[0:a][1:b][2:c]|42", output);
+        }
+    }
+}
