@@ -122,7 +122,7 @@ namespace Valnelix.IO.Remote
 							// convert to ascii
 							string unicastin = null;
 							try {
-								unicastin = Util.Util.dehexify(_buffer);
+								unicastin = Util.dehexify(_buffer);
 
 								// remote data corruption? reopen valnelix input stream 
 								if (unicastin.Contains("PP03"))

@@ -171,7 +171,7 @@ namespace Valnelix.IO.Remote
 						int waitTimeout = 5000; // ms
 
 						// request private
-						foreach (IPAddress addr in Util.Util.GetLocalIPAddresses())
+						foreach (IPAddress addr in Util.GetLocalIPAddresses())
 						{
 							Thread tRequest = new Thread(new ParameterizedThreadStart(_RequestThread));
 							tRequest.IsBackground = true;
@@ -223,7 +223,7 @@ namespace Valnelix.IO.Remote
             try
             {
                 // request private
-                foreach (IPAddress addr in Util.Util.GetLocalIPAddresses())
+                foreach (IPAddress addr in Util.GetLocalIPAddresses())
                 {
                     tRequest = new Thread(new ParameterizedThreadStart(_RequestThread));
                     tRequest.IsBackground = true;

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using Valnelix.Debug;
+using Valnelix.IO.Remote;
 
 namespace Valnelix.Net
 {

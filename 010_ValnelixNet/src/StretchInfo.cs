@@ -1,5 +1,11 @@
-namespace Valnelix.Net {
-    public class StretchInfo: GatewayInfo {
+using Valnelix.Net;
+
+namespace Valnelix.IO.Remote {
+    /// <summary>
+    /// One class for a stretch found by its beacon (GatewayInfo) and by its announce (009's
+    /// discovery, StretchInfo.2.cs); it stands in 010 so that GatewayInfo can make one.
+    /// </summary>
+    public partial class StretchInfo: GatewayInfo {
         public StretchInfo(string id): base(id) { }
     }
 }

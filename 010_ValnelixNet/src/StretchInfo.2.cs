@@ -7,7 +7,7 @@ using Valnelix.Debug;
 
 namespace Valnelix.IO.Remote
 {
-    public class StretchInfo
+    public partial class StretchInfo
     {
         public DateTime TimeStamp;
         public string Name;
@@ -33,13 +33,13 @@ namespace Valnelix.IO.Remote
         public string Originator;
         public object Custom;
 
-        public StretchInfo() { LastConfigCheck = DateTime.MinValue; }
+        public StretchInfo() : base(null) { LastConfigCheck = DateTime.MinValue; }
 
         /// <summary>
         /// For example, host "gw", port "/dev/ttyUSB0" and MAC "C4-93-00-11-22-33" give Name
         /// "gw_ttyUSB0", Device "ttyUSB0", MAC "C4:93:00:11:22:33" and user "smile".
         /// </summary>
-        public StretchInfo(string host, string ip, string port, string mac) {
+        public StretchInfo(string host, string ip, string port, string mac) : base(null) {
             Name = host + "_" + port.Replace("/dev/", "");
             IPAddress = ip;
             string[] tmp = port.Split('/');

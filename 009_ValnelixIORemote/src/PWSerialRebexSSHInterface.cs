@@ -1,0 +1,17 @@
+using Valnelix.IO.Network;
+
+namespace Valnelix.IO.Remote
+{
+    /// <summary>
+    /// The stick of a remote gateway for ports "newssh://user:password@host:port|device" (003 PWIO
+    /// registers the prefix; StretchInfo gives it to the "smile" user). The same SSH transport as
+    /// "ssh://".
+    /// </summary>
+    public class PWSerialRebexSSHInterface : PWSerialSSHInterface
+    {
+        public PWSerialRebexSSHInterface(string pvPortIdentifier, PWNetworkInterface pvNetworkInterface)
+            : base(pvPortIdentifier, pvNetworkInterface)
+        {
+        }
+    }
+}
