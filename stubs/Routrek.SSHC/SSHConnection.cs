@@ -116,8 +116,14 @@ namespace Routrek.SSHC
 
         public void Disconnect(string msg)
         {
-            if (_client.IsConnected)
-                _client.Disconnect();
+            try
+            {
+                if (_client.IsConnected)
+                    _client.Disconnect();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
 
         public void Close()
@@ -178,7 +184,14 @@ namespace Routrek.SSHC
             {
                 _receiver.OnChannelError(ex, ex.Message);
             }
-            _receiver.OnChannelClosed();
+            try
+            {
+                _receiver.OnChannelClosed();
+            }
+            catch (Exception)
+            {
+                // The connection may be gone already; this thread must not end the program.
+            }
         }
     }
 }

@@ -61,6 +61,8 @@ namespace Valnelix.Tests.Net
                 Assert.True(server.IsRunning, server.LastException != null ? server.LastException.Message : "");
                 string url = string.Format("http://127.0.0.1:{0}/index.pte", port);
 
+                using (HttpWebResponse anonymous = Get(url, null, null))
+                    Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
                 using (HttpWebResponse refused = Get(url, "admin", "wrong"))
                 {
                     Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);

@@ -57,5 +57,12 @@ namespace Valnelix.Tests.Net
 
             Assert.Equal("Name: plug|three|1,3,4,|[0:a][1:b][2:c]|42", output);
         }
+
+        [Fact]
+        public void Template_UnclosedBlockIsReported_BreakOutsideLoopThrows()
+        {
+            Assert.EndsWith("Missing closing /IF, /WHILE or /FOREACH", Render("<% if (1 == 1) %>x"));
+            Assert.Contains("outside WHILE or FOREACH", Assert.ThrowsAny<Exception>(() => Render("<% break; %>")).Message);
+        }
     }
 }
