@@ -1092,11 +1092,14 @@ namespace Valnelix.Settings {
                     String fc = kvp.Key.ToUpper();
                     // hash checksum
                     String h = PWBin.MD5(dHx + ApplicationLicense.Substring(2, 10)) + fc;
-                    String h64 = PWBin.EncodeTo64(h).Substring(0, 6) + fc + i.ToString("D2");
+                    // A key that already holds the feature's position ("A03", as PWLicense.Validate
+                    // gives) is stored as is; a bare feature letter gets its place in the list.
+                    String h64 = PWBin.EncodeTo64(h).Substring(0, 6) + fc + (fc.Length == 1 ? i.ToString("D2") : "");
                     // data checksum
                     h = PWBin.MD5(kvp.Key.ToUpper() + PWFormat.ISODateString(kvp.Value));
                     h64 += PWBin.EncodeTo64(h).Substring(10, 4);
-                    hs.AppendLine(h64 + dHx);
+                    // "\r\n" as the getter splits on, also where AppendLine writes "\n" (Mono on Linux)
+                    hs.Append(h64 + dHx + "\r\n");
                 }
                 String hx = hs.ToString();
                 {
