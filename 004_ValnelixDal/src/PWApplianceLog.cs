@@ -694,10 +694,10 @@ namespace Valnelix.Dal
                 , fragmentstr
                 , _tablename
                 , where
-                , SQLCondition ( "[Usage_offpeak]>" + minuse, "[Usage_offpeak]", "0" )
-                , SQLCondition ( "[Usage_peak]>" + minuse, "[Usage_peak]", "0" )
-                , SQLCondition ( "[Usage_offpeak]<-" + minprod, "[Usage_offpeak]", "0" )
-                , SQLCondition ( "[Usage_peak]<-" + minprod, "[Usage_peak]", "0" )
+                , SQLCondition ( "[Usage_offpeak]>" + minuse, "[Usage_offpeak]", "0.0" )
+                , SQLCondition ( "[Usage_peak]>" + minuse, "[Usage_peak]", "0.0" )
+                , SQLCondition ( "[Usage_offpeak]<-" + minprod, "[Usage_offpeak]", "0.0" )
+                , SQLCondition ( "[Usage_peak]<-" + minprod, "[Usage_peak]", "0.0" )
                 );
 
             return FetchList ( sql );

@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Valnelix.Dal;
+using Valnelix.Util;
+using Xunit;
+
+namespace Valnelix.Tests.Dal
+{
+    [Collection("Valnelix.Dal")]
+    public class LogsTests
+    {
+        [Fact]
+        public void StoresHourAndMinuteLogsAndComputesPeriodTotals()
+        {
+            string file = DalDatabase.Copy();
+            try
+            {
+                DalDatabase.Open(file);
+                var wednesday = new DateTime(2024, 1, 10);
+                var mod = PWModule.Get(0);
+                mod.Type = 2;
+                mod.MACAddress = "000D6F0000112233";
+                mod.Store();
+                var appl = PWAppliance.Get(0);
+                appl.Name = "Fridge";
+                appl.FirstSeenDate = appl.TotalResetDate = wednesday;
+                appl.Store();
+                mod.AddAppliance(appl);
+
+                // 0.5 kWh every hour of a Wednesday, stored before any tariff splits peak hours.
+                PWApplianceLog.SetData(appl, wednesday, Enumerable.Repeat(0.5, 24).ToList());
+                // Thursday 10:00-11:00 in quarters, handed on to the hourly log.
+                var quarters = PWMinuteLog.Get(mod.Id, wednesday.AddDays(1).AddHours(10), 15);
+                for (int m = 0; m < 60; m += 15) quarters.Set(m, 0.25);
+                quarters.Store();
+                Assert.Equal(1, PWMinuteLog.RecalculateHours(DateTime.Now.AddHours(-1), false));
+                var minutes = PWMinuteLog.GetData(new[] { appl }, wednesday.AddDays(1), wednesday.AddDays(1), 0, 15);
+                Assert.Equal(0.25, (double)minutes.Single()["mu45"], 6);
+
+                // A tariff with peak hours 7..22 on weekdays, applied to the stored days in SQL.
+                var tar = PWTariff.Get(0);
+                tar.Type = (int)PWEnum.LogDataType.ElectricityUsage;
+                tar.StartDate = new DateTime(2024, 1, 1);
+                tar.EndDate = new DateTime(2024, 12, 31);
+                tar.FirstPeakHour = 7;
+                tar.LastPeakHour = 22;
+                tar.Status = 1;
+                tar.Store();
+                PWApplianceLog.ResetTariff(tar);
+
+                var days = PWApplianceLog.FormatData(PWApplianceLog.GetData(new[] { appl }, wednesday, wednesday.AddDays(1), 0),
+                    PWEnum.LogPeriodType.Day, PWEnum.LogViewType.Usage, PWEnum.LogDataType.ElectricityUsage);
+                Assert.Equal(8 * 0.5, days.totalusage, 6);
+                Assert.Equal(16 * 0.5 + 1.0, days.totalpeakusage, 6);
+                Assert.Equal(13.0, PWApplianceLog.CalcApplianceTotal(appl), 6);
+            }
+            finally { DalDatabase.Close(); }
+        }
+    }
+}
