@@ -42,12 +42,21 @@ namespace Valnelix.Tests.Dal
         {
             string version = PWValnelix.PreinitClasses(file, "en", null);
             PWValnelix.InitClasses((cnt, msg) => 0);
+            PWApplianceLog.ClearCache(); // day logs of another test's file
             return version;
         }
 
         public static void Close()
         {
             PWClassObject.CloseDataSource();
+        }
+
+        /// <summary>Closes the data source and removes the test's files.</summary>
+        public static void Close(params string[] files)
+        {
+            Close();
+            foreach (string f in files)
+                File.Delete(f);
         }
     }
 }

@@ -55,7 +55,7 @@ namespace Valnelix.Tests.Dal
                 Assert.Equal(16 * 0.5 + 1.0, days.totalpeakusage, 6);
                 Assert.Equal(13.0, PWApplianceLog.CalcApplianceTotal(appl), 6);
             }
-            finally { DalDatabase.Close(); }
+            finally { DalDatabase.Close(file); }
         }
     }
 }

@@ -69,7 +69,7 @@ namespace Valnelix.Tests.Dal
                 Assert.Equal(0.25, PWTariff.GetByDate(new DateTime(2024, 6, 1)).Tariff);
                 Assert.Equal(new[] { "Kitchen" }, PWRoom.List.Select(r => r.Name));
             }
-            finally { PWClassObject.DisableLazyWrite = true; DalDatabase.Close(); }
+            finally { PWClassObject.DisableLazyWrite = true; DalDatabase.Close(file); }
         }
     }
 }
