@@ -520,8 +520,10 @@ namespace Valnelix.Dal
             try
             {
                 _fetchRowCount++;
-                // for efficiency we build a list with known size
-                Hashtable row = new Hashtable(reader.FieldCount);
+                // for efficiency we build a list with known size; column names are case-insensitive
+                // as in SQL (SQLite names a plain column as the table declares it, not as the query
+                // writes it)
+                Hashtable row = new Hashtable(reader.FieldCount, StringComparer.OrdinalIgnoreCase);
                 for (int idx = reader.FieldCount - 1; idx >= 0; --idx)
                 {
                     string column = reader.GetName(idx);

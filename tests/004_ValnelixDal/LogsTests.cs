@@ -57,5 +57,25 @@ namespace Valnelix.Tests.Dal
             }
             finally { DalDatabase.Close(file); }
         }
+
+        [Fact]
+        public void RemoveDuplicatesKeepsOneDayLog()
+        {
+            string file = DalDatabase.Copy();
+            try
+            {
+                DalDatabase.Open(file);
+                var appl = PWAppliance.Get(0);
+                appl.Name = "Boiler";
+                appl.Store();
+                PWApplianceLog.SetData(appl, new DateTime(2024, 2, 1), Enumerable.Repeat(0.5, 24).ToList());
+                PWDBObject.ExecuteQuery(PWDBObject.BuildInsert("Appliance_Log", PWDBObject.FetchRow("SELECT * FROM [Appliance_Log]")));
+
+                PWApplianceLog.RemoveDuplicates();
+                Assert.Equal(1, PWDBObject.FetchIntList("SELECT COUNT(*) FROM [Appliance_Log]").Single());
+                Assert.Equal(0.5, (double)PWDBObject.FetchRow("SELECT [Usage_5] FROM [Appliance_Log]")["Usage_5"], 6);
+            }
+            finally { DalDatabase.Close(file); }
+        }
     }
 }
