@@ -28,7 +28,7 @@ namespace Valnelix.Dal
             double d = 60 / (double)interval;
             if ((60 / interval) != d) return false;
 
-            if (ForceQuery(string.Format("CREATE TABLE [{0}_{1}] ([ModuleID] INT DEFAULT 0, [ApplianceID] INT DEFAULT 0, [TariffType] INT DEFAULT 1,[TariffIndex] INT DEFAULT 1, [Interval] INT DEFAULT {1}, [LogDate] DATE DEFAULT #2000-01-01#, [TotalUsage] DOUBLE DEFAULT 0,[ChangedDate] DATE DEFAULT #2000-01-01#)", _tablename, interval)))
+            if (ForceQuery(string.Format("CREATE TABLE [{0}_{1}] ([ModuleID] INT DEFAULT 0, [ApplianceID] INT DEFAULT 0, [TariffType] INT DEFAULT 1,[TariffIndex] INT DEFAULT 1, [Interval] INT DEFAULT {1}, [LogDate] DATE DEFAULT {2}, [TotalUsage] DOUBLE DEFAULT 0,[ChangedDate] DATE DEFAULT {2})", _tablename, interval, ToSQLDate(Constant.NULLDATE))))
             {
                 // One Usage_NN column per interval start within the hour, e.g. interval 15 adds
                 // Usage_00, Usage_15, Usage_30 and Usage_45.

@@ -1730,7 +1730,7 @@ namespace Valnelix.Dal
                 }
 
                 // add tables in any case
-                if(PWDBObject.ForceQuery("CREATE TABLE [Sensor_Log] ([RoomID] INT DEFAULT 0,[ModuleID] INT DEFAULT 0, [LogDate] DATE DEFAULT #2000-01-01#, [Value1] DOUBLE DEFAULT 0, [Value2] DOUBLE DEFAULT 0, [ChangedDate] DATE DEFAULT #2000-01-01#)"))
+                if(PWDBObject.ForceQuery(string.Format("CREATE TABLE [Sensor_Log] ([RoomID] INT DEFAULT 0,[ModuleID] INT DEFAULT 0, [LogDate] DATE DEFAULT {0}, [Value1] DOUBLE DEFAULT 0, [Value2] DOUBLE DEFAULT 0, [ChangedDate] DATE DEFAULT {0})", PWDBObject.ToSQLDate(Constant.NULLDATE))))
                 {
                     IndexTable("Sensor_Log",new string[] {"RoomID","ModuleID","LogDate"});
                     PWDBObject.ForceQuery("SELECT * INTO [Sensor_Log_tmp] FROM [Sensor_Log] WHERE [ModuleID]<0");
@@ -1920,7 +1920,7 @@ namespace Valnelix.Dal
         /// </summary>
         public static bool AddChangedDateColumn(string table)
         {
-            if (!PWDBObject.ForceQuery(string.Format("ALTER TABLE [{0}] ADD COLUMN [ChangedDate] DATE DEFAULT #2007-06-01#", table)))
+            if (!PWDBObject.ForceQuery(string.Format("ALTER TABLE [{0}] ADD COLUMN [ChangedDate] DATE DEFAULT {1}", table, PWDBObject.ToSQLDate(Constant.VALNELIX_EPOCH))))
                 return false;
 
             PWDBObject.ForceQuery(string.Format("UPDATE [{0}] SET [ChangedDate]={1} WHERE [ChangedDate] IS NULL", table, PWDBObject.SQLNow));
@@ -1932,7 +1932,7 @@ namespace Valnelix.Dal
         /// </summary>
         public static bool CreateModuleFailureTable()
         {
-            if (PWDBObject.ForceQuery("CREATE TABLE [Module_Failure_Log] ([MacAddress] CHAR(32) DEFAULT '', [LogDate] DATE DEFAULT #2007-01-01#, [Type] CHAR[20] DEFAULT '', [Info] MEMO )"))
+            if (PWDBObject.ForceQuery(string.Format("CREATE TABLE [Module_Failure_Log] ([MacAddress] CHAR(32) DEFAULT '', [LogDate] DATE DEFAULT {0}, [Type] CHAR[20] DEFAULT '', [Info] MEMO )", PWDBObject.ToSQLDate(new DateTime(2007, 1, 1)))))
                 return true;
             return false;
         }
