@@ -676,9 +676,9 @@ namespace Valnelix.Dal
 
                 // Per hour, hu sums only the consumption (values >= 0) and hp only the production
                 // (values < 0). The other side gets 1e-09 per row so that the sums are never
-                // exactly zero. SQLCondition gives IIF or CASE for the engine.
-                fragment.Append ( ',' ).AppendFormat ( "SUM({0}) AS hu", SQLCondition ( usage + ">=0", usage, "1E-09" ) ).Append ( hx ).ToString ();
-                fragment.Append ( ',' ).AppendFormat ( "SUM({0}) AS hp", SQLCondition ( usage + "<0", usage, "1E-09" ) ).Append ( hx ).ToString ();
+                // exactly zero. Argument 1 is not used in the template.
+                fragment.Append ( ',' ).AppendFormat ( "SUM(IIF({0}>=0,{0},{2})) AS hu", usage, 1.0000000000000002e-06, 1e-09 ).Append ( hx ).ToString ();
+                fragment.Append ( ',' ).AppendFormat ( "SUM(IIF({0}<0,{0},{2})) AS hp", usage, 1.0000000000000002e-06, 1e-09 ).Append ( hx ).ToString ();
                 }
 
             String fragmentstr = fragment.ToString ();
@@ -686,18 +686,15 @@ namespace Valnelix.Dal
             // Peak and off-peak totals are split by sign. Consumption must exceed about 1e-06 and
             // production must be below -0.002 kWh (the 2 W noted below), which keeps tiny reverse
             // readings from being counted as production.
-            String sql = "SELECT [LogDate] AS ld, [TariffIndex] AS ti, SUM({3}) AS u,SUM({4}) AS up,SUM({5}) AS p,SUM({6}) AS pp {0} FROM {1} WHERE {2} GROUP BY [LogDate],[TariffIndex] ORDER BY [LogDate], [TariffIndex]";
+            // The 0.0 keeps each sum a real number: SQLite sums a column of whole 0s to an integer.
+            String sql = "SELECT [LogDate] AS ld, [TariffIndex] AS ti, SUM(IIF([Usage_offpeak]>{3},[Usage_offpeak],0.0)) AS u,SUM(IIF([Usage_peak]>{3},[Usage_peak],0.0)) AS up,SUM(IIF([Usage_offpeak]<-{4},[Usage_offpeak],0.0)) AS p,SUM(IIF([Usage_peak]<-{4},[Usage_peak],0.0)) AS pp {0} FROM {1} WHERE {2} GROUP BY [LogDate],[TariffIndex] ORDER BY [LogDate], [TariffIndex]";
 
-            String minuse = ( 1.0000000000000002e-06 ).ToString ( NFI );
-            String minprod = "0.002"; // 2W
             sql = String.Format ( sql
                 , fragmentstr
                 , _tablename
                 , where
-                , SQLCondition ( "[Usage_offpeak]>" + minuse, "[Usage_offpeak]", "0.0" )
-                , SQLCondition ( "[Usage_peak]>" + minuse, "[Usage_peak]", "0.0" )
-                , SQLCondition ( "[Usage_offpeak]<-" + minprod, "[Usage_offpeak]", "0.0" )
-                , SQLCondition ( "[Usage_peak]<-" + minprod, "[Usage_peak]", "0.0" )
+                , 1.0000000000000002e-06
+                , "0.002" // 2W
                 );
 
             return FetchList ( sql );

@@ -1398,11 +1398,11 @@ namespace Valnelix.Dal
         }
 
         /// <summary>
-        /// Returns SQL/ISAM equivalent of NOW()
+        /// Returns SQL/ISAM equivalent of NOW(): local time, as the dates the Dal writes itself
         /// </summary>
         public static string SQLNow
         {
-            get { return IsSqlite ? "DATETIME('now')" : IsSql ? "GETDATE()" : "NOW"; }
+            get { return IsSqlite ? "DATETIME('now','localtime')" : IsSql ? "GETDATE()" : "NOW"; }
         }
 
         /// <summary>

@@ -534,8 +534,8 @@ namespace Valnelix.Dal
                     // Each interval column yields two sums per hour and tariff index: mu from
                     // values of zero or more and mp from negative values, with 1e-09 in place of
                     // the other sign.
-                    sb.Append(',').AppendFormat(@"SUM({0}) AS mu", SQLCondition(colj + ">=0", colj, "1E-09")).Append(i);
-                    sb.Append(',').AppendFormat(@"SUM({0}) AS mp", SQLCondition(colj + "<0", colj, "1E-09")).Append(i); 
+                    sb.Append(',').AppendFormat(@"SUM(IIF({0}>=0,{0},{1})) AS mu", colj, 1e-09).Append(i);
+                    sb.Append(',').AppendFormat(@"SUM(IIF({0}<0,{0},{1})) AS mp", colj, 1e-09).Append(i); 
                     // effectivelly strip out a production that cannot be used as Capacity value
                 }
                 string cols = sb.ToString();
