@@ -225,7 +225,8 @@ namespace Valnelix.Dal
                 ? string.Format(@"DateTime(Round(strftime('%s',[LogDate])/{0}.0)*{0},'unixepoch')", interval*60)
                 : string.Format(@"DATEADD('n',ROUND(DATEDIFF('n',{1},[LogDate])/{0})*{0},{1})", interval, ToSQLDate(Constant.VALNELIX_MINDATE));
 
-            string qry = string.Format(@"SELECT {0} AS ld, SUM([PulseCount]) AS pl FROM [{1}] WHERE {2} GROUP BY {0} ORDER BY {0}", colj, tbl, whr);
+            // SQLite hands the rounded date back as text; TYPES gives it (and the sum) its type, as callers read them.
+            string qry = string.Format((IsSqlite ? "TYPES DATETIME,DOUBLE;" : "") + @"SELECT {0} AS ld, SUM([PulseCount]) AS pl FROM [{1}] WHERE {2} GROUP BY {0} ORDER BY {0}", colj, tbl, whr);
             return FetchList(qry);
         }
     }
