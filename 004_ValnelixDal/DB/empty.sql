@@ -412,6 +412,8 @@ CREATE TABLE [Pulse_Log] (
 -- upgrade step runs on the template; FeatureFormat 1: expiration dates already in the new format (PWCore).
 INSERT INTO [Setting] ([Name],[Type],[Value]) VALUES ('DatabaseVersion','T','2014-07-01');
 INSERT INTO [Setting] ([Name],[Type],[Value]) VALUES ('FeatureFormat','I','1');
+-- WebserverPort: the port PWApplication.InitWebServerSettings gives the web server (its default).
+INSERT INTO [Setting] ([Name],[Type],[Value]) VALUES ('WebserverPort','I','8080');
 
 -- The personal info rows PWValnelix.UpdateStructure inserts when they are missing, with its values.
 INSERT INTO [PersonalInfo] ([Name],[Type],[Required],[Value],[XmlOrder]) VALUES ('SendData','B',0,'True',20);
