@@ -282,7 +282,7 @@ namespace Valnelix.Core
             PWNetworks.Instance.EnOceanReceiveRawData += new EventHandler<PWEnOceanReceiveRawDataEventArgs>(Instance_EnOceanReceiveRawData);
             PWNetworks.Instance.EnOceanReportId += new EventHandler<PWEnOceanReportIdEventArgs>(Instance_EnOceanReportId);
             Valnelix.IO.Communication.PWSerialPortFactory.Register("ssh://", typeof(Valnelix.IO.Remote.PWSerialSSHInterface));
-            Valnelix.IO.Communication.PWSerialPortFactory.Register("newssh://", typeof(Valnelix.IO.Remote.PWSerialSSHInterface));
+            Valnelix.IO.Communication.PWSerialPortFactory.Register("newssh://", typeof(Valnelix.IO.Remote.PWSerialRebexSSHInterface));
         }
 
         #endregion
