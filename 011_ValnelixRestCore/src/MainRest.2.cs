@@ -29,6 +29,10 @@ namespace Valnelix.Rest.Core
 		#region Portal
 		public virtual bool UnauthenticatePortal()
 		{
+			// Without a portal address there is no session to end (and the finalizer must not throw).
+			if (!ValnelixUrlList.ContainsKey("authentication"))
+				return false;
+
 			string url = string.Format("{0}logout", ValnelixUrlList["authentication"]);
 			Valnelix.Rest.Core.DataModel.RestResponse restResponse = null;
 

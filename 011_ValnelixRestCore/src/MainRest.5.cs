@@ -127,7 +127,9 @@ namespace Valnelix.Rest.Core {
 				// with the stored Credentials and repeats the whole call, including building a new
 				// client. If the login fails, the original exception is rethrown. Any other
 				// WebException leaves stream null, so the caller gets null.
-				stream = client.OpenRead(url);
+				// The reply is read whole and its connection freed here, as no caller closes the
+				// stream it gets; an open reply holds one of the few connections to the host.
+				using(var reply = client.OpenRead(url)) { stream = new MemoryStream(); reply.CopyTo(stream); stream.Position = 0; }
 			} catch(WebException ex) {
 				var httpResponse = ex.Response as HttpWebResponse;
 				if(httpResponse != null && httpResponse.StatusCode == HttpStatusCode.Unauthorized) {
