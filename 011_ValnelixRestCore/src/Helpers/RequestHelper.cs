@@ -57,8 +57,8 @@ namespace Valnelix.Rest.Core.Helpers
                 using (Stream stream = File.OpenRead(file))
                 {
                     PortalDocument portal = XmlSerializationHelper.DeserializeObject(stream, typeof(PortalDocument)) as PortalDocument;
-                    if (portal != null && portal.UrlList != null)
-                        foreach (var url in portal.UrlList)
+                    if (portal != null && portal.UrlList != null && portal.UrlList.Urls != null)
+                        foreach (var url in portal.UrlList.Urls)
                             if (!string.IsNullOrEmpty(url.Name))
                                 list[url.Name] = (url.Value ?? string.Empty).Trim();
                 }

@@ -10,7 +10,9 @@ namespace Valnelix.Rest.Core.DataModel.Portal {
     [Serializable()]
     [XmlType("url_list")]
     [XmlRoot("url_list")]
-    public class UrlList : List<Url> {
+    public class UrlList {
+        [XmlElement("url")]
+        public List<Url> Urls { get; set; }
     }
 
     [Serializable()]
