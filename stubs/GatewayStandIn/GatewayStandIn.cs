@@ -101,12 +101,12 @@ namespace Valnelix.Stubs.Gateway
                 }
                 catch (Exception ex)
                 {
-                    Reply(context, 500, "<error><message>" + SecurityElementEscape(ex.Message) + "</message></error>");
+                    Reply(context, 500, "<error><message>" + Escape(ex.Message) + "</message></error>");
                 }
             }
         }
 
-        private static string SecurityElementEscape(string text)
+        private static string Escape(string text)
         {
             return new XText(text ?? "").ToString();
         }
