@@ -312,7 +312,8 @@ namespace Valnelix.Dal
                 // is then written back as the single surviving row.
                 PWApplianceLog log = Get ( logdate.Date, applId, tarifftype );
 
-                sql = "DELETE FROM {0} WHERE Logdate={1} AND ApplianceId={2} AND TariffType={3}";
+                sql = IsSqlite ? "DELETE FROM {0} WHERE Date(Logdate)=Date({1}) AND ApplianceId={2} AND TariffType={3}"
+                               : "DELETE FROM {0} WHERE Logdate={1} AND ApplianceId={2} AND TariffType={3}";
                 sql = String.Format ( sql, _tablename, ToSQLDate ( logdate ), applId, tarifftype );
                 // Deletes every copy for that day, appliance and tariff, including the one just
                 // loaded. The re-insert below is therefore the only row left.
@@ -685,7 +686,8 @@ namespace Valnelix.Dal
             // Peak and off-peak totals are split by sign. Consumption must exceed about 1e-06 and
             // production must be below -0.002 kWh (the 2 W noted below), which keeps tiny reverse
             // readings from being counted as production.
-            String sql = "SELECT [LogDate] AS ld, [TariffIndex] AS ti, SUM(IIF([Usage_offpeak]>{3},[Usage_offpeak],0)) AS u,SUM(IIF([Usage_peak]>{3},[Usage_peak],0)) AS up,SUM(IIF([Usage_offpeak]<-{4},[Usage_offpeak],0)) AS p,SUM(IIF([Usage_peak]<-{4},[Usage_peak],0)) AS pp {0} FROM {1} WHERE {2} GROUP BY [LogDate],[TariffIndex] ORDER BY [LogDate], [TariffIndex]";
+            // The 0.0 keeps each sum a real number: SQLite sums a column of whole 0s to an integer.
+            String sql = "SELECT [LogDate] AS ld, [TariffIndex] AS ti, SUM(IIF([Usage_offpeak]>{3},[Usage_offpeak],0.0)) AS u,SUM(IIF([Usage_peak]>{3},[Usage_peak],0.0)) AS up,SUM(IIF([Usage_offpeak]<-{4},[Usage_offpeak],0.0)) AS p,SUM(IIF([Usage_peak]<-{4},[Usage_peak],0.0)) AS pp {0} FROM {1} WHERE {2} GROUP BY [LogDate],[TariffIndex] ORDER BY [LogDate], [TariffIndex]";
 
             sql = String.Format ( sql
                 , fragmentstr

@@ -28,7 +28,7 @@ namespace Valnelix.Dal
             double d = 60 / (double)interval;
             if ((60 / interval) != d) return false;
 
-            if (ForceQuery(string.Format("CREATE TABLE [{0}_{1}] ([ModuleID] INT DEFAULT 0, [ApplianceID] INT DEFAULT 0, [TariffType] INT DEFAULT 1,[TariffIndex] INT DEFAULT 1, [Interval] INT DEFAULT {1}, [LogDate] DATE DEFAULT #2000-01-01#, [TotalUsage] DOUBLE DEFAULT 0,[ChangedDate] DATE DEFAULT #2000-01-01#)", _tablename, interval)))
+            if (ForceQuery(string.Format("CREATE TABLE [{0}_{1}] ([ModuleID] INT DEFAULT 0, [ApplianceID] INT DEFAULT 0, [TariffType] INT DEFAULT 1,[TariffIndex] INT DEFAULT 1, [Interval] INT DEFAULT {1}, [LogDate] DATE DEFAULT {2}, [TotalUsage] DOUBLE DEFAULT 0,[ChangedDate] DATE DEFAULT {2})", _tablename, interval, ToSQLDate(Constant.NULLDATE))))
             {
                 // One Usage_NN column per interval start within the hour, e.g. interval 15 adds
                 // Usage_00, Usage_15, Usage_30 and Usage_45.
@@ -342,7 +342,7 @@ namespace Valnelix.Dal
                 set = sb.ToString().Substring(1);
 
                 // RECALULATE LogTotal
-                qry = string.Format(@"UPDATE Minute_Log_{0} set [ChangedDate]=NOW, [TotalUsage]=({1}) WHERE [ChangedDate]>={2}", interval, set, ToSQLDateTime(changedDate));
+                qry = string.Format(@"UPDATE Minute_Log_{0} set [ChangedDate]={3}, [TotalUsage]=({1}) WHERE [ChangedDate]>={2}", interval, set, ToSQLDateTime(changedDate), SQLNow);
                 // The counts of updated rows from all interval tables are added together; hourly
                 // logs are rebuilt only if at least one row changed.
                 updateqty += ExecuteQuery(qry);
