@@ -7,6 +7,7 @@ using System.Data.OleDb;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using Mono.Data.Sqlite;
 using Valnelix.Util;
 
 namespace Valnelix.Dal
@@ -181,7 +182,7 @@ namespace Valnelix.Dal
             {
                 if (_dbStaticConnection == null)
                 {
-                    _dbStaticConnection = new OleDbConnection(_dbSourceString);
+                    _dbStaticConnection = IsSqlite ? (IDbConnection)new SqliteConnection(_dbSourceString) : new OleDbConnection(_dbSourceString);
                     _dbStaticConnection.Open();
                 }
                 return _dbStaticConnection;
@@ -192,6 +193,16 @@ namespace Valnelix.Dal
         }
 
         protected static string _dbSourceString;
+
+        /// <summary>
+        /// Builds a command for the query on the current thread's connection (OleDb or SQLite).
+        /// </summary>
+        protected static IDbCommand CreateCommand(string q)
+        {
+            IDbCommand cmd = dbConnection.CreateCommand();
+            cmd.CommandText = q;
+            return cmd;
+        }
 
         public static void ThreadExitHandler(PWThread pwtrd, Thread systhrd)
         {
@@ -347,10 +358,13 @@ namespace Valnelix.Dal
             IsSqlite = true;
             ShuttingDown = false;
 
-            if (_dbSourceString == null)
+            // Another file (or a source opened before as Jet) gets its own connection string; the
+            // same file keeps the connection it has.
+            string sourceString = $"Data Source={source};Version=3;UseUTF16Encoding=True;FailIfMissing=True;";
+            if (_dbSourceString != sourceString)
             {
                 dbgWrite("Opening data source '{0}'", source);
-                _dbSourceString = $"Data Source={source};Version=3;UseUTF16Encoding=True;FailIfMissing=True;";
+                _dbSourceString = sourceString;
                 dbConnection = CreateDbConnection();
                 // set some pragma commands to make querying faster
                 ForceQuery("PRAGMA temp_store=MEMORY");
@@ -506,8 +520,10 @@ namespace Valnelix.Dal
             try
             {
                 _fetchRowCount++;
-                // for efficiency we build a list with known size
-                Hashtable row = new Hashtable(reader.FieldCount);
+                // for efficiency we build a list with known size; column names are case-insensitive
+                // as in SQL (SQLite names a plain column as the table declares it, not as the query
+                // writes it)
+                Hashtable row = new Hashtable(reader.FieldCount, StringComparer.OrdinalIgnoreCase);
                 for (int idx = reader.FieldCount - 1; idx >= 0; --idx)
                 {
                     string column = reader.GetName(idx);
@@ -749,7 +765,7 @@ namespace Valnelix.Dal
                 _fetchRowQCount++;
                 DateTime start = DateTime.Now;
 
-                OleDbCommand cmd = new OleDbCommand(q, dbConnection as OleDbConnection);
+                IDbCommand cmd = CreateCommand(q);
                 SelectQueryCount++;
                 IDataReader reader = cmd.ExecuteReader(CommandBehavior.SingleRow);
                 Hashtable values = FetchRow(reader);
@@ -792,7 +808,7 @@ namespace Valnelix.Dal
             {
                 _readQueryCount++;
                 DateTime start = DateTime.Now;
-                OleDbCommand cmd = new OleDbCommand(q, dbConnection as OleDbConnection);
+                IDbCommand cmd = CreateCommand(q);
                 SelectQueryCount++;
                 IDataReader r = cmd.ExecuteReader();
 
@@ -820,7 +836,7 @@ namespace Valnelix.Dal
             if (q.Length == 0)
                 return 0;
             DateTime start = DateTime.Now;
-            OleDbCommand cmd = new OleDbCommand(q, dbConnection as OleDbConnection);
+            IDbCommand cmd = CreateCommand(q);
             DateTime timeToRetry = DateTime.Now.AddMilliseconds(200);
             do
             {
@@ -836,6 +852,16 @@ namespace Valnelix.Dal
                     if (e.ErrorCode == -2147467259)
                     {
                         // this error indicates that ISAM driver wasn't able to lock the db fast enough
+                        Thread.Sleep(50);
+                        continue;
+                    }
+                    throw new PWDBException(e.Message + ": " + q, e);
+                }
+                catch (SqliteException e)
+                {
+                    if (e.ErrorCode == SQLiteErrorCode.Busy || e.ErrorCode == SQLiteErrorCode.Locked)
+                    {
+                        // the database file is locked by another connection; retry as for the ISAM driver
                         Thread.Sleep(50);
                         continue;
                     }
@@ -865,7 +891,7 @@ namespace Valnelix.Dal
                 DateTime start = DateTime.Now;
                 if (q.Length > 0)
                 {
-                    OleDbCommand cmd = new OleDbCommand(q, dbConnection as OleDbConnection);
+                    IDbCommand cmd = CreateCommand(q);
                     WriteQueryCount++;
                     cmd.ExecuteNonQuery();
                     if (TraceSql) Trace(start, q);
@@ -887,7 +913,11 @@ namespace Valnelix.Dal
 
             string sql = "";
             String cmdtext;
-            if (!IsSql)
+            if (IsSqlite)
+            {
+                cmdtext = "SELECT last_insert_rowid()";
+            }
+            else if (!IsSql)
             {
                 cmdtext = "SELECT @@IDENTITY";
             }
@@ -897,7 +927,7 @@ namespace Valnelix.Dal
                 sql = q;
                 cmdtext = q;
             }
-            OleDbCommand cmd = new OleDbCommand(cmdtext, dbConnection as OleDbConnection);
+            IDbCommand cmd = CreateCommand(cmdtext);
             SelectQueryCount++;
             object id = cmd.ExecuteScalar();
 
@@ -1060,6 +1090,11 @@ namespace Valnelix.Dal
         /// <param name="row">the hash table containing the fields to be inserted</param>
         /// <param name="key">the unique id name in the table (skipped in the insert)</param>
         /// <returns>returns a query with the correct syntax for an SQL driver</returns>
+
+        public static string BuildInsert(string tablename, Hashtable row)
+        {
+            return BuildInsert(tablename, row, null);
+        }
 
         public static string BuildInsert(string tablename, Hashtable row, string key)
         {
@@ -1375,7 +1410,8 @@ namespace Valnelix.Dal
         /// </summary>
         public static string SQLWeekDay(string arg)
         {
-            return string.Format(IsSqlite ? "strftime('%w',{0})" : IsSql ? "DATEPART(WEEKDAY,{0})" : "WEEKDAY({0})", arg);
+            // strftime('%w') is text from 0 (Sunday); the number 1+ matches WEEKDAY's 1 (Sunday) to 7.
+            return string.Format(IsSqlite ? "1+strftime('%w',{0})" : IsSql ? "DATEPART(WEEKDAY,{0})" : "WEEKDAY({0})", arg);
         }
 
         /// <summary>
@@ -1509,7 +1545,9 @@ namespace Valnelix.Dal
             StringBuilder strb = new StringBuilder(row.Count);
             foreach (DictionaryEntry kv in row)
             {
-                strb.AppendFormat("\b{0}", BuildValue(kv.Value));
+                // Dates are written with the '#' marker MakeRow reads them by (SQLite would quote them).
+                DateTime? dt = kv.Value as DateTime?;
+                strb.AppendFormat("\b{0}", dt != null && dt.Value.Year >= 10 ? dt.Value.ToString("#yyyy-MM-dd HH:mm:ss#", CultureInfo.InvariantCulture) : BuildValue(kv.Value));
             }
             return strb.ToString().Substring(1);
         }
