@@ -27,9 +27,41 @@ namespace Valnelix.UI
         }
 
         private static Image _backgroundimage;
+        private static ContextMenuStrip _template;
 
+        /// <summary>
+        /// Prepares the title band image and the template of the standard items for the
+        /// application's menus.
+        /// </summary>
         public static void Init(PWForm mainform)
         {
+            if (_backgroundimage == null)
+                _backgroundimage = Images.blue_background;
+            _template = Template;
+        }
+
+        /// <summary>
+        /// Template with every standard item (miNew, miEdit, ...), in menu order, for the lists
+        /// that build their own context menu from it.
+        /// </summary>
+        public static ContextMenuStrip Template
+        {
+            get
+            {
+                if (_template == null)
+                {
+                    _template = new ContextMenuStrip();
+                    foreach (string item in new string[] { "New", "Edit", "Duplicate", "Delete", "-", "Copy", "Paste", "-",
+                        "Custom_1", "Custom_2", "Custom_3", "-", "Enable", "Disable", "-", "Properties" })
+                    {
+                        if (item == "-")
+                            _template.Items.Add(new ToolStripSeparator());
+                        else
+                            _template.Items.Add(new ToolStripMenuItem("{" + item.Replace('_', ' ') + "}", null, null, "mi" + item));
+                    }
+                }
+                return _template;
+            }
         }
 
         #region Set menus      -------------------------------------------------------------------------

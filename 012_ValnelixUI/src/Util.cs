@@ -162,8 +162,14 @@ namespace Valnelix.UI
 			InitImageLists(false);
 		}
 
+		/// <summary>
+		/// Creates the shared image lists of the sizes the windows use, from the art of the
+		/// resource form, on the UI thread before the first window needs them.
+		/// </summary>
 		public static void InitImageLists(bool transparent)
 		{
+			foreach (int size in new int[] { 10, 16, 20, 32, 48 })
+				Valnelix.Images.Util.GetImageList(size);
 		}
 		
 		/// <summary>

@@ -81,23 +81,23 @@ namespace Valnelix.UI.Controls
                 // create image list based on button size
                 if (this.Size.Height < 32)
                 {
-                    imageList.Add("Ok", Images.Images.check_ok_10);
-                    imageList.Add("Attention", Images.Images.check_error_10);
-                    imageList.Add("Unknown", Images.Images.disabled_10);
+                    imageList.Add("Ok", Valnelix.Images.Images.check_ok_10);
+                    imageList.Add("Attention", Valnelix.Images.Images.check_error_10);
+                    imageList.Add("Unknown", Valnelix.Images.Images.disabled_10);
                 }
                 else if (this.Size.Height < 48)
                 {
                     // Heights 32 to 47 use 16 px images, but Unknown keeps the 10 px one. The
                     // designer default height of 32 lands here.
-                    imageList.Add("Ok", Images.Images.check_ok_16);
-                    imageList.Add("Attention", Images.Images.check_error_16);
-                    imageList.Add("Unknown", Images.Images.disabled_10);
+                    imageList.Add("Ok", Valnelix.Images.Images.check_ok_16);
+                    imageList.Add("Attention", Valnelix.Images.Images.check_error_16);
+                    imageList.Add("Unknown", Valnelix.Images.Images.disabled_10);
                 }
                 else
                 {
-                    imageList.Add("Ok", Images.Images.check_ok_30);
-                    imageList.Add("Attention", Images.Images.check_error_30);
-                    imageList.Add("Unknown", Images.Images.check_unknown_30);
+                    imageList.Add("Ok", Valnelix.Images.Images.check_ok_30);
+                    imageList.Add("Attention", Valnelix.Images.Images.check_error_30);
+                    imageList.Add("Unknown", Valnelix.Images.Images.check_unknown_30);
                 }
 
                 // Reapplies the current status now that images exist, without stopping the timer.

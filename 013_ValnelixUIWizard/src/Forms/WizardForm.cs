@@ -33,7 +33,19 @@ namespace Valnelix.UI.Wizard.Forms {
 			/// <summary>Standard buttons layout: wait symbol, 'Previous', 'Next', Cancel</summary>
 			Default = Previous | Next | Cancel,
 			/// <summary>All buttons layout: wait symbol, 'Previous', 'Finish', 'Cancel'</summary>
-			All = Previous | Next | Cancel | Finish
+			All = Previous | Next | Cancel | Finish,
+			/// <summary>'Previous' under its other name</summary>
+			Back = Previous,
+			/// <summary>'Next' under its other name</summary>
+			Forward = Next,
+			/// <summary>'Next' that leads on to the end of the wizard</summary>
+			MoveToEndPage = Next,
+			/// <summary>'Next' that leads on to the activation</summary>
+			Activate = Next,
+			/// <summary>'Cancel' offered once it is certain to be safe</summary>
+			CancelCertain = Cancel,
+			/// <summary>The 'Help' button, which is always available</summary>
+			Help = 0x0010
 		}
 
 		private System.ComponentModel.IContainer components;

@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows.Forms;
+using Valnelix.Util;
+
+namespace Valnelix.UI.Controls
+{
+    /// <summary>
+    /// Combo box bound to a list of PWItem: the items show their Title and SelectedValue is their
+    /// key (DataValue).
+    /// </summary>
+    public class PWComboBox : ComboBox
+    {
+        private List<PWItem> _data;
+
+        public PWComboBox()
+        {
+            DisplayMember = "Title";
+            ValueMember = "DataValue";
+        }
+
+        /// <summary>
+        /// The items; setting binds the combo box to the list (null empties it).
+        /// </summary>
+        [Browsable(false), DefaultValue(null)]
+        public List<PWItem> Data
+        {
+            get { return _data; }
+            set
+            {
+                string display = DisplayMember, valueMember = ValueMember;
+                _data = value;
+                DataSource = null;
+                if (value != null)
+                    DataSource = value;
+                DisplayMember = display;
+                ValueMember = valueMember;
+            }
+        }
+
+        /// <summary>
+        /// Items from key/title pairs, e.g. PWTranslate.TranslateList.
+        /// </summary>
+        public void SetItems(IDictionary<string, string> items)
+        {
+            List<PWItem> list = new List<PWItem>(items.Count);
+            foreach (KeyValuePair<string, string> kv in items)
+                list.Add(new PWItem(kv.Key, kv.Value));
+            Data = list;
+        }
+
+        /// <summary>
+        /// Items whose key and title are the same text.
+        /// </summary>
+        public void SetItems(IEnumerable<string> items)
+        {
+            List<PWItem> list = new List<PWItem>();
+            foreach (string s in items)
+                list.Add(new PWItem(s, s));
+            Data = list;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Valnelix.UI.Controls
+{
+    /// <summary>
+    /// Arguments of SelectedTabPageChangeEventHandler.
+    /// </summary>
+    public class TabPageChangeEventArgs : EventArgs
+    {
+    }
+}
