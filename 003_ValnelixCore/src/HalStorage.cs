@@ -7,7 +7,6 @@ using Valnelix.IO;
 using Valnelix.IO.Utilities;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Data;
-using Valnelix.IO.Parser;
 using Valnelix.Dal;
 
 namespace Valnelix.Core
@@ -67,7 +66,7 @@ namespace Valnelix.Core
                     ncdata = new PWModuleData();
                     ncdata.MacId = lmod.MACId;
                     ncdata.NetworkMacId = netwuid;
-                    rt = lmod.RealType;
+                    rt = (PWModuleType)lmod.RealType;
                     // Only modules with a non-negative real type are returned.
                     if ((int)rt >= 0)
                     {

@@ -354,7 +354,7 @@ namespace Valnelix.Core
 
         public static Process StartAdminProgram(FileInfo exe, string pars)
         {
-            var proc = new PWProcess(exe.FullName, pars);
+            var proc = new PWProcess(exe.FullName, pars, null);
             proc.StartInfo.Verb = "runas";
             proc.StartInfo.UseShellExecute = true;
             proc.StartInThread();
@@ -364,7 +364,7 @@ namespace Valnelix.Core
 
         public static Process StartShellProgram(string path, string pars)
         {
-            var proc = new PWProcess(path, pars);
+            var proc = new PWProcess(path, pars, null);
             proc.StartInfo.UseShellExecute = true;
             proc.StartInThread();
             ProcessError = proc.Error;
@@ -398,7 +398,7 @@ namespace Valnelix.Core
             }
             try
             {
-                var proc = new PWProcess(exe.FullName, pars);
+                var proc = new PWProcess(exe.FullName, pars, null);
                 proc.StartInThread();
                 ProcessError = proc.Error;
                 return proc.ProcessInfo;
@@ -451,7 +451,20 @@ namespace Valnelix.Core
             {
                 // The id combines the running exe name and database path, so the same program on
                 // another database registers separately.
-                return PWProcess.CreateApplicationId(Process.GetCurrentProcess().MainModule.ModuleName, PWSettings.DatabasePath);
+                return PWProcess.CreateApplicationId(ModuleName, PWSettings.DatabasePath);
+            }
+        }
+
+        /// <summary>
+        /// The program's own file name, from the entry assembly: under Mono Process.MainModule is
+        /// the mono binary.
+        /// </summary>
+        private static string ModuleName
+        {
+            get
+            {
+                var entry = System.Reflection.Assembly.GetEntryAssembly();
+                return Path.GetFileName(entry != null ? entry.Location : Process.GetCurrentProcess().MainModule.FileName);
             }
         }
 
@@ -502,7 +515,7 @@ namespace Valnelix.Core
             if (process == null) return null;
             // Another program registered under the same id is not treated as a running copy of
             // this one.
-            if (process.MainModule.ModuleName != Process.GetCurrentProcess().MainModule.ModuleName) return null;
+            if (!ModuleName.Equals(GetRegisterValue("Name", "") as string, StringComparison.OrdinalIgnoreCase)) return null;
             return process;
         }
 
@@ -1080,7 +1093,7 @@ namespace Valnelix.Core
         {
             // set the defaults first...
             PWSettings.WebServerSettings["server.port"] = PWSetting.GetByName("WebserverPort").Int;
-            PWSettings.WebServerSettings["server.root"] = PWSetting.GetByName("WebserverRoot").String;
+            PWSettings.WebServerSettings["server.root"] = WebServerRootFolder;
             PWSettings.WebServerSettings["server.user"] = PWSetting.GetByName("WebserverUsername").String;
             PWSettings.WebServerSettings["server.password"] = PWSetting.GetByName("WebserverPassword").String;
             PWSettings.WebServerSettings["server.usehttps"] = PWSetting.GetByName("WebserverUseHttps").Bool;

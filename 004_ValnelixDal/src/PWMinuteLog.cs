@@ -28,7 +28,7 @@ namespace Valnelix.Dal
             double d = 60 / (double)interval;
             if ((60 / interval) != d) return false;
 
-            if (ForceQuery(string.Format("CREATE TABLE [{0}_{1}] ([ModuleID] INT DEFAULT 0, [ApplianceID] INT DEFAULT 0, [TariffType] INT DEFAULT 1,[TariffIndex] INT DEFAULT 1, [Interval] INT DEFAULT {1}, [LogDate] DATE DEFAULT #2000-01-01#, [TotalUsage] DOUBLE DEFAULT 0,[ChangedDate] DATE DEFAULT #2000-01-01#)", _tablename, interval)))
+            if (ForceQuery(string.Format("CREATE TABLE [{0}_{1}] ([ModuleID] INT DEFAULT 0, [ApplianceID] INT DEFAULT 0, [TariffType] INT DEFAULT 1,[TariffIndex] INT DEFAULT 1, [Interval] INT DEFAULT {1}, [LogDate] DATE DEFAULT {2}, [TotalUsage] DOUBLE DEFAULT 0,[ChangedDate] DATE DEFAULT {2})", _tablename, interval, ToSQLDate(Constant.NULLDATE))))
             {
                 // One Usage_NN column per interval start within the hour, e.g. interval 15 adds
                 // Usage_00, Usage_15, Usage_30 and Usage_45.
@@ -534,8 +534,8 @@ namespace Valnelix.Dal
                     // Each interval column yields two sums per hour and tariff index: mu from
                     // values of zero or more and mp from negative values, with 1e-09 in place of
                     // the other sign.
-                    sb.Append(',').AppendFormat(@"SUM({0}) AS mu", SQLCondition(colj + ">=0", colj, "1E-09")).Append(i);
-                    sb.Append(',').AppendFormat(@"SUM({0}) AS mp", SQLCondition(colj + "<0", colj, "1E-09")).Append(i); 
+                    sb.Append(',').AppendFormat(@"SUM(IIF({0}>=0,{0},{1})) AS mu", colj, 1e-09).Append(i);
+                    sb.Append(',').AppendFormat(@"SUM(IIF({0}<0,{0},{1})) AS mp", colj, 1e-09).Append(i); 
                     // effectivelly strip out a production that cannot be used as Capacity value
                 }
                 string cols = sb.ToString();

@@ -1,6 +1,7 @@
 using System;
 
 using Valnelix.Dal;
+using Valnelix.Util;
 using Valnelix.Core.Threads;
 
 using Valnelix.Net.PTE;

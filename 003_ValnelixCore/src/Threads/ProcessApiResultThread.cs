@@ -5,15 +5,12 @@ using System.Collections.Generic;
 using Valnelix.Util;
 using Valnelix.IO;
 using Valnelix.IO.DataTypes;
-using Valnelix.IO.Constants;
 using Valnelix.IO.Results;
-using Valnelix.IO.Messages;
 using Valnelix.IO.Utilities;
 using Valnelix.Dal;
 using Valnelix.Core.Commands;
 
 using Debug = System.Diagnostics.Debug;
-using Valnelix.IO.Localization;
 
 namespace Valnelix.Core.Threads
 {
@@ -108,7 +105,7 @@ namespace Valnelix.Core.Threads
                 {
                     return;
                 }
-                APIResult ar = cmd.ApiResult;
+                PWCommandResult ar = cmd.ApiResult;
                 // Commands with a PostTimeHandler are queued for the worker; the rest are
                 // post-handled right away on the calling thread.
                 if (cmd.PreHandle(e))
