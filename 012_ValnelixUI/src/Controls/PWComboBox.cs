@@ -11,7 +11,7 @@ namespace Valnelix.UI.Controls
     /// </summary>
     public class PWComboBox : ComboBox
     {
-        private List<PWItem> _data;
+        private IList<PWItem> _data;
 
         public PWComboBox()
         {
@@ -23,7 +23,7 @@ namespace Valnelix.UI.Controls
         /// The items; setting binds the combo box to the list (null empties it).
         /// </summary>
         [Browsable(false), DefaultValue(null)]
-        public List<PWItem> Data
+        public IList<PWItem> Data
         {
             get { return _data; }
             set

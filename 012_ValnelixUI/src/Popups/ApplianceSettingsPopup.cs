@@ -10,7 +10,6 @@ using Valnelix.Settings;
 using System.ComponentModel;
 using Valnelix.Images;
 using Valnelix.UI.Special;
-using Valnelix.UI.Dialogs;
 
 namespace Valnelix.UI.Popups {
 	/// <summary>
@@ -134,9 +133,9 @@ namespace Valnelix.UI.Popups {
                     // get the submeter and central types appended to the full list.
                     // POWER_WITH_T_OFFSET keeps the full list unchanged.
                     switch (_appliance.Module.ActLikeType) {
-                        case (int)MODULE_TYPE.POWER_WITH_T_OFFSET:
+                        case PWModule.TYPE_PULSEMETER:
                             break;
-                        case (int)MODULE_TYPE.WATER:
+                        case PWModule.TYPE_WMETER:
                             type.Clear();
                             if (allTypes.ContainsKey("pwcentralwater")) {
                                 type.Add(allTypes["pwcentralwater"]);
@@ -144,7 +143,7 @@ namespace Valnelix.UI.Popups {
                             }
                             type.Add(new PWItem("pwcentralwater", _T("{pwcentralwater}")));
                             break;
-                        case (int)MODULE_TYPE.GAS:
+                        case PWModule.TYPE_GMETER:
                             type.Clear();
                             if (allTypes.ContainsKey("pwcentralgas")) {
                                 type.Add(allTypes["pwcentralgas"]);
@@ -400,7 +399,7 @@ namespace Valnelix.UI.Popups {
                     // Switching options are disabled when any module lacks a relay or is beyond
                     // LAST_LIVE. A SENSE module on the first appliance is the exception to the
                     // second rule.
-                    if (!apl.Module.HasRelay || (apl.Module.Type > (int)MODULE_TYPE.LAST_LIVE && _appliance.Module.Type != (int)MODULE_TYPE.SENSE)) {
+                    if (!apl.Module.HasRelay || (apl.Module.Type > PWModule.TYPE_SWITCH && _appliance.Module.Type != PWModule.TYPE_SENSE)) {
                         ckDoNotSwitchOff.Enabled = ckDoRespondBroadcasts.Enabled = false;
                     }
                 }
@@ -410,10 +409,10 @@ namespace Valnelix.UI.Popups {
                 tbName.Enabled = !ReadOnly;
 
                 if (_appliance.Module != null) {
-                    if (_appliance.Module.Type == (int)MODULE_TYPE.SENSE) {
+                    if (_appliance.Module.Type == PWModule.TYPE_SENSE) {
                         ckProducesEnergy.Enabled = false;
                     }
-                    else if (_appliance.Module.Type > (int)MODULE_TYPE.LAST_LIVE) {
+                    else if (_appliance.Module.Type > PWModule.TYPE_SWITCH) {
                         btResetTotal.Enabled = false;
                     }
                     tbModule.Text = _appliance.Module.Name;
@@ -782,7 +781,7 @@ namespace Valnelix.UI.Popups {
                     if (apl != null && apl.Module != null) {
                         // Only live modules below LAST_LIVE, and SENSE modules, have a buffer to
                         // erase.
-                        if (apl.Module.Type < (int)MODULE_TYPE.LAST_LIVE || apl.Module.Type == (int)MODULE_TYPE.SENSE) {
+                        if (apl.Module.Type < PWModule.TYPE_SWITCH || apl.Module.Type == PWModule.TYPE_SENSE) {
                             if (!asked) {
                                 // Each module is asked about separately. Answering yes with Shift
                                 // held erases the rest without asking, and declining with Shift
@@ -808,7 +807,7 @@ namespace Valnelix.UI.Popups {
                         if (apl != null) {
                             // Appliances with modules beyond LAST_LIVE, other than those without a
                             // module, keep their totals.
-                            if (apl.Module == null || apl.Module.Type < (int)MODULE_TYPE.LAST_LIVE) {
+                            if (apl.Module == null || apl.Module.Type < PWModule.TYPE_SWITCH) {
                                 bool ok = true;
                                 // Every day from the start date to today needs a tariff. Otherwise
                                 // this appliance is skipped and the others go on.

@@ -336,8 +336,8 @@ namespace Valnelix.UI.Popups
             cbType.Data = PWGroup.TypeIList;
 
             _hasProducers = PWTariff.GetByDate(DateTime.Now).Id > 0;
-            lvMembers.LargeImageList = Valnelix.Images.Util.GetImageList(GuiImageSize.Size32);
-            lvMembers.SmallImageList = Valnelix.Images.Util.GetImageList(GuiImageSize.Size20);
+            lvMembers.LargeImageList = Valnelix.Images.Util.GetImageList(32);
+            lvMembers.SmallImageList = Valnelix.Images.Util.GetImageList(20);
             lvMembers.Columns.Add("name", _T("{Name}"), 150);
             lvMembers.Columns.Add("type", _T("{Type}"), 80);
             lvMembers.Columns.Add("module", _T("{Meter}"), 60);
@@ -475,9 +475,9 @@ namespace Valnelix.UI.Popups
                     {
                         switch (trigger.SwitchModule.Type)
                         {
-                            case (int)PWEnumerations.ModuleType.Appliance_Aware:
-                            case (int)PWEnumerations.ModuleType.Appliance_Scan:
-                            case (int)PWEnumerations.ModuleType.Appliance_Scan_Circle:
+                            case PWModule.TYPE_SENSE:
+                            case PWModule.TYPE_SCAN:
+                            case PWModule.TYPE_SWITCH:
                                 showMessage = true;
                                 break;
                             default:

@@ -330,7 +330,7 @@ namespace Valnelix.UI.Popups
             // lbImage
             // 
             this.lbImage.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-            this.lbImage.Image = global::Valnelix.Images.icon_48_appliance;
+            this.lbImage.Image = global::Valnelix.Images.Images.icon_48_appliance;
             this.lbImage.Location = new System.Drawing.Point(7, 8);
             this.lbImage.Name = "lbImage";
             this.lbImage.Size = new System.Drawing.Size(50, 50);
@@ -520,7 +520,7 @@ namespace Valnelix.UI.Popups
             ModBusMeterSettingsPopup set;
             switch (mod.Type)
             {
-                case (int)ModuleType.PWMODBUS_ELECTRICITY_METER:
+                case PWModule.TYPE_MODBUSMETER:
                     set = new ModBusMeterSettingsPopup(mod);
                     break;
 
@@ -551,7 +551,7 @@ namespace Valnelix.UI.Popups
             else
             {
                 Util.onModuleInfoUpdate += new Util.ModuleInfoUpdateHandler(Util_onModuleInfoUpdate);
-                lbImage.ImageList = Images.Util.GetImageList(48);
+                lbImage.ImageList = Valnelix.Images.Util.GetImageList(48);
                 TabOrder tabOrder = base.GetTabOrder();
                 // The array order is the tab order, and the array size must match the number of
                 // entries.
@@ -691,8 +691,8 @@ namespace Valnelix.UI.Popups
             // water branches apply to modules that act like those meters.
             switch (mod.ActLikeType)
             {
-                case (int)ModuleType.PWMODBUS_ELECTRICITY_METER:
-                case (int)ModuleType.PWMODBUS_ELECTRICITY_NETM:
+                case PWModule.TYPE_MODBUSMETER:
+                case PWModule.TYPE_MODBUSEMETER:
                     // electra modules
                     if (_meter == null) break;
                     double value;
@@ -710,8 +710,8 @@ namespace Valnelix.UI.Popups
                     tbTotalProduction.Value = value;
                     break;
 
-                case (int)ModuleType.PWMODBUS_GAS_METER:
-                case (int)ModuleType.PWMODBUS_WATER_METER:
+                case PWModule.TYPE_MODBUSGMETER:
+                case PWModule.TYPE_MODBUSWMETER:
 
                     // Gas and water have no current readings, so those unit labels are cleared.
                     // Unit labels are set before the null check so they are right even without a

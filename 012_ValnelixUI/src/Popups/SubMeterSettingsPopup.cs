@@ -6,11 +6,9 @@ using System.Security.Principal;
 using Valnelix.UI.Forms;
 using Valnelix.UI.Controls;
 using Valnelix.Util;
-using Valnelix.Core.Responses;
 using Valnelix.Core;
 using Valnelix.IO.Remote;
 using Valnelix.Dal;
-using SystemInfo = Valnelix.Core.SystemInfo;
 
 namespace Valnelix.UI.Popups
 {
@@ -61,7 +59,7 @@ namespace Valnelix.UI.Popups
             SubMeterSettingsPopup pop = null;
             switch (mod.Type)
             {
-                case ModuleType.P1: pop = new SubMeterSettingsPopup(mod); break;
+                case PWModule.TYPE_SUBMETER: pop = new SubMeterSettingsPopup(mod); break;
                 default: return null;
             }
             pop._parent = parent;
@@ -88,8 +86,8 @@ namespace Valnelix.UI.Popups
 
             // Subscribes to a static event, so this popup stays referenced until Exit removes the
             // handler; a popup closed without Exit keeps receiving updates.
-            Valnelix.Dal.Util.onModuleInfoUpdate += new Valnelix.Dal.Util.ModuleInfoUpdateHandler(Util_onModuleInfoUpdate);
-            lbImage.ImageList = Images.Util.GetImageList(48);
+            Util.onModuleInfoUpdate += new Util.ModuleInfoUpdateHandler(Util_onModuleInfoUpdate);
+            lbImage.ImageList = Valnelix.Images.Util.GetImageList(48);
             GetTabOrder().AddToTabOrder(tbType, tbName, cbLogInterval, tbUsage, tbProduction, tbTotalUsage, tbTotalProduction, tbMeterModel, tbGateway, tbIpAddress, btDefaults, btSave, btCancel);
             btDefaults.Visible = false;
         }
@@ -110,7 +108,7 @@ namespace Valnelix.UI.Popups
         {
             // A new delegate over the same target and method compares equal, so this removes the
             // handler added in the constructor.
-            Valnelix.Dal.Util.onModuleInfoUpdate -= new Valnelix.Dal.Util.ModuleInfoUpdateHandler(Util_onModuleInfoUpdate);
+            Util.onModuleInfoUpdate -= new Util.ModuleInfoUpdateHandler(Util_onModuleInfoUpdate);
             base.Exit();
         }
 
@@ -199,8 +197,8 @@ namespace Valnelix.UI.Popups
             _meter = PWCustomMeter.Find(_module);
             switch (mod.ActLikeType)
             {
-                case ModuleType.P1SERIAL:
-                case ModuleType.P1:
+                case PWModule.TYPE_EMETER:
+                case PWModule.TYPE_SUBMETER:
 
                     // Without a meter the fields keep their previous values.
                     if (_meter == null) return;
@@ -209,8 +207,8 @@ namespace Valnelix.UI.Popups
                     tbTotalUsage.Value = _meter.TotalUsage;
                     tbTotalProduction.Value = _meter.TotalProduction;
                     break;
-                case ModuleType.WATER:
-                case ModuleType.WATER_SENSOR:
+                case PWModule.TYPE_WMETER:
+                case PWModule.TYPE_GMETER:
                     // Water meters have no current-rate unit, so only the totals get a unit.
                     lbProductionUnit.Text = lbUsageUnit.Text = "";
                     lbTotalProductionUnit.Text = lbTotalUsageUnit.Text = _T("{m³}");

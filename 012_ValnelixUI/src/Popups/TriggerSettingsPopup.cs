@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Valnelix.Dal;
-using Valnelix.UI.Providers;
 using ImageUtil = Valnelix.Images.Util;
 using Valnelix.Core;
 using Valnelix.UI.Controls;
@@ -151,7 +150,7 @@ namespace Valnelix.UI.Popups
                 // call.
                 _trigger.BroadcastGroup = cbGroup.SelectedValue as PWGroup;
 
-                if (_trigger.SwitchModule.Type == (byte)PWEnum.PWModuleType.Trigger)
+                if (_trigger.SwitchModule.Type == PWModule.TYPE_SWITCH)
                 {
                     // Correction is applied only when the module's type is Trigger.
                     PWTrigger.CorrectTrigger(_trigger.SwitchModule);

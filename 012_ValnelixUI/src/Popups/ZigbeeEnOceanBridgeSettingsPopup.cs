@@ -8,6 +8,7 @@ using Valnelix.Images;
 using Valnelix.Dal;
 using Valnelix.Core;
 using Valnelix.Util;
+using Valnelix.UI.Special;
 
 namespace Valnelix.UI.Popups
 {

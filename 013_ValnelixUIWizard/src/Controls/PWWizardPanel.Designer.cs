@@ -36,7 +36,7 @@ namespace Valnelix.UI.Wizard.Controls
             // pnConnector
             // 
             this.pnConnector.BackColor = System.Drawing.Color.Transparent;
-            this.pnConnector.BackgroundImage = global::Valnelix.Images.config_btn_connector_bottom;
+            this.pnConnector.BackgroundImage = global::Valnelix.UI.Wizard.Images.config_btn_connector_bottom;
             this.pnConnector.BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
             this.pnConnector.Location = new System.Drawing.Point(202, 12);
             this.pnConnector.Name = "pnConnector";

@@ -83,14 +83,14 @@ namespace Valnelix.UI.Wizard.Controls
                 {
                     case 0:
                         {
-                            myConnector = global::Valnelix.Images.config_btn_connector_top;
+                            myConnector = global::Valnelix.UI.Wizard.Images.config_btn_connector_top;
                             pnConnector.Top = 12;
                             break;
                         }
                     // The tenth indicator always gets the bottom connector at a fixed top of 222.
                     case 9:
                         {
-                            myConnector = global::Valnelix.Images.config_btn_connector_bottom;
+                            myConnector = global::Valnelix.UI.Wizard.Images.config_btn_connector_bottom;
                             pnConnector.Top = 222;
                             break;
                         }
@@ -99,7 +99,7 @@ namespace Valnelix.UI.Wizard.Controls
                         {
                             if (lastTab)
                             {
-                                myConnector = global::Valnelix.Images.config_btn_connector_bottom;
+                                myConnector = global::Valnelix.UI.Wizard.Images.config_btn_connector_bottom;
                                 // Steps are 25 pixels apart, e.g. index 3 puts the connector at
                                 // 72.
                                 pnConnector.Top = -3 + (_buttonIndex * 25);
@@ -107,7 +107,7 @@ namespace Valnelix.UI.Wizard.Controls
                             else 
                             {
                             // The image depends on whether the following indicator is marked done.
-                            myConnector = _buttonList[_buttonIndex + 1].IsDone ? Valnelix.Images.config_btn_connector_bgb : Valnelix.Images.config_btn_connector_bgg;
+                            myConnector = _buttonList[_buttonIndex + 1].IsDone ? global::Valnelix.UI.Wizard.Images.config_btn_connector_bgb : global::Valnelix.UI.Wizard.Images.config_btn_connector_bgg;
                             pnConnector.Top = -4 + (_buttonIndex * 25);
                             }
                             break;
@@ -126,7 +126,9 @@ namespace Valnelix.UI.Wizard.Controls
 
         private void bbPanel_ButtonPressed(object sender, EventArgs e)
         {
-            
+            // A pressed indicator is passed on to the wizard, which shows its page.
+            if (IndicatorPressed != null)
+                IndicatorPressed(sender, e);
         }
     }
 }

@@ -3,12 +3,9 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Valnelix.Firmware;
 using Valnelix.Settings;
-using Valnelix.Settings.Enums;
 using Valnelix.UI.Controls;
 using Valnelix.UI.Forms;
-using Valnelix.UI.Tools;
 using Valnelix.UI.Wizard.Controls;
 using System.Collections.Generic;
 
