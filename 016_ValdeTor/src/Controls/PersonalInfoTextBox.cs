@@ -196,11 +196,11 @@ namespace ValdeTor.Controls
                     if(Name.EndsWith("Country"))
                     {
                         // Written as "key:title", the same form RefreshText parses back.
-                        newValue = ulSelection.SelectedItem == null ? PWTranslate.LocalCountry : ulSelection.SelectedItem.Key + ":" + ulSelection.SelectedItem.Title;
+                        newValue = ulSelection.SelectedItem == null ? PWTranslate.LocalCountry : ((PWItem)ulSelection.SelectedItem).Key + ":" + ((PWItem)ulSelection.SelectedItem).Title;
                     }
                     else
                     {
-                        newValue = ulSelection.SelectedItem == null ? "" : ulSelection.SelectedItem.Key.ToString();
+                        newValue = ulSelection.SelectedItem == null ? "" : ((PWItem)ulSelection.SelectedItem).Key.ToString();
                     }
                     break;
                 case "I":

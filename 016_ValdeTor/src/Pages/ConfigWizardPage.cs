@@ -11,6 +11,22 @@ namespace ValdeTor.Pages
     /// </summary>
     public class ConfigWizardPage : PWWizardPage
     {
+        private bool _initializing = true;
+
+        /// <summary>
+        /// True from construction until the page has been initialised on its first showing, while
+        /// it may have no wizard yet.
+        /// </summary>
+        protected bool Initializing
+        {
+            get { return _initializing; }
+        }
+
+        public override void Init(bool firsttime)
+        {
+            base.Init(firsttime);
+            _initializing = false;
+        }
 
         #region Properties
 

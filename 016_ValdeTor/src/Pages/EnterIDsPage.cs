@@ -715,7 +715,7 @@ namespace ValdeTor.Pages
 		{
 			if (this.ckAllow3rdPartyNodes.Checked)
 			{
-				if (PWSettings.F_CalberixZed && this.Network.CalberixCapable)
+				if (PWSettings.F_LegrandZed && this.Network.LegrandCapable)
 				{
 					PWCore.Allow3rdPartyNodes = true;
 					return;

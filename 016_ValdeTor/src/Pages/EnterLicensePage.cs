@@ -4,12 +4,12 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Valnelix.Core;
 using Valnelix.Dal;
-using Valnelix.IO.Remote.NET;
 using Valnelix.Settings;
 using Valnelix.UI;
 using Valnelix.UI.Popups;
 using Valnelix.Net;
 using Valnelix.UI.Wizard.Controls;
+using ValdeTor.Popups;
 
 namespace ValdeTor.Pages
 {
@@ -110,7 +110,7 @@ namespace ValdeTor.Pages
           {
             btManually.Enabled = false;
             lbChecking.Text = "";
-            ParentForm.EnabledNavigationButtons = ParentForm.EnabledNavigationButtons & ~Valnelix.UI.Wizard.Forms.WizardForm.NavigationButtons.Next;
+            Wizard.EnabledNavigationButtons = Wizard.EnabledNavigationButtons & ~Valnelix.UI.Wizard.Forms.WizardForm.NavigationButtons.Next;
             // An already stored licence hash short-cuts the whole check and enables Next without
             // contacting the portal.
             if (Valnelix.Core.PWPortal.License != null && Valnelix.Core.PWPortal.License.hash.Length > 0)
@@ -118,7 +118,7 @@ namespace ValdeTor.Pages
               l = Valnelix.Core.PWPortal.License;
 
               lbChecking.Text = _T("{License allready confirmed. Click 'Next' to continue.}");
-              ParentForm.EnabledNavigationButtons = ParentForm.EnabledNavigationButtons | Valnelix.UI.Wizard.Forms.WizardForm.NavigationButtons.Next;
+              Wizard.EnabledNavigationButtons = Wizard.EnabledNavigationButtons | Valnelix.UI.Wizard.Forms.WizardForm.NavigationButtons.Next;
               btFeature.Enabled = true;
               return true;
             }
@@ -169,7 +169,7 @@ namespace ValdeTor.Pages
               }
               if (valid)
               {
-                ParentForm.EnabledNavigationButtons = ParentForm.EnabledNavigationButtons | Valnelix.UI.Wizard.Forms.WizardForm.NavigationButtons.Next;
+                Wizard.EnabledNavigationButtons = Wizard.EnabledNavigationButtons | Valnelix.UI.Wizard.Forms.WizardForm.NavigationButtons.Next;
                 btProxy.Enabled = false;
 
                 lbChecking.Text = _T("{Correct license. Click Next.}");
@@ -179,7 +179,7 @@ namespace ValdeTor.Pages
                 {
 
                   PWSetting.GetByName("LicenseConfirmed").Bool = true;
-                  PWApplication.StartProgram(PWApplication.Paths.BackupWizardExe(), PWSettings.DatabasePath);
+                  PWApplication.StartProgram(PWApplication.Paths.BackupWizardExe(null), PWSettings.DatabasePath);
                   System.Windows.Forms.Application.Exit();
                 }
                 btFeature.Enabled = true;
@@ -274,7 +274,7 @@ namespace ValdeTor.Pages
 
         private void btFeature_Click(object sender, EventArgs e)
         {
-            AddFeaturePopup.Show(this);
+            AddFeaturePopup.Show(this, null);
         }
 
         private void ckUseFreeLicense_CheckedChanged(object sender, EventArgs e)

@@ -9,7 +9,6 @@ using Valnelix.Core;
 using Valnelix.Core.Gateways;
 using Valnelix.Core.Threads;
 using Valnelix.Dal;
-using Valnelix.Dal.DAO;
 using Valnelix.IO.Remote;
 using Valnelix.Settings;
 using Valnelix.UI;
@@ -53,7 +52,7 @@ namespace ValdeTor.Pages
             {
                 Wizard.EnabledNavigationButtons = WizardForm.NavigationButtons.Help;
                 tbMacNC.Enabled = btAddMac.Enabled = btDelete.Enabled = false;
-                btStick.Status = btControler.Status = PWStatusButton.ButtonStatus.Off;
+                btStick.Status = btControler.Status = PWStatusButton.ButtonStatus.None;
                 btStick.BlinkInterval = btControler.BlinkInterval = 500;
                 tmStatus.Interval = 400;
                 // With a network already chosen, for example on the selection page, the search is
@@ -107,8 +106,8 @@ namespace ValdeTor.Pages
 
         private void ResetMC()
         {
-            btStick.Status = PWStatusButton.ButtonStatus.Off;
-            btControler.Status = PWStatusButton.ButtonStatus.Off;
+            btStick.Status = PWStatusButton.ButtonStatus.None;
+            btControler.Status = PWStatusButton.ButtonStatus.None;
             // With the stack up, the user must confirm, and the reset is refused while the NC is
             // online.
             if (PWCore.IsStackUp(Network))
@@ -172,8 +171,8 @@ namespace ValdeTor.Pages
                 {
                     case 0:
                         StopThreads();
-                        btControler.Status = PWStatusButton.ButtonStatus.Off;
-                        btStick.Status = PWStatusButton.ButtonStatus.Problem;
+                        btControler.Status = PWStatusButton.ButtonStatus.None;
+                        btStick.Status = PWStatusButton.ButtonStatus.Unknown;
                         btStick.BlinkInterval = 500;
                         Wizard.EnabledNavigationButtons = WizardForm.NavigationButtons.Help;
                         tmStatus.Interval = 400;
@@ -246,8 +245,8 @@ namespace ValdeTor.Pages
                             Network = ScanPortsThread.FoundMCs[0];
                         }
                         ScanPortsThread.StopThread();
-                        btStick.Status = PWStatusButton.ButtonStatus.On;
-                        btControler.Status = PWStatusButton.ButtonStatus.Problem;
+                        btStick.Status = PWStatusButton.ButtonStatus.Ok;
+                        btControler.Status = PWStatusButton.ButtonStatus.Unknown;
                         btControler.BlinkInterval = 500;
                         _NCWaitStart = DateTime.Now;
 
@@ -304,7 +303,7 @@ namespace ValdeTor.Pages
                             stage++;
                             if (!PWCore.IsStackUp(Network))
                             {
-                                btControler.Status = PWStatusButton.ButtonStatus.Error;
+                                btControler.Status = PWStatusButton.ButtonStatus.Attention;
                                 btControler.BlinkInterval = 500;
                                 Wizard.Status = "{Failed linking to NC...}";
                                 if (PWMessageBox.Show(this, "{Could not link to NC. Retry?}", MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning) == DialogResult.Cancel)
@@ -335,7 +334,7 @@ namespace ValdeTor.Pages
                                 stage++;
                             else
                             {
-                                btControler.Status = PWStatusButton.ButtonStatus.Error;
+                                btControler.Status = PWStatusButton.ButtonStatus.Attention;
                                 Wizard.Status = "{Failed linking to NC...}";
                                 if (PWMessageBox.Show(this, "{Could not link to NC. Retry?}", MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning) == DialogResult.Cancel)
                                     ResetMC();
@@ -347,7 +346,7 @@ namespace ValdeTor.Pages
                     // Stages 7 to 9 repeat the move to the next page on up to three ticks; after
                     // stage 9 no case matches and the tick does nothing.
                     case 7: case 8: case 9:
-                        btControler.Status = PWStatusButton.ButtonStatus.On;
+                        btControler.Status = PWStatusButton.ButtonStatus.Ok;
                         btControler.BlinkInterval = 0;
                         Wizard.Status = "{Ready.}";
                         Wizard.EnabledNavigationButtons = WizardForm.NavigationButtons.Back | WizardForm.NavigationButtons.Help;
@@ -486,7 +485,7 @@ namespace ValdeTor.Pages
             btControler.Margin = new Padding(0);
             btControler.Name = "btControler";
             btControler.Size = new Size(140, 70);
-            btControler.Status = PWStatusButton.ButtonStatus.On;
+            btControler.Status = PWStatusButton.ButtonStatus.Ok;
             btControler.StatusImage = (Image)resources.GetObject("btControler.StatusImage");
             btControler.StatusLocation = new Point(5, 38);
             btControler.StatusSize = 0;
@@ -508,7 +507,7 @@ namespace ValdeTor.Pages
             btStick.Margin = new Padding(0);
             btStick.Name = "btStick";
             btStick.Size = new Size(140, 70);
-            btStick.Status = PWStatusButton.ButtonStatus.On;
+            btStick.Status = PWStatusButton.ButtonStatus.Ok;
             btStick.StatusImage = (Image)resources.GetObject("btStick.StatusImage");
             btStick.StatusLocation = new Point(5, 38);
             btStick.StatusSize = 0;

@@ -2,7 +2,6 @@ using ValdeTor.Properties;
 
 using Valnelix.UI.Wizard;
 using Valnelix.UI.Wizard.Controls;
-using Valnelix.UI.Localization;
 using Valnelix.UI;
 
 namespace ValdeTor.Pages

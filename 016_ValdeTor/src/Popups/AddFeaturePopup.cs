@@ -7,7 +7,7 @@ using System.ComponentModel;
 using System.Drawing;
 using Valnelix.Core;
 
-namespace ZenmeVio.Popups
+namespace ValdeTor.Popups
 {
 	public class AddFeaturePopup : PWPopupFrm
     {
