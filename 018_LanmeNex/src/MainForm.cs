@@ -17,7 +17,6 @@ using Valnelix.UI.Forms;
 using Valnelix.UI.Wizard.Forms;
 using ValdeTor.Pages;
 using LanmeNex.Pages;
-using Resources=Valnelix.UI.Resources;
 using System.Xml;
 
 namespace LanmeNex
@@ -38,7 +37,7 @@ namespace LanmeNex
 		internal ValdeTor.Pages.EmailUpdatePage pgEmailUpdatePage;
 		internal ValdeTor.Pages.UsageDataPage pgUsageDataPage;
 		internal ValdeTor.Pages.PersonalInfoPage pgPersonalInfoPage;
-		internal LanmeNex.Pages.FinishPage pgFinishPage;
+		internal ValdeTor.Pages.FinishPage pgFinishPage;
 
 		public static void ShowModal(Control parent)
 		{
@@ -118,7 +117,7 @@ namespace LanmeNex
 			// The unassigned entry is always written, even when it holds no meters. Only its name
 			// is set: it has no Guid, host or port.
 			ethernetDevice = new EthernetDevice("_unassigned_meters");
-			foreach (PWModule placeholder in PWModule.ListByType(PWModuleType.ModbusMeter))
+			foreach (PWModule placeholder in PWModule.ListByType(PWModule.TYPE_MODBUSMETER))
 			{
 				if (placeholder.Gateway != null) continue;
 				ModbusMeter meter = ModbusMeter.Get(placeholder);
@@ -191,7 +190,7 @@ namespace LanmeNex
 		public bool SaveMeters()
 		{
 			SaveSettings();
-			List<PWModule> oldmeters = PWModule.ListByType(PWModuleType.ModbusMeter);
+			List<PWModule> oldmeters = PWModule.ListByType(PWModule.TYPE_MODBUSMETER);
 			foreach(PWModule m in oldmeters)
 				PWCustomMeter.CheckFixedApplianceTypes(m, m.Appliance);
 
@@ -493,7 +492,7 @@ namespace LanmeNex
 				SaveSettings();
 
 				_data.MetersXmlDoc = BuildMetersXml();
-				_data.TypeFilter = PWModuleType.ModbusMeter;
+				_data.TypeFilter = PWModule.TYPE_MODBUSMETER;
 				// If anything above throws, no pages are created and only the error box is shown.
 				CreatePages();
 			}

@@ -6,7 +6,6 @@ using Valnelix.UI.Wizard.Controls;
 using Valnelix.UI.Wizard.Forms;
 using Valnelix.Core;
 using Valnelix.UI;
-using Valnelix.Core.ValueTypes;
 using Valnelix.UI.Wizard;
 using System.Text.RegularExpressions;
 using Valnelix.ExternalDevices.Protocols.ModBus;

@@ -3,9 +3,6 @@ using System.Drawing;
 using System.Data;
 using System.Text;
 using Valnelix.UI.Wizard.Controls;
-using Valnelix.Core.Communication.Messages.CirclePlus;
-using Valnelix.Core.Communication.Procedures;
-using Valnelix.Core.DataAccess.NetWrappers;
 
 namespace LanmeNex.Pages
 {
