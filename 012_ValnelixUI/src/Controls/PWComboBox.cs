@@ -39,6 +39,32 @@ namespace Valnelix.UI.Controls
         }
 
         /// <summary>
+        /// The key of the selected item; setting selects the item with that key (an item whose
+        /// key is null for null) or none when no item has it.
+        /// </summary>
+        [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public new object SelectedValue
+        {
+            get { return base.SelectedValue; }
+            set
+            {
+                if (_data == null)
+                {
+                    if (value == null)
+                        SelectedIndex = -1;
+                    else
+                        base.SelectedValue = value;
+                    return;
+                }
+                int index = -1;
+                for (int i = 0; i < _data.Count && index < 0; i++)
+                    if (Equals(_data[i].DataValue, value))
+                        index = i;
+                SelectedIndex = index;
+            }
+        }
+
+        /// <summary>
         /// Items from key/title pairs, e.g. PWTranslate.TranslateList.
         /// </summary>
         public void SetItems(IDictionary<string, string> items)

@@ -92,6 +92,8 @@ namespace Valnelix.UI.Forms
                     _splashTitle += _instance._F("{ {0} days left.}", left);
                 }
             }
+            // The name and version handed to Create show until the core reports its version.
+            _instance.lbApplicationName.Text = String.Format(_splashTitle, _appName, _appVersion);
             // Blocks this thread in the splash form's message loop until the form closes; only
             // then is the instance cleared.
             Application.Run(_instance);
