@@ -170,6 +170,12 @@ namespace Valnelix.UI
             return rslt;
         }
 
+        public static DialogResult Show(IWin32Window wnd, string msg, MessageBoxButtons btns,
+            MessageBoxIcon icns, int autocloseseconds)
+        {
+            return Show(wnd, msg, btns, icns, autocloseseconds, DialogResult.None);
+        }
+
         public static DialogResult xShow(string msg, MessageBoxButtons btns, MessageBoxIcon icns)
         {
             return Show(ApplicationWindow, msg, btns, icns);

@@ -243,4 +243,15 @@ namespace Valnelix.UI
             }
         }
     }
+
+    public static class PWTranslatorExtensions
+    {
+        /// <summary>
+        /// The translated format code filled in with the arguments, as PWTranslator._F.
+        /// </summary>
+        public static string _F(this string code, params object[] arg)
+        {
+            return PWTranslator._F(code, arg);
+        }
+    }
 }

@@ -38,6 +38,13 @@ namespace Valnelix.UI.Controls
             }
         }
 
+        [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public new PWItem SelectedItem
+        {
+            get { return base.SelectedItem as PWItem; }
+            set { base.SelectedItem = value; }
+        }
+
         /// <summary>
         /// The key of the selected item; setting selects the item with that key (an item whose
         /// key is null for null) or none when no item has it.

@@ -119,3 +119,18 @@ namespace Valnelix.UI.Controls
         }
     }
 }
+
+namespace Valnelix.UI
+{
+    public static class ColumnHeaderCollectionExtensions
+    {
+        /// <summary>
+        /// Adds a column with a key (the Util.Set...Column name), a title, a width and an
+        /// alignment.
+        /// </summary>
+        public static ColumnHeader Add(this ListView.ColumnHeaderCollection columns, string key, string text, int width, HorizontalAlignment textAlign)
+        {
+            return columns.Add(key, text, width, textAlign, -1);
+        }
+    }
+}

@@ -54,6 +54,19 @@ namespace Valnelix.UI.Controls
         }
 
         /// <summary>
+        /// True while Init runs, so that handlers can ignore the changes it makes.
+        /// </summary>
+        [Browsable(false)]
+        public bool Initializing { get; private set; }
+
+        /// <summary>
+        /// Runs each time the control, once shown, is hidden again.
+        /// </summary>
+        public virtual void OnHide()
+        {
+        }
+
+        /// <summary>
         /// Called by the owner when the control is left or its form closes.
         /// </summary>
         public virtual void Exit(bool closing)
@@ -83,11 +96,25 @@ namespace Valnelix.UI.Controls
 
         private void PWUserControl_VisibleChanged(object sender, EventArgs e)
         {
-            if (IsDesignerHosted || !Visible)
+            if (IsDesignerHosted)
                 return;
+            if (!Visible)
+            {
+                if (!_firstTimeInit)
+                    OnHide();
+                return;
+            }
             bool first = _firstTimeInit;
             _firstTimeInit = false;
-            Init(first);
+            Initializing = true;
+            try
+            {
+                Init(first);
+            }
+            finally
+            {
+                Initializing = false;
+            }
         }
 
         #region IBubbleEvent

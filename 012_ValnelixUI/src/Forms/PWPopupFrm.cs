@@ -46,6 +46,20 @@ namespace Valnelix.UI.Forms
         [Browsable(false)]
         public bool PartialEdit { get; set; }
 
+        /// <summary>
+        /// True while a popup is shown.
+        /// </summary>
+        public static bool IsAnyActive
+        {
+            get
+            {
+                foreach (Form frm in Application.OpenForms)
+                    if (frm is PWPopupFrm && frm.Visible)
+                        return true;
+                return false;
+            }
+        }
+
         public virtual void SetToReadOnly()
         {
             ReadOnly = true;

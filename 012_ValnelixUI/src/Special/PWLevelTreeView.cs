@@ -96,7 +96,7 @@ namespace Valnelix.UI.Special
             foreach (PWRoom room in list)
             {
                 TreeNodeCollection parent = pertype ? GetFolder(nodes, "roomtype", PWValnelix.GetRoomType(room.Type).Title, room.ImageName) : nodes;
-                TreeNode nd = SetObjectNode(parent, room);
+                TreeNode nd = SetNamedNode(parent, room);
                 foreach (PWAppliance appl in room.Appliances)
                     AddAppliance(nd.Nodes, appl, GroupAppliancesPerType);
             }
@@ -144,23 +144,26 @@ namespace Valnelix.UI.Special
 
         private void LoadGroup(TreeNodeCollection nodes, PWGroup grp, bool appliances)
         {
-            if (!Flat)
-            {
-                // Every part of the name but the last is a folder ("subgroup") node.
-                List<string> path = PWClassObject.SplitName(grp.Name);
-                for (int i = 0; i < path.Count - 1; i++)
-                    nodes = GetFolder(nodes, "subgroup", path[i], grp.ImageName);
-            }
-            TreeNode nd = SetObjectNode(nodes, grp);
-            if (!Flat)
-            {
-                List<string> path = PWClassObject.SplitName(grp.Name);
-                if (path.Count > 0)
-                    nd.Text = path[path.Count - 1];
-            }
+            TreeNode nd = SetNamedNode(nodes, grp);
             if (appliances)
                 foreach (PWAppliance appl in grp.Appliances)
                     AddAppliance(nd.Nodes, appl, false);
+        }
+
+        /// <summary>
+        /// The object's node; unless Flat, every part of its name but the last is a folder
+        /// ("subgroup") node above it and the node shows the last part.
+        /// </summary>
+        private TreeNode SetNamedNode(TreeNodeCollection nodes, PWClassObject obj)
+        {
+            List<string> path = PWClassObject.SplitName(obj.Name);
+            if (!Flat)
+                for (int i = 0; i < path.Count - 1; i++)
+                    nodes = GetFolder(nodes, "subgroup", path[i], obj.ImageName);
+            TreeNode nd = SetObjectNode(nodes, obj);
+            if (!Flat && path.Count > 0)
+                nd.Text = path[path.Count - 1];
+            return nd;
         }
 
         /// <summary>
@@ -351,7 +354,7 @@ namespace Valnelix.UI.Special
         /// <summary>
         /// The appliance of the node, or all appliances below it.
         /// </summary>
-        public IList<PWAppliance> GetAppliances(TreeNode nd)
+        public List<PWAppliance> GetAppliances(TreeNode nd)
         {
             List<PWAppliance> list = new List<PWAppliance>();
             if (nd != null)
@@ -397,6 +400,122 @@ namespace Valnelix.UI.Special
         }
 
         /// <summary>
+        /// Adds a node for the object under the node, unless it is there already.
+        /// </summary>
+        public static TreeNode AddItemHere(TreeNode targetnd, PWClassObject obj, string name)
+        {
+            TreeNode nd = FindNode(targetnd.Nodes, obj);
+            if (nd == null)
+            {
+                nd = new TreeNode(name);
+                nd.Name = obj.Id.ToString();
+                nd.Tag = obj;
+                targetnd.Nodes.Add(nd);
+            }
+            PWLevelTreeView tv = targetnd.TreeView as PWLevelTreeView;
+            if (tv != null)
+                tv.SetImage(nd, obj);
+            return nd;
+        }
+
+        public static void Remove(PWLevelTreeView tv, TreeNode nd)
+        {
+            if (nd != null && nd.TreeView == tv)
+                nd.Remove();
+        }
+
+        /// <summary>
+        /// Removes every node of the object.
+        /// </summary>
+        public static void Remove(PWLevelTreeView tv, PWClassObject obj)
+        {
+            foreach (TreeNode nd in FindNodes(tv.Nodes, obj))
+                nd.Remove();
+        }
+
+        /// <summary>
+        /// The objects of the type at and below the node, added to list (a new one when null).
+        /// </summary>
+        public static IList<PWClassObject> GetItems(TreeNode nd, IList<PWClassObject> list, Type type)
+        {
+            if (list == null)
+                list = new List<PWClassObject>();
+            if (nd == null)
+                return list;
+            PWClassObject obj = nd.Tag as PWClassObject;
+            if (obj != null && type.IsInstanceOfType(obj) && !list.Contains(obj))
+                list.Add(obj);
+            foreach (TreeNode child in nd.Nodes)
+                GetItems(child, list, type);
+            return list;
+        }
+
+        /// <summary>
+        /// The name path a new object under the node gets: the object's name or the name parts of
+        /// the folders down to the node, each followed by "_"; "" at the top or in a type folder.
+        /// </summary>
+        public static string GetFullName(TreeNode nd)
+        {
+            List<string> parts = new List<string>();
+            for (; nd != null; nd = nd.Parent)
+            {
+                PWClassObject obj = nd.Tag as PWClassObject;
+                if (obj != null)
+                {
+                    parts.InsertRange(0, PWClassObject.SplitName(obj.Name));
+                    break;
+                }
+                if (!"subgroup".Equals(nd.Tag))
+                    break;
+                parts.Insert(0, nd.Text);
+            }
+            return parts.Count == 0 ? "" : PWClassObject.JoinName(parts) + "_";
+        }
+
+        /// <summary>
+        /// The texts of the nodes from the top down to the node.
+        /// </summary>
+        public static List<string> GetPath(TreeNode nd)
+        {
+            List<string> path = new List<string>();
+            for (; nd != null; nd = nd.Parent)
+                path.Insert(0, nd.Text);
+            return path;
+        }
+
+        /// <summary>
+        /// The node reached by following the texts of GetPath; null when one is missing.
+        /// </summary>
+        public static TreeNode FindNode(PWLevelTreeView tv, List<string> path)
+        {
+            TreeNode found = null;
+            TreeNodeCollection nodes = tv.Nodes;
+            foreach (string text in path)
+            {
+                found = null;
+                foreach (TreeNode nd in nodes)
+                    if (nd.Text == text)
+                    {
+                        found = nd;
+                        break;
+                    }
+                if (found == null)
+                    return null;
+                nodes = found.Nodes;
+            }
+            return found;
+        }
+
+        /// <summary>
+        /// The first node of the object.
+        /// </summary>
+        public static TreeNode FindNode(PWLevelTreeView tv, PWClassObject obj)
+        {
+            List<TreeNode> nodes = FindNodes(tv.Nodes, obj);
+            return nodes.Count > 0 ? nodes[0] : null;
+        }
+
+        /// <summary>
         /// Renews the text and icon of the nodes of the object (only of nd when given).
         /// </summary>
         public static void RefreshItem(PWLevelTreeView tv, PWClassObject obj, TreeNode nd)
@@ -410,7 +529,7 @@ namespace Valnelix.UI.Special
                     continue;
                 }
                 string text = obj.Name;
-                if (obj is PWGroup && !tv.Flat)
+                if ((obj is PWGroup || obj is PWRoom) && !tv.Flat)
                 {
                     List<string> path = PWClassObject.SplitName(obj.Name);
                     if (path.Count > 0)

@@ -22,6 +22,14 @@ namespace Valnelix.UI.Wizard.Controls
             InitializeComponent();
         }
 
+        /// <summary>
+        /// The wizard form the page is on.
+        /// </summary>
+        public new WizardForm ParentForm
+        {
+            get { return base.ParentForm as WizardForm; }
+        }
+
 
         /// <summary>
         /// Reading this raises BeforeNextPage and overwrites _nextPage, so read it once per move
