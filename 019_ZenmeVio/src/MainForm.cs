@@ -531,8 +531,8 @@ namespace ZenmeVio
 
         internal void StartBackupWizard()
         {
-            if (PWApplication.StartProgramAndRestart(PWApplication.Paths.BackupWizardExe(),
-                PWSettings.DatabasePath, PWApplication.Paths.MainApplicationExe()) != null)
+            if (PWApplication.StartProgramAndRestart(PWApplication.Paths.BackupWizardExe(null),
+                PWSettings.DatabasePath, PWApplication.Paths.MainApplicationExe(null)) != null)
             {
                 this.Close();
             }

@@ -127,6 +127,46 @@ namespace ZenmeVio.Panels
             setNewUrl( string.IsNullOrEmpty(page) ? "index.html" : page.Replace('/', '_').Replace('\\', '_').Replace(':', '_').Replace("..", "_"));
         }
 
+        /// <summary>
+        /// The objects a script names in an array, by object, id or UUID; no array means all of
+        /// them.
+        /// </summary>
+        private static List<T> pteLoadObjects<T>(PWArray list, IList<T> all) where T : PWClassObject
+        {
+            if (list == null)
+                return new List<T>(all);
+            var result = new List<T>();
+            foreach (PWArrayElement elmt in list)
+            {
+                object v = elmt.Value == null ? null : elmt.Value.Value;
+                PWClassObject obj = null;
+                if (v is DBObjectId)
+                    obj = PWClassObject.Get(typeof(T), ((DBObjectId)v).Id);
+                else if (v is double || v is int || v is long)
+                    obj = PWClassObject.Get(typeof(T), Convert.ToInt32(v));
+                else if (v != null)
+                    obj = PWClassObject.GetByUuid(typeof(T), v.ToString());
+                if (obj is T && obj.Id > 0 && !result.Contains((T)obj))
+                    result.Add((T)obj);
+            }
+            return result;
+        }
+
+        private IList<PWAppliance> pteLoadAppliances(PWArray list)
+        {
+            return pteLoadObjects(list, PWAppliance.List);
+        }
+
+        private IList<PWRoom> pteLoadRooms(PWArray list)
+        {
+            return pteLoadObjects(list, PWRoom.List);
+        }
+
+        private IList<PWGroup> pteLoadGroups(PWArray list)
+        {
+            return pteLoadObjects(list, PWGroup.List);
+        }
+
         readonly List<PWAppliance> _appliances = new List<PWAppliance>();
         readonly List<PWAppliance> _centrals = new List<PWAppliance>();
         readonly List<PWAppliance> _submeters = new List<PWAppliance>();
@@ -356,18 +396,18 @@ namespace ZenmeVio.Panels
                         break;
                     case "loadappliances":
                         // With no argument, null is passed to the loader.
-                        _loadedAppliances = pteLoadAppliances(args.Count == 0 ? null : args[0].Value as PWArray);
+                        _loadedAppliances = pteLoadAppliances(args.Count == 0 ? null : args[0] as PWArray);
                         tvAppliances.LoadAppliances(_loadedAppliances, "Appliances");
                         break;
                     case "loadrooms":
-                        _loadedRooms = pteLoadRooms(args.Count == 0 ? null : args[0].Value as PWArray);
+                        _loadedRooms = pteLoadRooms(args.Count == 0 ? null : args[0] as PWArray);
                         // Grouping rooms per type is on only when a second argument is passed and
                         // it is true.
                         _roomsPerType = args.Count > 1 && (bool)args[1].Value;
                         tvAppliances.LoadRooms(_loadedRooms, "Rooms", _roomsPerType);
                         break;
                     case "loadgroups":
-                        _loadedGroups = pteLoadGroups(args.Count == 0 ? null : args[0].Value as PWArray);
+                        _loadedGroups = pteLoadGroups(args.Count == 0 ? null : args[0] as PWArray);
                         tvAppliances.LoadGroups(_loadedGroups, "Groups", true);
                         break;
                 }

@@ -9,12 +9,12 @@ namespace ZenmeVio.Panels
   using Valnelix.UI.Controls;
   using Valnelix.Core;
   using System.Collections.Generic;
-  using Valnelix.UI.PWMenu;
+  using static Valnelix.UI.PWMenu;
   using System.Drawing;
-  using Valnelix.Net;
   using Valnelix.UI;
   using Valnelix.Core.Threads;
   using Valnelix.Settings;
+  using Settings = Valnelix.Settings;
   using Valnelix.UI.Popups;
   using Valnelix.Debug;
 
@@ -1018,19 +1018,19 @@ namespace ZenmeVio.Panels
       tvGroups.OnDropNode += new PWLevelTreeView.DropNodeOnTreeHandler(this.tvGroups_OnDropNode);
       tvGroups.OnRefreshObject += new PWLevelTreeView.ObjectRefreshHandler(this.tvGroups_OnRefreshObject);
       tvGroups.SetContextMenu(
-        ContextMenuItem.New | ContextMenuItem.Cut | ContextMenuItem.Settings | ContextMenuItem.Paste);
+        ContextMenuItem.New | ContextMenuItem.Delete | ContextMenuItem.Properties | ContextMenuItem.Paste);
       tvGroups.OnMenuOpen += new PWLevelTreeView.MenuOpeningHandler(this.tvGroups_OnMenuOpen);
       tvGroups.KeyUp += new KeyEventHandler(this.tvGroups_KeyUp);
       lvAppliances.OnCheckDropNode += new PWObjectListView.DropConditionNodeOnListHandler(this.lvAppliances_OnCheckDropNode);
       lvAppliances.OnDropNode += new PWObjectListView.DropNodeOnListHandler(this.lvAppliances_OnDropNode);
-      lvAppliances.SetContextMenu(ContextMenuItem.Cut | ContextMenuItem.Settings);
+      lvAppliances.SetContextMenu(ContextMenuItem.Delete | ContextMenuItem.Properties);
       lvAppliances.OnMenuOpen += new PWObjectListView.MenuOpeningHandler(this.lvAppliances_OnMenuOpen);
       lvAppliances.OnFilterObject += new PWObjectListView.ObjectFilterHandler(this.lvAppliances_OnFilterObject);
       lvAppliances.KeyUp += new KeyEventHandler(this.lvAppliances_KeyUp);
       lvTriggers.OnCheckDropNode += new PWObjectListView.DropConditionNodeOnListHandler(this.lvTriggers_OnCheckDropNode);
       lvTriggers.OnDropNode += new PWObjectListView.DropNodeOnListHandler(this.lvTriggers_OnDropNode);
       lvTriggers.OnItemUpdated += new PWObjectListView.ItemUpdatedHandler(this.lvTriggers_OnItemUpdated);
-      lvTriggers.SetContextMenu(ContextMenuItem.Cut | ContextMenuItem.Copy | ContextMenuItem.Settings);
+      lvTriggers.SetContextMenu(ContextMenuItem.Delete | ContextMenuItem.Copy | ContextMenuItem.Properties);
       lvTriggers.SetContextMenuItem(ContextMenuItem.Copy, _T("{Create switching group}"),
         Keys.N | Keys.Control | Keys.Shift);
       lvTriggers.OnMenuOpen += new PWObjectListView.MenuOpeningHandler(this.lvTriggers_OnMenuOpen);
@@ -1338,23 +1338,23 @@ namespace ZenmeVio.Panels
       {
         PWClassObject obj = targetNode.Tag as PWClassObject;
         // Read-only objects lose the Cut entry and keep Settings.
-        ContextMenuItem enMenu = (obj != null && obj.IsReadOnly ? 0 : ContextMenuItem.Cut);
+        ContextMenuItem enMenu = (obj != null && obj.IsReadOnly ? 0 : ContextMenuItem.Delete);
         if (targetNode.Tag is PWAppliance)
         {
           PWMenu.SetTitle(tvGroups, "{Appliance}");
-          PWMenu.EnableItems(tvGroups, enMenu | ContextMenuItem.Settings | ContextMenuItem.Settings);
+          PWMenu.EnableItems(tvGroups, enMenu | ContextMenuItem.Properties | ContextMenuItem.Properties);
           return;
         }
         else if (targetNode.Tag is PWGroup)
         {
           PWMenu.SetTitle(tvGroups, "{Group}");
-          PWMenu.EnableItems(tvGroups, ContextMenuItem.New | ContextMenuItem.Paste | enMenu | ContextMenuItem.Settings);
+          PWMenu.EnableItems(tvGroups, ContextMenuItem.New | ContextMenuItem.Paste | enMenu | ContextMenuItem.Properties);
           return;
         }
         else if (targetNode.Tag is PWTrigger)
         {
           PWMenu.SetTitle(tvGroups, "{Trigger}");
-          PWMenu.EnableItems(tvGroups, enMenu | ContextMenuItem.Settings);
+          PWMenu.EnableItems(tvGroups, enMenu | ContextMenuItem.Properties);
           return;
         }
       }
@@ -1373,13 +1373,13 @@ namespace ZenmeVio.Panels
         // in a group, matching the Ctrl+Shift+N rule.
         if (trg.BroadcastGroup == null)
         {
-          PWMenu.EnableItems(lvTriggers, (trg.IsReadOnly ? 0 : ContextMenuItem.Cut | ContextMenuItem.Copy) |
-            ContextMenuItem.Settings);
+          PWMenu.EnableItems(lvTriggers, (trg.IsReadOnly ? 0 : ContextMenuItem.Delete | ContextMenuItem.Copy) |
+            ContextMenuItem.Properties);
         }
         else
         {
-          PWMenu.EnableItems(lvTriggers, (trg.IsReadOnly ? 0 : ContextMenuItem.Cut) |
-            ContextMenuItem.Settings);
+          PWMenu.EnableItems(lvTriggers, (trg.IsReadOnly ? 0 : ContextMenuItem.Delete) |
+            ContextMenuItem.Properties);
         }
       }
       else
@@ -1394,8 +1394,8 @@ namespace ZenmeVio.Panels
       if (targetitem != null)
       {
         PWClassObject obj = targetitem.Tag as PWClassObject;
-        PWMenu.EnableItems(lvAppliances, (obj != null && obj.IsReadOnly ? 0 : ContextMenuItem.Cut) |
-          ContextMenuItem.New | ContextMenuItem.Settings);
+        PWMenu.EnableItems(lvAppliances, (obj != null && obj.IsReadOnly ? 0 : ContextMenuItem.Delete) |
+          ContextMenuItem.New | ContextMenuItem.Properties);
       }
       else
       {
@@ -1538,9 +1538,9 @@ namespace ZenmeVio.Panels
         PWLevelTreeView.Remove(tvGroups, draggednode);
         tgtgrp.AddTrigger(trg);
         AddModifiedAppliances(tgtgrp.Appliances);
-        oldgrp.CallUpdateHandler();
-        tgtgrp.CallUpdateHandler();
-        trg.CallUpdateHandler();
+        oldgrp.CallUpdateHandler(false);
+        tgtgrp.CallUpdateHandler(false);
+        trg.CallUpdateHandler(false);
       }
     }
 
@@ -1871,7 +1871,7 @@ namespace ZenmeVio.Panels
           SendSwitchGroupThread.AddModule(mt);
         }
       }
-      SendSwitchGroupThread.StartThreads();
+      SendSwitchGroupThread.StartThreads(null);
     }
 
     private void btAdd_Click(object sender, EventArgs e)

@@ -95,8 +95,8 @@ namespace ZenmeVio.Panels
             tvRooms.OnDropItem += tvRooms_OnDropItem;
             tvRooms.OnDropNode += tvRooms_OnDropNode;
             // assign context menu for appliance node
-            tvRooms.SetContextMenu(PWMenu.ContextMenuItem.New | PWMenu.ContextMenuItem.Remove |
-                PWMenu.ContextMenuItem.PopupView | PWMenu.ContextMenuItem.Rename);
+            tvRooms.SetContextMenu(PWMenu.ContextMenuItem.New | PWMenu.ContextMenuItem.Delete |
+                PWMenu.ContextMenuItem.Properties | PWMenu.ContextMenuItem.Edit);
             tvRooms.OnMenuOpen += tvRooms_OnMenuOpen;
             tvRooms.KeyUp += tvRooms_KeyUp;
             tvRooms.OnRefreshObject += tvRooms_OnRefreshObject;
@@ -170,8 +170,8 @@ namespace ZenmeVio.Panels
                 {
                     PWMenu.SetTitle(tvRooms, "{Appliance}");
                     PWMenu.EnableItems(tvRooms, 
-                        (obj.IsReadOnly ? PWMenu.ContextMenuItem.None : PWMenu.ContextMenuItem.Remove) |
-                        PWMenu.ContextMenuItem.PopupView);
+                        (obj.IsReadOnly ? PWMenu.ContextMenuItem.None : PWMenu.ContextMenuItem.Delete) |
+                        PWMenu.ContextMenuItem.Properties);
 
                     return;
                 }
@@ -179,10 +179,10 @@ namespace ZenmeVio.Panels
                 {
                     PWMenu.SetTitle(tvRooms, "{Room}");
                     PWMenu.EnableItems(tvRooms, 
-                        (obj.IsReadOnly ? PWMenu.ContextMenuItem.None : PWMenu.ContextMenuItem.Remove) |
-                        PWMenu.ContextMenuItem.PopupView |
+                        (obj.IsReadOnly ? PWMenu.ContextMenuItem.None : PWMenu.ContextMenuItem.Delete) |
+                        PWMenu.ContextMenuItem.Properties |
                         PWMenu.ContextMenuItem.New |
-                        PWMenu.ContextMenuItem.Rename);
+                        PWMenu.ContextMenuItem.Edit);
                     return;
                 }
             }

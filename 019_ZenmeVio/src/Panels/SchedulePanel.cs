@@ -37,7 +37,7 @@ namespace ZenmeVio.Panels
 
             tvAppliances.OnRefreshObject += new PWLevelTreeView.ObjectRefreshHandler(tvAppliances_OnRefreshObject);
 
-            tvAppliances.SetContextMenu(PWMenu.ContextMenuItem.Remove | PWMenu.ContextMenuItem.Edit);
+            tvAppliances.SetContextMenu(PWMenu.ContextMenuItem.Delete | PWMenu.ContextMenuItem.Edit);
             tvAppliances.OnMenuOpen += new PWLevelTreeView.MenuOpeningHandler(tvAppliances_OnMenuOpen);
             tvAppliances.KeyUp += new KeyEventHandler(tvAppliances_KeyUp);
 
@@ -46,8 +46,8 @@ namespace ZenmeVio.Panels
             lvSchedules.SmallImageList = Valnelix.Images.Util.GetImageList(20);
 
             lvSchedules.SetContextMenu(
-                PWMenu.ContextMenuItem.Add |
-                PWMenu.ContextMenuItem.Remove |
+                PWMenu.ContextMenuItem.New |
+                PWMenu.ContextMenuItem.Delete |
                 PWMenu.ContextMenuItem.Edit |
                 PWMenu.ContextMenuItem.Enable |
                 PWMenu.ContextMenuItem.Disable |
@@ -301,7 +301,7 @@ namespace ZenmeVio.Panels
 
             PWMenu.SetTitle(lvSchedules, "{Schedule}");
 
-            PWMenu.ContextMenuItem flags = PWMenu.ContextMenuItem.Add;
+            PWMenu.ContextMenuItem flags = PWMenu.ContextMenuItem.New;
             if (sch != null)
             {
                 // Read-only schedules can still be edited and copied, but the menu offers neither
@@ -309,7 +309,7 @@ namespace ZenmeVio.Panels
                 if (sch.IsReadOnly) flags |= PWMenu.ContextMenuItem.Edit | PWMenu.ContextMenuItem.Copy;
                 else
                     flags |=
-                        PWMenu.ContextMenuItem.Edit | PWMenu.ContextMenuItem.Remove | PWMenu.ContextMenuItem.Copy |
+                        PWMenu.ContextMenuItem.Edit | PWMenu.ContextMenuItem.Delete | PWMenu.ContextMenuItem.Copy |
                         (sch.Disabled ? PWMenu.ContextMenuItem.Enable : PWMenu.ContextMenuItem.Disable);
             }
 
@@ -404,7 +404,7 @@ namespace ZenmeVio.Panels
             // without one gets Edit only, and any other node gets nothing.
             PWMenu.EnableItems(tvAppliances,
                 appl != null && appl.ActiveSchedule.Id > 0 || grp != null && grp.ActiveSchedule.Id > 0
-                ? PWMenu.ContextMenuItem.Remove |
+                ? PWMenu.ContextMenuItem.Delete |
                     PWMenu.ContextMenuItem.Edit
                 : ((appl == null && grp == null
                     ? PWMenu.ContextMenuItem.None
@@ -944,7 +944,7 @@ namespace ZenmeVio.Panels
             _needToSendSchedules = (SendScheduleThread.ModulesWaitingCount > 0);
 
             PWStatusButton.ButtonStatus requestedstatus =
-                _needToSendSchedules ? PWStatusButton.ButtonStatus.AttentionNeeded : PWStatusButton.ButtonStatus.Normal;
+                _needToSendSchedules ? PWStatusButton.ButtonStatus.Attention : PWStatusButton.ButtonStatus.None;
             if (btSend.Status != requestedstatus)
             {
                 btSend.Status = requestedstatus;
@@ -952,7 +952,7 @@ namespace ZenmeVio.Panels
             }
 
             requestedstatus =
-                _currentSchedule != null && tsSchedule.Changed ? PWStatusButton.ButtonStatus.AttentionNeeded : PWStatusButton.ButtonStatus.Normal;
+                _currentSchedule != null && tsSchedule.Changed ? PWStatusButton.ButtonStatus.Attention : PWStatusButton.ButtonStatus.None;
             if (btSave.Status != requestedstatus)
             {
                 btSave.Status = requestedstatus;

@@ -50,7 +50,7 @@ namespace ZenmeVio.Panels
 
                 lvTariffs.LargeImageList = Valnelix.Images.Util.GetImageList(32);
                 lvTariffs.SmallImageList = Valnelix.Images.Util.GetImageList(20);
-                PWMenu.SetContextMenu(MainForm.ContextMenu, lvTariffs, lvTariffs_ItemClicked, PWMenu.ContextMenuItem.TariffsPanel);
+                PWMenu.SetContextMenu(MainForm.ContextMenu, lvTariffs, lvTariffs_ItemClicked, PWMenu.ContextMenuItem.New | PWMenu.ContextMenuItem.Edit | PWMenu.ContextMenuItem.Delete);
 
                 string daynames = _T("{SMTWTFS}");
                 foreach (Control c in pnPeakTariff.Controls)

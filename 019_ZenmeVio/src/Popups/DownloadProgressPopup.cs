@@ -118,6 +118,10 @@ namespace ZenmeVio.Popups
             this._lbTitle.Size = new System.Drawing.Size(100, 19);
             this._lbTitle.Text = "{Progress}";
             // 
+            // btCancel
+            // 
+            this.btCancel.Click += new System.EventHandler(this.btCancel_Click);
+            // 
             // tmStatus
             // 
             this.tmStatus.Interval = 1000;

@@ -118,7 +118,7 @@ namespace ZenmeVio.Popups
         {
             // One selected module below Circle blocks the whole drag, not just that module.
             foreach (PWModule it in lvRightModules.GetSelectedModules())
-                if (it.Type < PWModuleType.Circle)
+                if (it.Type < PWModule.TYPE_NR)
                     return false;
             return true;
         }
@@ -126,7 +126,7 @@ namespace ZenmeVio.Popups
         private bool lvLeftModules_OnCheckDragItem(ItemDragEventArgs e)
         {
             foreach (PWModule it in lvLeftModules.GetSelectedModules())
-                if (it.Type < PWModuleType.Circle)
+                if (it.Type < PWModule.TYPE_NR)
                     return false;
             return true;
         }
@@ -216,7 +216,7 @@ namespace ZenmeVio.Popups
             PWModule mod = obj as PWModule;
             // A module shows here if it belongs to the left network or is headed for it. A pending
             // move therefore lists it on both sides until it is cancelled.
-            return mod != null && mod.Type >= PWModuleType.Circle &&
+            return mod != null && mod.Type >= PWModule.TYPE_NR &&
                 (mod.Network == _leftnetwork ||
                  mod.MigrationDestinationNetwork == _leftnetwork);
         }
@@ -253,7 +253,7 @@ namespace ZenmeVio.Popups
             PWModule mod = obj as PWModule;
             // A module shows here if it belongs to the right network or is headed for it. Types
             // below Circle never appear.
-            return mod != null && mod.Type >= PWModuleType.Circle &&
+            return mod != null && mod.Type >= PWModule.TYPE_NR &&
                 (mod.Network == _rightnetwork ||
                  mod.MigrationDestinationNetwork == _rightnetwork);
         }

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 
 using Valnelix.UI;
 using Valnelix.UI.Controls;
-using Valnelix.UI.Detail;
 using Valnelix.Dal;
 using Valnelix.Core;
 using Valnelix.Settings;

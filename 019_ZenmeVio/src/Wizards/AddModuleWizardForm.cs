@@ -13,6 +13,7 @@ using Valnelix.Settings;
 using ValdeTor;
 using ValdeTor.Pages;
 using ZenmeVio.Wizards.Pages;
+using FinishPage = ZenmeVio.Wizards.Pages.FinishPage;
 
 namespace ZenmeVio.Wizards
 {

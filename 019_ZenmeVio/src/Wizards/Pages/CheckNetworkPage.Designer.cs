@@ -50,7 +50,7 @@ namespace ZenmeVio.Wizards.Pages
             this.btNetwork.Margin = new System.Windows.Forms.Padding(0);
             this.btNetwork.Name = "btNetwork";
             this.btNetwork.Size = new System.Drawing.Size(140, 70);
-            this.btNetwork.Status = Valnelix.UI.Controls.PWStatusButton.ButtonStatus.Checked;
+            this.btNetwork.Status = Valnelix.UI.Controls.PWStatusButton.ButtonStatus.Ok;
             this.btNetwork.StatusImage = ((System.Drawing.Image)(resources.GetObject("btNetwork.StatusImage")));
             this.btNetwork.StatusLocation = new System.Drawing.Point(5, 38);
             this.btNetwork.StatusSize = 0;
@@ -72,7 +72,7 @@ namespace ZenmeVio.Wizards.Pages
             this.btControler.Margin = new System.Windows.Forms.Padding(0);
             this.btControler.Name = "btControler";
             this.btControler.Size = new System.Drawing.Size(140, 70);
-            this.btControler.Status = Valnelix.UI.Controls.PWStatusButton.ButtonStatus.Checked;
+            this.btControler.Status = Valnelix.UI.Controls.PWStatusButton.ButtonStatus.Ok;
             this.btControler.StatusImage = ((System.Drawing.Image)(resources.GetObject("btControler.StatusImage")));
             this.btControler.StatusLocation = new System.Drawing.Point(5, 38);
             this.btControler.StatusSize = 0;
@@ -94,7 +94,7 @@ namespace ZenmeVio.Wizards.Pages
             this.btStick.Margin = new System.Windows.Forms.Padding(0);
             this.btStick.Name = "btStick";
             this.btStick.Size = new System.Drawing.Size(140, 70);
-            this.btStick.Status = Valnelix.UI.Controls.PWStatusButton.ButtonStatus.Checked;
+            this.btStick.Status = Valnelix.UI.Controls.PWStatusButton.ButtonStatus.Ok;
             this.btStick.StatusImage = ((System.Drawing.Image)(resources.GetObject("btStick.StatusImage")));
             this.btStick.StatusLocation = new System.Drawing.Point(5, 38);
             this.btStick.StatusSize = 0;
