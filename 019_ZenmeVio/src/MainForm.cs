@@ -29,6 +29,19 @@ namespace ZenmeVio
     {
         public static MainForm Instance;
 
+        /// <summary>
+        /// The program's own file: the entry assembly, since under Mono Process.MainModule is the
+        /// mono binary.
+        /// </summary>
+        private static string ProgramFile
+        {
+            get
+            {
+                System.Reflection.Assembly a = System.Reflection.Assembly.GetEntryAssembly();
+                return a != null ? a.Location : Process.GetCurrentProcess().MainModule.FileName;
+            }
+        }
+
         public static ContextMenuStrip ContextMenu
         {
             get { return Instance.cmPanels; }
@@ -90,7 +103,7 @@ namespace ZenmeVio
                 }
                 else if (this.WindowState == FormWindowState.Normal && (Control.ModifierKeys & Keys.Shift) == 0)
                 {
-                    string thisapp = Process.GetCurrentProcess().MainModule.ModuleName;
+                    string thisapp = Path.GetFileName(ProgramFile);
                     int width = PWSetting.GetByName(thisapp + "WindowWidth").Int;
                     int height = PWSetting.GetByName(thisapp + "WindowHeight").Int;
                     int totalwidth = 0;
@@ -697,8 +710,8 @@ namespace ZenmeVio
                             {
                                 PWClassObject.DisableLazyWrite = true;
                                 string args = string.Format("/instpath=\"{0}\" /start=\"{1}\"",
-                                    new FileInfo(Process.GetCurrentProcess().MainModule.FileName).DirectoryName,
-                                    new FileInfo(Process.GetCurrentProcess().MainModule.FileName).FullName  );
+                                    new FileInfo(ProgramFile).DirectoryName,
+                                    new FileInfo(ProgramFile).FullName  );
                                 Process p = PWApplication.StartProgram(new FileInfo(destfile), args);
                                 if (p != null && !p.HasExited)
                                 {
@@ -744,7 +757,7 @@ namespace ZenmeVio
                 {
                     Enabled = false;
                     if (PWApplication.StartProgramAndRestart(PWApplication.Paths.UpdateWizardExe(PWSettings.ApplicationPath),
-                        PWSettings.DatabasePath, new FileInfo(Process.GetCurrentProcess().MainModule.FileName)) == null)
+                        PWSettings.DatabasePath, new FileInfo(ProgramFile)) == null)
                     {
                         PWMessageBox.Show(this, PWApplication.ProcessError, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
@@ -781,7 +794,7 @@ namespace ZenmeVio
             {
                 return;
             }
-            string thisapp = Process.GetCurrentProcess().MainModule.ModuleName;
+            string thisapp = Path.GetFileName(ProgramFile);
             PWSetting.GetByName(thisapp + "WindowWidth").Int = this.Width;
             PWSetting.GetByName(thisapp + "WindowHeight").Int = this.Height;
             PWSetting.GetByName(thisapp + "WindowX").Int = this.Left;

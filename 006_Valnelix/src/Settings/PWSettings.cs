@@ -827,7 +827,8 @@ namespace Valnelix.Settings {
             get
             {
                 var bv = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                Version build = Assembly.GetEntryAssembly().GetName().Version;
+                // a host without an entry assembly (a test runner's app domain) gives this library's version
+                Version build = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
                 bv = bv.AddDays(build.Build);
                 return bv.ToUniversalTime();
             }

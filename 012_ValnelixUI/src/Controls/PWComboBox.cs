@@ -71,6 +71,31 @@ namespace Valnelix.UI.Controls
             }
         }
 
+        private bool _binding;
+
+        /// <summary>
+        /// A new item list selects its first item without raising SelectedIndexChanged, so that a
+        /// handler that reloads the list does not call itself again.
+        /// </summary>
+        protected override void OnDataSourceChanged(System.EventArgs e)
+        {
+            _binding = true;
+            try
+            {
+                base.OnDataSourceChanged(e);
+            }
+            finally
+            {
+                _binding = false;
+            }
+        }
+
+        protected override void OnSelectedIndexChanged(System.EventArgs e)
+        {
+            if (!_binding)
+                base.OnSelectedIndexChanged(e);
+        }
+
         /// <summary>
         /// Items from key/title pairs, e.g. PWTranslate.TranslateList.
         /// </summary>

@@ -14,8 +14,8 @@ namespace Valnelix.UI.Special
     /// networks). Each item shows the object's name and icon, and its sub items the columns named
     /// after the Util.Set...Column keys ("type", "room", "usage", ...). The list follows the
     /// update events of Util: an object of a listed kind is added, refreshed or removed as
-    /// OnFilterObject decides; other objects go to OnFilterOtherObject (or OnFilterObject when
-    /// that is not set). It offers a context menu of the standard items, its objects' settings
+    /// OnFilterObject decides (it gets objects of the listed kinds only); other objects go to
+    /// OnFilterOtherObject. It offers a context menu of the standard items, its objects' settings
     /// popups and dragging and dropping items and tree nodes.
     /// </summary>
     public class PWObjectListView : PWListView
@@ -314,7 +314,7 @@ namespace Valnelix.UI.Special
                 return;
             if (!_objectTypes.Exists(t => t.IsInstanceOfType(obj)))
             {
-                ObjectFilterHandler other = OnFilterOtherObject ?? OnFilterObject;
+                ObjectFilterHandler other = OnFilterOtherObject;
                 if (other != null)
                     other(this, obj);
                 return;

@@ -79,7 +79,7 @@ namespace ZenmeVio.Panels
             }
             // The extra header names this view to the web server on every navigation.
             wvExtra.Navigate(PWSettings.WebServerUrl + "extraview/" + _loadedUrl, null, null, "ExtraViewId: _EXTRAVIEW_" + Environment.NewLine);
-            var cookie = wvExtra.Document.Cookie;
+            var cookie = wvExtra.Document != null ? wvExtra.Document.Cookie : null;
         }
 
         private void pteClearTree()
