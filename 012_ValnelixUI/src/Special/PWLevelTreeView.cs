@@ -117,10 +117,14 @@ namespace Valnelix.UI.Special
         {
             Subscribe();
             BeginUpdate();
+            // Every group type has its node, also without groups, tagged with the type's key: a
+            // group added under a node gets that type.
+            foreach (PWType t in PWGroup.TypeList.Values)
+                GetFolder(Nodes, t.Key.ToString(), t.Title, t.ImageName);
             foreach (PWGroup grp in list)
             {
                 string type = PWGroup.TypeList.ContainsKey(grp.Type) ? PWGroup.TypeList[grp.Type].Title : grp.Type;
-                LoadGroup(GetFolder(Nodes, "grouptype", type, grp.ImageName), grp, appliances);
+                LoadGroup(GetFolder(Nodes, grp.Type, type, grp.ImageName), grp, appliances);
             }
             EndUpdate();
         }

@@ -158,6 +158,8 @@ namespace Valnelix.UI.Special
                 return RefreshItem(lvi, obj);
 
             lvi = AddItem(obj, obj.TypeName, obj.Name, GetImage(obj));
+            // the lists' users (drag and drop, menus) take the object from the item's Tag
+            lvi.Tag = obj;
             foreach (ColumnHeader ch in Columns)
             {
                 if (ch.Index == 0)
@@ -431,8 +433,10 @@ namespace Valnelix.UI.Special
         protected override void OnItemDrag(ItemDragEventArgs e)
         {
             base.OnItemDrag(e);
-            if (OnCheckDragItem != null && OnCheckDragItem(e))
-                DoDragDrop(e.Item, DragDropEffects.Move);
+            // Without a check every item may be dragged; the items (PWListView.ObjectItem) travel
+            // as ListViewItem, the format the drop targets ask for.
+            if (OnCheckDragItem == null || OnCheckDragItem(e))
+                DoDragDrop(new DataObject(typeof(ListViewItem).FullName, e.Item), DragDropEffects.Move);
         }
 
         protected override void OnDragOver(DragEventArgs e)

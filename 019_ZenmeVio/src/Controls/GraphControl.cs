@@ -102,7 +102,7 @@ namespace ZenmeVio.Controls
         {
             // The previous image is disposed before a new one is assigned. A null list keeps the
             // last data, so calling this with null just redraws the old data as a bar chart.
-            if (cdGraph.Image != null) cdGraph.Image.Dispose();
+            Image old = cdGraph.Image; cdGraph.Image = null; if (old != null) old.Dispose(); // RefreshChart pumps messages: nothing paints the old one
             if (list != null)
             {
                 _graphData = list;

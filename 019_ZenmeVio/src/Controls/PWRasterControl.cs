@@ -330,7 +330,7 @@ namespace ZenmeVio.Controls
                 + 5  // Left margin
                 + 25 // cross mendline for totals
                 + 20 // Extra space for partial parts
-                ) / (25 * schemaPartsPerHour)));
+                )) / (25 * schemaPartsPerHour));
 
             // Block width is the part width times the parts per block: with mw = 4 and one block
             // per hour, w = 16.
