@@ -24,11 +24,6 @@ namespace Valnelix.UI
             _host = host;
         }
 
-        public Control Host
-        {
-            get { return _host; }
-        }
-
         /// <summary>
         /// True when the control hosts a tab order with controls in it.
         /// </summary>
@@ -38,7 +33,7 @@ namespace Valnelix.UI
             return order != null && order.Count > 0;
         }
 
-        public int Count
+        internal int Count
         {
             get { return _controls.Count; }
         }
@@ -94,7 +89,7 @@ namespace Valnelix.UI
         /// <summary>
         /// Position of the entry that is the control or contains it; -1 when there is none.
         /// </summary>
-        public int IndexOf(Control ctrl)
+        internal int IndexOf(Control ctrl)
         {
             if (ctrl == null)
                 return -1;

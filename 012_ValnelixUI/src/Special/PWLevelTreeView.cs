@@ -652,7 +652,7 @@ namespace Valnelix.UI.Special
         /// <summary>
         /// Shows the settings popup of the node's object unless OnBeforeShowSettings refuses.
         /// </summary>
-        public bool ShowSettingsDialog(TreeNode nd)
+        private bool ShowSettingsDialog(TreeNode nd)
         {
             PWClassObject obj = nd == null ? null : nd.Tag as PWClassObject;
             if (obj == null || (OnBeforeShowSettings != null && !OnBeforeShowSettings(nd)))
