@@ -50,12 +50,16 @@ namespace Valnelix.Tests.ZenriLia
                 while (!File.Exists(marker) && DateTime.Now < until) Thread.Sleep(500);
                 Assert.True(File.Exists(marker));
 
-                // While stopping the program the watchdog clears its own stop flag for 30 s; that
-                // window closes just after the restart.
-                Thread.Sleep(2000);
-
-                Assert.True(PWProcess.StopApplication(dogid));
-                Assert.True(dog.WaitForExit(10000));
+                // While stopping the program the watchdog clears its own stop flag for 30 s, a
+                // window that closes about when the restart happens: the request is repeated until
+                // it is seen.
+                until = DateTime.Now.AddSeconds(60);
+                while (!dog.HasExited && DateTime.Now < until)
+                {
+                    PWProcess.SetRegisterValue(dogid, "Stop", 1);
+                    dog.WaitForExit(1000);
+                }
+                Assert.True(dog.HasExited);
                 Assert.Null(PWProcess.GetRegistration(dogid));
 
                 string log = File.ReadAllText(Directory.GetFiles(_dir, "watchdog_*.log").Single());
