@@ -80,7 +80,7 @@ namespace LanmeNex
 		public XmlDocument BuildMetersXml()
 		{
 			XmlDocument result = new XmlDocument();
-			result.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><modbusmeters><ethernetdevices></ethernetdevices></modbusmeters>");
+			result.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><modbusmeters><ethernetdevices></ethernetdevices><modbusdevices></modbusdevices></modbusmeters>");
 			EthernetDevice ethernetDevice;
 			foreach (PWGateway gatewayPlaceholder in PWGateway.ListByType("modbus"))
 			{

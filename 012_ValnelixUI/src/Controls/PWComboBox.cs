@@ -52,13 +52,27 @@ namespace Valnelix.UI.Controls
         [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public new object SelectedValue
         {
-            get { return base.SelectedValue; }
+            get
+            {
+                // Items added one by one (no data source): the key of the selected PWItem.
+                if (DataSource == null)
+                    return SelectedItem == null ? null : SelectedItem.DataValue;
+                return base.SelectedValue;
+            }
             set
             {
                 if (_data == null)
                 {
                     if (value == null)
                         SelectedIndex = -1;
+                    else if (DataSource == null)
+                    {
+                        int found = -1;
+                        for (int i = 0; i < Items.Count && found < 0; i++)
+                            if (Items[i] is PWItem && Equals(((PWItem)Items[i]).DataValue, value))
+                                found = i;
+                        SelectedIndex = found;
+                    }
                     else
                         base.SelectedValue = value;
                     return;
