@@ -24,6 +24,8 @@ namespace Valnelix.Tests.LanmeNex
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "valnelix-meters-" + Guid.NewGuid().ToString("N"));
         public readonly List<string> Messages = new List<string>();
         public MainForm Form;
+        /// <summary>Called (from a timer) with each other window that opens over the wizard.</summary>
+        public Action<Form> OnDialog;
         private System.Windows.Forms.Timer _boxCloser;
 
         private static string Bin
@@ -78,6 +80,9 @@ namespace Valnelix.Tests.LanmeNex
                     Messages.Add(((Label)Get(box, "lbPrompt")).Text);
                     box.Close();
                 }
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (!(f is PWMessageBox) && f != Form && f.Visible && OnDialog != null)
+                        OnDialog(f);
             };
             _boxCloser.Start();
 

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Net;
+using System.Net.Sockets;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -7,6 +10,8 @@ using System.Xml;
 using LanmeNex.Pages;
 using Valnelix.Dal;
 using Valnelix.ExternalDevices.Helpers;
+using Valnelix.ExternalDevices.Protocols.ModBus;
+using Stubs.ModbusStandIn;
 using Xunit;
 
 namespace Valnelix.Tests.LanmeNex
@@ -26,7 +31,7 @@ namespace Valnelix.Tests.LanmeNex
             "<energyusage><register>0x0010</register><length>2</length><multiplier>0.01</multiplier><type>System.UInt32</type></energyusage>" +
             "</modbusdevice></modbusconfig>";
 
-        static void NewGateway(MeterWizard w, string name, string host)
+        static void NewGateway(MeterWizard w, string host, int port = 502)
         {
             var tree = w.Page<ModulesTreePage>("pgModulesTreePage");
             MeterWizard.Call(tree, "btNewModule_Click");
@@ -34,7 +39,7 @@ namespace Valnelix.Tests.LanmeNex
             Assert.True(page.Visible);
             ((ComboBox)MeterWizard.Get(page, "cbModel")).SelectedIndex = 0;
             ((TextBox)MeterWizard.Get(page, "tbHost")).Text = host;
-            ((Valnelix.UI.Controls.PWNumberBox)MeterWizard.Get(page, "tbPort")).Value = 502;
+            ((Valnelix.UI.Controls.PWNumberBox)MeterWizard.Get(page, "tbPort")).Value = port;
             MeterWizard.Call(page, "btSave_Click");
             Assert.True(tree.Visible);
         }
@@ -54,8 +59,8 @@ namespace Valnelix.Tests.LanmeNex
                 var tree = w.Page<ModulesTreePage>("pgModulesTreePage");
                 var tv = (TreeView)MeterWizard.Get(tree, "tvEthernetModules");
                 Assert.True(tree.Visible);
-                NewGateway(w, "", "10.0.0.1");
-                NewGateway(w, "", "10.0.0.2");
+                NewGateway(w, "10.0.0.1");
+                NewGateway(w, "10.0.0.2");
                 Console.WriteLine("MSG " + string.Join("|", w.Messages) + " NODES " + string.Join(",", tv.Nodes.Cast<TreeNode>().Select(n => n.Text)));
 
                 // edit: the gateway's own values are shown, the new name is kept
@@ -118,6 +123,154 @@ namespace Valnelix.Tests.LanmeNex
                 tv.SelectedNode = Node(tv, "GW@10.0.0.2:502");
                 MeterWizard.Call(tree, "tvEthernetModules_DoubleClick");
                 Assert.Equal("10.0.0.2", ((TextBox)MeterWizard.Get(w.Page<EthernetModulePage>("pgEthernetModulePage"), "tbHost")).Text);
+            }, "EthernetConfig.xml", GatewayTypes, "ModbusConfig.xml", MeterTypes);
+        }
+   
+        static ModbusMeterStandIn StartMeter()
+        {
+            var registers = new Dictionary<ushort, ushort>();
+            ModbusMeterStandIn.SetUInt32(registers, 0x0010, 1234567);   // energy usage, 0.01 kWh
+            registers[0x0020] = 1500;                                    // power usage, W
+            var meter = new ModbusMeterStandIn(registers);
+            meter.Start(0);
+            return meter;
+        }
+
+        // Job 2: Test on the gateway page connects to the gateway's host and port; a port where
+        // nothing listens is reported as an error.
+        [Fact]
+        public void GatewayTestConnectsAndReportsClosedPort()
+        {
+            MeterWizard.Run(w =>
+            {
+                var tree = w.Page<ModulesTreePage>("pgModulesTreePage");
+                MeterWizard.Call(tree, "btNewModule_Click");
+                var page = w.Page<EthernetModulePage>("pgEthernetModulePage");
+                ((ComboBox)MeterWizard.Get(page, "cbModel")).SelectedIndex = 0;
+                ((TextBox)MeterWizard.Get(page, "tbHost")).Text = "127.0.0.1";
+                var port = (Valnelix.UI.Controls.PWNumberBox)MeterWizard.Get(page, "tbPort");
+                using (var meter = StartMeter())
+                {
+                    port.Value = meter.Port;
+                    MeterWizard.Call(page, "btTest_Click");
+                    Console.WriteLine("MSG " + string.Join("|", w.Messages));
+                    Assert.Contains("Connection successful with host '127.0.0.1' on port " + meter.Port, w.Messages.Single());
+                }
+                w.Messages.Clear();
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                port.Value = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                MeterWizard.Call(page, "btTest_Click");
+                Console.WriteLine("MSG " + string.Join("|", w.Messages));
+                Assert.StartsWith("Error:", w.Messages.Single());
+            }, "EthernetConfig.xml", GatewayTypes);
+        }
+   
+        /// <summary>Clicks a page's Load button and picks the file in the dialog that opens.</summary>
+        static void LoadFile(MeterWizard w, Control page, string file)
+        {
+            w.OnDialog = f =>
+            {
+                w.OnDialog = null;
+                f.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && !c.Text.StartsWith("*")).Text = file;
+                ((Button)f.AcceptButton).PerformClick();
+            };
+            MeterWizard.Call(page, "btLoadFile_Click");
+        }
+
+        static void Type(Control page, string box, string text)
+        {
+            ((Control)MeterWizard.Get(page, box)).Text = text;
+        }
+
+        // Job 3: the type pages make a new definition and load one from a file; Next writes both
+        // kinds into the definition files.
+        [Fact]
+        public void TypePagesEditLoadAndSaveDefinitions()
+        {
+            MeterWizard.Run(w =>
+            {
+                string file = Path.Combine(w.Dir, "more.xml");
+                var tree = w.Page<ModulesTreePage>("pgModulesTreePage");
+
+                MeterWizard.Call(tree, "btNewModule_Click");
+                var gwPage = w.Page<EthernetModulePage>("pgEthernetModulePage");
+                MeterWizard.Call(gwPage, "btEditTypes_Click");
+                var gwTypes = w.Page<EthernetModuleTypePage>("pgEthernetModuleTypePage");
+                MeterWizard.Call(gwTypes, "btNew_Click");
+                Type(gwTypes, "cbBrandName", "Beta");
+                Type(gwTypes, "tbModelType", "GW2");
+                MeterWizard.Call(gwTypes, "btSave_Click");
+                Assert.True(gwPage.Visible);
+                Assert.Contains("Beta-GW2", ((ComboBox)MeterWizard.Get(gwPage, "cbModel")).Items.Cast<EthernetSettings>().Select(t => t.Name));
+                MeterWizard.Call(gwPage, "btEditTypes_Click");
+                File.WriteAllText(file, GatewayTypes.Replace("'E1'", "'E9'").Replace("Acme-GW", "Gamma-X"));
+                LoadFile(w, gwTypes, file);
+                Assert.Equal("1 Types were added.\n0 Types where replaced.", w.Messages.Single());
+                w.Form.GoBack();
+                w.Form.GoBack();
+
+                MeterWizard.Call(tree, "btNewMeter_Click");
+                var mPage = w.Page<ModbusMeterPage>("pgModbusMeterPage");
+                MeterWizard.Call(mPage, "btEditTypes_Click");
+                var mTypes = w.Page<ModbusMeterTypePage>("pgModbusMeterTypePage");
+                Assert.True(mTypes.Visible);
+                MeterWizard.Call(mTypes, "btNew_Click");
+                Type(mTypes, "cbBrandName", "Beta");
+                Type(mTypes, "tbModelType", "M2");
+                Type(mTypes, "tbTotalUsageAddress", "0010");
+                Type(mTypes, "tbTotalUsageLength", "2");
+                Type(mTypes, "tbTotalUsageMultiplier", "0.01");
+                ((ComboBox)MeterWizard.Get(mTypes, "cbTotalUsageType")).SelectedItem = "UInt32";
+                MeterWizard.Call(mTypes, "btSave_Click");
+                Console.WriteLine("MSG " + string.Join("|", w.Messages));
+                Assert.True(mPage.Visible);
+                Assert.Contains("Beta-M2", ((ComboBox)MeterWizard.Get(mPage, "cbModel")).Items.Cast<ModBusSettings>().Select(t => t.Name));
+                MeterWizard.Call(mPage, "btEditTypes_Click");
+                File.WriteAllText(file, MeterTypes.Replace("'M1'", "'M9'").Replace("Acme-KWH", "Gamma-Y"));
+                w.Messages.Clear();
+                LoadFile(w, mTypes, file);
+                Assert.Equal("1 Types were added.\n0 Types where replaced.", w.Messages.Single());
+                w.Form.GoBack();
+                w.Form.GoBack();
+
+                w.Form.ToNextPage();
+                MeterWizard.Pump();
+                string gwFile = File.ReadAllText(Path.Combine(w.Dir, "EthernetConfig.xml"));
+                Assert.Contains("Beta-GW2", gwFile);
+                Assert.Contains("Gamma-X", gwFile);
+                var meters = new XmlDocument();
+                meters.Load(Path.Combine(w.Dir, "ModbusConfig.xml"));
+                Assert.Equal("0x0010", meters.SelectSingleNode("//modbusdevice[@name='Beta-M2']/energyusage/register").InnerText);
+                Assert.NotNull(meters.SelectSingleNode("//modbusdevice[@name='Gamma-Y']"));
+            });
+        }
+   
+        // Job 4: Test on the meter page reads the meter's energy and power registers through its
+        // gateway and shows the values.
+        [Fact]
+        public void MeterTestShowsEnergyAndPower()
+        {
+            MeterWizard.Run(w =>
+            {
+                using (var standIn = StartMeter())
+                {
+                    NewGateway(w, "127.0.0.1", standIn.Port);
+                    MeterWizard.Call(w.Page<ModulesTreePage>("pgModulesTreePage"), "btNewMeter_Click");
+                    var page = w.Page<ModbusMeterPage>("pgModbusMeterPage");
+                    ((ComboBox)MeterWizard.Get(page, "cbModel")).SelectedIndex = 0;
+                    Type(page, "tbAddress", "1");
+                    ((ComboBox)MeterWizard.Get(page, "cbEthernetModule")).SelectedIndex = 1;
+                    MeterWizard.Call(page, "btTest_Click");
+                    var energy = (TextBox)MeterWizard.Get(page, "tbEnergyValue");
+                    var power = (TextBox)MeterWizard.Get(page, "tbPowerValue");
+                    for (int i = 0; i < 100 && (energy.Text == "" || energy.Text.Contains("?") || power.Text.Contains("?")); i++)
+                        MeterWizard.Pump();
+                    Console.WriteLine("MSG " + string.Join("|", w.Messages) + " E " + energy.Text + " P " + power.Text);
+                    Assert.Equal(string.Format("{0:#.###} kWh", 12345.67), energy.Text);
+                    Assert.Equal("1500 W", power.Text);
+                }
             }, "EthernetConfig.xml", GatewayTypes, "ModbusConfig.xml", MeterTypes);
         }
     }
