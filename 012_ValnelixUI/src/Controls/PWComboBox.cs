@@ -20,7 +20,8 @@ namespace Valnelix.UI.Controls
         }
 
         /// <summary>
-        /// The items; setting binds the combo box to the list (null empties it).
+        /// The items; setting binds the combo box to the list (null empties it). The list read back
+        /// is live: an item added to it shows in the combo box.
         /// </summary>
         [Browsable(false), DefaultValue(null)]
         public IList<PWItem> Data
@@ -29,12 +30,34 @@ namespace Valnelix.UI.Controls
             set
             {
                 string display = DisplayMember, valueMember = ValueMember;
-                _data = value;
+                _data = value == null ? null : new BindingList<PWItem>(value);
                 DataSource = null;
-                if (value != null)
-                    DataSource = value;
+                if (_data != null)
+                    DataSource = _data;
                 DisplayMember = display;
                 ValueMember = valueMember;
+            }
+        }
+
+        /// <summary>
+        /// The selected item's key (DataValue), null when none is selected. Setting selects the
+        /// first item with that key (null too); a key that no item has clears the selection.
+        /// </summary>
+        [Browsable(false), DefaultValue(null)]
+        public new object SelectedValue
+        {
+            get
+            {
+                PWItem item = SelectedItem as PWItem;
+                return item == null ? null : item.DataValue;
+            }
+            set
+            {
+                int index = -1;
+                for (int i = 0; i < Items.Count && index < 0; i++)
+                    if (Items[i] is PWItem && Equals(((PWItem)Items[i]).DataValue, value))
+                        index = i;
+                SelectedIndex = index;
             }
         }
 

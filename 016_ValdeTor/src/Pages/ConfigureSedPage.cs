@@ -33,7 +33,8 @@ namespace ValdeTor.Pages
 				GetTabOrder().AddToTabOrder( cbRoomType, cbRoom, cbGroup, cbScanSwitchOffDelay, cbScanSensitivity, btSave );
 
 				_modules.Clear();
-				foreach( PWModule module in Network.SEDs )
+				// A gateway (no stick network) has no sensors to configure.
+				foreach( PWModule module in Network == null ? new List<PWModule>() : Network.SEDs )
 				{
 					// Only saved sensors (positive Id) that are not being deleted and have no room
 					// yet are queued.

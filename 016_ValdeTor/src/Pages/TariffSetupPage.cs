@@ -560,7 +560,7 @@ namespace ValdeTor.Pages
 			}
 			else
 			{
-				Wizard.EnabledNavigationButtons = WizardForm.NavigationButtons.Cancel | WizardForm.NavigationButtons.Back;
+				Wizard.EnabledNavigationButtons = WizardForm.NavigationButtons.Cancel | WizardForm.NavigationButtons.Back | WizardForm.NavigationButtons.Next;
 			}
 		}
 	}

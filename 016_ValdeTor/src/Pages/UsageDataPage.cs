@@ -23,17 +23,17 @@ namespace ValdeTor.Pages
         {
             if (Visible)
             {
-                // Without a SendData2 control there is nothing to ask, so the wizard moves on, but
-                // the rest of this handler still runs.
-                if (!ctUsageData.InfoControls.ContainsKey("SendData2"))
-                {
-                    Wizard.ToNextPage();
-                }
-                
                 _violationShown = true;
 
                 _usageDataNames = new List<string>(PWSettings.AnonymousWizardInfoNames);
                 ctUsageData.Setup(0, false, _usageDataNames);
+
+                // Without a SendData2 control among the names set up there is nothing to ask, so
+                // the wizard moves on, but the rest of this handler still runs.
+                if (!ctUsageData.InfoControls.ContainsKey("SendData2"))
+                {
+                    Wizard.ToNextPage();
+                }
 
                 // SendData is hidden and only mirrors SendData2, which ctUsageData_CheckChanged
                 // copies across.
