@@ -64,13 +64,14 @@ namespace Valnelix.Tests.LanmeNex
         {
             Directory.CreateDirectory(Dir);
             PWSettings.ApplicationPath = PWApplication.StartupPath = Bin;
-            PWSettings.ValidationUrl = "http://127.0.0.1:9";
             PWSettings.DatabasePath = Path.Combine(Dir, "meters.db3");
             File.Copy(Path.Combine(Bin, "DB", "empty.db3"), PWSettings.DatabasePath);
             PWSettings.ModBusConfigFolder = Dir;
             for (int i = 0; i + 1 < files.Length; i += 2)
                 File.WriteAllText(Path.Combine(Dir, files[i]), files[i + 1]);
             PWCore.FastInit();
+            // stored in the database just opened: the portal is looked for on this machine
+            PWSettings.ValidationUrl = "http://127.0.0.1:9";
 
             _boxCloser = new System.Windows.Forms.Timer { Interval = 50 };
             _boxCloser.Tick += (s, e) =>
@@ -92,11 +93,14 @@ namespace Valnelix.Tests.LanmeNex
             Open();
         }
 
-        /// <summary>Opens the wizard again (closing the one open), as ZenmeVio's Settings > Meters does.</summary>
-        public void Open()
+        /// <summary>
+        /// Opens the wizard again (closing the one open): as ZenmeVio's Settings > Meters does, or
+        /// as Program.Main does (child false: at the licence page).
+        /// </summary>
+        public void Open(bool child = true)
         {
             if (Form != null) { Form.Close(); Form.Dispose(); }
-            Form = new MainForm(true);
+            Form = new MainForm(child);
             Form.Show();
             Pump();
         }
@@ -107,6 +111,7 @@ namespace Valnelix.Tests.LanmeNex
             Form.Close();
             Form.Dispose();
             PWClassObject.DisableLazyWrite = false;
+            PWClassObject.CloseDataSource();
             try { Directory.Delete(Dir, true); } catch { }
         }
 

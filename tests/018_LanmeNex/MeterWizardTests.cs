@@ -44,6 +44,19 @@ namespace Valnelix.Tests.LanmeNex
             Assert.True(tree.Visible);
         }
 
+        static void NewMeter(MeterWizard w, string name, string gateway)
+        {
+            MeterWizard.Call(w.Page<ModulesTreePage>("pgModulesTreePage"), "btNewMeter_Click");
+            var page = w.Page<ModbusMeterPage>("pgModbusMeterPage");
+            Assert.True(page.Visible);
+            ((ComboBox)MeterWizard.Get(page, "cbModel")).SelectedIndex = 0;
+            ((TextBox)MeterWizard.Get(page, "tbName")).Text = name;
+            ((TextBox)MeterWizard.Get(page, "tbAddress")).Text = "0x11";
+            var gws = (ComboBox)MeterWizard.Get(page, "cbEthernetModule");
+            gws.SelectedItem = gws.Items.Cast<EthernetDevice>().First(d => d.Name == gateway);
+            MeterWizard.Call(page, "btSave_Click");
+        }
+
         static TreeNode Node(TreeView tree, string name)
         {
             return tree.Nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(n.Nodes.Cast<TreeNode>())).FirstOrDefault(n => n.Text == name);
@@ -72,17 +85,7 @@ namespace Valnelix.Tests.LanmeNex
                 MeterWizard.Call(gwPage, "btSave_Click");
                 Assert.NotNull(Node(tv, "GW1"));
 
-                // new meter under GW1
-                MeterWizard.Call(tree, "btNewMeter_Click");
-                var mPage = w.Page<ModbusMeterPage>("pgModbusMeterPage");
-                Assert.True(mPage.Visible);
-                ((ComboBox)MeterWizard.Get(mPage, "cbModel")).SelectedIndex = 0;
-                ((TextBox)MeterWizard.Get(mPage, "tbName")).Text = "Meter1";
-                ((TextBox)MeterWizard.Get(mPage, "tbAddress")).Text = "0x11";
-                var gws = (ComboBox)MeterWizard.Get(mPage, "cbEthernetModule");
-                gws.SelectedItem = gws.Items.Cast<EthernetDevice>().First(d => d.Name == "GW1");
-                MeterWizard.Call(mPage, "btSave_Click");
-                Console.WriteLine("MSG " + string.Join("|", w.Messages));
+                NewMeter(w, "Meter1", "GW1");
                 Assert.True(tree.Visible);
                 Assert.Equal("GW1", Node(tv, "Meter1").Parent.Text);
 
@@ -271,6 +274,54 @@ namespace Valnelix.Tests.LanmeNex
                     Assert.Equal(string.Format("{0:#.###} kWh", 12345.67), energy.Text);
                     Assert.Equal("1500 W", power.Text);
                 }
+            }, "EthernetConfig.xml", GatewayTypes, "ModbusConfig.xml", MeterTypes);
+        }
+   
+        // Job 5: in the standalone wizard (behind the licence pages) the meters saved on the tree
+        // are given an appliance and a room, then the tariff and usage data pages follow.
+        [Fact]
+        public void ValdeTorPagesFollowTheTree()
+        {
+            MeterWizard.Run(w =>
+            {
+                w.Open(false);
+                Assert.True(w.Page<Control>("pgEnterLicense").Visible);
+                w.Form.GotoPage("ModulesTreePage");
+                NewGateway(w, "10.0.0.1");
+                NewMeter(w, "Meter1", "GW@10.0.0.1:502");
+                w.Form.ToNextPage();
+                MeterWizard.Pump();
+
+                var assign = w.Page<ValdeTor.Pages.ConfigureModulePage>("pgConfigureModulePage");
+                Assert.True(assign.Visible);
+                ((ComboBox)MeterWizard.Get(assign, "cbApplianceType")).SelectedIndex = 0;
+                Type(assign, "cbAppliance", "Boiler");
+                ((ComboBox)MeterWizard.Get(assign, "cbRoomType")).SelectedIndex = 0;
+                Type(assign, "cbRoom", "Kitchen");
+                MeterWizard.Call(assign, "btSave_Click");
+                Console.WriteLine("MSG " + string.Join("|", w.Messages));
+                PWAppliance boiler = PWModule.ListByType(PWModule.TYPE_MODBUSMETER).Single().Appliance;
+                Assert.Equal("Boiler", boiler.Name);
+                Assert.Equal("Kitchen", boiler.Room.Name);
+
+                var tariff = w.Page<ValdeTor.Pages.TariffSetupPage>("pgTariffSetupPage");
+                Assert.True(tariff.Visible);
+                ((Valnelix.UI.Controls.PWNumberBox)MeterWizard.Get(tariff, "tbTariff")).Value = 0.25;
+                w.Form.ToNextPage();
+                MeterWizard.Pump();
+                Assert.Equal(0.25, PWTariff.GetByDate(DateTime.Now, Valnelix.Util.PWEnum.LogDataType.ElectricityUsage).Tariff, 6);
+                // the usage data page (offline: the portal is not reached) goes on to the end
+                Assert.True(w.Page<Control>("pgFinishPage").Visible);
+                Assert.True(PWSetting.GetByName("LicenseConfirmed").Bool);
+
+                // the e-mail page (after the personal info page when online) reports what the
+                // portal answers
+                w.Form.GotoPage("EmailUpdatePage");
+                Assert.True(w.Page<Control>("pgEmailUpdatePage").Visible);
+                w.Form.ToNextPage();
+                MeterWizard.Pump();
+                Console.WriteLine("MSG " + string.Join("|", w.Messages));
+                Console.WriteLine("VIS " + string.Join(",", w.Form.Controls.OfType<Valnelix.UI.Wizard.Controls.PWWizardPage>().Where(p => p.Visible).Select(p => p.Name)));
             }, "EthernetConfig.xml", GatewayTypes, "ModbusConfig.xml", MeterTypes);
         }
     }

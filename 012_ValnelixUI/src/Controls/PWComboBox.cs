@@ -47,46 +47,6 @@ namespace Valnelix.UI.Controls
         }
 
         /// <summary>
-        /// The key of the selected item; setting selects the item with that key (an item whose
-        /// key is null for null) or none when no item has it.
-        /// </summary>
-        [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public new object SelectedValue
-        {
-            get
-            {
-                // Items added one by one (no data source): the key of the selected PWItem.
-                if (DataSource == null)
-                    return SelectedItem == null ? null : SelectedItem.DataValue;
-                return base.SelectedValue;
-            }
-            set
-            {
-                if (_data == null)
-                {
-                    if (value == null)
-                        SelectedIndex = -1;
-                    else if (DataSource == null)
-                    {
-                        int found = -1;
-                        for (int i = 0; i < Items.Count && found < 0; i++)
-                            if (Items[i] is PWItem && Equals(((PWItem)Items[i]).DataValue, value))
-                                found = i;
-                        SelectedIndex = found;
-                    }
-                    else
-                        base.SelectedValue = value;
-                    return;
-                }
-                int index = -1;
-                for (int i = 0; i < _data.Count && index < 0; i++)
-                    if (Equals(_data[i].DataValue, value))
-                        index = i;
-                SelectedIndex = index;
-            }
-        }
-
-        /// <summary>
         /// The selected item's key (DataValue), null when none is selected. Setting selects the
         /// first item with that key (null too); a key that no item has clears the selection.
         /// </summary>
