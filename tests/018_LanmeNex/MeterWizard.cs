@@ -137,7 +137,8 @@ namespace Valnelix.Tests.LanmeNex
         {
             MethodInfo m = o.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
             if (args.Length == 0) args = new object[] { null, EventArgs.Empty };
-            m.Invoke(o, args);
+            try { m.Invoke(o, args); }
+            catch (TargetInvocationException ex) { ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
             Pump();
         }
     }

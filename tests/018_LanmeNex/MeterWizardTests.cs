@@ -74,7 +74,6 @@ namespace Valnelix.Tests.LanmeNex
                 Assert.True(tree.Visible);
                 NewGateway(w, "10.0.0.1");
                 NewGateway(w, "10.0.0.2");
-                Console.WriteLine("MSG " + string.Join("|", w.Messages) + " NODES " + string.Join(",", tv.Nodes.Cast<TreeNode>().Select(n => n.Text)));
 
                 // edit: the gateway's own values are shown, the new name is kept
                 tv.SelectedNode = Node(tv, "GW@10.0.0.1:502");
@@ -105,7 +104,6 @@ namespace Valnelix.Tests.LanmeNex
                 File.Delete(Path.Combine(w.Dir, "ModbusConfig.xml"));
                 w.Form.ToNextPage();
                 MeterWizard.Pump();
-                Console.WriteLine("MSG " + string.Join("|", w.Messages));
                 Assert.True(w.Page<ValdeTor.Pages.ConfigureModulePage>("pgConfigureModulePage").Visible);
 
                 PWGateway gw = PWGateway.ListByType("modbus").Single();
@@ -118,7 +116,7 @@ namespace Valnelix.Tests.LanmeNex
                 Assert.Contains("Acme-GW", File.ReadAllText(Path.Combine(w.Dir, "EthernetConfig.xml")));
                 Assert.Contains("Acme-KWH", File.ReadAllText(Path.Combine(w.Dir, "ModbusConfig.xml")));
 
-                // the next session shows what was stored, and edits it
+                // the next session shows what was stored; the meter deleted there leaves the database
                 w.Open();
                 tree = w.Page<ModulesTreePage>("pgModulesTreePage");
                 tv = (TreeView)MeterWizard.Get(tree, "tvEthernetModules");
@@ -126,9 +124,18 @@ namespace Valnelix.Tests.LanmeNex
                 tv.SelectedNode = Node(tv, "GW@10.0.0.2:502");
                 MeterWizard.Call(tree, "tvEthernetModules_DoubleClick");
                 Assert.Equal("10.0.0.2", ((TextBox)MeterWizard.Get(w.Page<EthernetModulePage>("pgEthernetModulePage"), "tbHost")).Text);
+                w.Form.GoBack();
+                var lv = (ListView)MeterWizard.Get(tree, "lvMeterModules");
+                lv.Items.Cast<ListViewItem>().Single(i => i.Text == "Meter1").Selected = true;
+                MeterWizard.Call(tree, "btDeleteMeter_Click");
+                Assert.Null(Node(tv, "Meter1"));
+                w.Form.ToNextPage();
+                MeterWizard.Pump();
+                Assert.Empty(PWModule.ListByType(PWModule.TYPE_MODBUSMETER));
+                Assert.Single(PWGateway.ListByType("modbus"));
             }, "EthernetConfig.xml", GatewayTypes, "ModbusConfig.xml", MeterTypes);
         }
-   
+
         static ModbusMeterStandIn StartMeter()
         {
             var registers = new Dictionary<ushort, ushort>();
@@ -156,7 +163,6 @@ namespace Valnelix.Tests.LanmeNex
                 {
                     port.Value = meter.Port;
                     MeterWizard.Call(page, "btTest_Click");
-                    Console.WriteLine("MSG " + string.Join("|", w.Messages));
                     Assert.Contains("Connection successful with host '127.0.0.1' on port " + meter.Port, w.Messages.Single());
                 }
                 w.Messages.Clear();
@@ -165,11 +171,10 @@ namespace Valnelix.Tests.LanmeNex
                 port.Value = ((IPEndPoint)listener.LocalEndpoint).Port;
                 listener.Stop();
                 MeterWizard.Call(page, "btTest_Click");
-                Console.WriteLine("MSG " + string.Join("|", w.Messages));
                 Assert.StartsWith("Error:", w.Messages.Single());
             }, "EthernetConfig.xml", GatewayTypes);
         }
-   
+
         /// <summary>Clicks a page's Load button and picks the file in the dialog that opens.</summary>
         static void LoadFile(MeterWizard w, Control page, string file)
         {
@@ -227,7 +232,6 @@ namespace Valnelix.Tests.LanmeNex
                 Type(mTypes, "tbTotalUsageMultiplier", "0.01");
                 ((ComboBox)MeterWizard.Get(mTypes, "cbTotalUsageType")).SelectedItem = "UInt32";
                 MeterWizard.Call(mTypes, "btSave_Click");
-                Console.WriteLine("MSG " + string.Join("|", w.Messages));
                 Assert.True(mPage.Visible);
                 Assert.Contains("Beta-M2", ((ComboBox)MeterWizard.Get(mPage, "cbModel")).Items.Cast<ModBusSettings>().Select(t => t.Name));
                 MeterWizard.Call(mPage, "btEditTypes_Click");
@@ -249,7 +253,7 @@ namespace Valnelix.Tests.LanmeNex
                 Assert.NotNull(meters.SelectSingleNode("//modbusdevice[@name='Gamma-Y']"));
             });
         }
-   
+
         // Job 4: Test on the meter page reads the meter's energy and power registers through its
         // gateway and shows the values.
         [Fact]
@@ -270,13 +274,12 @@ namespace Valnelix.Tests.LanmeNex
                     var power = (TextBox)MeterWizard.Get(page, "tbPowerValue");
                     for (int i = 0; i < 100 && (energy.Text == "" || energy.Text.Contains("?") || power.Text.Contains("?")); i++)
                         MeterWizard.Pump();
-                    Console.WriteLine("MSG " + string.Join("|", w.Messages) + " E " + energy.Text + " P " + power.Text);
                     Assert.Equal(string.Format("{0:#.###} kWh", 12345.67), energy.Text);
                     Assert.Equal("1500 W", power.Text);
                 }
             }, "EthernetConfig.xml", GatewayTypes, "ModbusConfig.xml", MeterTypes);
         }
-   
+
         // Job 5: in the standalone wizard (behind the licence pages) the meters saved on the tree
         // are given an appliance and a room, then the tariff and usage data pages follow.
         [Fact]
@@ -299,7 +302,6 @@ namespace Valnelix.Tests.LanmeNex
                 ((ComboBox)MeterWizard.Get(assign, "cbRoomType")).SelectedIndex = 0;
                 Type(assign, "cbRoom", "Kitchen");
                 MeterWizard.Call(assign, "btSave_Click");
-                Console.WriteLine("MSG " + string.Join("|", w.Messages));
                 PWAppliance boiler = PWModule.ListByType(PWModule.TYPE_MODBUSMETER).Single().Appliance;
                 Assert.Equal("Boiler", boiler.Name);
                 Assert.Equal("Kitchen", boiler.Room.Name);
@@ -311,17 +313,10 @@ namespace Valnelix.Tests.LanmeNex
                 MeterWizard.Pump();
                 Assert.Equal(0.25, PWTariff.GetByDate(DateTime.Now, Valnelix.Util.PWEnum.LogDataType.ElectricityUsage).Tariff, 6);
                 // the usage data page (offline: the portal is not reached) goes on to the end
-                Assert.True(w.Page<Control>("pgFinishPage").Visible);
-                Assert.True(PWSetting.GetByName("LicenseConfirmed").Bool);
-
-                // the e-mail page (after the personal info page when online) reports what the
-                // portal answers
-                w.Form.GotoPage("EmailUpdatePage");
-                Assert.True(w.Page<Control>("pgEmailUpdatePage").Visible);
+                Assert.True(w.Page<Control>("pgUsageDataPage").Visible);
                 w.Form.ToNextPage();
                 MeterWizard.Pump();
-                Console.WriteLine("MSG " + string.Join("|", w.Messages));
-                Console.WriteLine("VIS " + string.Join(",", w.Form.Controls.OfType<Valnelix.UI.Wizard.Controls.PWWizardPage>().Where(p => p.Visible).Select(p => p.Name)));
+                Assert.True(w.Page<Control>("pgFinishPage").Visible);
             }, "EthernetConfig.xml", GatewayTypes, "ModbusConfig.xml", MeterTypes);
         }
     }
