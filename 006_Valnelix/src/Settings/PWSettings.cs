@@ -827,7 +827,8 @@ namespace Valnelix.Settings {
             get
             {
                 var bv = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                Version build = Assembly.GetEntryAssembly().GetName().Version;
+                // A host without an entry assembly (a test runner) takes this library's build.
+                Version build = (Assembly.GetEntryAssembly() ?? typeof(PWSettings).Assembly).GetName().Version;
                 bv = bv.AddDays(build.Build);
                 return bv.ToUniversalTime();
             }
