@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
 using StickStandIn;
@@ -64,6 +63,7 @@ namespace Valnelix.Tests.ValdeTor
         {
             var first = new StickSimulator(2);
             var second = new StickSimulator(3);
+            // The second stick, its NC and plugs get addresses of their own (0x100 higher).
             PropertyInfo mac = typeof(SimulatedModule).GetProperty("Mac");
             foreach (SimulatedModule m in second.Modules) mac.SetValue(m, m.Mac + 0x100);
             first.Start();
