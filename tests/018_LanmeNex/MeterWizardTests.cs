@@ -104,7 +104,7 @@ namespace Valnelix.Tests.LanmeNex
                 File.Delete(Path.Combine(w.Dir, "ModbusConfig.xml"));
                 w.Form.ToNextPage();
                 MeterWizard.Pump();
-                Assert.True(w.Page<ValdeTor.Pages.ConfigureModulePage>("pgConfigureModulePage").Visible);
+                Assert.True(w.Page<global::ValdeTor.Pages.ConfigureModulePage>("pgConfigureModulePage").Visible);
 
                 PWGateway gw = PWGateway.ListByType("modbus").Single();
                 Assert.Equal("GW@10.0.0.2:502", gw.Name);
@@ -295,7 +295,7 @@ namespace Valnelix.Tests.LanmeNex
                 w.Form.ToNextPage();
                 MeterWizard.Pump();
 
-                var assign = w.Page<ValdeTor.Pages.ConfigureModulePage>("pgConfigureModulePage");
+                var assign = w.Page<global::ValdeTor.Pages.ConfigureModulePage>("pgConfigureModulePage");
                 Assert.True(assign.Visible);
                 ((ComboBox)MeterWizard.Get(assign, "cbApplianceType")).SelectedIndex = 0;
                 Type(assign, "cbAppliance", "Boiler");
@@ -306,7 +306,7 @@ namespace Valnelix.Tests.LanmeNex
                 Assert.Equal("Boiler", boiler.Name);
                 Assert.Equal("Kitchen", boiler.Room.Name);
 
-                var tariff = w.Page<ValdeTor.Pages.TariffSetupPage>("pgTariffSetupPage");
+                var tariff = w.Page<global::ValdeTor.Pages.TariffSetupPage>("pgTariffSetupPage");
                 Assert.True(tariff.Visible);
                 ((Valnelix.UI.Controls.PWNumberBox)MeterWizard.Get(tariff, "tbTariff")).Value = 0.25;
                 w.Form.ToNextPage();
