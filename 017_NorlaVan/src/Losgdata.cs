@@ -4,7 +4,6 @@ using Valnelix.IO;
 using Valnelix.IO.Network;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Queue;
-using Valnelix.IO.Events;
 using Valnelix.IO.Results;
 using Valnelix.IO.Results.Flash;
 using Valnelix.Util;

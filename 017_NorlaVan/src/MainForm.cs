@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Diagnostics;
 using System.Windows.Forms;
 
-using Valnelix.DAL;
 using Valnelix.IO;
 using Valnelix.Images;
 using Valnelix.IO.Network;
@@ -73,8 +72,8 @@ namespace NorlaVan
 		{
 			InitializeComponent();
 
-            this.lvModules.LargeImageList = Util.GetImageList(32); ;
-            this.lvModules.SmallImageList = Util.GetImageList(20);
+            this.lvModules.LargeImageList = Valnelix.Images.Util.GetImageList(32); ;
+            this.lvModules.SmallImageList = Valnelix.Images.Util.GetImageList(20);
             this.lvModules.Clear();
             this.lvModules.View = View.Details;
             this.lvModules.Columns.Add("address", "Address", 140, HorizontalAlignment.Left, null);

@@ -2,14 +2,11 @@ using System;
 using System.Threading;
 using System.Windows.Forms;
 using Valnelix.Core;
-using Valnelix.Core.Logistics;
-using Valnelix.Core.Rules;
 using Valnelix.Settings;
 using Valnelix.UI;
 using Valnelix.UI.Forms;
 using Valnelix.Util;
 using System.Security.Permissions;
-using RuleStatus = Valnelix.UI.Forms.SplashForm.RuleStatus;
 
 namespace ZaldaTra
 {
@@ -91,7 +88,7 @@ namespace ZaldaTra
 						}
 
 						PWApplication.Unregister();
-						PWApplication.StartProgramAndRestart(PWApplication.Paths.ConfigurationWizardExe(), PWSettings.DatabasePath, PWApplication.Paths.ServerExe());
+						PWApplication.StartProgramAndRestart(PWApplication.Paths.ConfigurationWizardExe(null), PWSettings.DatabasePath, PWApplication.Paths.ServerExe(null));
 						Application.Exit();
 						return;
 
@@ -122,7 +119,7 @@ namespace ZaldaTra
 				try
 				{
 					SplashForm.HideWindow();
-					PWMessageBox.Show(null, "{Startup delay.}", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, PWSettings.StartupDelay);
+					PWMessageBox.Show(null, "{Startup delay.}", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, PWSettings.StartupDelay, DialogResult.None);
 					SplashForm.ShowWindow();
 				}
 				catch { }
