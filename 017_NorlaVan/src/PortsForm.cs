@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Valnelix.Dal;
 using Valnelix.IO.Remote;
 using Valnelix.Images;
+using Valnelix.Settings;
 using Valnelix.UI.Controls;
 using Valnelix.Util;
 
@@ -56,7 +57,9 @@ namespace NorlaVan
                 p.AddToListView(lvPorts);
             }
 
-			foreach (string port in Valnelix.Util.VcpInfo.GetWorkingPortNames())
+			// The ports given with /comport, else the working virtual COM ports, as Core.scanPorts
+			// scans them.
+			foreach (string port in PWSettings.ComPortNames.Count > 0 ? PWSettings.ComPortNames : Valnelix.Util.VcpInfo.GetWorkingPortNames())
 			{
 				test = port;
 

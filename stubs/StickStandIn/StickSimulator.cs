@@ -19,6 +19,7 @@ namespace StickStandIn
         private const string Header = "\x05\x05\x03\x03";
 
         // Requests (numbers of the library's command classes).
+        private const string ResetRequest = "0009";
         private const string StackStatusRequest = "000A";
         private const string PingRequest = "000D";
         private const string PowerInfoRequest = "0012";
@@ -286,6 +287,8 @@ namespace StickStandIn
         {
             switch (pvCommand)
             {
+                // A reset is only acknowledged: the module starts again without a reply.
+                case ResetRequest:
                 case ModuleInfoRequest: case CalibrationRequest: case PowerInfoRequest: case ReadFlashRequest: case RelayRequest:
                 case SetClockRequest: case GetClockRequest: case SetRtcRequest: case GetRtcRequest: case PopulateRequest: case PingRequest:
                     return true;

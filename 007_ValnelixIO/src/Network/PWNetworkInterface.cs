@@ -202,6 +202,12 @@ namespace Valnelix.IO.Network
             }
             else
             {
+                // The handlers CloseSerialPort took off are put back, once, so a port opened
+                // again forwards what it receives.
+                _SerialInterface.OnCommandDataReceived -= _Serialnterface_OnCommandDataReceived;
+                _SerialInterface.OnRawDataReceived -= _Serialnterface_OnRawDataReceived;
+                _SerialInterface.OnCommandDataReceived += _Serialnterface_OnCommandDataReceived;
+                _SerialInterface.OnRawDataReceived += _Serialnterface_OnRawDataReceived;
                 return _SerialInterface.Open();
             }
         }
@@ -214,8 +220,6 @@ namespace Valnelix.IO.Network
             if (_SerialInterface == null) return;
             lock (_lock)
             {
-                // Only SetNewPort attaches these handlers, so OpenSerialPort on this interface
-                // later will not forward received data.
                 _SerialInterface.OnCommandDataReceived -= _Serialnterface_OnCommandDataReceived;
                 _SerialInterface.OnRawDataReceived -= _Serialnterface_OnRawDataReceived;
                 if (_SerialInterface.IsOpen())
