@@ -1,7 +1,7 @@
 // Stand-in for the USB stick and the plugs of its network, reachable as a serial port (a
 // pseudo-terminal). It answers the frames the Valnelix.IO library sends, per the library's
 // protocol definition: stack status, module info, node table (populate), calibration, power
-// information, log data, relay, clock and real time clock, ping. Every reply is computed from
+// information, log data, relay, clock and real time clock, ping, reset. Every reply is computed from
 // the simulated modules' state. It replaces the real stick and plugs, which these machines lack.
 using System;
 using System.Collections.Generic;
@@ -46,6 +46,7 @@ namespace StickStandIn
         private const string ReadFlashReply = "0049";
 
         // Acknowledge codes.
+        private const string AckResetDone = "00F2";
         private const string AckSent = "00C1";
         private const string AckInvalid = "00C2";
         private const string AckClockSet = "00D7";
@@ -226,6 +227,10 @@ namespace StickStandIn
             DateTime now = module.Now;
             switch (pvCommand)
             {
+                case ResetRequest:
+                    // The module acknowledges and starts again.
+                    Send(AckReply, handle, AckResetDone + mac);
+                    break;
                 case ModuleInfoRequest:
                     byte flags = (byte)(module.RelayOn ? 1 : 0);
                     Send(ModuleInfoReply, handle, mac + Hex.U8(now.Year - 2000) + Hex.U8(now.Month) + Hex.U16(SimulatedModule.MinutesOfMonth(now))
@@ -287,7 +292,6 @@ namespace StickStandIn
         {
             switch (pvCommand)
             {
-                // A reset is only acknowledged: the module starts again without a reply.
                 case ResetRequest:
                 case ModuleInfoRequest: case CalibrationRequest: case PowerInfoRequest: case ReadFlashRequest: case RelayRequest:
                 case SetClockRequest: case GetClockRequest: case SetRtcRequest: case GetRtcRequest: case PopulateRequest: case PingRequest:

@@ -256,8 +256,12 @@ namespace Valnelix.Tests.NorlaVan
             Form dump = Application.OpenForms.Cast<Form>().Single(f => f.Name == "LogDump");
             ListView log = (ListView)dump.Controls["lvLog"];
             Pump(() => log.Items.Count >= 12);
+            // Eight hours logged; the rest of the last block is erased flash, marked suspicious.
+            ListViewItem[] hours = log.Items.Cast<ListViewItem>().Where(i => i.SubItems[4].Text != "!").ToArray();
+            Assert.Equal(8, hours.Length);
             SimulatedModule plug = _stick.Find(Convert.ToUInt64(LogPlug, 16));
-            Assert.Equal(8, log.Items.Cast<ListViewItem>().Count(i => i.SubItems[2].Text.Length > 0));
+            foreach (ListViewItem hour in hours)
+                Assert.Equal(Convert.ToInt32(plug.LogEntry(uint.Parse(hour.SubItems[1].Text)).Substring(8), 16).ToString(), hour.SubItems[3].Text);
         }
 
         // Job 9 (/admin): erase, confirmed with Yes, starts the plug's log over.
@@ -274,7 +278,7 @@ namespace Valnelix.Tests.NorlaVan
             System.Windows.Forms.Timer confirm = new System.Windows.Forms.Timer { Interval = 200 };
             confirm.Tick += (s, e) =>
             {
-                foreach (Form f in Application.OpenForms)
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                     if (f.Modal) { confirm.Stop(); f.DialogResult = DialogResult.Yes; }
             };
             confirm.Start();
