@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Valnelix.Core;
 using Valnelix.Settings;
+using Valnelix.UI.Forms;
 
 namespace ZaldaTra
 {
@@ -30,6 +31,12 @@ namespace ZaldaTra
 			tmState.Tick += tmState_Tick;
 			tmState.Start();
 			ShowState();
+		}
+
+		protected override void OnLoad(EventArgs e)
+		{
+			SplashForm.Kill();
+			base.OnLoad(e);
 		}
 
 		private void tmState_Tick(object sender, EventArgs e)

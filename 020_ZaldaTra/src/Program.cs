@@ -89,6 +89,7 @@ namespace ZaldaTra
 
 						PWApplication.Unregister();
 						PWApplication.StartProgramAndRestart(PWApplication.Paths.ConfigurationWizardExe(null), PWSettings.DatabasePath, PWApplication.Paths.ServerExe(null));
+						SplashForm.Kill();
 						Application.Exit();
 						return;
 
