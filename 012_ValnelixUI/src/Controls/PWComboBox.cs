@@ -69,16 +69,6 @@ namespace Valnelix.UI.Controls
         }
 
         /// <summary>
-        /// The key of the selected item, also for items added one by one (Items.Add).
-        /// </summary>
-        [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public new object SelectedValue
-        {
-            get { return _data == null && SelectedItem is PWItem ? ((PWItem)SelectedItem).DataValue : base.SelectedValue; }
-            set { base.SelectedValue = value; }
-        }
-
-        /// <summary>
         /// Items from key/title pairs, e.g. PWTranslate.TranslateList.
         /// </summary>
         public void SetItems(IDictionary<string, string> items)
