@@ -45,7 +45,8 @@ namespace Valnelix.Tests.NorlaVan
 
         public void Dispose()
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Dispose();
+            // The forms this test opened (NorlaVan's own); the shared ResourceFrm stays.
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(MainForm).Assembly).ToList()) f.Dispose();
             Internal("Core").GetMethod("Clear", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             PWNetworks.ResetApi();
             _stick.Stop();
