@@ -16,11 +16,13 @@ namespace SyteRio
         private static int _progress = 0;
         private static int _pct = 0;
         private static bool _busyTerminating = false;
+        private static System.Threading.Thread _mainThread;
 
         [STAThread]
         [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.Demand, Flags=System.Security.Permissions.SecurityPermissionFlag.ControlAppDomain)]
         static void Main(string[] args)
         {
+            _mainThread = System.Threading.Thread.CurrentThread;
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             PWApplication.StartupPath = Application.StartupPath;
@@ -202,6 +204,9 @@ namespace SyteRio
 
         static void Application_ApplicationExit(object sender, EventArgs e)
         {
+            // Mono raises ApplicationExit also when the splash thread's message loop ends before
+            // the main form's has started: only the main thread's exit ends the program.
+            if (System.Threading.Thread.CurrentThread != _mainThread) return;
             // MainForm.Instance may be null or already closed; the exception is ignored.
             try { ((Form)MainForm.Instance).Close(); }
             catch { }
