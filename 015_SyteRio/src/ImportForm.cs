@@ -237,8 +237,9 @@ namespace SyteRio
 
 			PWCore.Close();
 			_lastSelectedDatabase = null;
-			// Using ticks in the name gives each selection its own temp database file.
-			string tmpDatabaseFile = string.Format("{0}temp{1}.mdb", PWApplication.Paths.TempPath, DateTime.Now.Ticks);
+			// Using ticks in the name gives each selection its own temp database file; its extension
+			// follows the database type, as PWApplication.Paths.CreateNewDb names a new one.
+			string tmpDatabaseFile = string.Format("{0}temp{1}{2}", PWApplication.Paths.TempPath, DateTime.Now.Ticks, PWSettings.UseSqLite ? ".db3" : ".mdb");
 
 			try
 			{

@@ -79,7 +79,9 @@ namespace SyteRio
                 else
                     if (PWSettings.RestartProg != null)
                     {
-                        PWApplication.StartProgram(new FileInfo(PWSettings.RestartProg), PWSettings.DatabasePath, PWSettings.ApplicationPath);
+                        // The path goes without its closing backslash, which would escape the quote
+                        // after it (Mono refuses such a command line); /path= adds it again.
+                        PWApplication.StartProgram(new FileInfo(PWSettings.RestartProg), PWSettings.DatabasePath, PWSettings.ApplicationPath.TrimEnd('\\'));
                         Exception ex = PWApplication.LastProcessError;
                         if (ex != null) MessageBox.Show(null, "Error restarting application: " + ex.Message, "Valnelix", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
