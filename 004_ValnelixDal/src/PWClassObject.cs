@@ -1540,6 +1540,8 @@ namespace Valnelix.Dal {
                 }
 
             PWModule._macToModule.Clear();
+            // Day logs are cached by appliance id and day: another database reuses those keys.
+            PWApplianceLog.ClearCache();
 
             if (OnCacheCleared != null)
                 OnCacheCleared();

@@ -58,12 +58,11 @@ namespace Valnelix.Tests.SyteRio
             }
         }
 
-        // MainForm: Backup to args[1], add a room to the database args[0], Restore args[1], then
-        // Restore args[2].
+        // MainForm: Backup to args[0], add a room, Restore args[1], then Restore args[2].
         private void BackupAndRestore(Form form, string[] args)
         {
             Click(form, "btBackup");
-            Answer(form, "sfDlg", args[1]);
+            Answer(form, "sfDlg", args[0]);
             _texts.Add(Message(form));
 
             form.Invoke(new MethodInvoker(() =>

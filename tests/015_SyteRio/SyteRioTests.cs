@@ -66,11 +66,15 @@ namespace Valnelix.Tests.SyteRio
             finally { PWCore.Close(); }
         }
 
-        private static string Backup(string db, string plu)
+        /// <summary>A backup of the database, opened (and so upgraded) first or not.</summary>
+        private static string Backup(string db, string plu, bool open = true)
         {
             PWSettings.DatabasePath = db;
-            PWCore.InitDatabase();
-            PWCore.Close();
+            if (open)
+            {
+                PWCore.InitDatabase();
+                PWCore.Close();
+            }
             PWBackup.SaveBackupAndWait(db, plu);
             Assert.Equal("", PWBackup.LastError);
             return plu;
@@ -125,24 +129,40 @@ namespace Valnelix.Tests.SyteRio
             Assert.Equal(new[] { "Attic" }, Rooms(restored));
         }
 
-        // Job 2: Backup writes the chosen file; Restore brings it back and keeps the replaced
-        // database as .old; a file that is no backup is reported and changes nothing.
+        // Job 2: Backup writes the chosen file; Restore brings a backup back and keeps the
+        // replaced database as .old; a file that is no backup is reported and changes nothing.
+        // The backup restored was taken as /silentbackup takes it, with a quarter-hour log not yet
+        // totalled: reopened after the restore, the database totals it into its own day log.
         [Fact]
         public void MainFormBacksUpRestoresAndReportsNoBackup()
         {
             string db = NewDatabase("main.db3", "Attic");
+            var hour = new DateTime(2024, 3, 4, 10, 0, 0);
+            PWSettings.DatabasePath = db;
+            PWCore.InitDatabase();
+            int appl = PWCore.AddNewAppliance().Id;
+            PWDBObject.ExecuteQuery(string.Format("INSERT INTO [Minute_Log_15] ([ApplianceID],[LogDate],[ChangedDate],[Usage_00],[Usage_15],[Usage_30],[Usage_45]) VALUES ({0},{1},{2},0.5,0.5,0.5,0.5)",
+                appl, PWDBObject.ToSQLDateTime(hour), PWDBObject.ToSQLDateTime(DateTime.Now.AddDays(1))));
+            PWCore.Close();
+            string snapshot = Backup(db, Path.Combine(_dir, "snapshot" + PWBackup.SYTERIO_FILE_EXTENTION), false);
             string plu = Path.Combine(_dir, "main" + PWBackup.SYTERIO_FILE_EXTENTION);
             string nobackup = Path.Combine(_dir, "text" + PWBackup.SYTERIO_FILE_EXTENTION);
             File.WriteAllText(nobackup, "no backup");
-            string[] messages = RunProgram("BackupAndRestore", new[] { db, plu, nobackup }, "/db=" + db).Texts;
+
+            string[] messages = RunProgram("BackupAndRestore", new[] { plu, snapshot, nobackup }, "/db=" + db).Texts;
 
             Assert.Equal("Backup finished.", messages[0]);
             Assert.Equal("Restore finished.", messages[1]);
             Assert.StartsWith("Restore error:", messages[2]);
+            PWSettings.DatabasePath = db;
+            PWCore.InitDatabase(true);
+            try { Assert.Equal(2.0, (double)PWDBObject.FetchRow("SELECT [Usage_10] FROM [Appliance_Log] WHERE [ApplianceID]=" + appl)["Usage_10"], 6); }
+            finally { PWCore.Close(); }
             Assert.Equal(new[] { "Attic" }, Rooms(db));
             string old = Path.Combine(_dir, "old.db3");
             File.Copy(db + ".old", old);
             Assert.Equal(new[] { "Attic", "Cellar" }, Rooms(old));
+            Assert.Equal(new[] { "Attic" }, Rooms(PWBackup.RestoreBackup(plu, Path.Combine(_dir, "main.db3.restored.db3"))));
         }
 
         // Job 3 (/import): a selected backup is checked and counted, Import takes it as the work
