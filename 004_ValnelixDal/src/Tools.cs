@@ -16,10 +16,11 @@ namespace Valnelix.Dal
         {
             try
             {
-                // SQLite compacts in place with VACUUM and then closes the data source. Both file
-                // arguments are unused in this branch.
-                if (PWDBObject.IsSqlite)
+                // SQLite compacts in place with VACUUM and then closes the data source; a SQLite
+                // file (.db3) not open yet is opened for it. tmpfilename is unused in this branch.
+                if (PWDBObject.IsSqlite || mdbfilename.EndsWith(".db3"))
                 {
+                    if (!PWDBObject.isOpen) PWDBObject.SetSqliteDataSource(mdbfilename);
                     PWDBObject.ForceQuery("VACUUM");
                     PWDBObject.CloseDataSource();
                 }

@@ -121,12 +121,27 @@ namespace Valnelix.Tests.SyteRio
         public void SilentBackupWritesRestorableBackup()
         {
             string db = NewDatabase("silent.db3", "Attic");
+            PWCore.InitDatabase();
+            PWDBObject.ExecuteQuery("CREATE TABLE [Junk] AS SELECT zeroblob(100000) AS [x]");
+            PWDBObject.ExecuteQuery("DROP TABLE [Junk]");
+            Assert.True(FreePages() > 0);
+            PWCore.Close();
+
             Process p = Start("/silentbackup /db=\"" + db + "\"");
             Assert.True(p.WaitForExit(60000));
+
+            PWCore.InitDatabase(true);
+            try { Assert.Equal(0, FreePages()); }
+            finally { PWCore.Close(); }
 
             string plu = Directory.GetFiles(_dir, "*" + PWBackup.SYTERIO_FILE_EXTENTION).Single();
             string restored = PWBackup.RestoreBackup(plu, Path.Combine(_dir, "restored.db3"));
             Assert.Equal(new[] { "Attic" }, Rooms(restored));
+        }
+
+        private static int FreePages()
+        {
+            return (int)PWDBObject.FetchRow("PRAGMA freelist_count")["freelist_count"];
         }
 
         // Job 2: Backup writes the chosen file; Restore brings a backup back and keeps the
