@@ -94,8 +94,7 @@ namespace Valnelix.Tests.SyteRio
         /// <summary>
         /// Starts SyteRio.exe's Main with the switches in an application domain of its own (the
         /// program as entry assembly, its own statics and config; /path as the folder it stands
-        /// in), with the driver's script
-        /// working the window; returns the driver once Main has returned.
+        /// in), the driver's script working its window; returns the driver once Main returned.
         /// </summary>
         private static SyteRioDriver RunProgram(string script, string[] scriptArgs, params string[] switches)
         {
