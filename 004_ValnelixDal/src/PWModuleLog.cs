@@ -101,7 +101,7 @@ namespace Valnelix.Dal
             {
                 if (!_modlogrowcache.TryGetValue(Id, out row))
                 {
-                    row = FetchRow(String.Format("[ModuleID]={0} AND [LogAddress]={1}", modid, logaddress));
+                    row = FetchRow(GetType(), String.Format("[ModuleID]={0} AND [LogAddress]={1}", modid, logaddress));
                     // Eviction runs before the add, so the history can hold MaxCacheSize + 1
                     // entries. Removing an Id drops its row even if a later duplicate of that Id
                     // is still in the history.

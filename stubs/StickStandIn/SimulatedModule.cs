@@ -66,6 +66,11 @@ namespace StickStandIn
         public float OffsetNoise { get; set; }
 
         /// <summary>
+        /// The features the firmware reports; null when it knows no feature set request.
+        /// </summary>
+        public ulong? FeatureSet { get; set; }
+
+        /// <summary>
         /// Received signal strength reported by ping.
         /// </summary>
         public byte SignalStrength { get; set; }

@@ -31,6 +31,7 @@ namespace StickStandIn
         private const string GetRtcRequest = "0029";
         private const string GetClockRequest = "003E";
         private const string ReadFlashRequest = "0048";
+        private const string FeatureSetRequest = "005F";
 
         // Replies (numbers given to the reply classes in the library's protocol definition).
         private const string AckReply = "0000";
@@ -43,6 +44,7 @@ namespace StickStandIn
         private const string GetRtcReply = "002A";
         private const string GetClockReply = "003F";
         private const string ReadFlashReply = "0049";
+        private const string FeatureSetReply = "0060";
 
         // Acknowledge codes.
         private const string AckSent = "00C1";
@@ -207,7 +209,9 @@ namespace StickStandIn
             }
 
             SimulatedModule module = pvData.Length >= 16 ? Find(Hex.ToU64(pvData.Substring(0, 16))) : null;
-            if (!IsKnown(pvCommand) || pvData.Length < 16)
+            // A module whose firmware knows no feature set gets the request refused like any
+            // unknown command.
+            if (!IsKnown(pvCommand) || pvData.Length < 16 || (pvCommand == FeatureSetRequest && (module == null || module.FeatureSet == null)))
             {
                 Send(AckReply, handle, AckInvalid);
                 return;
@@ -275,6 +279,10 @@ namespace StickStandIn
                     List<SimulatedModule> nodes = module == Coordinator ? NodeTable() : new List<SimulatedModule>();
                     Send(PopulateReply, handle, mac + (index < nodes.Count ? Hex.U64(nodes[index].Mac) : EmptySlot) + Hex.U8(index));
                     break;
+                case FeatureSetRequest:
+                    // The feature bits travel inverted.
+                    Send(FeatureSetReply, handle, mac + Hex.U64(~module.FeatureSet.Value));
+                    break;
                 case PingRequest:
                     DateTime sent = DateTime.UtcNow;
                     Send(PingReply, handle, mac + Hex.U8(module.SignalStrength) + Hex.U8(Math.Max(0, module.SignalStrength - 3)) + Hex.U16((int)(DateTime.UtcNow - sent).TotalMilliseconds + 8));
@@ -288,6 +296,7 @@ namespace StickStandIn
             {
                 case ModuleInfoRequest: case CalibrationRequest: case PowerInfoRequest: case ReadFlashRequest: case RelayRequest:
                 case SetClockRequest: case GetClockRequest: case SetRtcRequest: case GetRtcRequest: case PopulateRequest: case PingRequest:
+                case FeatureSetRequest:
                     return true;
                 default:
                     return false;

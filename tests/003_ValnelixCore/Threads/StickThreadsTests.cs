@@ -1,0 +1,128 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using StickStandIn;
+using Valnelix.Core;
+using Valnelix.Core.Threads;
+using Valnelix.Dal;
+using Valnelix.Settings;
+using Xunit;
+
+namespace Valnelix.Tests.Core.Threads
+{
+    /// <summary>
+    /// The stick threads against the stick stand-in (a pseudo-terminal with a coordinator and
+    /// three plugs), on a temporary copy of the database template.
+    /// </summary>
+    [Collection("Valnelix.Dal")]
+    public class StickThreadsTests : IDisposable
+    {
+        private const ulong RelayPlug = 0x00A1B2C300000011;
+        private const ulong PowerPlug = 0x00A1B2C300000012;
+
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "valnelix-threads-" + Guid.NewGuid().ToString("N"));
+        private readonly StickSimulator _stick = new StickSimulator(3);
+
+        public StickThreadsTests()
+        {
+            foreach (SimulatedModule m in _stick.Modules)
+                if (m != _stick.Stick) m.FeatureSet = 0;
+            _stick.Start();
+            Trace.Listeners.Add(new TextWriterTraceListener("/tmp/threads-trace.log"));
+            Trace.AutoFlush = true;
+            PWSettings.DiagMode = true;
+        }
+
+        public void Dispose()
+        {
+            CoreThreads.Close(_dir);
+            _stick.Stop();
+        }
+
+        private static PWModule[] Plugs
+        {
+            get { return PWModule.List.Where(m => m.Type == PWModule.TYPE_NR).ToArray(); }
+        }
+
+        /// <summary>
+        /// As the set-up wizard: the port scan finds the stick, the inventory reads the
+        /// coordinator's node table and the accept thread brings the plugs online. The wizard
+        /// then closes; pvSeed sets what the plugs' records hold when the program starts.
+        /// </summary>
+        private void Join(Action pvSeed)
+        {
+            CoreThreads.Open(_dir, false, "/comport=" + _stick.PortName, "/createapps");
+            ScanPortsThread.StartThread(PWSettings.ComPortNames);
+            Assert.True(CoreThreads.WaitFor(() => !ScanPortsThread.IsRunning, 30));
+            Assert.Equal(1, ScanPortsThread.MCCount);
+            PWNetwork netw = ScanPortsThread.FoundMCs[0];
+            InventoryScanThread.StartThread(netw);
+            Assert.True(CoreThreads.WaitFor(() => !InventoryScanThread.IsThreadRunning(netw), 30));
+            AcceptModulesThread.StartThread(netw);
+            Assert.True(CoreThreads.WaitFor(() => Plugs.Count(m => m.Online) == 3, 30));
+            AcceptModulesThread.StopThread(netw);
+            ScanPortsThread.FoundMCs.Clear();
+            if (pvSeed != null) pvSeed();
+            PWCore.Exit();
+        }
+
+        /// <summary>The program's start after the wizard: the network threads start.</summary>
+        private static PWNetwork Start()
+        {
+            CoreThreads.Start(true);
+            return PWNetwork.List.Single();
+        }
+
+        // Job 1: the stick is found on the /comport port, the plugs of the coordinator's table are
+        // stored as modules with appliances, and at the program's start the network threads read
+        // them.
+        [Fact]
+        public void NetworkFoundAndPlugsStored()
+        {
+            Join(null);
+            DateTime started = DateTime.Now;
+            PWNetwork netw = Start();
+            Assert.Equal(_stick.Stick.Mac, netw.MACId);
+            Assert.Equal(_stick.Coordinator.Mac, netw.NC.MACId);
+            Assert.Equal(_stick.Modules.Skip(2).Select(m => m.Mac).OrderBy(m => m), Plugs.Select(m => m.MACId).OrderBy(m => m));
+            Assert.All(Plugs, m => Assert.NotNull(m.Appliance));
+            Assert.True(CoreThreads.WaitFor(() => Plugs.All(m => m.LastInfoDate >= started), 30));
+            Assert.All(Plugs, m => Assert.Equal(_stick.Find(m.MACId).RelayOn, m.RelayClosed));
+        }
+
+        // Job 2: power readings, and the hours of the plugs' logs end up as appliance logs.
+        [Fact]
+        public void PowerAndLogsStored()
+        {
+            // In the database since yesterday, the log read up to the stand-in's first hour.
+            Join(() =>
+            {
+                DateTime yesterday = DateTime.Now.AddDays(-1);
+                foreach (PWModule m in Plugs)
+                {
+                    m.CreatedDate = m.FirstSeenDate = m.Appliance.CreatedDate = m.Appliance.FirstSeenDate = yesterday;
+                    m.FirstSeenLogAddress = m.LastCompleteAddress = 0;
+                    m.Store();
+                    m.Appliance.Store();
+                }
+                PWDBObject.ExecuteQuery("UPDATE [r_Module_Appliance] SET [CreatedDate]=" + PWDBObject.ToSQLDateTime(yesterday));
+            });
+            Start();
+            PWModule plug = PWModule.GetByAddress(PowerPlug);
+            double watts = _stick.Find(PowerPlug).LoadWatts;
+            Assert.True(CoreThreads.WaitFor(() => plug.PowerUsage > 0 && Plugs.All(m => m.LastCompleteAddress >= 1), 30));
+            Assert.InRange(plug.PowerUsage, watts * 0.98, watts * 1.02);
+
+            // The stand-in's eight complete hours (log addresses 0 and 1) on the appliance.
+            double kwh = 0;
+            foreach (DateTime day in new[] { DateTime.Today.AddDays(-1), DateTime.Today })
+            {
+                PWApplianceLog log = PWApplianceLog.Get(day, plug.ApplianceId, 1);
+                for (int hour = 0; hour < 24; hour++)
+                    if (log.HasColumn("Usage_" + hour)) kwh += (double)log["Usage_" + hour];
+            }
+            Assert.InRange(kwh, 8 * watts / 1000 * 0.98, 8 * watts / 1000 * 1.02);
+        }
+    }
+}
