@@ -24,6 +24,7 @@ namespace StickStandIn
 
         private readonly object _lock = new object();
         private readonly List<KeyValuePair<DateTime, double>> _powerChanges = new List<KeyValuePair<DateTime, double>>();
+        private readonly Dictionary<ulong, ulong> _groups = new Dictionary<ulong, ulong>();
         private bool _relayOn;
         private DateTime _logStart;
 
@@ -102,6 +103,29 @@ namespace StickStandIn
                 _relayOn = pvOn;
                 _powerChanges.Add(new KeyValuePair<DateTime, double>(DateTime.UtcNow, PowerWatts));
             }
+        }
+
+        /// <summary>
+        /// Broadcast groups the relay answers to: group MAC and port mask (bit 0 is port 1).
+        /// </summary>
+        public void AddGroup(ulong pvGroup, ulong pvPortMask)
+        {
+            lock (_lock)
+            {
+                ulong mask;
+                _groups.TryGetValue(pvGroup, out mask);
+                _groups[pvGroup] = mask | pvPortMask;
+            }
+        }
+
+        public void ClearGroups()
+        {
+            lock (_lock) _groups.Clear();
+        }
+
+        public int GroupCount
+        {
+            get { lock (_lock) return _groups.Count; }
         }
 
         /// <summary>

@@ -32,6 +32,8 @@ namespace StickStandIn
         private const string GetClockRequest = "003E";
         private const string ReadFlashRequest = "0048";
         private const string FeatureSetRequest = "005F";
+        private const string TimeBroadcastRequest = "004A";
+        private const string ClearGroupsRequest = "0058";
 
         // Replies (numbers given to the reply classes in the library's protocol definition).
         private const string AckReply = "0000";
@@ -54,6 +56,8 @@ namespace StickStandIn
         private const string AckRelayOff = "00DE";
         private const string AckRtcSet = "00DF";
         private const string AckUndeliverable = "00E1";
+        private const string AckTimeBroadcast = "00F1";
+        private const string AckGroupsCleared = "00F9";
 
         private const string EmptySlot = "FFFFFFFFFFFFFFFF";
 
@@ -279,6 +283,13 @@ namespace StickStandIn
                     List<SimulatedModule> nodes = module == Coordinator ? NodeTable() : new List<SimulatedModule>();
                     Send(PopulateReply, handle, mac + (index < nodes.Count ? Hex.U64(nodes[index].Mac) : EmptySlot) + Hex.U8(index));
                     break;
+                case ClearGroupsRequest:
+                    module.ClearGroups();
+                    Send(AckReply, handle, AckGroupsCleared + mac);
+                    break;
+                case TimeBroadcastRequest:
+                    Send(AckReply, handle, AckTimeBroadcast + mac);
+                    break;
                 case FeatureSetRequest:
                     // The feature bits travel inverted.
                     Send(FeatureSetReply, handle, mac + Hex.U64(~module.FeatureSet.Value));
@@ -296,7 +307,7 @@ namespace StickStandIn
             {
                 case ModuleInfoRequest: case CalibrationRequest: case PowerInfoRequest: case ReadFlashRequest: case RelayRequest:
                 case SetClockRequest: case GetClockRequest: case SetRtcRequest: case GetRtcRequest: case PopulateRequest: case PingRequest:
-                case FeatureSetRequest:
+                case FeatureSetRequest: case ClearGroupsRequest: case TimeBroadcastRequest:
                     return true;
                 default:
                     return false;

@@ -47,12 +47,13 @@ namespace Valnelix.Tests.Core.Threads
 
         /// <summary>
         /// As the set-up wizard: the port scan finds the stick, the inventory reads the
-        /// coordinator's node table and the accept thread brings the plugs online. The wizard
-        /// then closes; pvSeed sets what the plugs' records hold when the program starts.
+        /// coordinator's node table, the accept thread brings the plugs online and each plug gets
+        /// an appliance (the wizard's module page). The wizard then closes; pvSeed sets what the
+        /// records hold when the program starts.
         /// </summary>
         private void Join(Action pvSeed)
         {
-            CoreThreads.Open(_dir, false, "/comport=" + _stick.PortName, "/createapps");
+            CoreThreads.Open(_dir, false, "/comport=" + _stick.PortName);
             ScanPortsThread.StartThread(PWSettings.ComPortNames);
             Assert.True(CoreThreads.WaitFor(() => !ScanPortsThread.IsRunning, 30));
             Assert.Equal(1, ScanPortsThread.MCCount);
@@ -63,6 +64,14 @@ namespace Valnelix.Tests.Core.Threads
             Assert.True(CoreThreads.WaitFor(() => Plugs.Count(m => m.Online) == 3, 30));
             AcceptModulesThread.StopThread(netw);
             ScanPortsThread.FoundMCs.Clear();
+            foreach (PWModule m in Plugs)
+            {
+                PWAppliance appl = PWCore.AddNewAppliance();
+                appl.Name = "Lamp " + m.Name;
+                m.AddAppliance(appl);
+                appl.Type = "lamp";
+                appl.Store();
+            }
             if (pvSeed != null) pvSeed();
             PWCore.Exit();
         }
@@ -75,8 +84,8 @@ namespace Valnelix.Tests.Core.Threads
         }
 
         // Job 1: the stick is found on the /comport port, the plugs of the coordinator's table are
-        // stored as modules with appliances, and at the program's start the network threads read
-        // them.
+        // stored as modules (with the appliances the wizard gives them), and at the program's
+        // start the network threads read them.
         [Fact]
         public void NetworkFoundAndPlugsStored()
         {
@@ -123,6 +132,33 @@ namespace Valnelix.Tests.Core.Threads
                     if (log.HasColumn("Usage_" + hour)) kwh += (double)log["Usage_" + hour];
             }
             Assert.InRange(kwh, 8 * watts / 1000 * 0.98, 8 * watts / 1000 * 1.02);
+        }
+    
+        // Job 3: an appliance switched off and on: the stand-in's relay follows and the stored
+        // state changes; a group switches all its appliances. The group thread clears the group
+        // tables of the plugs (no group here has a broadcast address).
+        [Fact]
+        public void ApplianceAndGroupSwitched()
+        {
+            Join(null);
+            _stick.Find(PowerPlug).AddGroup(0x0123456789ABCDEF, 1);
+            Start();
+            PWAppliance appl = PWModule.GetByAddress(RelayPlug).Appliance;
+            Assert.True(CoreThreads.WaitFor(() => appl.Module.Online, 30));
+
+            PWCore.SwitchAppliance(appl, false);
+            Assert.True(CoreThreads.WaitFor(() => !_stick.Find(RelayPlug).RelayOn && !appl.Module.RelayClosed, 20));
+            PWCore.SwitchAppliance(appl, true);
+            Assert.True(CoreThreads.WaitFor(() => _stick.Find(RelayPlug).RelayOn && appl.Module.RelayClosed, 20));
+
+            PWGroup group = PWCore.AddNewGroup("Lights", "switching");
+            foreach (PWModule m in Plugs) group.AddAppliance(m.Appliance);
+            PWCore.SwitchGroup(group, false);
+            Assert.True(CoreThreads.WaitFor(() => _stick.Modules.Skip(2).All(m => !m.RelayOn) && Plugs.All(m => !m.RelayClosed), 20));
+            PWCore.SwitchGroup(group, true);
+            Assert.True(CoreThreads.WaitFor(() => _stick.Modules.Skip(2).All(m => m.RelayOn) && Plugs.All(m => m.RelayClosed), 20));
+
+            Assert.True(CoreThreads.WaitFor(() => _stick.Find(PowerPlug).GroupCount == 0, 20));
         }
     }
 }
