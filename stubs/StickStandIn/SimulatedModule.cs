@@ -38,6 +38,7 @@ namespace StickStandIn
             GainA = 1.0f;
             SignalStrength = 70;
             _relayOn = pvRelayOn;
+            Answering = true;
 
             // The module has been metering for a while: eight complete hours are in its log.
             DateTime now = DateTime.UtcNow;
@@ -65,6 +66,11 @@ namespace StickStandIn
         public float GainB { get; set; }
         public float OffsetTotal { get; set; }
         public float OffsetNoise { get; set; }
+
+        /// <summary>
+        /// False while the module is out of reach (unplugged): nothing it is sent arrives.
+        /// </summary>
+        public bool Answering { get; set; }
 
         /// <summary>
         /// The features the firmware reports; null when it knows no feature set request.

@@ -221,7 +221,7 @@ namespace StickStandIn
                 return;
             }
             Send(AckReply, handle, AckSent);
-            if (module == null || (module != Stick && !StackUp))
+            if (module == null || !module.Answering || (module != Stick && !StackUp))
             {
                 // Nothing in the network answers: the stick reports the frame undeliverable.
                 Send(AckReply, handle, AckUndeliverable);

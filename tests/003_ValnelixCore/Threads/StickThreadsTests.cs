@@ -20,6 +20,7 @@ namespace Valnelix.Tests.Core.Threads
     {
         private const ulong RelayPlug = 0x00A1B2C300000011;
         private const ulong PowerPlug = 0x00A1B2C300000012;
+        private const ulong ClockPlug = 0x00A1B2C300000013;
 
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "valnelix-threads-" + Guid.NewGuid().ToString("N"));
         private readonly StickSimulator _stick = new StickSimulator(3);
@@ -159,6 +160,38 @@ namespace Valnelix.Tests.Core.Threads
             Assert.True(CoreThreads.WaitFor(() => _stick.Modules.Skip(2).All(m => m.RelayOn) && Plugs.All(m => m.RelayClosed), 20));
 
             Assert.True(CoreThreads.WaitFor(() => _stick.Find(PowerPlug).GroupCount == 0, 20));
+        }
+    
+        // Job 8: a plug that stops answering goes offline while the others stay online, are read
+        // and can be switched.
+        [Fact]
+        public void SilentPlugGoesOfflineOthersGoOn()
+        {
+            Join(null);
+            int timeout = PWModule.DefaultOffLineTimeoutSeconds;
+            try
+            {
+                Start();
+                // The appliances on screen are read every few seconds; modules count as offline
+                // after 20 s unheard (the query thread set 300 s at its start), taken over by a
+                // module as it is stored.
+                NodeInfoThread.SetPreferedAppliances(PWAppliance.List);
+                PWModule.DefaultOffLineTimeoutSeconds = 20;
+                PWModule silent = PWModule.GetByAddress(ClockPlug);
+                Assert.True(CoreThreads.WaitFor(() => Plugs.All(m => m.Online && m.OffLineTimeoutSeconds == 20), 30));
+                _stick.Find(ClockPlug).Answering = false;
+                Assert.True(CoreThreads.WaitFor(() => !silent.Online, 40));
+                Assert.All(Plugs.Where(m => m != silent), m => Assert.True(m.Online));
+
+                PWAppliance appl = PWModule.GetByAddress(RelayPlug).Appliance;
+                PWCore.SwitchAppliance(appl, false);
+                Assert.True(CoreThreads.WaitFor(() => !_stick.Find(RelayPlug).RelayOn && !appl.Module.RelayClosed, 20));
+            }
+            finally
+            {
+                NodeInfoThread.SetPreferedAppliances(null);
+                PWModule.DefaultOffLineTimeoutSeconds = timeout;
+            }
         }
     }
 }
