@@ -92,6 +92,14 @@ namespace Valnelix.Core.Threads
             {
                 pwm.Type = type;
                 pwm.HardwareVersion = mod.VendorModel;
+                // Named as SmileP1Thread names meters: E_, G_ or W_ and the meter's serial (a
+                // module without a name is no module of the lists).
+                if (string.IsNullOrEmpty(pwm.MACAddress))
+                {
+                    Dsmr dsmr = mod.Protocols.OfType<Dsmr>().FirstOrDefault();
+                    string ser = dsmr != null && !string.IsNullOrEmpty(dsmr.Serial) ? PWBin.CheckHexStringToString(dsmr.Serial).Trim() : mod.Id;
+                    pwm.MACAddress = (type == LogTypeGas ? "G_" : type == LogTypeWater ? "W_" : "E_") + ser;
+                }
                 pwm.Store();
             }
             return pwm.Type;
