@@ -622,7 +622,8 @@ namespace Valnelix.Core
             StartZigBeeThreads();
             int cnt;
             foreach (var comname in PWSettings.P1PortNames)
-                if (comname.ToLower().StartsWith("com") && int.TryParse(comname.Substring(3), out cnt))
+                // A serial port: COMn, or a device path where ports have no COM names (Mono).
+                if ((comname.ToLower().StartsWith("com") && int.TryParse(comname.Substring(3), out cnt)) || comname.StartsWith("/dev/"))
                 {
                     P1DirectThread.StartThread(comname);
                 }

@@ -25,7 +25,7 @@ public class P1DirectThread : PWThread
 SN=^0\-0\:96\.1\.1[^(]*\(([^)]*)\)$
 PeakUsage=^1\-0\:1\.8\.1[^(]*\(([^*]*).*kWh\)$
 Usage=^1\-0\:1\.8\.2[^(]*\(([^*]*).*kWh\)$
-PeakProduction=^1\-0\:2\.8\.1[^\((]*([^*]*).*kWh\)$
+PeakProduction=^1\-0\:2\.8\.1[^(]*\(([^*]*).*kWh\)$
 Production=^1\-0\:2\.8\.2[^(]*\(([^*]*).*kWh\)$
 TariffIndicator=^0\-0\:96\.14\.0[^(]*\(([^*]*)\)$
 MaxCurrent=^0\-0\:17\.0\.0[^(]*\(([^*]*).*A\)$
@@ -39,7 +39,7 @@ LongMessage=^0\-0\:96\.13\.0[^(]*\(([^)]*)\)
 ";
 
     private string _p1port;
-    private SerialPort _comport;
+    private SerialLine _comport;
     private AutoResetEvent _dataEvent = new AutoResetEvent(false);
     private string _telegram;
     private object _bufLock = new Object();
@@ -153,7 +153,7 @@ LongMessage=^0\-0\:96\.13\.0[^(]*\(([^)]*)\)
 
         // The port is opened with fixed line settings: 9600 baud, 7 data bits, even parity and 1
         // stop bit.
-        _comport = new SerialPort(port, 9600, Parity.Even, 7, StopBits.One);
+        _comport = new SerialLine(port, 9600, Parity.Even, 7, StopBits.One);
         _comport.Encoding = Encoding.UTF8;
         _comport.NewLine = "\r\n";
         _comport.ReadTimeout = 500;

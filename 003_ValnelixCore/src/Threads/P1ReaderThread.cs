@@ -183,13 +183,15 @@ namespace Valnelix.Core.Threads
                 {
                     // Resolving again on every pass picks up address changes. Each failed step
                     // waits 10 s and starts the pass over.
-                    IPAddress ip = IPResolver.Resolve(port);
+                    // A "host:port" setting keeps its port.
+                    string[] hostport = port.Split(':');
+                    IPAddress ip = IPResolver.Resolve(hostport[0]);
                     if (ip == null)
                     {
                         Wait(10000); // retry after 10 s
                         continue;
                     }
-                    port = ip.ToString();
+                    port = ip.ToString() + (hostport.Length > 1 ? ":" + hostport[1] : "");
 
                     // Update p1 time
                     String url = String.Format("http://{0}/cgi-bin/valnelix/p1/setdate/", port);

@@ -35,7 +35,7 @@ SwitchState=96\.3\.10[^(]*\(([\d\.]*)\)
         private object _bufLock = new object();
         private string _receiveddata = "";
         private string _p0port;
-        private SerialPort _comport;
+        private SerialLine _comport;
         private string _telegram;
         private PWCustomMeter _p0met;
 
@@ -136,7 +136,7 @@ SwitchState=96\.3\.10[^(]*\(([\d\.]*)\)
                 _dataEvent.Reset();
                 if (_comport == null)
                 {
-                    _comport = new SerialPort(port, 300, Parity.Even, 7, StopBits.One);
+                    _comport = new SerialLine(port, 300, Parity.Even, 7, StopBits.One);
                     _comport.Encoding = Encoding.UTF8;
                     _comport.NewLine = "\r\n";
                     _comport.ReadTimeout = 500;

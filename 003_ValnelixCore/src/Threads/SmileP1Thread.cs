@@ -96,6 +96,14 @@ namespace Valnelix.Core.Threads
       this.Start(new object[] { gway });
     }
 
+    /// <summary>
+    /// The ":port" of the gateway's address in its URLs; none for port 80 or no port.
+    /// </summary>
+    private static string PortPart(PWGateway gway)
+    {
+      return gway.Port > 0 && gway.Port != 80 ? ":" + gway.Port : "";
+    }
+
     private static XmlDocument GetXmlRequest(string smileid, string url)
     {
       var ctx = string.IsNullOrEmpty(smileid) ? "SmileP1Thread" : "Smile " + smileid;
@@ -197,7 +205,7 @@ namespace Valnelix.Core.Threads
         // hour, e.g. 7 becomes "07".
         const string url = "http://{0}{1}/smartmeter/modules/cumulative_logs?from={2}{3:00}00&to={4}{3:00}00";
         date = date.ToUniversalTime();
-        var req = string.Format(url, gway.Host, "/", PWFormat.CompactDateString(date), date.Hour, PWFormat.CompactDateString(date.AddDays(1)));
+        var req = string.Format(url, gway.Host, PortPart(gway), PWFormat.CompactDateString(date), date.Hour, PWFormat.CompactDateString(date.AddDays(1)));
         var xmldoc = GetXmlRequest(gway.Serial, req);
         if (xmldoc == null) return null;
 
@@ -295,7 +303,7 @@ namespace Valnelix.Core.Threads
       try
       {
         const string url = "http://{0}{1}/smartmeter/modules";
-        var req = string.Format(url, gway.Host, "/");
+        var req = string.Format(url, gway.Host, PortPart(gway));
         var xmldoc = GetXmlRequest(gway.Serial, req);
         if (xmldoc == null)
           return null;
@@ -306,7 +314,7 @@ namespace Valnelix.Core.Threads
         // then covers 10:30 to 10:44.
         currtime = currtime.Date.AddHours(currtime.Hour).AddMinutes(currtime.Minute / 15 * 15);
         currtime = currtime.ToUniversalTime();  //let's get logging from the gateway's perspective first
-        req = string.Format("http://{0}{1}/smartmeter/telegrams?from={2}&to={3}", gway.Host, "/", PWFormat.CompactDateTimeString(currtime), PWFormat.CompactDateTimeString(currtime.AddMinutes(14)));
+        req = string.Format("http://{0}{1}/smartmeter/telegrams?from={2}&to={3}", gway.Host, PortPart(gway), PWFormat.CompactDateTimeString(currtime), PWFormat.CompactDateTimeString(currtime.AddMinutes(14)));
 
         xmldoc = GetXmlRequest(gway.Serial, req);
         var xnode = (xmldoc != null) ? xmldoc.SelectSingleNode("telegrams/telegram") : null;

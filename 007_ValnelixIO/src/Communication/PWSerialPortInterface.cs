@@ -198,7 +198,7 @@ namespace Valnelix.IO.Communication
         /// A terminal device opened through libc in raw mode (no echo, no line editing, no CR/LF
         /// translation). Read waits at most READ_POLL ms and then returns 0.
         /// </summary>
-        private sealed class PseudoTerminalStream : Stream
+        public sealed class PseudoTerminalStream : Stream
         {
             private const int O_RDWR = 2;
             private const int O_NOCTTY = 0x100;
