@@ -96,5 +96,71 @@ namespace Valnelix.Tests.Core.Threads
             P1ReaderThread.StartThread(port);
             AssertElectricityMeter(true);
         }
+    
+        // Job 7: a P1 gateway (firmware 1) added by its id and host:port; SmileP1Thread reads its
+        // smart meter's totals, power and hourly totals over HTTP.
+        [Fact]
+        public void SmileP1ReadsTheSmartMeter()
+        {
+            using (GatewayStandIn gateway = new GatewayStandIn("p1b2c3d4") { FirmwareVersion = "1.5.0" })
+            {
+                // The smart meter's gas meter is a module of its own on a P1 gateway.
+                gateway.AddSampleHouse(2);
+                GatewayModule electricity = gateway.Modules[0];
+                GatewayService gasMeter = electricity.Services[1];
+                electricity.Services.Remove(gasMeter);
+                GatewayModule gasModule = new GatewayModule { Id = GatewayStandIn.NewId(), VendorName = electricity.VendorName, VendorModel = "Gas meter", Protocol = "dsmrgas", Serial = electricity.Serial, CreatedDate = electricity.CreatedDate };
+                gasModule.Services.Add(gasMeter);
+                gateway.Modules.Add(gasModule);
+                gateway.Start();
+                CoreThreads.Open(_dir, false);
+                PWGateway gway = PWCore.ResolveGateway(gateway.ShortId, "127.0.0.1:" + gateway.Port);
+                Assert.Equal("smilep1", gway.Type);
+                PWCore.StartSmileThread(gway);
+
+                PWModule e = null;
+                PWModule gas = null;
+                Assert.True(CoreThreads.WaitFor(() => (e = PWModule.GetByUuid(electricity.Id)).Id > 0 && e.Appliance != null && e.TotalUsage != 0
+                    && (gas = PWModule.GetByUuid(gasModule.Id)).Id > 0 && gas.TotalUsage != 0, 30));
+                var logs = electricity.Services[0].Logs;
+                double used = logs.Single(l => l.Type == "electricity_consumed").TotalAt(gateway.Now) / 1000;
+                double delivered = logs.Single(l => l.Type == "electricity_produced").TotalAt(gateway.Now) / 1000;
+                Assert.Equal(used - delivered, e.TotalUsage, 3);
+                Assert.Equal(gasMeter.Logs[0].TotalAt(gateway.Now), gas.TotalUsage, 3);
+                Assert.Contains(e, gway.Modules);
+                Assert.StartsWith("E_", e.Name);
+            }
+        }
+
+        // Job 7: a Modbus gateway and meter as the meter wizard adds them; ModbusThread reads the
+        // meter's registers into the meter's totals and power.
+        [Fact]
+        public void ModbusReadsTheMeter()
+        {
+            var registers = new Dictionary<ushort, ushort>();
+            ModbusMeterStandIn.SetUInt32(registers, 0x0010, 1234567);   // energy usage, 0.01 kWh
+            registers[0x0020] = 1500;                                    // power usage, W
+            using (var standIn = new ModbusMeterStandIn(registers))
+            {
+                standIn.Start(0);
+                CoreThreads.Open(_dir, false);
+                var device = new EthernetDevice("Meter box") { Guid = Guid.NewGuid().ToString("N").ToUpper(), Model = "standin", Host = "127.0.0.1", Port = standIn.Port, SocketTimeout = 5 };
+                ModbusGateway gateway = PWCore.AddGateway("test", device);
+                var modmeter = new ModBusDevice("Main meter") { Guid = Guid.NewGuid().ToString("N").ToUpper(), Model = "standin", ModBusAddress = 1 };
+                PWCustomMeter custom = PWCore.AddMeter("test", modmeter);
+                var settings = new ModBusSettings("Stand In") { Model = "standin" };
+                settings.SetEnergyUsage(0x0010, 2, 0.01, typeof(UInt32));
+                settings.SetPowerUsage(0x0020, 1, 0.001, typeof(UInt16));
+                Valnelix.Core.Meters.ModbusMeter meter = Valnelix.Core.Meters.ModbusMeter.Get(custom.Module);
+                meter.RefreshSettings(settings);
+                gateway.AddMeter(meter);
+
+                // Behind the licence check of PWCore.StartModBusThreads.
+                ModbusThread.StartThread(gateway.Gateway);
+                Assert.True(CoreThreads.WaitFor(() => custom.Module.TotalUsage > 0 && custom.Module.PowerUsage > 0, 30));
+                Assert.Equal(12345.67, custom.Module.TotalUsage, 3);
+                Assert.Equal(1500, custom.Module.PowerUsage, 3);
+            }
+        }
     }
 }
