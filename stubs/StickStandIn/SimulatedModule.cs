@@ -18,6 +18,11 @@ namespace StickStandIn
         /// </summary>
         public const uint LogBase = 278528;
 
+        /// <summary>
+        /// A week of quarter hours: the switching schedule's slots.
+        /// </summary>
+        public const int ScheduleSlots = 672;
+
         public const byte TypeStick = 0;
         public const byte TypeCoordinator = 1;
         public const byte TypePlug = 2;
@@ -25,6 +30,7 @@ namespace StickStandIn
         private readonly object _lock = new object();
         private readonly List<KeyValuePair<DateTime, double>> _powerChanges = new List<KeyValuePair<DateTime, double>>();
         private readonly Dictionary<ulong, ulong> _groups = new Dictionary<ulong, ulong>();
+        private readonly ushort[] _schedule = new ushort[ScheduleSlots];
         private bool _relayOn;
         private DateTime _logStart;
 
@@ -39,6 +45,7 @@ namespace StickStandIn
             SignalStrength = 70;
             _relayOn = pvRelayOn;
             Answering = true;
+            FillSchedule(0xFFFF);
 
             // The module has been metering for a while: eight complete hours are in its log.
             DateTime now = DateTime.UtcNow;
@@ -132,6 +139,48 @@ namespace StickStandIn
         public int GroupCount
         {
             get { lock (_lock) return _groups.Count; }
+        }
+
+        /// <summary>
+        /// The schedule runs (switches the relay) while on.
+        /// </summary>
+        public bool ScheduleOn { get; set; }
+
+        public void SetSchedule(int pvFirst, ushort[] pvValues)
+        {
+            lock (_lock) Array.Copy(pvValues, 0, _schedule, pvFirst, pvValues.Length);
+        }
+
+        /// <summary>
+        /// Every slot the same value (0xFFFF erases the schedule).
+        /// </summary>
+        public void FillSchedule(ushort pvValue)
+        {
+            lock (_lock) for (int i = 0; i < _schedule.Length; i++) _schedule[i] = pvValue;
+        }
+
+        public ushort[] Schedule
+        {
+            get { lock (_lock) return (ushort[])_schedule.Clone(); }
+        }
+
+        /// <summary>
+        /// The checksum the module reports for its schedule: the frame CRC over the slot values,
+        /// high byte first.
+        /// </summary>
+        public ushort ScheduleCrc
+        {
+            get
+            {
+                char[] bytes = new char[ScheduleSlots * 2];
+                lock (_lock)
+                    for (int i = 0; i < ScheduleSlots; i++)
+                    {
+                        bytes[2 * i] = (char)(_schedule[i] >> 8);
+                        bytes[2 * i + 1] = (char)(_schedule[i] & 0xFF);
+                    }
+                return (ushort)Hex.ToInt(Hex.Crc(new string(bytes)));
+            }
         }
 
         /// <summary>

@@ -33,6 +33,10 @@ namespace StickStandIn
         private const string ReadFlashRequest = "0048";
         private const string FeatureSetRequest = "005F";
         private const string TimeBroadcastRequest = "004A";
+        private const string LoadScheduleRequest = "003B";
+        private const string SendScheduleRequest = "003C";
+        private const string ActivateScheduleRequest = "0040";
+        private const string FillScheduleRequest = "0059";
         private const string ClearGroupsRequest = "0058";
 
         // Replies (numbers given to the reply classes in the library's protocol definition).
@@ -47,6 +51,7 @@ namespace StickStandIn
         private const string GetClockReply = "003F";
         private const string ReadFlashReply = "0049";
         private const string FeatureSetReply = "0060";
+        private const string SendScheduleReply = "003C";
 
         // Acknowledge codes.
         private const string AckSent = "00C1";
@@ -57,6 +62,9 @@ namespace StickStandIn
         private const string AckRtcSet = "00DF";
         private const string AckUndeliverable = "00E1";
         private const string AckTimeBroadcast = "00F1";
+        private const string AckScheduleOn = "00E4";
+        private const string AckScheduleOff = "00E5";
+        private const string AckScheduleFilled = "00FA";
         private const string AckGroupsCleared = "00F9";
 
         private const string EmptySlot = "FFFFFFFFFFFFFFFF";
@@ -64,6 +72,7 @@ namespace StickStandIn
         private static readonly Regex FrameRegex = new Regex("\x05\x05\x03\x03(?<Command>[0-9A-F]{4})(?<Data>[0-9A-F]*)(?<Crc>[0-9A-F]{4})\r\n");
 
         private readonly List<SimulatedModule> _modules = new List<SimulatedModule>();
+        private readonly ushort[] _scheduleBuffer = new ushort[SimulatedModule.ScheduleSlots];
         private readonly StringBuilder _buffer = new StringBuilder();
         private PseudoTerminal _terminal;
         private Thread _reader;
@@ -212,6 +221,16 @@ namespace StickStandIn
                 return;
             }
 
+            if (pvCommand == LoadScheduleRequest && pvData.Length == 4 + 8 * 4)
+            {
+                // The stick's schedule buffer: a byte address, then eight slot values.
+                int slot = Hex.ToInt(pvData.Substring(0, 4)) / 2;
+                for (int i = 0; i < 8 && slot + i < _scheduleBuffer.Length; i++)
+                    _scheduleBuffer[slot + i] = (ushort)Hex.ToInt(pvData.Substring(4 + 4 * i, 4));
+                Send(AckReply, handle, AckSent);
+                return;
+            }
+
             SimulatedModule module = pvData.Length >= 16 ? Find(Hex.ToU64(pvData.Substring(0, 16))) : null;
             // A module whose firmware knows no feature set gets the request refused like any
             // unknown command.
@@ -266,7 +285,7 @@ namespace StickStandIn
                     Send(AckReply, handle, AckClockSet + mac);
                     break;
                 case GetClockRequest:
-                    Send(GetClockReply, handle, mac + Hex.U8(now.Hour) + Hex.U8(now.Minute) + Hex.U8(now.Second) + Hex.U8(SimulatedModule.DayOfWeek(now)) + Hex.U8(0) + Hex.U16(0));
+                    Send(GetClockReply, handle, mac + Hex.U8(now.Hour) + Hex.U8(now.Minute) + Hex.U8(now.Second) + Hex.U8(SimulatedModule.DayOfWeek(now)) + Hex.Bool(module.ScheduleOn) + Hex.U16(module.ScheduleCrc));
                     break;
                 case SetRtcRequest:
                     // BCD: second, minute, hour, day of week, day, month, year
@@ -286,6 +305,23 @@ namespace StickStandIn
                 case ClearGroupsRequest:
                     module.ClearGroups();
                     Send(AckReply, handle, AckGroupsCleared + mac);
+                    break;
+                case SendScheduleRequest:
+                    // One block (1..42) of the stick's buffer goes to the module.
+                    int block = Hex.ToInt(args.Substring(0, 2));
+                    int per = SimulatedModule.ScheduleSlots / 42;
+                    ushort[] values = new ushort[per];
+                    Array.Copy(_scheduleBuffer, (block - 1) * per, values, 0, per);
+                    module.SetSchedule((block - 1) * per, values);
+                    Send(SendScheduleReply, handle, mac + Hex.U8(block));
+                    break;
+                case ActivateScheduleRequest:
+                    module.ScheduleOn = args.StartsWith("01", StringComparison.Ordinal);
+                    Send(AckReply, handle, (module.ScheduleOn ? AckScheduleOn : AckScheduleOff) + mac);
+                    break;
+                case FillScheduleRequest:
+                    module.FillSchedule((ushort)Hex.ToInt(args.Substring(0, 4)));
+                    Send(AckReply, handle, AckScheduleFilled + mac);
                     break;
                 case TimeBroadcastRequest:
                     Send(AckReply, handle, AckTimeBroadcast + mac);
@@ -308,6 +344,7 @@ namespace StickStandIn
                 case ModuleInfoRequest: case CalibrationRequest: case PowerInfoRequest: case ReadFlashRequest: case RelayRequest:
                 case SetClockRequest: case GetClockRequest: case SetRtcRequest: case GetRtcRequest: case PopulateRequest: case PingRequest:
                 case FeatureSetRequest: case ClearGroupsRequest: case TimeBroadcastRequest:
+                case SendScheduleRequest: case ActivateScheduleRequest: case FillScheduleRequest:
                     return true;
                 default:
                     return false;

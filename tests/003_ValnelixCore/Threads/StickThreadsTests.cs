@@ -193,5 +193,51 @@ namespace Valnelix.Tests.Core.Threads
                 PWModule.DefaultOffLineTimeoutSeconds = timeout;
             }
         }
+    
+        // Job 4: a schedule given to an appliance is sent to its plug (the plug then holds it,
+        // switched on); the schedule's timer raises its edge at the start of a minute with the
+        // value of that quarter hour (switching on that edge is the licensed event scripts' job).
+        [Fact]
+        public void ScheduleSentAndTimerFires()
+        {
+            Join(null);
+            Start();
+            PWAppliance appl = PWModule.GetByAddress(RelayPlug).Appliance;
+            Assert.True(CoreThreads.WaitFor(() => appl.Module.Online, 30));
+
+            // Off at night, on in the day, on above 100 W in the evening.
+            PWSchedule sched = PWCore.AddNewSchedule("Days");
+            int[] values = new int[672];
+            for (int i = 0; i < values.Length; i++)
+                values[i] = (i % 96) < 28 ? 0 : (i % 96) < 72 ? -1 : 100;
+            sched.ScheduleValues = values;
+            sched.EventEnabled = true;
+            sched.EventTypes = "edge,mint";
+            sched.EventScriptFile = "days.pte";
+            sched.Store();
+            var edges = new System.Collections.Generic.List<object[]>();
+            PWClassObject.ObjectEventHandler seen = (obj, type, args) => { if (obj == sched && type == "edge") lock (edges) edges.Add(args); };
+            PWClassObject.OnObjectEvent += seen;
+            try
+            {
+                Assert.NotNull(PWCore.StartScheduleThread(sched));
+
+                PWScheduleItem.Set(appl, sched.Id, 1);
+                PWCore.SendChangedSchedules(new System.Collections.Generic.List<PWAppliance> { appl });
+                SimulatedModule plug = _stick.Find(RelayPlug);
+                Assert.True(CoreThreads.WaitFor(() => plug.ScheduleOn, 60));
+                Assert.Equal(PWCore.ScheduleCRC(sched, appl.Module), plug.ScheduleCrc);
+                Assert.NotEqual(0x457A, plug.ScheduleCrc);
+
+                Assert.True(CoreThreads.WaitFor(() => { lock (edges) return edges.Count > 0; }, 70));
+                DateTime at = (DateTime)edges[0][0];
+                Assert.Equal(0, at.Second / 11);
+                Assert.Equal((double)sched.ScheduleValues[(int)at.DayOfWeek * 96 + at.Hour * 4 + at.Minute / 15], Convert.ToDouble(edges[0][1]));
+            }
+            finally
+            {
+                PWClassObject.OnObjectEvent -= seen;
+            }
+        }
     }
 }
