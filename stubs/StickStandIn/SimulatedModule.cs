@@ -45,6 +45,7 @@ namespace StickStandIn
             SignalStrength = 70;
             _relayOn = pvRelayOn;
             Answering = true;
+            Joined = true;
             FillSchedule(0xFFFF);
 
             // The module has been metering for a while: eight complete hours are in its log.
@@ -73,6 +74,11 @@ namespace StickStandIn
         public float GainB { get; set; }
         public float OffsetTotal { get; set; }
         public float OffsetNoise { get; set; }
+
+        /// <summary>
+        /// False until the plug has joined the coordinator's network.
+        /// </summary>
+        public bool Joined { get; set; }
 
         /// <summary>
         /// False while the module is out of reach (unplugged): nothing it is sent arrives.

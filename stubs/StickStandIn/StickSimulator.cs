@@ -33,6 +33,10 @@ namespace StickStandIn
         private const string ReadFlashRequest = "0048";
         private const string FeatureSetRequest = "005F";
         private const string TimeBroadcastRequest = "004A";
+        private const string PublicNetworksRequest = "0001";
+        private const string OwnershipRequest = "0004";
+        private const string JoinPermission = "0007";
+        private const string AllowJoiningRequest = "0008";
         private const string LoadScheduleRequest = "003B";
         private const string SendScheduleRequest = "003C";
         private const string ActivateScheduleRequest = "0040";
@@ -52,6 +56,10 @@ namespace StickStandIn
         private const string ReadFlashReply = "0049";
         private const string FeatureSetReply = "0060";
         private const string SendScheduleReply = "003C";
+        private const string PublicNetworkReply = "0002";
+        private const string OwnershipReply = "0005";
+        private const string JoinRequest = "000E";
+        private const string ModuleJoined = "001B";
 
         // Acknowledge codes.
         private const string AckSent = "00C1";
@@ -62,6 +70,9 @@ namespace StickStandIn
         private const string AckRtcSet = "00DF";
         private const string AckUndeliverable = "00E1";
         private const string AckTimeBroadcast = "00F1";
+        private const string AckJoiningAllowed = "00D9";
+        private const string AckJoiningClosed = "00DD";
+        private const string AckNetworksComplete = "00CE";
         private const string AckScheduleOn = "00E4";
         private const string AckScheduleOff = "00E5";
         private const string AckScheduleFilled = "00FA";
@@ -78,6 +89,8 @@ namespace StickStandIn
         private Thread _reader;
         private volatile bool _running;
         private int _sequence;
+        private volatile bool _joinAllowed;
+        private DateTime _lastJoinRequest;
 
         /// <summary>
         /// A stick with a network coordinator and the given number of plugs.
@@ -169,6 +182,7 @@ namespace StickStandIn
                 byte[] data = _terminal.Read(200);
                 if (data.Length == 0)
                 {
+                    RequestJoins();
                     continue;
                 }
                 _buffer.Append(Encoding.ASCII.GetString(data));
@@ -221,6 +235,44 @@ namespace StickStandIn
                 return;
             }
 
+            if (pvCommand == AllowJoiningRequest && pvData.Length >= 2)
+            {
+                _joinAllowed = pvData.StartsWith("01", StringComparison.Ordinal);
+                Send(AckReply, handle, AckSent);
+                Send(AckReply, handle, _joinAllowed ? AckJoiningAllowed : AckJoiningClosed);
+                return;
+            }
+            if (pvCommand == JoinPermission && pvData.Length == 18)
+            {
+                // The host allows (or refuses) a plug waiting to join: it joins the coordinator.
+                Send(AckReply, handle, AckSent);
+                SimulatedModule joining = Find(Hex.ToU64(pvData.Substring(2, 16)));
+                if (pvData.StartsWith("01", StringComparison.Ordinal) && joining != null && !joining.Joined)
+                {
+                    joining.Joined = true;
+                    Send(ModuleJoined, NextHandle(), Hex.U64(joining.Mac));
+                }
+                return;
+            }
+            if (pvCommand == PublicNetworksRequest)
+            {
+                // The network the coordinator forms: channel, stick, extended PAN id, unique id,
+                // coordinator, PAN id, index.
+                Send(AckReply, handle, AckSent);
+                Send(PublicNetworkReply, handle, Hex.U8(Channel) + Hex.U64(Stick.Mac) + Hex.U64(0xDD00000000000000 | PanId) + Hex.U64(Coordinator.Mac ^ PanId)
+                    + Hex.U64(Coordinator.Mac) + Hex.U16(PanId) + Hex.U8(0));
+                Send(AckReply, handle, AckNetworksComplete);
+                return;
+            }
+            if (pvCommand == OwnershipRequest && pvData.Length == 36)
+            {
+                // key, network index, network key, coordinator: the stick links to it.
+                Send(AckReply, handle, AckSent);
+                bool granted = Hex.ToU64(pvData.Substring(20, 16)) == Coordinator.Mac;
+                if (granted) StackUp = true;
+                Send(OwnershipReply, handle, Hex.U16(granted ? 1 : 0));
+                return;
+            }
             if (pvCommand == LoadScheduleRequest && pvData.Length == 4 + 8 * 4)
             {
                 // The stick's schedule buffer: a byte address, then eight slot values.
@@ -240,7 +292,7 @@ namespace StickStandIn
                 return;
             }
             Send(AckReply, handle, AckSent);
-            if (module == null || !module.Answering || (module != Stick && !StackUp))
+            if (module == null || !module.Answering || !module.Joined || (module != Stick && !StackUp))
             {
                 // Nothing in the network answers: the stick reports the frame undeliverable.
                 Send(AckReply, handle, AckUndeliverable);
@@ -337,6 +389,32 @@ namespace StickStandIn
             }
         }
 
+        /// <summary>
+        /// A plug that is not in the network yet; it asks to join while joining is allowed.
+        /// </summary>
+        public SimulatedModule AddPlug(ulong pvMac, double pvLoadWatts)
+        {
+            SimulatedModule plug = new SimulatedModule(pvMac, SimulatedModule.TypePlug, pvLoadWatts, true, Coordinator.FirmwareDate, "070085000003");
+            plug.Joined = false;
+            plug.FeatureSet = 0;
+            lock (_modules) _modules.Add(plug);
+            return plug;
+        }
+
+        private void RequestJoins()
+        {
+            if (!_joinAllowed || (DateTime.UtcNow - _lastJoinRequest).TotalSeconds < 2) return;
+            _lastJoinRequest = DateTime.UtcNow;
+            foreach (SimulatedModule module in _modules.ToArray())
+                if (!module.Joined) Send(JoinRequest, NextHandle(), Hex.U64(module.Mac));
+        }
+
+        private string NextHandle()
+        {
+            int sequence = Interlocked.Increment(ref _sequence) & 0xFFFF;
+            return Hex.U16(sequence == 0 ? Interlocked.Increment(ref _sequence) & 0xFFFF : sequence);
+        }
+
         private static bool IsKnown(string pvCommand)
         {
             switch (pvCommand)
@@ -359,7 +437,7 @@ namespace StickStandIn
             List<SimulatedModule> nodes = new List<SimulatedModule>();
             foreach (SimulatedModule module in _modules)
             {
-                if (module.Type == SimulatedModule.TypePlug) nodes.Add(module);
+                if (module.Type == SimulatedModule.TypePlug && module.Joined) nodes.Add(module);
             }
             return nodes;
         }

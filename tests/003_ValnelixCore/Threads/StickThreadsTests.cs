@@ -239,5 +239,46 @@ namespace Valnelix.Tests.Core.Threads
                 PWClassObject.OnObjectEvent -= seen;
             }
         }
+    
+        // Job 5: as the set-up wizard links a stick that knows no coordinator yet and adds a plug
+        // by its MAC: the ownership thread links the stick to the coordinator, the inventory reads
+        // the coordinator's plugs and the accept thread lets the new plug join; all are stored.
+        [Fact]
+        public void StickLinkedAndNewPlugJoined()
+        {
+            const ulong NewPlug = 0x00A1B2C300000020;
+            _stick.StackUp = false;
+            _stick.AddPlug(NewPlug, 75);
+            CoreThreads.Open(_dir, false, "/comport=" + _stick.PortName);
+            ScanPortsThread.SkipNC = true;
+            try
+            {
+                ScanPortsThread.StartThread(PWSettings.ComPortNames);
+                Assert.True(CoreThreads.WaitFor(() => !ScanPortsThread.IsRunning, 30));
+            }
+            finally
+            {
+                ScanPortsThread.SkipNC = false;
+            }
+            PWNetwork netw = ScanPortsThread.FoundMCs.Single();
+            ScanPortsThread.FoundMCs.Clear();
+            Assert.False(PWCore.IsStackUp(netw));
+
+            GetOwnershipThread.StartThread(netw, PWModule.GetByAddress(_stick.Coordinator.Mac).MACAddress, false, false);
+            Assert.True(CoreThreads.WaitFor(() => !GetOwnershipThread.IsThreadRunning(netw), 60));
+            Assert.True(_stick.StackUp);
+            Assert.True(PWCore.IsStackUp(netw));
+
+            InventoryScanThread.StartThread(netw);
+            Assert.True(CoreThreads.WaitFor(() => !InventoryScanThread.IsThreadRunning(netw), 30));
+            Assert.Equal(3, netw.Modules.Count(m => m.MACId != netw.MC.MACId && m.MACId != netw.NC.MACId));
+
+            AcceptModulesThread.AddAllowed(netw, PWModule.GetByAddress(NewPlug).MACAddress);
+            AcceptModulesThread.StartThread(netw);
+            Assert.True(CoreThreads.WaitFor(() => Plugs.Count(m => m.Online) == 4, 60));
+            AcceptModulesThread.StopThread(netw);
+            Assert.True(_stick.Find(NewPlug).Joined);
+            Assert.Contains(netw.Modules, m => m.MACId == NewPlug);
+        }
     }
 }
