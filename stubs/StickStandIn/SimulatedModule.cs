@@ -148,6 +148,11 @@ namespace StickStandIn
         }
 
         /// <summary>
+        /// A firmware image sent to the module (not activated), or null.
+        /// </summary>
+        public byte[] Image { get; set; }
+
+        /// <summary>
         /// The schedule runs (switches the relay) while on.
         /// </summary>
         public bool ScheduleOn { get; set; }

@@ -34,6 +34,8 @@ namespace StickStandIn
         private const string FeatureSetRequest = "005F";
         private const string TimeBroadcastRequest = "004A";
         private const string PublicNetworksRequest = "0001";
+        private const string ImageRequest = "000B";
+        private const string ImageValidationRequest = "000C";
         private const string OwnershipRequest = "0004";
         private const string JoinPermission = "0007";
         private const string AllowJoiningRequest = "0008";
@@ -57,6 +59,7 @@ namespace StickStandIn
         private const string FeatureSetReply = "0060";
         private const string SendScheduleReply = "003C";
         private const string PublicNetworkReply = "0002";
+        private const string ImageValidationReply = "0011";
         private const string OwnershipReply = "0005";
         private const string JoinRequest = "000E";
         private const string ModuleJoined = "001B";
@@ -73,6 +76,9 @@ namespace StickStandIn
         private const string AckJoiningAllowed = "00D9";
         private const string AckJoiningClosed = "00DD";
         private const string AckNetworksComplete = "00CE";
+        private const string AckBootloadDone = "00C9";
+        private const string AckFlashErased = "00CF";
+        private const string AckRemoteFlashErased = "00D0";
         private const string AckScheduleOn = "00E4";
         private const string AckScheduleOff = "00E5";
         private const string AckScheduleFilled = "00FA";
@@ -90,6 +96,8 @@ namespace StickStandIn
         private volatile bool _running;
         private int _sequence;
         private volatile bool _joinAllowed;
+        private ImageReceiver _upload;
+        private DateTime _lastNak;
         private DateTime _lastJoinRequest;
 
         /// <summary>
@@ -180,6 +188,11 @@ namespace StickStandIn
             while (_running)
             {
                 byte[] data = _terminal.Read(200);
+                if (_upload != null)
+                {
+                    ReceiveImage(data);
+                    continue;
+                }
                 if (data.Length == 0)
                 {
                     RequestJoins();
@@ -358,6 +371,24 @@ namespace StickStandIn
                     module.ClearGroups();
                     Send(AckReply, handle, AckGroupsCleared + mac);
                     break;
+                case ImageRequest:
+                    if (module == Stick)
+                    {
+                        // The upload follows in raw mode.
+                        Send(AckReply, handle, AckFlashErased);
+                        _lastNak = DateTime.MinValue;
+                        _upload = new ImageReceiver();
+                    }
+                    else if (Image != null)
+                    {
+                        SimulatedModule plug = module;
+                        new Thread(() => SendImage(plug, handle)) { IsBackground = true }.Start();
+                    }
+                    break;
+                case ImageValidationRequest:
+                    DateTime? stamp = ImageReceiver.TimeStamp(module == Stick ? Image : module.Image);
+                    Send(ImageValidationReply, handle, mac + Hex.U32(stamp.HasValue ? (uint)(stamp.Value - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds : 0));
+                    break;
                 case SendScheduleRequest:
                     // One block (1..42) of the stick's buffer goes to the module.
                     int block = Hex.ToInt(args.Substring(0, 2));
@@ -387,6 +418,51 @@ namespace StickStandIn
                     Send(PingReply, handle, mac + Hex.U8(module.SignalStrength) + Hex.U8(Math.Max(0, module.SignalStrength - 3)) + Hex.U16((int)(DateTime.UtcNow - sent).TotalMilliseconds + 8));
                     break;
             }
+        }
+
+        /// <summary>
+        /// The image the stick holds, to hand on to plugs.
+        /// </summary>
+        public byte[] Image { get; private set; }
+
+        /// <summary>
+        /// An upload in raw mode: ask for the first block each second, then answer every block.
+        /// </summary>
+        private void ReceiveImage(byte[] pvData)
+        {
+            ImageReceiver upload = _upload;
+            if (!upload.Started && pvData.Length == 0 && (DateTime.UtcNow - _lastNak).TotalSeconds >= 1)
+            {
+                _lastNak = DateTime.UtcNow;
+                _terminal.Write(new[] { ImageReceiver.Nak });
+                return;
+            }
+            byte[] answer = upload.Receive(pvData);
+            if (answer.Length > 0) _terminal.Write(answer);
+            if (upload.Image != null || upload.Cancelled)
+            {
+                if (upload.Image != null) Image = upload.Image;
+                _upload = null;
+                Trace("image received: " + (Image == null ? 0 : Image.Length) + " bytes");
+            }
+        }
+
+        /// <summary>
+        /// The stick sends its image to a plug in blocks of 6400 bytes, reporting each block.
+        /// </summary>
+        private void SendImage(SimulatedModule pvPlug, string pvHandle)
+        {
+            Send(AckReply, pvHandle, AckRemoteFlashErased);
+            int blocks = (Image.Length + 6399) / 6400;
+            for (int block = 1; block <= blocks; block++)
+            {
+                // Each block takes its time over the air.
+                Thread.Sleep(400);
+                PseudoTerminal terminal = _terminal;
+                if (terminal != null) terminal.Write(Encoding.ASCII.GetBytes("OTA Blocknr: " + block + "00\r\n"));
+            }
+            pvPlug.Image = Image;
+            Send(AckReply, pvHandle, AckBootloadDone);
         }
 
         /// <summary>
@@ -423,6 +499,7 @@ namespace StickStandIn
                 case SetClockRequest: case GetClockRequest: case SetRtcRequest: case GetRtcRequest: case PopulateRequest: case PingRequest:
                 case FeatureSetRequest: case ClearGroupsRequest: case TimeBroadcastRequest:
                 case SendScheduleRequest: case ActivateScheduleRequest: case FillScheduleRequest:
+                case ImageRequest: case ImageValidationRequest:
                     return true;
                 default:
                     return false;

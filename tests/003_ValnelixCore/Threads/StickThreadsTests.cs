@@ -280,5 +280,46 @@ namespace Valnelix.Tests.Core.Threads
             Assert.True(_stick.Find(NewPlug).Joined);
             Assert.Contains(netw.Modules, m => m.MACId == NewPlug);
         }
+    
+        // Job 6: as the update wizard's firmware stage: the image goes to the stick (XMODEM) and
+        // from there to the plug block by block; progress is reported, and at the end the plug
+        // validates the new image and the update is prepared for activation.
+        [Fact]
+        public void FirmwareSentBlockByBlock()
+        {
+            Join(null);
+            PWNetwork netw = Start();
+            PWModule mod = PWModule.GetByAddress(PowerPlug);
+            Assert.True(CoreThreads.WaitFor(() => mod.Online, 30));
+
+            // The stand-in reads an image's time stamp from its first four bytes.
+            DateTime stamp = new DateTime(2013, 4, 5, 6, 7, 8, DateTimeKind.Utc);
+            byte[] image = new byte[40000];
+            for (int i = 4; i < image.Length; i++) image[i] = (byte)(i * 7);
+            uint seconds = (uint)(stamp - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            image[0] = (byte)(seconds >> 24); image[1] = (byte)(seconds >> 16); image[2] = (byte)(seconds >> 8); image[3] = (byte)seconds;
+            string file = Path.Combine(_dir, "plug.bin");
+            File.WriteAllBytes(file, image);
+            FirmwareUpdate fu = new FirmwareUpdate(mod, mod.HardwareVersion, "2013-04-05T06:07:08Z", null, image.Length) { NeedsImage = true };
+            PWPortal.FirmwareFiles[fu.HardwareType] = file;
+            try
+            {
+                var progress = new System.Collections.Generic.HashSet<int>();
+                OTAThread.StartThread(netw, new[] { mod }, new System.Collections.Generic.Dictionary<PWModule, FirmwareUpdate> { { mod, fu } }, OTAThread.OTASTAGE.SendFirmware);
+                Assert.True(CoreThreads.WaitFor(() => { progress.Add(fu.Progress); return fu.Phase == "prepared" || fu.Phase == "failed"; }, 90));
+                Assert.Equal("prepared", fu.Phase);
+                Assert.True(fu.ReadyForActivate);
+                Assert.Equal(100, fu.Progress);
+                Assert.Contains(progress, p => p > 0 && p < 100);
+                Assert.Equal(mod, OTAThread.GetCurrentModule(netw));
+                Assert.Equal(image, _stick.Find(PowerPlug).Image.Take(image.Length));
+                Assert.True(CoreThreads.WaitFor(() => !OTAThread.IsThreadRunning(netw), 10));
+                Assert.Equal(0, OTAThread.GetModulesToLeftToDo(netw));
+            }
+            finally
+            {
+                PWPortal.FirmwareFiles.Remove(fu.HardwareType);
+            }
+        }
     }
 }
