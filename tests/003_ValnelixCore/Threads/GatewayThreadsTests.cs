@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Valnelix.Core;
@@ -23,9 +22,6 @@ namespace Valnelix.Tests.Core.Threads
         public GatewayThreadsTests()
         {
             _gateway.AddSampleHouse(3);
-            Trace.Listeners.Add(new TextWriterTraceListener("/tmp/threads-trace.log"));
-            Trace.AutoFlush = true;
-            PWSettings.DiagMode = true;
         }
 
         public void Dispose()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using P1StandIn;
@@ -33,9 +32,6 @@ namespace Valnelix.Tests.Core.Threads
         public MeterThreadsTests()
         {
             _p1 = new P1Reader(_meter) { IntervalSeconds = 2 };
-            Trace.Listeners.Add(new TextWriterTraceListener("/tmp/threads-trace.log"));
-            Trace.AutoFlush = true;
-            PWSettings.DiagMode = true;
         }
 
         public void Dispose()

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using StickStandIn;
@@ -30,9 +29,6 @@ namespace Valnelix.Tests.Core.Threads
             foreach (SimulatedModule m in _stick.Modules)
                 if (m != _stick.Stick) m.FeatureSet = 0;
             _stick.Start();
-            Trace.Listeners.Add(new TextWriterTraceListener("/tmp/threads-trace.log"));
-            Trace.AutoFlush = true;
-            PWSettings.DiagMode = true;
         }
 
         public void Dispose()
