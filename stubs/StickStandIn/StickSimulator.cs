@@ -1,8 +1,12 @@
 // Stand-in for the USB stick and the plugs of its network, reachable as a serial port (a
 // pseudo-terminal). It answers the frames the Valnelix.IO library sends, per the library's
 // protocol definition: stack status, module info, node table (populate), calibration, power
-// information, log data, relay, clock and real time clock, ping. Every reply is computed from
-// the simulated modules' state. It replaces the real stick and plugs, which these machines lack.
+// information, log data, relay, clock and real time clock, ping, feature set, group table
+// clearing, time broadcast interval, schedules (load, send, activate, fill), joining (allow,
+// join requests and permission, module joined), the public network search and ownership, and
+// firmware images (upload to the stick, hand-on to a plug, validation). Every reply is computed
+// from the simulated modules' state. It replaces the real stick and plugs, which these machines
+// lack.
 using System;
 using System.Collections.Generic;
 using System.Text;
