@@ -28,6 +28,9 @@ namespace StickStandIn
             }
 
             StickSimulator simulator = new StickSimulator(plugs);
+            // Firmware that answers the feature set request (the programs' full query asks it).
+            foreach (SimulatedModule module in simulator.Modules)
+                if (module != simulator.Stick) module.FeatureSet = 0;
             if (verbose) simulator.Log = line => Console.WriteLine(line);
             simulator.Start();
 
