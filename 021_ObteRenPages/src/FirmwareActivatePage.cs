@@ -8,6 +8,7 @@ namespace ObteRen.Pages
     using Valnelix.Core;
     using Valnelix.Core.Threads;
     using Valnelix.Dal;
+    using Valnelix.IO.DataTypes;
     using Valnelix.Images;
     using Valnelix.UI;
     using Valnelix.UI.Controls;
@@ -140,21 +141,21 @@ namespace ObteRen.Pages
                         {
                             switch (module.Type)
                             {
-                                case PWModuleType.MC:
+                                case (int)PWModuleType.MC:
                                     this._mcs.Add(module);
                                     break;
 
-                                case PWModuleType.NC:
+                                case (int)PWModuleType.NC:
                                     this._ncs.Add(module);
                                     break;
 
-                                case PWModuleType.NR:
+                                case (int)PWModuleType.NR:
                                     this._nrs.Add(module);
                                     break;
 
-                                case PWModuleType.SEDUnknown:
-                                case PWModuleType.SEDScan:
-                                case PWModuleType.SEDSwitch:
+                                case (int)PWModuleType.SEDUnknown:
+                                case (int)PWModuleType.SEDScan:
+                                case (int)PWModuleType.SEDSwitch:
                                     this._seds.Add(module);
                                     break;
                             }

@@ -5,6 +5,7 @@ using System.Drawing;
 
 using PWU = Valnelix.UI.Util;
 using Valnelix.Dal;
+using Valnelix.IO.DataTypes;
 using Valnelix.Util;
 using Valnelix.Core.Threads;
 using System.Windows.Forms;
@@ -98,16 +99,16 @@ namespace ObteRen.Pages
                 // later by SubItems["status"], ["newfirmware"] and ["time"].
                 if (lvModules.Columns.Count == 0)
                 {
-                    lvModules.Columns.Add("address", _T("{Module}"), 75, HorizontalAlignment.Left);
-                    lvModules.Columns.Add("type", _T("{Type}"), 70, HorizontalAlignment.Left);
-                    lvModules.Columns.Add("appliance", _T("{Appliance}"), 70, HorizontalAlignment.Left);
-                    lvModules.Columns.Add("status", _T("{Status}"), 120, HorizontalAlignment.Left);
-                    lvModules.Columns.Add("firmware", _T("{Firmware}"), 70, HorizontalAlignment.Left);
-                    lvModules.Columns.Add("newfirmware", _T("{New}"), 70, HorizontalAlignment.Left);
-                    lvModules.Columns.Add("room", _T("{Room}"), 120, HorizontalAlignment.Left);
-                    lvModules.Columns.Add("time", _T("{Time}"), 80, HorizontalAlignment.Right);
+                    lvModules.Columns.Add("address", _T("{Module}"), 75, HorizontalAlignment.Left, null);
+                    lvModules.Columns.Add("type", _T("{Type}"), 70, HorizontalAlignment.Left, null);
+                    lvModules.Columns.Add("appliance", _T("{Appliance}"), 70, HorizontalAlignment.Left, null);
+                    lvModules.Columns.Add("status", _T("{Status}"), 120, HorizontalAlignment.Left, null);
+                    lvModules.Columns.Add("firmware", _T("{Firmware}"), 70, HorizontalAlignment.Left, null);
+                    lvModules.Columns.Add("newfirmware", _T("{New}"), 70, HorizontalAlignment.Left, null);
+                    lvModules.Columns.Add("room", _T("{Room}"), 120, HorizontalAlignment.Left, null);
+                    lvModules.Columns.Add("time", _T("{Time}"), 80, HorizontalAlignment.Right, null);
                     if (PWApplication.F_MultipleNetworks)
-                        lvModules.Columns.Add("network", _T("{Network}"), 65, HorizontalAlignment.Left);
+                        lvModules.Columns.Add("network", _T("{Network}"), 65, HorizontalAlignment.Left, null);
                 }
 
                 tmInfoUpdate.Tick += new EventHandler(tmInfoUpdate_Tick);
@@ -158,18 +159,19 @@ namespace ObteRen.Pages
 
                 switch (mod.Type)
                 {
-                    case PWModuleType.NR:
+                    case (int)PWModuleType.NR:
+                    case (int)PWModuleType.NC:
                         // The key is the Name, so a second module with the same Name is skipped.
                         // Types not listed in the switch are not sent at all.
                         if (!_updatemcs.ContainsKey(mod.Name)) _updatemcs.Add(mod.Name, mod);
                         break;
-                    case PWModuleType.MC:
+                    case (int)PWModuleType.MC:
                         if (!_updatencs.ContainsKey(mod.Name)) _updatencs.Add(mod.Name, mod);
                         break;
-                    case PWModuleType.SEDScan:
-                    case PWModuleType.SEDSense:
-                    case PWModuleType.SEDSwitch:
-                    case PWModuleType.SEDUnknown:
+                    case (int)PWModuleType.SEDScan:
+                    case (int)PWModuleType.SEDSense:
+                    case (int)PWModuleType.SEDSwitch:
+                    case (int)PWModuleType.SEDUnknown:
                         if (!_updatenrs.ContainsKey(mod.Name)) _updatenrs.Add(mod.Name, mod);
                         break;
                 }
@@ -445,16 +447,16 @@ namespace ObteRen.Pages
                 PWCore_onModuleInfoUpdate(mod);
 
                 FirmwareUpdate firmwareupdate = PWPortal.GetFirmwareUpdate(mod);
-                // An unprepared Circle or Stick that is not the module being sent right now is not
+                // An unprepared MC (stick) or NC that is not the module being sent right now is not
                 // offered for removal. Instead it sets a flag that blocks leaving the page.
                 if (firmwareupdate.NeedsImage && !firmwareupdate.ReadyForReset && !firmwareupdate.ReadyForActivate && mod != OTAThread.CurrentModule(Network))
                 {
                     switch (mod.Type)
                     {
-                        case PWModuleType.NR:
+                        case (int)PWModuleType.MC:
                             mc = true;
                             continue;
-                        case PWModuleType.MC:
+                        case (int)PWModuleType.NC:
                             nc = true;
                             continue;
                     }

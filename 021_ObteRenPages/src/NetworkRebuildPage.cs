@@ -9,6 +9,7 @@ namespace ObteRen.Pages
 	using Valnelix.Core;
 	using Valnelix.Core.Threads;
 	using Valnelix.Dal;
+	using Valnelix.IO.DataTypes;
 	using Valnelix.UI;
 	using Valnelix.UI.Controls;
 	using Valnelix.UI.Wizard;
@@ -150,15 +151,15 @@ namespace ObteRen.Pages
 				// Columns are added only on the first show; later shows reuse them.
 				if (lvModules.Columns.Count == 0)
 				{
-					lvModules.Columns.Add("address", _T("{Module}"), 75, HorizontalAlignment.Left);
-					lvModules.Columns.Add("type", _T("{Type}"), 70, HorizontalAlignment.Left);
-					lvModules.Columns.Add("appliance", _T("{Appliance}"), 70, HorizontalAlignment.Left);
-					lvModules.Columns.Add("status", _T("{Status}"), 70, HorizontalAlignment.Left);
-					lvModules.Columns.Add("firmware", _T("{Firmware}"), 70, HorizontalAlignment.Left);
-					lvModules.Columns.Add("lastcontact", _T("{Contact}"), 80, HorizontalAlignment.Right);
-					lvModules.Columns.Add("room", _T("{Room}"), 120, HorizontalAlignment.Left);
+					lvModules.Columns.Add("address", _T("{Module}"), 75, HorizontalAlignment.Left, null);
+					lvModules.Columns.Add("type", _T("{Type}"), 70, HorizontalAlignment.Left, null);
+					lvModules.Columns.Add("appliance", _T("{Appliance}"), 70, HorizontalAlignment.Left, null);
+					lvModules.Columns.Add("status", _T("{Status}"), 70, HorizontalAlignment.Left, null);
+					lvModules.Columns.Add("firmware", _T("{Firmware}"), 70, HorizontalAlignment.Left, null);
+					lvModules.Columns.Add("lastcontact", _T("{Contact}"), 80, HorizontalAlignment.Right, null);
+					lvModules.Columns.Add("room", _T("{Room}"), 120, HorizontalAlignment.Left, null);
 					if (PWApplication.F_MultipleNetworks)
-						lvModules.Columns.Add("network", _T("{Network}"), 65, HorizontalAlignment.Left);
+						lvModules.Columns.Add("network", _T("{Network}"), 65, HorizontalAlignment.Left, null);
 				}
 
 				if (lvModules.LargeImageList == null)
@@ -181,12 +182,12 @@ namespace ObteRen.Pages
 					{
 						switch (mod.Type)
 						{
-						case PWModuleType.MC:  _mcs.Add(mod); break;
-						case PWModuleType.NC:  _ncs.Add(mod); break;
-						case PWModuleType.NRSwitch:
-						case PWModuleType.CelsiusNR:
-						case PWModuleType.StealthZE:
-						case PWModuleType.NR:  _nrs.Add(mod); break;
+						case (int)PWModuleType.MC:  _mcs.Add(mod); break;
+						case (int)PWModuleType.NC:  _ncs.Add(mod); break;
+						case (int)PWModuleType.NRSwitch:
+						case (int)PWModuleType.CelsiusNR:
+						case (int)PWModuleType.StealthZE:
+						case (int)PWModuleType.NR:  _nrs.Add(mod); break;
 						}
 					}
 				}

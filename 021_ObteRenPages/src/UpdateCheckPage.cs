@@ -65,13 +65,13 @@ namespace ObteRen.Pages
 
 			PWCore.StopZigBeeThreads();
 
-			btConnection.Status = PWStatusButton.ButtonStatus.ThreeDots;
+			btConnection.Status = PWStatusButton.ButtonStatus.Unknown;
 			btConnection.BlinkInterval = 400;
 
-			btSource.Status = PWStatusButton.ButtonStatus.Question;
+			btSource.Status = PWStatusButton.ButtonStatus.Unknown;
 			btSource.BlinkInterval = 400;
 
-			btModules.Status = PWStatusButton.ButtonStatus.Question;
+			btModules.Status = PWStatusButton.ButtonStatus.Unknown;
 			btModules.BlinkInterval = 400;
 
 			Wizard.EnabledNavigationButtons = Valnelix.UI.Wizard.Forms.WizardForm.NavigationButtons.Previous | Valnelix.UI.Wizard.Forms.WizardForm.NavigationButtons.Cancel;
@@ -109,7 +109,7 @@ namespace ObteRen.Pages
 
                         if (PWApplication.HasParentApp || UpdateWizardPage.AutoUpdate || PWMessageBox.Show(this, "{Update available. Install?}", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
                         {
-                            btSource.Status = PWStatusButton.ButtonStatus.Tick;
+                            btSource.Status = PWStatusButton.ButtonStatus.Ok;
                             _filecount = -1;
                             return true;
                         }
@@ -166,7 +166,7 @@ namespace ObteRen.Pages
 
                         if (PWApplication.HasParentApp || UpdateWizardPage.AutoUpdate || PWMessageBox.Show(this, "{New firmware available. Install?}", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
                         {
-                            btModules.Status = PWStatusButton.ButtonStatus.Tick;
+                            btModules.Status = PWStatusButton.ButtonStatus.Ok;
                             _filecount = -1;
                             return true;
                         }
@@ -250,7 +250,7 @@ namespace ObteRen.Pages
 					}
 					catch (Exception error)
 					{
-						btConnection.Status = PWStatusButton.ButtonStatus.Cross;
+						btConnection.Status = PWStatusButton.ButtonStatus.Attention;
 						btConnection.BlinkInterval = 400;
 
 						pbConnection.Percentage = 100;
@@ -260,10 +260,10 @@ namespace ObteRen.Pages
 					break;
 				case 2:
                     Wizard.Status = "{Checking for software updates...}";
-					btConnection.Status = PWStatusButton.ButtonStatus.Tick;
+					btConnection.Status = PWStatusButton.ButtonStatus.Ok;
 					pbConnection.Percentage = 100;
                     pbSource.Start(0, 200, 10);
-                    btSource.Status = PWStatusButton.ButtonStatus.ThreeDots;
+                    btSource.Status = PWStatusButton.ButtonStatus.Unknown;
                     btSource.BlinkInterval = 400;
 					_status = 4;
 					break;
@@ -350,14 +350,14 @@ namespace ObteRen.Pages
 					}
 					break;
 				case 10:
-                    btSource.Status = PWStatusButton.ButtonStatus.Tick;
+                    btSource.Status = PWStatusButton.ButtonStatus.Ok;
 
 					Wizard.Status = "{Searching for MC...}";
 					ScanPortsThread.SkipNC = true;
 					ScanPortsThread.StartThread(PWSettings.ComPortNames);
 					pbModules.Start(0, 300, 1);
 
-					btModules.Status = PWStatusButton.ButtonStatus.ThreeDots;
+					btModules.Status = PWStatusButton.ButtonStatus.Unknown;
 					btModules.BlinkInterval = 400;
 
 					_status++;
@@ -397,7 +397,7 @@ namespace ObteRen.Pages
 					}
 					else
 					{
-                        btSource.Status = PWStatusButton.ButtonStatus.Tick;
+                        btSource.Status = PWStatusButton.ButtonStatus.Ok;
 
 						Wizard.Status = "{Waiting for NC to come online...}";
 						foreach (PWNetwork network in PWCore.OpenNetworks)
@@ -411,7 +411,7 @@ namespace ObteRen.Pages
 
 						pbModules.Start(0, 200, 2);
 
-						btModules.Status = PWStatusButton.ButtonStatus.ThreeDots;
+						btModules.Status = PWStatusButton.ButtonStatus.Unknown;
 						btModules.BlinkInterval = 400;
 
 						_status = 13;
@@ -571,7 +571,7 @@ namespace ObteRen.Pages
             this.btConnection.Margin = new System.Windows.Forms.Padding(0);
             this.btConnection.Name = "btConnection";
             this.btConnection.Size = new System.Drawing.Size(140, 70);
-            this.btConnection.Status = Valnelix.UI.Controls.PWStatusButton.ButtonStatus.Tick;
+            this.btConnection.Status = Valnelix.UI.Controls.PWStatusButton.ButtonStatus.Ok;
             this.btConnection.StatusImage = ((System.Drawing.Image)(resources.GetObject("btConnection.StatusImage")));
             this.btConnection.StatusLocation = new System.Drawing.Point(5, 38);
             this.btConnection.StatusSize = 0;
@@ -618,7 +618,7 @@ namespace ObteRen.Pages
             this.btSource.Margin = new System.Windows.Forms.Padding(0);
             this.btSource.Name = "btSource";
             this.btSource.Size = new System.Drawing.Size(140, 70);
-            this.btSource.Status = Valnelix.UI.Controls.PWStatusButton.ButtonStatus.Tick;
+            this.btSource.Status = Valnelix.UI.Controls.PWStatusButton.ButtonStatus.Ok;
             this.btSource.StatusImage = ((System.Drawing.Image)(resources.GetObject("btSource.StatusImage")));
             this.btSource.StatusLocation = new System.Drawing.Point(5, 38);
             this.btSource.StatusSize = 0;
@@ -665,7 +665,7 @@ namespace ObteRen.Pages
             this.btModules.Margin = new System.Windows.Forms.Padding(0);
             this.btModules.Name = "btModules";
             this.btModules.Size = new System.Drawing.Size(140, 70);
-            this.btModules.Status = Valnelix.UI.Controls.PWStatusButton.ButtonStatus.Tick;
+            this.btModules.Status = Valnelix.UI.Controls.PWStatusButton.ButtonStatus.Ok;
             this.btModules.StatusImage = ((System.Drawing.Image)(resources.GetObject("btModules.StatusImage")));
             this.btModules.StatusLocation = new System.Drawing.Point(5, 38);
             this.btModules.StatusSize = 0;

@@ -16,7 +16,6 @@ using Valnelix.Dal;
 using Valnelix.UI.Controls;
 
 using Valnelix.Images.Properties;
-using Valnelix.UI.Props.Controls;
 
 namespace ObteRen
 {
@@ -280,7 +279,7 @@ namespace ObteRen
             if (DesignMode)
                 return;
 
-            WizardData = new UpdateWizardData();
+            WizardData = new UpdateWizardData() { Owner = this };
 
             Util.Init(this);
 
@@ -307,7 +306,7 @@ namespace ObteRen
         public MainForm(PWNetwork netw)
         {
             InitializeComponent();
-            WizardData = new UpdateWizardData();
+            WizardData = new UpdateWizardData() { Owner = this };
             Network = netw;
             PortName = PWCore.GetPortName(netw);
 
