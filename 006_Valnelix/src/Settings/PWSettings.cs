@@ -827,7 +827,7 @@ namespace Valnelix.Settings {
             get
             {
                 var bv = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                Version build = Assembly.GetEntryAssembly().GetName().Version;
+                Version build = (Assembly.GetEntryAssembly() ?? typeof(PWSettings).Assembly).GetName().Version;
                 bv = bv.AddDays(build.Build);
                 return bv.ToUniversalTime();
             }

@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using ObteRen;
+using Valnelix.Core;
+using Valnelix.Dal;
+using Valnelix.Settings;
+using Valnelix.UI;
+using Valnelix.UI.Wizard.Controls;
+using Valnelix.Util;
+using Xunit;
+
+namespace Valnelix.Tests.UpdateWizard
+{
+    /// <summary>
+    /// Runs the update wizard's main window (MainForm, as Program.Main makes it) on a UI thread of
+    /// its own, on a fresh copy of the template database, and answers its message boxes.
+    /// </summary>
+    public sealed class WizardHost : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "valnelix-obteren-" + Guid.NewGuid().ToString("N"));
+        private readonly ManualResetEvent _loaded = new ManualResetEvent(false);
+        private readonly ManualResetEvent _ended = new ManualResetEvent(false);
+
+        public MainForm Form { get; private set; }
+
+        public static string Bin
+        {
+            get
+            {
+                string bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."));
+                foreach (string conf in new[] { "Debug", "Release" })
+                    if (File.Exists(Path.Combine(bin, conf, "DB", "empty.db3")))
+                        return Path.Combine(bin, conf);
+                throw new FileNotFoundException("DB/empty.db3 not built", bin);
+            }
+        }
+
+        /// <summary>Starts the wizard; args are its command line switches after /db.</summary>
+        public WizardHost(params string[] args)
+        {
+            Directory.CreateDirectory(_dir);
+            string db = Path.Combine(_dir, "update.db3");
+            File.Copy(Path.Combine(Bin, "DB", "empty.db3"), db);
+            PWSettings.ApplicationPath = PWApplication.StartupPath = Bin;
+            PWProcess.IsTerminating = false;
+            PWApplication.ParseCommandArguments(new[] { "/db=" + db }.Concat(args).ToArray());
+            Thread ui = new Thread(() =>
+            {
+                Form = new MainForm();
+                Form.Shown += (s, e) => _loaded.Set();
+                Application.Run(Form);
+                _ended.Set();
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            Assert.True(_loaded.WaitOne(60000), "wizard not shown");
+        }
+
+        public T Ui<T>(Func<T> f)
+        {
+            return (T)Form.Invoke(f);
+        }
+
+        public void Ui(Action a)
+        {
+            Form.Invoke(a);
+        }
+
+        public T Page<T>() where T : PWWizardPage
+        {
+            return Ui(() => (T)Form.GetPage(typeof(T).Name));
+        }
+
+        /// <summary>The page shown now.</summary>
+        public PWWizardPage Shown
+        {
+            get { return Ui(() => Form.Controls.OfType<PWWizardPage>().FirstOrDefault(p => p.Visible)); }
+        }
+
+        public T Find<T>(Control page, string name) where T : Control
+        {
+            return Ui(() => (T)page.Controls.Find(name, true).Single());
+        }
+
+        public bool WaitFor(Func<bool> condition, int seconds)
+        {
+            DateTime until = DateTime.Now.AddSeconds(seconds);
+            while (!Ui(condition))
+            {
+                if (DateTime.Now > until || Ended) return false;
+                Thread.Sleep(200);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Waits for the next message box, answers it and returns its text.
+        /// </summary>
+        public string Answer(DialogResult answer, int seconds)
+        {
+            string prompt = null;
+            DateTime until = DateTime.Now.AddSeconds(seconds);
+            while (prompt == null && DateTime.Now < until && !Ended)
+            {
+                prompt = Ui(() =>
+                {
+                    PWMessageBox mb = Application.OpenForms.OfType<PWMessageBox>().FirstOrDefault(f => f.Visible);
+                    if (mb == null)
+                        return null;
+                    mb.DialogResult = answer;
+                    return mb.Controls.Find("lbPrompt", true).Single().Text;
+                });
+                if (prompt == null)
+                    Thread.Sleep(200);
+            }
+            Assert.True(prompt != null, "no message box");
+            return prompt;
+        }
+
+        public bool Ended
+        {
+            get { return _ended.WaitOne(0); }
+        }
+
+        public bool WaitEnded(int seconds)
+        {
+            return _ended.WaitOne(seconds * 1000);
+        }
+
+        public void Dispose()
+        {
+            if (!Ended)
+            {
+                try { Form.BeginInvoke(new Action(() => { UpdateWizardData.Terminate = true; Form.Close(); })); } catch { }
+                _ended.WaitOne(30000);
+            }
+            PWCore.Exit();
+            UpdateWizardData.AllUpdatableModules.Clear();
+            UpdateWizardData.Terminate = UpdateWizardData.AutoUpdate = UpdateWizardData.AutoActivate = false;
+            UpdateWizardData.AutoRestartSource = UpdateWizardData.AutoRestartSourceAfterPreparation = false;
+            PWPortal.FirmwareUpdates.Clear();
+            PWPortal.FirmwareFiles.Clear();
+            PWSettings.ComPortNames.Clear();
+            PWSettings.RestartProg = null;
+            PWClassObject.DisableLazyWrite = false;
+            try { Directory.Delete(_dir, true); } catch { }
+        }
+    }
+}
