@@ -1,10 +1,13 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using ObteRen;
 using ObteRen.Pages;
+using StickStandIn;
+using Valnelix.Dal;
 using Valnelix.Core;
 using Valnelix.Settings;
 using Valnelix.UI.Controls;
@@ -43,7 +46,7 @@ namespace Valnelix.Tests.UpdateWizard
                     PWPortal.StoreLicenseHash(new string('F', 64));
                     w.Form.ToNextPage();
                 });
-                UpdateCheckPage page = Assert.IsType<UpdateCheckPage>(w.Shown);
+                UpdateCheckPage page = w.Await<UpdateCheckPage>(10);
 
                 Assert.True(w.WaitFor(() => Valnelix.UI.PWMessageBox.IsShowingModal, 60), "no message");
                 Assert.Equal(PWStatusButton.ButtonStatus.Attention, w.Find<PWStatusButton>(page, "btConnection").Status);
@@ -51,6 +54,51 @@ namespace Valnelix.Tests.UpdateWizard
                 Assert.Contains("internet", prompt, StringComparison.OrdinalIgnoreCase);
                 Assert.True(w.WaitEnded(30), "wizard still open");
                 Assert.Empty(UpdateWizardData.AllUpdatableModules);
+            }
+        }
+   
+        // Job 2, behind the checks: the preparation page sets the update options, the switches
+        // check lists the switch that gets new firmware (asleep, so the user is asked before going
+        // on), and the modules check lists the plugs, which come online again.
+        [Fact]
+        public void PreparationSwitchesAndModulesChecks()
+        {
+            using (var stick = new StickSimulator(3))
+            {
+                stick.Start();
+                using (var w = new WizardHost("/comport=" + stick.PortName))
+                {
+                    PWModule sed = PWCore.AddNewModule(PWModule.TYPE_SWITCH, "000D6F00000A0B0C");
+                    PWNetwork netw = w.Behind(stick, sed);
+                    PWModule[] plugs = netw.Modules.Where(m => m.Type == PWModule.TYPE_NR).ToArray();
+                    foreach (PWModule mod in plugs.Concat(new[] { sed }))
+                        w.Offer(mod, "2012-03-01");
+
+                    w.Ui(() => w.Form.GotoPage("PreparationPage"));
+                    PreparationPage prep = Assert.IsType<PreparationPage>(w.Shown);
+                    w.Ui(() =>
+                    {
+                        w.Find<PWCheckBox>(prep, "ckAutoUpdate").Checked = false;
+                        w.Find<PWCheckBox>(prep, "ckRebuild").Checked = true;
+                    });
+                    w.Next();
+                    Assert.Contains("switch off and on", w.Answer(DialogResult.Yes, 10));
+                    SedCheckPage seds = w.Await<SedCheckPage>(10);
+                    Assert.False(UpdateWizardData.AutoUpdate);
+                    Assert.True(UpdateWizardData.AutoActivate);
+                    Assert.False(UpdateWizardData.AutoRestartSourceAfterPreparation);
+
+                    Assert.Same(netw, seds.Network);
+                    ListView list = w.Find<ListView>(seds, "lvModules");
+                    Assert.Equal(new[] { sed.Name }, w.Ui(() => list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
+                    w.Next();
+                    Assert.Contains("1 of 1", w.Answer(DialogResult.Yes, 10));
+
+                    FirmwareCheckPage check = w.Await<FirmwareCheckPage>(10);
+                    list = w.Find<ListView>(check, "lvModules");
+                    Assert.True(w.WaitFor(() => plugs.All(p => list.Items[p.Id.ToString()].SubItems["newfirmware"].Text == "2012-03-01"), 60), "plugs online");
+                    Assert.Equal("", w.Ui(() => list.Items[sed.Id.ToString()].SubItems["newfirmware"].Text));
+                }
             }
         }
     }

@@ -4,7 +4,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using ObteRen;
+using StickStandIn;
 using Valnelix.Core;
+using Valnelix.Core.Threads;
 using Valnelix.Dal;
 using Valnelix.Settings;
 using Valnelix.UI;
@@ -60,6 +62,43 @@ namespace Valnelix.Tests.UpdateWizard
             Assert.True(_loaded.WaitOne(60000), "wizard not shown");
         }
 
+        /// <summary>
+        /// Behind the licence, software and firmware checks of the update check page: the port
+        /// scan has found the stick, the coordinator is online, its plugs have answered, and each
+        /// module given has a firmware update on offer with its image downloaded.
+        /// </summary>
+        public PWNetwork Behind(StickSimulator stick, params PWModule[] extra)
+        {
+            ScanPortsThread.StartThread(PWSettings.ComPortNames);
+            Assert.True(WaitFor(() => !ScanPortsThread.IsRunning, 60), "port scan");
+            PWNetwork netw = Assert.Single(PWCore.OpenNetworks);
+            netw.StackWasUp = true;
+            InventoryScanThread.StartThread(netw);
+            Assert.True(WaitFor(() => !InventoryScanThread.IsThreadRunning(netw), 60), "inventory");
+            AcceptModulesThread.StartThread(netw);
+            Assert.True(WaitFor(() => netw.Modules.Count(m => m.Type == PWModule.TYPE_NR && m.Online) == stick.Modules.Count - 2, 60), "plugs");
+            AcceptModulesThread.StopThread(netw);
+            foreach (PWModule mod in extra)
+                netw.AddModule(mod);
+            UpdateWizardData.AllUpdatableModules.AddRange(netw.Modules);
+            return netw;
+        }
+
+        /// <summary>
+        /// A firmware update to the given version for the module, as the portal offers it, and
+        /// its image as the update check page downloads it.
+        /// </summary>
+        public FirmwareUpdate Offer(PWModule mod, string version)
+        {
+            FirmwareUpdate fu = new FirmwareUpdate(mod, mod.HardwareVersion, version, "image.bin", 4096);
+            PWPortal.FirmwareUpdates[mod] = fu;
+            string file = Path.Combine(_dir, fu.HardwareType + ".bin");
+            if (!File.Exists(file))
+                File.WriteAllBytes(file, Enumerable.Range(0, 4096).Select(i => (byte)(i * 7)).ToArray());
+            PWPortal.FirmwareFiles[fu.HardwareType] = file;
+            return fu;
+        }
+
         public T Ui<T>(Func<T> f)
         {
             return (T)Form.Invoke(f);
@@ -68,6 +107,14 @@ namespace Valnelix.Tests.UpdateWizard
         public void Ui(Action a)
         {
             Form.Invoke(a);
+        }
+
+        /// <summary>
+        /// Presses Next without waiting: a page may ask something before it goes on.
+        /// </summary>
+        public void Next()
+        {
+            Form.BeginInvoke(new Action(Form.ToNextPage));
         }
 
         public T Page<T>() where T : PWWizardPage
@@ -79,6 +126,13 @@ namespace Valnelix.Tests.UpdateWizard
         public PWWizardPage Shown
         {
             get { return Ui(() => Form.Controls.OfType<PWWizardPage>().FirstOrDefault(p => p.Visible)); }
+        }
+
+        /// <summary>Waits until the page of the given type is shown.</summary>
+        public T Await<T>(int seconds) where T : PWWizardPage
+        {
+            Assert.True(WaitFor(() => Form.Controls.OfType<T>().Any(p => p.Visible), seconds), typeof(T).Name + " not shown");
+            return (T)Shown;
         }
 
         public T Find<T>(Control page, string name) where T : Control
