@@ -51,6 +51,8 @@ namespace Valnelix.Tests.UpdateWizard
             PWApplication.ParseCommandArguments(new[] { "/db=" + db }.Concat(args).ToArray());
             Thread ui = new Thread(() =>
             {
+                // As in a fresh process: MainForm's PWCore.Init opens the database only once per process.
+                PWCore.FastInit();
                 Form = new MainForm();
                 Form.Shown += (s, e) => _loaded.Set();
                 Application.Run(Form);
