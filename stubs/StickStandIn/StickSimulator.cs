@@ -33,6 +33,12 @@ namespace StickStandIn
         private const string ReadFlashRequest = "0048";
         private const string FeatureSetRequest = "005F";
         private const string TimeBroadcastRequest = "004A";
+        private const string PublicNetworksRequest = "0001";
+        private const string ImageRequest = "000B";
+        private const string ImageValidationRequest = "000C";
+        private const string OwnershipRequest = "0004";
+        private const string JoinPermission = "0007";
+        private const string AllowJoiningRequest = "0008";
         private const string LoadScheduleRequest = "003B";
         private const string SendScheduleRequest = "003C";
         private const string ActivateScheduleRequest = "0040";
@@ -52,6 +58,11 @@ namespace StickStandIn
         private const string ReadFlashReply = "0049";
         private const string FeatureSetReply = "0060";
         private const string SendScheduleReply = "003C";
+        private const string PublicNetworkReply = "0002";
+        private const string ImageValidationReply = "0011";
+        private const string OwnershipReply = "0005";
+        private const string JoinRequest = "000E";
+        private const string ModuleJoined = "001B";
 
         // Acknowledge codes.
         private const string AckSent = "00C1";
@@ -62,6 +73,12 @@ namespace StickStandIn
         private const string AckRtcSet = "00DF";
         private const string AckUndeliverable = "00E1";
         private const string AckTimeBroadcast = "00F1";
+        private const string AckJoiningAllowed = "00D9";
+        private const string AckJoiningClosed = "00DD";
+        private const string AckNetworksComplete = "00CE";
+        private const string AckBootloadDone = "00C9";
+        private const string AckFlashErased = "00CF";
+        private const string AckRemoteFlashErased = "00D0";
         private const string AckScheduleOn = "00E4";
         private const string AckScheduleOff = "00E5";
         private const string AckScheduleFilled = "00FA";
@@ -78,6 +95,10 @@ namespace StickStandIn
         private Thread _reader;
         private volatile bool _running;
         private int _sequence;
+        private volatile bool _joinAllowed;
+        private ImageReceiver _upload;
+        private DateTime _lastNak;
+        private DateTime _lastJoinRequest;
 
         /// <summary>
         /// A stick with a network coordinator and the given number of plugs.
@@ -167,8 +188,14 @@ namespace StickStandIn
             while (_running)
             {
                 byte[] data = _terminal.Read(200);
+                if (_upload != null)
+                {
+                    ReceiveImage(data);
+                    continue;
+                }
                 if (data.Length == 0)
                 {
+                    RequestJoins();
                     continue;
                 }
                 _buffer.Append(Encoding.ASCII.GetString(data));
@@ -221,6 +248,44 @@ namespace StickStandIn
                 return;
             }
 
+            if (pvCommand == AllowJoiningRequest && pvData.Length >= 2)
+            {
+                _joinAllowed = pvData.StartsWith("01", StringComparison.Ordinal);
+                Send(AckReply, handle, AckSent);
+                Send(AckReply, handle, _joinAllowed ? AckJoiningAllowed : AckJoiningClosed);
+                return;
+            }
+            if (pvCommand == JoinPermission && pvData.Length == 18)
+            {
+                // The host allows (or refuses) a plug waiting to join: it joins the coordinator.
+                Send(AckReply, handle, AckSent);
+                SimulatedModule joining = Find(Hex.ToU64(pvData.Substring(2, 16)));
+                if (pvData.StartsWith("01", StringComparison.Ordinal) && joining != null && !joining.Joined)
+                {
+                    joining.Joined = true;
+                    Send(ModuleJoined, NextHandle(), Hex.U64(joining.Mac));
+                }
+                return;
+            }
+            if (pvCommand == PublicNetworksRequest)
+            {
+                // The network the coordinator forms: channel, stick, extended PAN id, unique id,
+                // coordinator, PAN id, index.
+                Send(AckReply, handle, AckSent);
+                Send(PublicNetworkReply, handle, Hex.U8(Channel) + Hex.U64(Stick.Mac) + Hex.U64(0xDD00000000000000 | PanId) + Hex.U64(Coordinator.Mac ^ PanId)
+                    + Hex.U64(Coordinator.Mac) + Hex.U16(PanId) + Hex.U8(0));
+                Send(AckReply, handle, AckNetworksComplete);
+                return;
+            }
+            if (pvCommand == OwnershipRequest && pvData.Length == 36)
+            {
+                // key, network index, network key, coordinator: the stick links to it.
+                Send(AckReply, handle, AckSent);
+                bool granted = Hex.ToU64(pvData.Substring(20, 16)) == Coordinator.Mac;
+                if (granted) StackUp = true;
+                Send(OwnershipReply, handle, Hex.U16(granted ? 1 : 0));
+                return;
+            }
             if (pvCommand == LoadScheduleRequest && pvData.Length == 4 + 8 * 4)
             {
                 // The stick's schedule buffer: a byte address, then eight slot values.
@@ -240,7 +305,7 @@ namespace StickStandIn
                 return;
             }
             Send(AckReply, handle, AckSent);
-            if (module == null || !module.Answering || (module != Stick && !StackUp))
+            if (module == null || !module.Answering || !module.Joined || (module != Stick && !StackUp))
             {
                 // Nothing in the network answers: the stick reports the frame undeliverable.
                 Send(AckReply, handle, AckUndeliverable);
@@ -306,6 +371,24 @@ namespace StickStandIn
                     module.ClearGroups();
                     Send(AckReply, handle, AckGroupsCleared + mac);
                     break;
+                case ImageRequest:
+                    if (module == Stick)
+                    {
+                        // The upload follows in raw mode.
+                        Send(AckReply, handle, AckFlashErased);
+                        _lastNak = DateTime.MinValue;
+                        _upload = new ImageReceiver();
+                    }
+                    else if (Image != null)
+                    {
+                        SimulatedModule plug = module;
+                        new Thread(() => SendImage(plug, handle)) { IsBackground = true }.Start();
+                    }
+                    break;
+                case ImageValidationRequest:
+                    DateTime? stamp = ImageReceiver.TimeStamp(module == Stick ? Image : module.Image);
+                    Send(ImageValidationReply, handle, mac + Hex.U32(stamp.HasValue ? (uint)(stamp.Value - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds : 0));
+                    break;
                 case SendScheduleRequest:
                     // One block (1..42) of the stick's buffer goes to the module.
                     int block = Hex.ToInt(args.Substring(0, 2));
@@ -337,6 +420,77 @@ namespace StickStandIn
             }
         }
 
+        /// <summary>
+        /// The image the stick holds, to hand on to plugs.
+        /// </summary>
+        public byte[] Image { get; private set; }
+
+        /// <summary>
+        /// An upload in raw mode: ask for the first block each second, then answer every block.
+        /// </summary>
+        private void ReceiveImage(byte[] pvData)
+        {
+            ImageReceiver upload = _upload;
+            if (!upload.Started && pvData.Length == 0 && (DateTime.UtcNow - _lastNak).TotalSeconds >= 1)
+            {
+                _lastNak = DateTime.UtcNow;
+                _terminal.Write(new[] { ImageReceiver.Nak });
+                return;
+            }
+            byte[] answer = upload.Receive(pvData);
+            if (answer.Length > 0) _terminal.Write(answer);
+            if (upload.Image != null || upload.Cancelled)
+            {
+                if (upload.Image != null) Image = upload.Image;
+                _upload = null;
+                Trace("image received: " + (Image == null ? 0 : Image.Length) + " bytes");
+            }
+        }
+
+        /// <summary>
+        /// The stick sends its image to a plug in blocks of 6400 bytes, reporting each block.
+        /// </summary>
+        private void SendImage(SimulatedModule pvPlug, string pvHandle)
+        {
+            Send(AckReply, pvHandle, AckRemoteFlashErased);
+            int blocks = (Image.Length + 6399) / 6400;
+            for (int block = 1; block <= blocks; block++)
+            {
+                // Each block takes its time over the air.
+                Thread.Sleep(400);
+                PseudoTerminal terminal = _terminal;
+                if (terminal != null) terminal.Write(Encoding.ASCII.GetBytes("OTA Blocknr: " + block + "00\r\n"));
+            }
+            pvPlug.Image = Image;
+            Send(AckReply, pvHandle, AckBootloadDone);
+        }
+
+        /// <summary>
+        /// A plug that is not in the network yet; it asks to join while joining is allowed.
+        /// </summary>
+        public SimulatedModule AddPlug(ulong pvMac, double pvLoadWatts)
+        {
+            SimulatedModule plug = new SimulatedModule(pvMac, SimulatedModule.TypePlug, pvLoadWatts, true, Coordinator.FirmwareDate, "070085000003");
+            plug.Joined = false;
+            plug.FeatureSet = 0;
+            lock (_modules) _modules.Add(plug);
+            return plug;
+        }
+
+        private void RequestJoins()
+        {
+            if (!_joinAllowed || (DateTime.UtcNow - _lastJoinRequest).TotalSeconds < 2) return;
+            _lastJoinRequest = DateTime.UtcNow;
+            foreach (SimulatedModule module in _modules.ToArray())
+                if (!module.Joined) Send(JoinRequest, NextHandle(), Hex.U64(module.Mac));
+        }
+
+        private string NextHandle()
+        {
+            int sequence = Interlocked.Increment(ref _sequence) & 0xFFFF;
+            return Hex.U16(sequence == 0 ? Interlocked.Increment(ref _sequence) & 0xFFFF : sequence);
+        }
+
         private static bool IsKnown(string pvCommand)
         {
             switch (pvCommand)
@@ -345,6 +499,7 @@ namespace StickStandIn
                 case SetClockRequest: case GetClockRequest: case SetRtcRequest: case GetRtcRequest: case PopulateRequest: case PingRequest:
                 case FeatureSetRequest: case ClearGroupsRequest: case TimeBroadcastRequest:
                 case SendScheduleRequest: case ActivateScheduleRequest: case FillScheduleRequest:
+                case ImageRequest: case ImageValidationRequest:
                     return true;
                 default:
                     return false;
@@ -359,7 +514,7 @@ namespace StickStandIn
             List<SimulatedModule> nodes = new List<SimulatedModule>();
             foreach (SimulatedModule module in _modules)
             {
-                if (module.Type == SimulatedModule.TypePlug) nodes.Add(module);
+                if (module.Type == SimulatedModule.TypePlug && module.Joined) nodes.Add(module);
             }
             return nodes;
         }
