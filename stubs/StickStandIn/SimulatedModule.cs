@@ -153,6 +153,15 @@ namespace StickStandIn
         public byte[] Image { get; set; }
 
         /// <summary>
+        /// Starts the image it was sent: its firmware is then the image's.
+        /// </summary>
+        public void ActivateImage()
+        {
+            DateTime? stamp = ImageReceiver.TimeStamp(Image);
+            if (stamp.HasValue) FirmwareDate = stamp.Value;
+        }
+
+        /// <summary>
         /// The schedule runs (switches the relay) while on.
         /// </summary>
         public bool ScheduleOn { get; set; }

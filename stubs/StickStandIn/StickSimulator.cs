@@ -36,6 +36,7 @@ namespace StickStandIn
         private const string PublicNetworksRequest = "0001";
         private const string ImageRequest = "000B";
         private const string ImageValidationRequest = "000C";
+        private const string ImageActivateRequest = "000F";
         private const string OwnershipRequest = "0004";
         private const string JoinPermission = "0007";
         private const string AllowJoiningRequest = "0008";
@@ -83,6 +84,7 @@ namespace StickStandIn
         private const string AckScheduleOff = "00E5";
         private const string AckScheduleFilled = "00FA";
         private const string AckGroupsCleared = "00F9";
+        private const string AckImageActivated = "00E8";
 
         private const string EmptySlot = "FFFFFFFFFFFFFFFF";
 
@@ -389,6 +391,11 @@ namespace StickStandIn
                     DateTime? stamp = ImageReceiver.TimeStamp(module == Stick ? Image : module.Image);
                     Send(ImageValidationReply, handle, mac + Hex.U32(stamp.HasValue ? (uint)(stamp.Value - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds : 0));
                     break;
+                case ImageActivateRequest:
+                    // A plug restarts at once; the coordinator confirms first.
+                    module.ActivateImage();
+                    if (module.Type != SimulatedModule.TypePlug) Send(AckReply, handle, AckImageActivated + mac);
+                    break;
                 case SendScheduleRequest:
                     // One block (1..42) of the stick's buffer goes to the module.
                     int block = Hex.ToInt(args.Substring(0, 2));
@@ -499,7 +506,7 @@ namespace StickStandIn
                 case SetClockRequest: case GetClockRequest: case SetRtcRequest: case GetRtcRequest: case PopulateRequest: case PingRequest:
                 case FeatureSetRequest: case ClearGroupsRequest: case TimeBroadcastRequest:
                 case SendScheduleRequest: case ActivateScheduleRequest: case FillScheduleRequest:
-                case ImageRequest: case ImageValidationRequest:
+                case ImageRequest: case ImageValidationRequest: case ImageActivateRequest:
                     return true;
                 default:
                     return false;

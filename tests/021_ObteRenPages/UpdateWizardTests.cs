@@ -101,5 +101,44 @@ namespace Valnelix.Tests.UpdateWizard
                 }
             }
         }
+
+        // Job 3, behind the checks: with the preparation page's defaults (install and activate by
+        // themselves) the firmware page sends the new image to the stand-in's plugs and shows the
+        // progress, the activation page activates it, and then the plugs report the new version.
+        [Fact]
+        public void FirmwareSentActivatedAndReported()
+        {
+            using (var stick = new StickSimulator(3))
+            {
+                stick.Start();
+                using (var w = new WizardHost("/comport=" + stick.PortName))
+                {
+                    PWNetwork netw = w.Behind(stick);
+                    PWModule[] plugs = netw.Modules.Where(m => m.Type == PWModule.TYPE_NR).ToArray();
+                    FirmwareUpdate[] updates = plugs.Select(m => w.Offer(m, "2012-03-01")).ToArray();
+
+                    w.Ui(() => w.Form.GotoPage("PreparationPage"));
+                    w.Next();
+                    w.Answer(DialogResult.Yes, 10);
+                    FirmwareUpdatePage page = w.Await<FirmwareUpdatePage>(60);
+                    ListView list = w.Find<ListView>(page, "lvModules");
+                    var shown = new System.Collections.Generic.HashSet<string>();
+                    Assert.True(w.WaitFor(() =>
+                    {
+                        foreach (ListViewItem item in list.Items)
+                            shown.Add(item.SubItems["status"].Text);
+                        return updates.All(u => u.ReadyForActivate);
+                    }, 180), "not sent: " + string.Join(", ", updates.Select(u => u.Phase)));
+                    Assert.Contains(shown, t => t.EndsWith("%"));
+                    Assert.All(plugs, m => Assert.Equal(new DateTime(2012, 3, 1), stick.Find(m.MACId).Image == null ? DateTime.MinValue : ImageReceiver.TimeStamp(stick.Find(m.MACId).Image).Value));
+
+                    w.Await<FirmwareActivatePage>(120);
+                    Assert.True(w.WaitFor(() => updates.All(u => u.IsActivated), 180), "not activated: " + string.Join(", ", updates.Select(u => u.Phase)));
+                    foreach (PWModule mod in plugs)
+                        PWCore.QueryInfoWait(mod, 3, 1);
+                    Assert.All(plugs, m => Assert.Equal("2012-03-01", m.FirmwareDate));
+                }
+            }
+        }
     }
 }

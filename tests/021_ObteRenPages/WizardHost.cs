@@ -78,7 +78,7 @@ namespace Valnelix.Tests.UpdateWizard
             InventoryScanThread.StartThread(netw);
             Assert.True(WaitFor(() => !InventoryScanThread.IsThreadRunning(netw), 60), "inventory");
             AcceptModulesThread.StartThread(netw);
-            Assert.True(WaitFor(() => netw.Modules.Count(m => m.Type == PWModule.TYPE_NR && m.Online) == stick.Modules.Count - 2, 60), "plugs");
+            Assert.True(WaitFor(() => netw.Modules.Count(m => m.Type == PWModule.TYPE_NR && m.Online) == stick.Modules.Count - 2, 60), "plugs " + string.Join(";", netw.Modules.Select(m => m.MACAddress + "/" + m.Type + "/" + m.Online + "/" + m.LastSeenDate)) + " acc=" + AcceptModulesThread.IsThreadRunning(netw));
             AcceptModulesThread.StopThread(netw);
             foreach (PWModule mod in extra)
                 netw.AddModule(mod);
@@ -88,15 +88,19 @@ namespace Valnelix.Tests.UpdateWizard
 
         /// <summary>
         /// A firmware update to the given version for the module, as the portal offers it, and
-        /// its image as the update check page downloads it.
+        /// its image as the update check page downloads it (the stand-in reads the image's time
+        /// stamp from its first four bytes).
         /// </summary>
         public FirmwareUpdate Offer(PWModule mod, string version)
         {
-            FirmwareUpdate fu = new FirmwareUpdate(mod, mod.HardwareVersion, version, "image.bin", 4096);
+            FirmwareUpdate fu = new FirmwareUpdate(mod, mod.HardwareVersion, version, "image.bin", 40000);
             PWPortal.FirmwareUpdates[mod] = fu;
+            uint seconds = (uint)(fu.ImageTimeStamp.Value - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            byte[] image = Enumerable.Range(0, fu.ImageSize).Select(i => (byte)(i * 7)).ToArray();
+            for (int i = 0; i < 4; i++)
+                image[i] = (byte)(seconds >> (24 - 8 * i));
             string file = Path.Combine(_dir, fu.HardwareType + ".bin");
-            if (!File.Exists(file))
-                File.WriteAllBytes(file, Enumerable.Range(0, 4096).Select(i => (byte)(i * 7)).ToArray());
+            File.WriteAllBytes(file, image);
             PWPortal.FirmwareFiles[fu.HardwareType] = file;
             return fu;
         }

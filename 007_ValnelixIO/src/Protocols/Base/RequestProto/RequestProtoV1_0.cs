@@ -315,6 +315,9 @@ namespace Valnelix.IO.Protocols.Base.RequestProto
                 // Set before the frame goes out, since the reply may come in at once.
                 CommandState = PWCommandState.WaitingResponse;
                 NetworkInterface.SendCommandToPort(SendableCommand);
+                // Without a reply to wait for, the frame sent is the whole command.
+                if (pvItems == null || pvItems.Length == 0)
+                    CommandState = PWCommandState.Success;
                 CallNetHandler();
                 return;
             }
