@@ -687,7 +687,7 @@ namespace ObteRen.Pages
 							Wizard.Status = _T("{Sending switching groups(s)...}");
 							tmStatus.Interval = 2000;
 						}
-						else if (SendScheduleThread.IsRunning(Network))
+						else if (SendScheduleThread.ModulesToSendCount > 0)
 						{
 							Wizard.Status = _T("{Sending schedule(s)...}");
 							tmStatus.Interval = 2000;

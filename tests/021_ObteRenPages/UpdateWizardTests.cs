@@ -140,5 +140,58 @@ namespace Valnelix.Tests.UpdateWizard
                 }
             }
         }
+
+        // Job 4, behind the checks: after the coordinator's activation (the stick has lost its
+        // link), the rebuild page links the stick to the coordinator again, accepts the plugs and
+        // sends their groups and schedules again; the finish page ends the wizard by itself, with
+        // the source to restart (/restart).
+        [Fact]
+        public void NetworkRebuiltAndWizardEndsForRestart()
+        {
+            using (var stick = new StickSimulator(3))
+            {
+                stick.Start();
+                using (var w = new WizardHost("/comport=" + stick.PortName, "/createapps", "/restart=" + System.IO.Path.Combine(WizardHost.Bin, "ZenmeVio.exe")))
+                {
+                    PWNetwork netw = w.Behind(stick);
+                    PWModule[] plugs = netw.Modules.Where(m => m.Type == PWModule.TYPE_NR).ToArray();
+                    PWSchedule sched = PWCore.AddNewSchedule("Night");
+                    sched.ScheduleValues = Enumerable.Range(0, 672).Select(i => i % 96 < 28 ? 0 : -1).ToArray();
+                    sched.Store();
+                    PWScheduleItem.Set(plugs[0].Appliance, sched.Id, 1);
+                    ushort crc = PWCore.ScheduleCRC(sched, plugs[0]);
+                    SimulatedModule grouped = stick.Find(plugs[1].MACId);
+                    grouped.AddGroup(0x0123456789ABCDEF, 1);
+                    // As the pages before leave it: every module has its update, the stick's none.
+                    foreach (PWModule mod in plugs.Concat(new[] { netw.NC }))
+                    {
+                        FirmwareUpdate fu = w.Offer(mod, "2012-03-01");
+                        fu.ReadyForActivate = fu.IsActivated = true;
+                    }
+                    PWPortal.FirmwareUpdates[netw.MC] = new FirmwareUpdate(netw.MC);
+                    stick.StackUp = false;
+
+                    var data = (UpdateWizardData)w.Form.WizardData;
+                    bool finished = false;
+                    w.Ui(() =>
+                    {
+                        data.Network = netw;
+                        data.PortName = PWCore.GetPortName(netw);
+                        data.ModulesToUpdate.AddRange(netw.Modules);
+                        w.Page<FinishPage>().VisibleChanged += (s, e) => finished |= ((Control)s).Visible;
+                        w.Form.GotoPage("NetworkRebuildPage");
+                    });
+                    Assert.True(w.WaitEnded(300), "wizard still open");
+
+                    Assert.True(finished);
+                    Assert.True(stick.StackUp);
+                    Assert.All(plugs, m => Assert.True(m.Online));
+                    Assert.Equal(0, grouped.GroupCount);
+                    Assert.True(stick.Find(plugs[0].MACId).ScheduleOn);
+                    Assert.Equal(crc, stick.Find(plugs[0].MACId).ScheduleCrc);
+                    Assert.Equal(System.IO.Path.Combine(WizardHost.Bin, "ZenmeVio.exe"), PWSettings.RestartProg);
+                }
+            }
+        }
     }
 }

@@ -78,8 +78,11 @@ namespace Valnelix.Tests.UpdateWizard
             InventoryScanThread.StartThread(netw);
             Assert.True(WaitFor(() => !InventoryScanThread.IsThreadRunning(netw), 60), "inventory");
             AcceptModulesThread.StartThread(netw);
-            Assert.True(WaitFor(() => netw.Modules.Count(m => m.Type == PWModule.TYPE_NR && m.Online) == stick.Modules.Count - 2, 60), "plugs " + string.Join(";", netw.Modules.Select(m => m.MACAddress + "/" + m.Type + "/" + m.Online + "/" + m.LastSeenDate)) + " acc=" + AcceptModulesThread.IsThreadRunning(netw));
+            Assert.True(WaitFor(() => netw.Modules.Count(m => m.Type == PWModule.TYPE_NR && m.Online) == stick.Modules.Count - 2, 60), "plugs");
             AcceptModulesThread.StopThread(netw);
+            // Read before by the source's own threads, as the plugs' schedules need them.
+            foreach (PWModule mod in netw.Modules.Where(m => m.Type == PWModule.TYPE_NR))
+                Assert.True(PWCore.QueryCalibrationWait(mod, 5, 2), "calibration");
             foreach (PWModule mod in extra)
                 netw.AddModule(mod);
             UpdateWizardData.AllUpdatableModules.AddRange(netw.Modules);

@@ -300,6 +300,8 @@ namespace Valnelix.Core.Threads {
                         ScanPortsThread.ScanPort(netw.FullPortName, false);
                     return;
                 }
+                // Its port is open: the network is in use again (as a port scan would mark it).
+                netw.Active = true;
 
                 AcceptModulesThread t = CreateThread(netw);
                 t.SedOnly = sedonly;
