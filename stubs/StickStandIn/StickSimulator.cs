@@ -4,7 +4,7 @@
 // information, log data, relay, clock and real time clock, ping, feature set, group table
 // clearing, time broadcast interval, schedules (load, send, activate, fill), joining (allow,
 // join requests and permission, module joined), the public network search and ownership, and
-// firmware images (upload to the stick, hand-on to a plug, validation). Every reply is computed
+// firmware images (upload to the stick, hand-on to a plug, validation, activation). Every reply is computed
 // from the simulated modules' state. It replaces the real stick and plugs, which these machines
 // lack.
 using System;
