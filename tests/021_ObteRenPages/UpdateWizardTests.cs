@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -56,7 +55,7 @@ namespace Valnelix.Tests.UpdateWizard
                 Assert.Empty(UpdateWizardData.AllUpdatableModules);
             }
         }
-   
+
         // Job 2, behind the checks: the preparation page sets the update options, the switches
         // check lists the switch that gets new firmware (asleep, so the user is asked before going
         // on), and the modules check lists the plugs, which come online again.
@@ -130,7 +129,7 @@ namespace Valnelix.Tests.UpdateWizard
                         return updates.All(u => u.ReadyForActivate);
                     }, 180), "not sent: " + string.Join(", ", updates.Select(u => u.Phase)));
                     Assert.Contains(shown, t => t.EndsWith("%"));
-                    Assert.All(plugs, m => Assert.Equal(new DateTime(2012, 3, 1), stick.Find(m.MACId).Image == null ? DateTime.MinValue : ImageReceiver.TimeStamp(stick.Find(m.MACId).Image).Value));
+                    Assert.All(plugs, m => Assert.Equal((DateTime?)new DateTime(2012, 3, 1), ImageReceiver.TimeStamp(stick.Find(m.MACId).Image)));
 
                     w.Await<FirmwareActivatePage>(120);
                     Assert.True(w.WaitFor(() => updates.All(u => u.IsActivated), 180), "not activated: " + string.Join(", ", updates.Select(u => u.Phase)));

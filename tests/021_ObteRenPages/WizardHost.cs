@@ -66,14 +66,16 @@ namespace Valnelix.Tests.UpdateWizard
 
         /// <summary>
         /// Behind the licence, software and firmware checks of the update check page: the port
-        /// scan has found the stick, the coordinator is online, its plugs have answered, and each
-        /// module given has a firmware update on offer with its image downloaded.
+        /// scan has found the stick, the inventory has read the coordinator's plugs and they have
+        /// answered (their calibration read before, as the source's threads do), and the network's
+        /// modules (with the extra ones) are the updatable modules.
         /// </summary>
         public PWNetwork Behind(StickSimulator stick, params PWModule[] extra)
         {
             ScanPortsThread.StartThread(PWSettings.ComPortNames);
             Assert.True(WaitFor(() => !ScanPortsThread.IsRunning, 60), "port scan");
             PWNetwork netw = Assert.Single(PWCore.OpenNetworks);
+            ScanPortsThread.FoundMCs.Clear();
             netw.StackWasUp = true;
             InventoryScanThread.StartThread(netw);
             Assert.True(WaitFor(() => !InventoryScanThread.IsThreadRunning(netw), 60), "inventory");
@@ -202,6 +204,7 @@ namespace Valnelix.Tests.UpdateWizard
                 _ended.WaitOne(30000);
             }
             PWCore.Exit();
+            Valnelix.IO.Network.PWNetworks.ResetApi();
             UpdateWizardData.AllUpdatableModules.Clear();
             UpdateWizardData.Terminate = UpdateWizardData.AutoUpdate = UpdateWizardData.AutoActivate = false;
             UpdateWizardData.AutoRestartSource = UpdateWizardData.AutoRestartSourceAfterPreparation = false;
