@@ -16,11 +16,13 @@ namespace SyteRio
         private static int _progress = 0;
         private static int _pct = 0;
         private static bool _busyTerminating = false;
+        private static System.Threading.Thread _mainThread;
 
         [STAThread]
         [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.Demand, Flags=System.Security.Permissions.SecurityPermissionFlag.ControlAppDomain)]
         static void Main(string[] args)
         {
+            _mainThread = System.Threading.Thread.CurrentThread;
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             PWApplication.StartupPath = Application.StartupPath;
@@ -77,7 +79,9 @@ namespace SyteRio
                 else
                     if (PWSettings.RestartProg != null)
                     {
-                        PWApplication.StartProgram(new FileInfo(PWSettings.RestartProg), PWSettings.DatabasePath, PWSettings.ApplicationPath);
+                        // The path goes without its closing backslash, which would escape the quote
+                        // after it (Mono refuses such a command line); /path= adds it again.
+                        PWApplication.StartProgram(new FileInfo(PWSettings.RestartProg), PWSettings.DatabasePath, PWSettings.ApplicationPath.TrimEnd('\\'));
                         Exception ex = PWApplication.LastProcessError;
                         if (ex != null) MessageBox.Show(null, "Error restarting application: " + ex.Message, "Valnelix", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
@@ -202,6 +206,9 @@ namespace SyteRio
 
         static void Application_ApplicationExit(object sender, EventArgs e)
         {
+            // Mono raises ApplicationExit also when the splash thread's message loop ends before
+            // the main form's has started: only the main thread's exit ends the program.
+            if (System.Threading.Thread.CurrentThread != _mainThread) return;
             // MainForm.Instance may be null or already closed; the exception is ignored.
             try { ((Form)MainForm.Instance).Close(); }
             catch { }

@@ -1,8 +1,12 @@
 // Stand-in for the USB stick and the plugs of its network, reachable as a serial port (a
 // pseudo-terminal). It answers the frames the Valnelix.IO library sends, per the library's
 // protocol definition: stack status, module info, node table (populate), calibration, power
-// information, log data, relay, clock and real time clock, ping. Every reply is computed from
-// the simulated modules' state. It replaces the real stick and plugs, which these machines lack.
+// information, log data, relay, clock and real time clock, ping, reset, feature set, group table
+// clearing, time broadcast interval, schedules (load, send, activate, fill), joining (allow,
+// join requests and permission, module joined), the public network search and ownership, and
+// firmware images (upload to the stick, hand-on to a plug, validation, activation). Every reply is computed
+// from the simulated modules' state. It replaces the real stick and plugs, which these machines
+// lack.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -19,6 +23,7 @@ namespace StickStandIn
         private const string Header = "\x05\x05\x03\x03";
 
         // Requests (numbers of the library's command classes).
+        private const string ResetRequest = "0009";
         private const string StackStatusRequest = "000A";
         private const string PingRequest = "000D";
         private const string PowerInfoRequest = "0012";
@@ -31,6 +36,20 @@ namespace StickStandIn
         private const string GetRtcRequest = "0029";
         private const string GetClockRequest = "003E";
         private const string ReadFlashRequest = "0048";
+        private const string FeatureSetRequest = "005F";
+        private const string TimeBroadcastRequest = "004A";
+        private const string PublicNetworksRequest = "0001";
+        private const string ImageRequest = "000B";
+        private const string ImageValidationRequest = "000C";
+        private const string ImageActivateRequest = "000F";
+        private const string OwnershipRequest = "0004";
+        private const string JoinPermission = "0007";
+        private const string AllowJoiningRequest = "0008";
+        private const string LoadScheduleRequest = "003B";
+        private const string SendScheduleRequest = "003C";
+        private const string ActivateScheduleRequest = "0040";
+        private const string FillScheduleRequest = "0059";
+        private const string ClearGroupsRequest = "0058";
 
         // Replies (numbers given to the reply classes in the library's protocol definition).
         private const string AckReply = "0000";
@@ -43,8 +62,16 @@ namespace StickStandIn
         private const string GetRtcReply = "002A";
         private const string GetClockReply = "003F";
         private const string ReadFlashReply = "0049";
+        private const string FeatureSetReply = "0060";
+        private const string SendScheduleReply = "003C";
+        private const string PublicNetworkReply = "0002";
+        private const string ImageValidationReply = "0011";
+        private const string OwnershipReply = "0005";
+        private const string JoinRequest = "000E";
+        private const string ModuleJoined = "001B";
 
         // Acknowledge codes.
+        private const string AckResetDone = "00F2";
         private const string AckSent = "00C1";
         private const string AckInvalid = "00C2";
         private const string AckClockSet = "00D7";
@@ -52,17 +79,34 @@ namespace StickStandIn
         private const string AckRelayOff = "00DE";
         private const string AckRtcSet = "00DF";
         private const string AckUndeliverable = "00E1";
+        private const string AckTimeBroadcast = "00F1";
+        private const string AckJoiningAllowed = "00D9";
+        private const string AckJoiningClosed = "00DD";
+        private const string AckNetworksComplete = "00CE";
+        private const string AckBootloadDone = "00C9";
+        private const string AckFlashErased = "00CF";
+        private const string AckRemoteFlashErased = "00D0";
+        private const string AckScheduleOn = "00E4";
+        private const string AckScheduleOff = "00E5";
+        private const string AckScheduleFilled = "00FA";
+        private const string AckGroupsCleared = "00F9";
+        private const string AckImageActivated = "00E8";
 
         private const string EmptySlot = "FFFFFFFFFFFFFFFF";
 
         private static readonly Regex FrameRegex = new Regex("\x05\x05\x03\x03(?<Command>[0-9A-F]{4})(?<Data>[0-9A-F]*)(?<Crc>[0-9A-F]{4})\r\n");
 
         private readonly List<SimulatedModule> _modules = new List<SimulatedModule>();
+        private readonly ushort[] _scheduleBuffer = new ushort[SimulatedModule.ScheduleSlots];
         private readonly StringBuilder _buffer = new StringBuilder();
         private PseudoTerminal _terminal;
         private Thread _reader;
         private volatile bool _running;
         private int _sequence;
+        private volatile bool _joinAllowed;
+        private ImageReceiver _upload;
+        private DateTime _lastNak;
+        private DateTime _lastJoinRequest;
 
         /// <summary>
         /// A stick with a network coordinator and the given number of plugs.
@@ -152,8 +196,14 @@ namespace StickStandIn
             while (_running)
             {
                 byte[] data = _terminal.Read(200);
+                if (_upload != null)
+                {
+                    ReceiveImage(data);
+                    continue;
+                }
                 if (data.Length == 0)
                 {
+                    RequestJoins();
                     continue;
                 }
                 _buffer.Append(Encoding.ASCII.GetString(data));
@@ -206,14 +256,64 @@ namespace StickStandIn
                 return;
             }
 
+            if (pvCommand == AllowJoiningRequest && pvData.Length >= 2)
+            {
+                _joinAllowed = pvData.StartsWith("01", StringComparison.Ordinal);
+                Send(AckReply, handle, AckSent);
+                Send(AckReply, handle, _joinAllowed ? AckJoiningAllowed : AckJoiningClosed);
+                return;
+            }
+            if (pvCommand == JoinPermission && pvData.Length == 18)
+            {
+                // The host allows (or refuses) a plug waiting to join: it joins the coordinator.
+                Send(AckReply, handle, AckSent);
+                SimulatedModule joining = Find(Hex.ToU64(pvData.Substring(2, 16)));
+                if (pvData.StartsWith("01", StringComparison.Ordinal) && joining != null && !joining.Joined)
+                {
+                    joining.Joined = true;
+                    Send(ModuleJoined, NextHandle(), Hex.U64(joining.Mac));
+                }
+                return;
+            }
+            if (pvCommand == PublicNetworksRequest)
+            {
+                // The network the coordinator forms: channel, stick, extended PAN id, unique id,
+                // coordinator, PAN id, index.
+                Send(AckReply, handle, AckSent);
+                Send(PublicNetworkReply, handle, Hex.U8(Channel) + Hex.U64(Stick.Mac) + Hex.U64(0xDD00000000000000 | PanId) + Hex.U64(Coordinator.Mac ^ PanId)
+                    + Hex.U64(Coordinator.Mac) + Hex.U16(PanId) + Hex.U8(0));
+                Send(AckReply, handle, AckNetworksComplete);
+                return;
+            }
+            if (pvCommand == OwnershipRequest && pvData.Length == 36)
+            {
+                // key, network index, network key, coordinator: the stick links to it.
+                Send(AckReply, handle, AckSent);
+                bool granted = Hex.ToU64(pvData.Substring(20, 16)) == Coordinator.Mac;
+                if (granted) StackUp = true;
+                Send(OwnershipReply, handle, Hex.U16(granted ? 1 : 0));
+                return;
+            }
+            if (pvCommand == LoadScheduleRequest && pvData.Length == 4 + 8 * 4)
+            {
+                // The stick's schedule buffer: a byte address, then eight slot values.
+                int slot = Hex.ToInt(pvData.Substring(0, 4)) / 2;
+                for (int i = 0; i < 8 && slot + i < _scheduleBuffer.Length; i++)
+                    _scheduleBuffer[slot + i] = (ushort)Hex.ToInt(pvData.Substring(4 + 4 * i, 4));
+                Send(AckReply, handle, AckSent);
+                return;
+            }
+
             SimulatedModule module = pvData.Length >= 16 ? Find(Hex.ToU64(pvData.Substring(0, 16))) : null;
-            if (!IsKnown(pvCommand) || pvData.Length < 16)
+            // A module whose firmware knows no feature set gets the request refused like any
+            // unknown command.
+            if (!IsKnown(pvCommand) || pvData.Length < 16 || (pvCommand == FeatureSetRequest && (module == null || module.FeatureSet == null)))
             {
                 Send(AckReply, handle, AckInvalid);
                 return;
             }
             Send(AckReply, handle, AckSent);
-            if (module == null || (module != Stick && !StackUp))
+            if (module == null || !module.Answering || !module.Joined || (module != Stick && !StackUp))
             {
                 // Nothing in the network answers: the stick reports the frame undeliverable.
                 Send(AckReply, handle, AckUndeliverable);
@@ -225,6 +325,10 @@ namespace StickStandIn
             DateTime now = module.Now;
             switch (pvCommand)
             {
+                case ResetRequest:
+                    // The module acknowledges and starts again.
+                    Send(AckReply, handle, AckResetDone + mac);
+                    break;
                 case ModuleInfoRequest:
                     byte flags = (byte)(module.RelayOn ? 1 : 0);
                     Send(ModuleInfoReply, handle, mac + Hex.U8(now.Year - 2000) + Hex.U8(now.Month) + Hex.U16(SimulatedModule.MinutesOfMonth(now))
@@ -258,7 +362,7 @@ namespace StickStandIn
                     Send(AckReply, handle, AckClockSet + mac);
                     break;
                 case GetClockRequest:
-                    Send(GetClockReply, handle, mac + Hex.U8(now.Hour) + Hex.U8(now.Minute) + Hex.U8(now.Second) + Hex.U8(SimulatedModule.DayOfWeek(now)) + Hex.U8(0) + Hex.U16(0));
+                    Send(GetClockReply, handle, mac + Hex.U8(now.Hour) + Hex.U8(now.Minute) + Hex.U8(now.Second) + Hex.U8(SimulatedModule.DayOfWeek(now)) + Hex.Bool(module.ScheduleOn) + Hex.U16(module.ScheduleCrc));
                     break;
                 case SetRtcRequest:
                     // BCD: second, minute, hour, day of week, day, month, year
@@ -275,6 +379,57 @@ namespace StickStandIn
                     List<SimulatedModule> nodes = module == Coordinator ? NodeTable() : new List<SimulatedModule>();
                     Send(PopulateReply, handle, mac + (index < nodes.Count ? Hex.U64(nodes[index].Mac) : EmptySlot) + Hex.U8(index));
                     break;
+                case ClearGroupsRequest:
+                    module.ClearGroups();
+                    Send(AckReply, handle, AckGroupsCleared + mac);
+                    break;
+                case ImageRequest:
+                    if (module == Stick)
+                    {
+                        // The upload follows in raw mode.
+                        Send(AckReply, handle, AckFlashErased);
+                        _lastNak = DateTime.MinValue;
+                        _upload = new ImageReceiver();
+                    }
+                    else if (Image != null)
+                    {
+                        SimulatedModule plug = module;
+                        new Thread(() => SendImage(plug, handle)) { IsBackground = true }.Start();
+                    }
+                    break;
+                case ImageValidationRequest:
+                    DateTime? stamp = ImageReceiver.TimeStamp(module == Stick ? Image : module.Image);
+                    Send(ImageValidationReply, handle, mac + Hex.U32(stamp.HasValue ? (uint)(stamp.Value - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds : 0));
+                    break;
+                case ImageActivateRequest:
+                    // A plug restarts at once; the coordinator confirms first.
+                    module.ActivateImage();
+                    if (module.Type != SimulatedModule.TypePlug) Send(AckReply, handle, AckImageActivated + mac);
+                    break;
+                case SendScheduleRequest:
+                    // One block (1..42) of the stick's buffer goes to the module.
+                    int block = Hex.ToInt(args.Substring(0, 2));
+                    int per = SimulatedModule.ScheduleSlots / 42;
+                    ushort[] values = new ushort[per];
+                    Array.Copy(_scheduleBuffer, (block - 1) * per, values, 0, per);
+                    module.SetSchedule((block - 1) * per, values);
+                    Send(SendScheduleReply, handle, mac + Hex.U8(block));
+                    break;
+                case ActivateScheduleRequest:
+                    module.ScheduleOn = args.StartsWith("01", StringComparison.Ordinal);
+                    Send(AckReply, handle, (module.ScheduleOn ? AckScheduleOn : AckScheduleOff) + mac);
+                    break;
+                case FillScheduleRequest:
+                    module.FillSchedule((ushort)Hex.ToInt(args.Substring(0, 4)));
+                    Send(AckReply, handle, AckScheduleFilled + mac);
+                    break;
+                case TimeBroadcastRequest:
+                    Send(AckReply, handle, AckTimeBroadcast + mac);
+                    break;
+                case FeatureSetRequest:
+                    // The feature bits travel inverted.
+                    Send(FeatureSetReply, handle, mac + Hex.U64(~module.FeatureSet.Value));
+                    break;
                 case PingRequest:
                     DateTime sent = DateTime.UtcNow;
                     Send(PingReply, handle, mac + Hex.U8(module.SignalStrength) + Hex.U8(Math.Max(0, module.SignalStrength - 3)) + Hex.U16((int)(DateTime.UtcNow - sent).TotalMilliseconds + 8));
@@ -282,12 +437,87 @@ namespace StickStandIn
             }
         }
 
+        /// <summary>
+        /// The image the stick holds, to hand on to plugs.
+        /// </summary>
+        public byte[] Image { get; private set; }
+
+        /// <summary>
+        /// An upload in raw mode: ask for the first block each second, then answer every block.
+        /// </summary>
+        private void ReceiveImage(byte[] pvData)
+        {
+            ImageReceiver upload = _upload;
+            if (!upload.Started && pvData.Length == 0 && (DateTime.UtcNow - _lastNak).TotalSeconds >= 1)
+            {
+                _lastNak = DateTime.UtcNow;
+                _terminal.Write(new[] { ImageReceiver.Nak });
+                return;
+            }
+            byte[] answer = upload.Receive(pvData);
+            if (answer.Length > 0) _terminal.Write(answer);
+            if (upload.Image != null || upload.Cancelled)
+            {
+                if (upload.Image != null) Image = upload.Image;
+                _upload = null;
+                Trace("image received: " + (Image == null ? 0 : Image.Length) + " bytes");
+            }
+        }
+
+        /// <summary>
+        /// The stick sends its image to a plug in blocks of 6400 bytes, reporting each block.
+        /// </summary>
+        private void SendImage(SimulatedModule pvPlug, string pvHandle)
+        {
+            Send(AckReply, pvHandle, AckRemoteFlashErased);
+            int blocks = (Image.Length + 6399) / 6400;
+            for (int block = 1; block <= blocks; block++)
+            {
+                // Each block takes its time over the air.
+                Thread.Sleep(400);
+                PseudoTerminal terminal = _terminal;
+                if (terminal != null) terminal.Write(Encoding.ASCII.GetBytes("OTA Blocknr: " + block + "00\r\n"));
+            }
+            pvPlug.Image = Image;
+            Send(AckReply, pvHandle, AckBootloadDone);
+        }
+
+        /// <summary>
+        /// A plug that is not in the network yet; it asks to join while joining is allowed.
+        /// </summary>
+        public SimulatedModule AddPlug(ulong pvMac, double pvLoadWatts)
+        {
+            SimulatedModule plug = new SimulatedModule(pvMac, SimulatedModule.TypePlug, pvLoadWatts, true, Coordinator.FirmwareDate, "070085000003");
+            plug.Joined = false;
+            plug.FeatureSet = 0;
+            lock (_modules) _modules.Add(plug);
+            return plug;
+        }
+
+        private void RequestJoins()
+        {
+            if (!_joinAllowed || (DateTime.UtcNow - _lastJoinRequest).TotalSeconds < 2) return;
+            _lastJoinRequest = DateTime.UtcNow;
+            foreach (SimulatedModule module in _modules.ToArray())
+                if (!module.Joined) Send(JoinRequest, NextHandle(), Hex.U64(module.Mac));
+        }
+
+        private string NextHandle()
+        {
+            int sequence = Interlocked.Increment(ref _sequence) & 0xFFFF;
+            return Hex.U16(sequence == 0 ? Interlocked.Increment(ref _sequence) & 0xFFFF : sequence);
+        }
+
         private static bool IsKnown(string pvCommand)
         {
             switch (pvCommand)
             {
+                case ResetRequest:
                 case ModuleInfoRequest: case CalibrationRequest: case PowerInfoRequest: case ReadFlashRequest: case RelayRequest:
                 case SetClockRequest: case GetClockRequest: case SetRtcRequest: case GetRtcRequest: case PopulateRequest: case PingRequest:
+                case FeatureSetRequest: case ClearGroupsRequest: case TimeBroadcastRequest:
+                case SendScheduleRequest: case ActivateScheduleRequest: case FillScheduleRequest:
+                case ImageRequest: case ImageValidationRequest: case ImageActivateRequest:
                     return true;
                 default:
                     return false;
@@ -302,7 +532,7 @@ namespace StickStandIn
             List<SimulatedModule> nodes = new List<SimulatedModule>();
             foreach (SimulatedModule module in _modules)
             {
-                if (module.Type == SimulatedModule.TypePlug) nodes.Add(module);
+                if (module.Type == SimulatedModule.TypePlug && module.Joined) nodes.Add(module);
             }
             return nodes;
         }

@@ -827,8 +827,8 @@ namespace Valnelix.Settings {
             get
             {
                 var bv = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                // a host without an entry assembly (a test runner's app domain) gives this library's version
-                Version build = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
+                // A host without an entry assembly (a test runner) takes this library's build.
+                Version build = (Assembly.GetEntryAssembly() ?? typeof(PWSettings).Assembly).GetName().Version;
                 bv = bv.AddDays(build.Build);
                 return bv.ToUniversalTime();
             }

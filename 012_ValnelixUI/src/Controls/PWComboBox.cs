@@ -20,7 +20,8 @@ namespace Valnelix.UI.Controls
         }
 
         /// <summary>
-        /// The items; setting binds the combo box to the list (null empties it).
+        /// The items; setting binds the combo box to the list (null empties it). The list read back
+        /// is live: an item added to it shows in the combo box.
         /// </summary>
         [Browsable(false), DefaultValue(null)]
         public IList<PWItem> Data
@@ -29,10 +30,10 @@ namespace Valnelix.UI.Controls
             set
             {
                 string display = DisplayMember, valueMember = ValueMember;
-                _data = value;
+                _data = value == null ? null : new BindingList<PWItem>(value);
                 DataSource = null;
-                if (value != null)
-                    DataSource = value;
+                if (_data != null)
+                    DataSource = _data;
                 DisplayMember = display;
                 ValueMember = valueMember;
             }
@@ -46,26 +47,22 @@ namespace Valnelix.UI.Controls
         }
 
         /// <summary>
-        /// The key of the selected item; setting selects the item with that key (an item whose
-        /// key is null for null) or none when no item has it.
+        /// The selected item's key (DataValue), null when none is selected. Setting selects the
+        /// first item with that key (null too); a key that no item has clears the selection.
         /// </summary>
-        [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        [Browsable(false), DefaultValue(null)]
         public new object SelectedValue
         {
-            get { return base.SelectedValue; }
+            get
+            {
+                PWItem item = SelectedItem as PWItem;
+                return item == null ? null : item.DataValue;
+            }
             set
             {
-                if (_data == null)
-                {
-                    if (value == null)
-                        SelectedIndex = -1;
-                    else
-                        base.SelectedValue = value;
-                    return;
-                }
                 int index = -1;
-                for (int i = 0; i < _data.Count && index < 0; i++)
-                    if (Equals(_data[i].DataValue, value))
+                for (int i = 0; i < Items.Count && index < 0; i++)
+                    if (Items[i] is PWItem && Equals(((PWItem)Items[i]).DataValue, value))
                         index = i;
                 SelectedIndex = index;
             }
