@@ -244,6 +244,7 @@ namespace ZenmeVio
     {
       try
       {
+        SplashForm.Kill(); // its thread ends here, not aborted in the middle of a message at the process end
         System.Windows.Forms.Application.Exit();
       }
       catch { }

@@ -63,6 +63,17 @@ namespace Valnelix.Tests.ZenmeVio
             return null;
         }
 
+        /// <summary>
+        /// Selects the object's node (expanding its parents) in an update: Mono's X11 driver can
+        /// wait forever for the expose event of the scroll that an expand makes.
+        /// </summary>
+        private static void Select(PWLevelTreeView tree, PWClassObject obj)
+        {
+            tree.BeginUpdate();
+            tree.SelectedNode = Node(tree.Nodes, obj);
+            tree.EndUpdate();
+        }
+
         private static List<PWClassObject> Objects(PWListView lv)
         {
             return lv.Items.Cast<ListViewItem>().Select(i => lv.GetObject(i)).ToList();
@@ -156,7 +167,7 @@ namespace Valnelix.Tests.ZenmeVio
             _z.Ui(() => _z.Find<PWImageControl>(graphs, "btRefreshTree").PerformClick());
             Func<PWClassObject, int, string> show = (obj, p) => _z.Ui(() =>
             {
-                tree.SelectedNode = Node(tree.Nodes, obj);
+                Select(tree, obj);
                 date.Value = day;
                 period.SelectedIndex = p;
                 return total.Text;
@@ -222,14 +233,13 @@ namespace Valnelix.Tests.ZenmeVio
                 var tree = _z.Find<PWLevelTreeView>(panel, "tvAppliances");
                 TreeNode target = _z.Ui(() =>
                 {
-                    TreeNode nd = Node(tree.Nodes, appl);
-                    nd.EnsureVisible();
-                    return nd;
+                    Select(tree, appl);
+                    return tree.SelectedNode;
                 });
                 Drop(tree, target, _z.Ui(() => list.GetItem(sched)));
                 Assert.Equal(sched.Id, appl.ActiveSchedule.ScheduleId);
 
-                _z.Ui(() => tree.SelectedNode = Node(tree.Nodes, appl));
+                _z.Ui(() => Select(tree, appl));
                 _z.Click(_z.Find<PWImageControl>(panel, "btSend"));
                 // The plug's schedule is switched off for the upload (0040 to its MAC) and the
                 // table is loaded into the stick (003B); the stand-in knows no schedule tables and
@@ -266,7 +276,7 @@ namespace Valnelix.Tests.ZenmeVio
             PWAppliance appl = PlugAppliance(2);
             SimulatedModule plug = Plugs.ElementAt(2);
             Assert.True(ZenmeVioFixture.WaitFor(() => _z.Ui(() => Node(tree.Nodes, appl) != null)), "tree not loaded");
-            _z.Ui(() => tree.SelectedNode = Node(tree.Nodes, appl));
+            _z.Ui(() => Select(tree, appl));
 
             foreach (bool on in new[] { !plug.RelayOn, plug.RelayOn })
             {
@@ -314,7 +324,7 @@ namespace Valnelix.Tests.ZenmeVio
             Assert.Equal(0.31, PWTariff.Get(tariff.Id).Tariff, 6);
 
             Page("support");
-            var info = _z.Find<ValdeTor.Controls.PersonalInfoPanel>();
+            var info = _z.Find<global::ValdeTor.Controls.PersonalInfoPanel>();
             _z.Ui(() =>
             {
                 info.InfoControls["FirstName"].TextBox.Text = "Ann";
@@ -380,7 +390,15 @@ namespace Valnelix.Tests.ZenmeVio
         [Fact]
         public void UpdateReportsNoPortalAndHelpNoManual()
         {
-            _z.Click(_z.Find<PWImageControl>("btUpdates"));
+            PWImageControl update = _z.Find<PWImageControl>("btUpdates");
+            // While the check that MainForm starts by itself runs, the button is disabled and a
+            // click is lost: the user clicks again once it is enabled.
+            for (int i = 0; i < 5 && _z.Open<PWMessageBox>() == null; i++)
+            {
+                ZenmeVioFixture.WaitFor(() => _z.Ui(() => update.Enabled), 60);
+                _z.Click(update);
+                ZenmeVioFixture.WaitFor(() => _z.Open<PWMessageBox>() != null, 20);
+            }
             Assert.Equal("No internet. Check firewall.", _z.Answer("btOk", 60));
 
             _z.Click(_z.Find<PWImageControl>("btHelp"));
