@@ -14,8 +14,8 @@ namespace Valnelix.UI.Special
     /// networks). Each item shows the object's name and icon, and its sub items the columns named
     /// after the Util.Set...Column keys ("type", "room", "usage", ...). The list follows the
     /// update events of Util: an object of a listed kind is added, refreshed or removed as
-    /// OnFilterObject decides; other objects go to OnFilterOtherObject (or OnFilterObject when
-    /// that is not set). It offers a context menu of the standard items, its objects' settings
+    /// OnFilterObject decides (it gets objects of the listed kinds only); other objects go to
+    /// OnFilterOtherObject. It offers a context menu of the standard items, its objects' settings
     /// popups and dragging and dropping items and tree nodes.
     /// </summary>
     public class PWObjectListView : PWListView
@@ -158,6 +158,8 @@ namespace Valnelix.UI.Special
                 return RefreshItem(lvi, obj);
 
             lvi = AddItem(obj, obj.TypeName, obj.Name, GetImage(obj));
+            // the lists' users (drag and drop, menus) take the object from the item's Tag
+            lvi.Tag = obj;
             foreach (ColumnHeader ch in Columns)
             {
                 if (ch.Index == 0)
@@ -314,7 +316,7 @@ namespace Valnelix.UI.Special
                 return;
             if (!_objectTypes.Exists(t => t.IsInstanceOfType(obj)))
             {
-                ObjectFilterHandler other = OnFilterOtherObject ?? OnFilterObject;
+                ObjectFilterHandler other = OnFilterOtherObject;
                 if (other != null)
                     other(this, obj);
                 return;
@@ -431,8 +433,10 @@ namespace Valnelix.UI.Special
         protected override void OnItemDrag(ItemDragEventArgs e)
         {
             base.OnItemDrag(e);
-            if (OnCheckDragItem != null && OnCheckDragItem(e))
-                DoDragDrop(e.Item, DragDropEffects.Move);
+            // Without a check every item may be dragged; the items (PWListView.ObjectItem) travel
+            // as ListViewItem, the format the drop targets ask for.
+            if (OnCheckDragItem == null || OnCheckDragItem(e))
+                DoDragDrop(new DataObject(typeof(ListViewItem).FullName, e.Item), DragDropEffects.Move);
         }
 
         protected override void OnDragOver(DragEventArgs e)
