@@ -89,6 +89,10 @@ namespace Valnelix.Tests.ZenmeVio
             Type program = typeof(MainForm).Assembly.GetType("ZenmeVio.Program");
             // The test host has no entry assembly to take the program's folder from.
             PWSettings.ApplicationPath = ZenmeVioFixture.Bin + Path.DirectorySeparatorChar;
+            // Main's exit handler runs on the splash thread when its message loop ends (Mono): the
+            // test waits for it before the next test opens a database.
+            var exited = new ManualResetEvent(false);
+            EventHandler onExit = (s, e) => exited.Set();
             var thread = new Thread(() =>
             {
                 var invoker = new Control();
@@ -99,6 +103,7 @@ namespace Valnelix.Tests.ZenmeVio
                     PWMessageBox box = Application.OpenForms.OfType<PWMessageBox>().LastOrDefault(f => f.Visible);
                     if (box == null) return;
                     timer.Stop();
+                    Application.ApplicationExit += onExit;
                     prompt = box.Prompt;
                     splash = SplashForm.Instance != null;
                     box.Controls.Find("btOk", true).OfType<PWTextButton>().First().PerformClick();
@@ -119,9 +124,11 @@ namespace Valnelix.Tests.ZenmeVio
             {
                 thread.Start();
                 Assert.True(thread.Join(60000), "Main does not return");
+                Assert.True(exited.WaitOne(30000), "Main's exit handler did not run");
             }
             finally
             {
+                Application.ApplicationExit -= onExit;
                 // Main's handlers stay with this test process: they are taken off again.
                 Func<Type, string, Delegate> handler = (t, m) => Delegate.CreateDelegate(t, program.GetMethod(m, BindingFlags.NonPublic | BindingFlags.Static));
                 AppDomain.CurrentDomain.UnhandledException -= (UnhandledExceptionEventHandler)handler(typeof(UnhandledExceptionEventHandler), "CurrentDomain_UnhandledException");
