@@ -49,12 +49,21 @@ namespace Valnelix.Tests.SyteRio
             finally
             {
                 Done = true;
-                if (form != null)
-                    form.BeginInvoke(new MethodInvoker(() =>
+                // Closed again until the window is gone: a close that comes while a dialog of
+                // a failed step still opens is lost, and Main would wait forever.
+                for (int i = 0; form != null && !form.IsDisposed && i < 30; i++)
+                {
+                    try
                     {
-                        foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList())
-                            f.Close();
-                    }));
+                        form.BeginInvoke(new MethodInvoker(() =>
+                        {
+                            foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList())
+                                f.Close();
+                        }));
+                    }
+                    catch (InvalidOperationException) { }
+                    Thread.Sleep(2000);
+                }
             }
         }
 

@@ -287,7 +287,7 @@ namespace Valnelix.Tests.ZenmeVio
 
         // Job 6: the settings pages show and save their objects; Back up writes a backup file
         // with BackupProgressPopup; Modules opens the add-modules wizard on the stick network,
-        // Meters (without the Modbus licence feature) the gateway wizard.
+        // Meters the gateway wizard without the Modbus licence feature, LanmeNex's wizard behind it.
         [Fact]
         public void SettingsPagesSaveTheirObjectsBackUpAndOpenTheWizards()
         {
@@ -371,6 +371,12 @@ namespace Valnelix.Tests.ZenmeVio
             Assert.True(_z.Ui(() => wizard.AddGateway));
             _z.Ui(() => wizard.Close());
             Assert.True(ZenmeVioFixture.WaitFor(() => _z.Open<AddModuleWizardForm>() == null));
+
+            // Behind the Modbus feature check Meters starts LanmeNex's wizard in this process.
+            _z.Post(() => typeof(MainForm).GetMethod("StartMeterWizard", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_z.Form, null));
+            var meters = _z.WaitForm<global::LanmeNex.MainForm>(60);
+            _z.Ui(() => meters.Close());
+            Assert.True(ZenmeVioFixture.WaitFor(() => _z.Ui(() => _z.Form.Enabled)), "ZenmeVio stays disabled");
         }
 
         /// <summary>
