@@ -572,9 +572,9 @@ namespace Valnelix.Dal
 
             Hashtable row = _instance.FetchRow ( "SUM(ROUND([Usage_offpeak]+[Usage_peak],6)) AS s", where, null );
 
-            // With no matching rows the sum comes back as null or as no row. Only a missing row is
-            // caught here; a null value in the row would fail the cast.
-            appl.TotalUsage = ( row == null ) ? 0 : (double) row["s"];
+            // With no matching rows the sum comes back as null or as no row. FetchRow turns the null
+            // into 0.0 or, where the column is not typed double (SQLite), an int 0.
+            appl.TotalUsage = ( row == null ) ? 0 : Convert.ToDouble ( row["s"] );
 
             appl.Store ();
 

@@ -54,6 +54,13 @@ namespace Valnelix.Tests.Dal
                 Assert.Equal(8 * 0.5, days.totalusage, 6);
                 Assert.Equal(16 * 0.5 + 1.0, days.totalpeakusage, 6);
                 Assert.Equal(13.0, PWApplianceLog.CalcApplianceTotal(appl), 6);
+
+                // An appliance with no logs since its reset date totals 0 (the SUM is NULL).
+                var idle = PWAppliance.Get(0);
+                idle.Name = "Heater";
+                idle.FirstSeenDate = idle.TotalResetDate = wednesday;
+                idle.Store();
+                Assert.Equal(0.0, PWApplianceLog.CalcApplianceTotal(idle), 6);
             }
             finally { DalDatabase.Close(file); }
         }

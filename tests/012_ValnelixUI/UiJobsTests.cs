@@ -212,6 +212,30 @@ namespace Valnelix.Tests.UI
             }
         }
 
+        // Job 3: a new appliance's type changed in its popup is saved, its total recalculated
+        // from its logs (none: 0).
+        [Fact]
+        public void ApplianceSettingsPopupSavesNewType()
+        {
+            string db = UiHelper.OpenNewDatabase(_dir);
+            try
+            {
+                PWCore.AddNewTariff();
+                PWAppliance appl = PWCore.AddNewAppliance();
+                Assert.True(ShowAndSave(appl, p => UiHelper.Ctl<PWComboBox>(p, "cbType").SelectedValue = "lamp",
+                    p => Assert.Equal("zz_misc", UiHelper.Ctl<PWComboBox>(p, "cbType").SelectedValue)));
+
+                PWCore.Exit();
+                UiHelper.Reopen(db);
+                Assert.Equal("lamp", PWAppliance.Get(appl.Id).Type);
+                Assert.Equal(0.0, PWAppliance.Get(appl.Id).TotalUsage);
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+        }
+
         // Job 3: an empty name is refused with a message and the popup stays open; nothing is
         // stored.
         [Fact]
