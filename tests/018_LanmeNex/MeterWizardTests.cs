@@ -255,7 +255,8 @@ namespace Valnelix.Tests.LanmeNex
         }
 
         // Job 4: Test on the meter page reads the meter's energy and power registers through its
-        // gateway and shows the values.
+        // gateway and shows the values; a meter of a type made in the same run is read by
+        // ModbusThread after Next.
         [Fact]
         public void MeterTestShowsEnergyAndPower()
         {
@@ -266,7 +267,21 @@ namespace Valnelix.Tests.LanmeNex
                     NewGateway(w, "127.0.0.1", standIn.Port);
                     MeterWizard.Call(w.Page<ModulesTreePage>("pgModulesTreePage"), "btNewMeter_Click");
                     var page = w.Page<ModbusMeterPage>("pgModbusMeterPage");
-                    ((ComboBox)MeterWizard.Get(page, "cbModel")).SelectedIndex = 0;
+                    MeterWizard.Call(page, "btEditTypes_Click");
+                    var types = w.Page<ModbusMeterTypePage>("pgModbusMeterTypePage");
+                    MeterWizard.Call(types, "btNew_Click");
+                    Type(types, "cbBrandName", "Beta");
+                    Type(types, "tbModelType", "M2");
+                    Type(types, "tbTotalUsageAddress", "0010");
+                    Type(types, "tbTotalUsageLength", "2");
+                    Type(types, "tbTotalUsageMultiplier", "0.01");
+                    ((ComboBox)MeterWizard.Get(types, "cbTotalUsageType")).SelectedItem = "UInt32";
+                    Type(types, "tbCurrentUsageAddress", "0020");
+                    Type(types, "tbCurrentUsageLength", "1");
+                    Type(types, "tbCurrentUsageMultiplier", "0.001");
+                    ((ComboBox)MeterWizard.Get(types, "cbCurrentUsageType")).SelectedItem = "UInt16";
+                    MeterWizard.Call(types, "btSave_Click");
+                    Type(page, "tbName", "Meter1");
                     Type(page, "tbAddress", "1");
                     ((ComboBox)MeterWizard.Get(page, "cbEthernetModule")).SelectedIndex = 1;
                     MeterWizard.Call(page, "btTest_Click");
@@ -276,6 +291,19 @@ namespace Valnelix.Tests.LanmeNex
                         MeterWizard.Pump();
                     Assert.Equal(string.Format("{0:#.###} kWh", 12345.67), energy.Text);
                     Assert.Equal("1500 W", power.Text);
+
+                    MeterWizard.Call(page, "btSave_Click");
+                    w.Form.ToNextPage();
+                    MeterWizard.Pump();
+                    PWModule meter = PWModule.ListByType(PWModule.TYPE_MODBUSMETER).Single();
+                    Valnelix.Core.MeterThreads.ModbusThread.StartThread(meter.Gateway);
+                    try
+                    {
+                        Assert.True(Valnelix.Tests.Core.Threads.CoreThreads.WaitFor(() => meter.TotalUsage > 0 && meter.PowerUsage > 0, 30));
+                        Assert.Equal(12345.67, meter.TotalUsage, 3);
+                        Assert.Equal(1500, meter.PowerUsage, 3);
+                    }
+                    finally { Valnelix.Core.MeterThreads.ModbusThread.StopThreads(); }
                 }
             }, "EthernetConfig.xml", GatewayTypes, "ModbusConfig.xml", MeterTypes);
         }

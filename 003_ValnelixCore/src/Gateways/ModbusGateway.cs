@@ -32,10 +32,10 @@ namespace Valnelix.Core.Gateways {
 			gateway = mgw.Gateway;
 
 			try {
-				// The model settings file is loaded once per process and kept in a static. If the
-				// file is missing, model settings are skipped on every call until the file
-				// appears.
-				if ( _ethernetSettingsXmlDoc == null && File.Exists ( PWSettings.ModBusConfigFolder + "EthernetConfig.xml" ) ) {
+				// The model settings file is loaded again on each call, so the types the meter
+				// wizard has just saved apply. If the file is missing, the copy loaded last is
+				// used, or model settings are skipped until the file appears.
+				if ( File.Exists ( PWSettings.ModBusConfigFolder + "EthernetConfig.xml" ) ) {
 					_ethernetSettingsXmlDoc = new XmlDocument ( );
 					_ethernetSettingsXmlDoc.Load ( PWSettings.ModBusConfigFolder + "EthernetConfig.xml" );
 				}

@@ -20,8 +20,8 @@ namespace Valnelix.Core.Meters
         internal static Dictionary<string, ModbusMeter> _unconnected = new Dictionary<string, ModbusMeter>();
         internal static Dictionary<Dal.PWModule, ModbusMeter> _modbusMeters = new Dictionary<Dal.PWModule, ModbusMeter>();
         /// <summary>
-        /// Loaded once and cached for the process lifetime; edits to ModbusConfig.xml after the
-        /// first load are not picked up.
+        /// Loaded again from ModbusConfig.xml on each Get(ModBusDevice), so the types the meter
+        /// wizard has just saved apply to its meters.
         /// </summary>
         static XmlDocument _meterSettingsXmlDoc = null;
         Dal.PWModule _module = null;
@@ -47,7 +47,7 @@ namespace Valnelix.Core.Meters
             {
                 // Setting lookup is best effort; a missing file, bad XML or lookup failure is
                 // swallowed and the meter keeps its stored settings.
-                if (_meterSettingsXmlDoc == null && System.IO.File.Exists(Valnelix.Settings.PWSettings.ModBusConfigFolder + "ModbusConfig.xml"))
+                if (System.IO.File.Exists(Valnelix.Settings.PWSettings.ModBusConfigFolder + "ModbusConfig.xml"))
                 {
                     _meterSettingsXmlDoc = new XmlDocument();
                     // Prevents the loader from resolving external entities or DTDs referenced by
