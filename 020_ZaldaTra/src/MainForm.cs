@@ -15,6 +15,7 @@ namespace ZaldaTra
 	{
 		private Label lbState;
 		private Timer tmState;
+		private Timer tmHeartBeat;
 
 		public MainForm()
 		{
@@ -30,6 +31,10 @@ namespace ZaldaTra
 			tmState.Interval = 1000;
 			tmState.Tick += tmState_Tick;
 			tmState.Start();
+			tmHeartBeat = new Timer();
+			tmHeartBeat.Interval = 2000;
+			tmHeartBeat.Tick += tmHeartBeat_Tick;
+			tmHeartBeat.Start();
 			ShowState();
 		}
 
@@ -44,6 +49,20 @@ namespace ZaldaTra
 			ShowState();
 		}
 
+		/// <summary>
+		/// The watchdog's heartbeat; a stop request (PWApplication.StopApplication with the web
+		/// server's id, as ZenmeVio and the wizards start) closes the window, which stops the server.
+		/// </summary>
+		private void tmHeartBeat_Tick(object sender, EventArgs e)
+		{
+			PWApplication.SetHeartBeat();
+			if (PWApplication.StopRequested)
+			{
+				tmHeartBeat.Stop();
+				Close();
+			}
+		}
+
 		private void ShowState()
 		{
 			lbState.Text = string.Format("{0}\n{1}: {2}\n{3}",
@@ -55,6 +74,7 @@ namespace ZaldaTra
 		protected override void OnFormClosed(FormClosedEventArgs e)
 		{
 			tmState.Stop();
+			tmHeartBeat.Stop();
 			PWApplication.StopWebServer();
 			base.OnFormClosed(e);
 		}

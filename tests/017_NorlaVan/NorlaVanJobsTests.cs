@@ -10,6 +10,7 @@ using Valnelix.Core;
 using Valnelix.Dal;
 using Valnelix.IO.Network;
 using Valnelix.Settings;
+using Valnelix.Tests.IORemote;
 using Xunit;
 
 namespace Valnelix.Tests.NorlaVan
@@ -286,6 +287,60 @@ namespace Valnelix.Tests.NorlaVan
             Handler("bt_eraselog_Click");
 
             Pump(() => plug.CurrentLogIndex == 0);
+        }
+    }
+
+    /// <summary>
+    /// Job 10: a remote stick, given with /comport as an ssh:// port, on the gateway of
+    /// tests/009 (sshd on 127.0.0.1:22 whose session runs the stick client; needs root).
+    /// </summary>
+    [Collection("SSH gateway")]
+    public class NorlaVanSshTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "valnelix-norlavan-" + Guid.NewGuid().ToString("N"));
+        private readonly SshGatewayFixture _gateway;
+
+        public NorlaVanSshTests(SshGatewayFixture gateway)
+        {
+            _gateway = gateway;
+            string bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Debug"));
+            PWSettings.ApplicationPath = PWApplication.StartupPath = bin;
+            Directory.CreateDirectory(_dir);
+            PWSettings.DatabasePath = Path.Combine(_dir, "norlavan.db3");
+            File.Copy(Path.Combine(bin, "DB", "empty.db3"), PWSettings.DatabasePath);
+        }
+
+        public void Dispose()
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Assembly == typeof(MainForm).Assembly).ToList()) f.Dispose();
+            typeof(MainForm).Assembly.GetType("NorlaVan.Core").GetMethod("Clear", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            PWNetworks.ResetApi();
+            PWCore.Exit();
+            try { Directory.Delete(_dir, true); } catch { }
+        }
+
+        // The port type that NorlaVan's Core.Init registers: the scan finds the remote stick and
+        // choosing the port opens its network through the gateway; the coordinator answers.
+        [Fact]
+        public void SelectingAnSshPortOpensTheRemoteNetwork()
+        {
+            string port = string.Format("ssh://{0}:{1}@127.0.0.1:22|ttyUSB0", SshGatewayFixture.User, _gateway.Password);
+            PWSettings.ComPortNames.Clear();
+            PWSettings.ComPortNames.Add(port);
+            MainForm form = new MainForm();
+            form.Show();
+            Action<string> handler = name => typeof(MainForm).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { form, EventArgs.Empty });
+
+            handler("btListPorts_Click");
+            ComboBox ports = (ComboBox)typeof(MainForm).GetField("cbComPorts", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            Assert.Equal("000001:" + port, ports.GetItemText(ports.Items[0]));
+            ports.SelectedIndex = 0;
+            handler("cbComPorts_DropDownClosed");
+
+            PWNetworkInterface network = (PWNetworkInterface)typeof(MainForm).Assembly.GetType("NorlaVan.Core").GetField("_ionetw", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Assert.True(network.IsPortOpen);
+            Assert.Equal(0x00A1B2C300000001UL, network.MacId);
+            Assert.True(network.StackIsUp);
         }
     }
 }

@@ -74,9 +74,10 @@ namespace Valnelix.Tests.ZaldaTra
         // Job 2: behind the checks, where Main goes on with the image lists and the web server:
         // the server (made as PWApplication.StartWebServer makes it once the licence check has
         // passed) answers on 127.0.0.1 with the page from the web root; MainForm shows it running
-        // on its port, and closing MainForm stops it.
+        // on its port and beats for the watchdog; a stop request (PWApplication.StopApplication)
+        // closes MainForm, which stops the server.
         [Fact]
-        public void MainFormShowsTheRunningServerAndClosingStopsIt()
+        public void MainFormShowsTheRunningServerBeatsAndStopsOnAStopRequest()
         {
             PWSettings.ApplicationPath = PWApplication.StartupPath = _bin;
             PWSettings.DatabasePath = _db;
@@ -103,8 +104,21 @@ namespace Valnelix.Tests.ZaldaTra
                 string[] state = form.Controls[0].Text.Split('\n');
                 Assert.Equal(new[] { "Running", "Port: " + port, "Running" }, state);
 
-                form.Close();
-                Application.DoEvents();
+                // Registered as Main registers (RegisterOrShow); the window's timer beats.
+                Assert.True(PWApplication.Register());
+                long beat = (long)PWApplication.GetRegisterValue("HeartBeat", 0L);
+                DateTime end = DateTime.Now.AddSeconds(10);
+                while ((long)PWApplication.GetRegisterValue("HeartBeat", 0L) == beat && DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(50); }
+                Assert.NotEqual(beat, (long)PWApplication.GetRegisterValue("HeartBeat", 0L));
+
+                // The stop request as ZenmeVio's start sends it; it returns once Main has unregistered.
+                Thread stop = new Thread(() => PWApplication.StopApplication(PWApplication.ApplicationId, "ZaldaTra", text => { }));
+                stop.Start();
+                end = DateTime.Now.AddSeconds(10);
+                while (!form.IsDisposed && DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(50); }
+                Assert.True(form.IsDisposed, "no close on the stop request");
+                PWApplication.Unregister();
+                Assert.True(stop.Join(10000));
                 Assert.False(PWApplication.WebServerIsRunning);
                 Assert.Equal("Stopped", PWApplication.WebServerStatus);
                 using (WebClient web = new WebClient())
@@ -112,6 +126,7 @@ namespace Valnelix.Tests.ZaldaTra
             }
             finally
             {
+                PWApplication.Unregister();
                 PWApplication.StopWebServer();
                 PWCore.Exit();
             }
