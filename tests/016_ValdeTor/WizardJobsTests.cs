@@ -135,9 +135,9 @@ namespace Valnelix.Tests.ValdeTor
         }
 
         // Job 3: behind the module pages of a stick network (plugs and a sensor in the database):
-        // appliance and room per plug, room, group and settings of the sensor, the tariffs, the
-        // data-sharing and e-mail choices, proxy settings, and Finish, which asks for ZenmeVio and
-        // makes a backup.
+        // a new appliance and a new room of the chosen types per plug, room, group and settings of
+        // the sensor, the tariffs, the data-sharing and e-mail choices, proxy settings, and Finish,
+        // which asks for ZenmeVio and makes a backup.
         [Fact]
         public void PlugsSensorTariffsSharingProxyStoredAndFinish()
         {
@@ -161,18 +161,24 @@ namespace Valnelix.Tests.ValdeTor
                     w.Form.GotoPage("ConfigureModulePage");
                     Assert.Equal("ConfigureModulePage", w.Page.Name);
 
+                    // Each plug gets a new appliance and a new room, of the types chosen.
                     var page = w.Page;
-                    for (int i = 0; i < 2; i++)
+                    foreach (string[] choice in new[] { new[] { "coffee_maker", "Espresso machine", "room", "Kitchen" },
+                                                        new[] { "heater_central", "Boiler", "floor", "Cellar" } })
                     {
-                        WizardHarness.Field<PWComboBox>(page, "cbApplianceType").SelectedIndex = 0;
-                        WizardHarness.Field<PWComboBox>(page, "cbRoomType").SelectedIndex = 0;
-                        WizardHarness.Field<PWComboBox>(page, "cbAppliance").Text = "Lamp " + i;
-                        WizardHarness.Field<PWComboBox>(page, "cbRoom").Text = "Kitchen";
+                        WizardHarness.Field<PWComboBox>(page, "cbApplianceType").SelectedValue = choice[0];
+                        WizardHarness.Field<PWComboBox>(page, "cbAppliance").Text = choice[1];
+                        WizardHarness.Field<PWComboBox>(page, "cbRoomType").SelectedValue = choice[2];
+                        WizardHarness.Field<PWComboBox>(page, "cbRoom").Text = choice[3];
                         w.Click(page, "btSave_Click");
                     }
                     var plugs = network.Modules.Where(m => m.Type == PWModule.TYPE_NR).ToList();
-                    Assert.Equal(new[] { "Lamp 0", "Lamp 1" }, plugs.Select(m => m.Appliance.Name).OrderBy(s => s));
-                    Assert.All(plugs, m => Assert.Equal("Kitchen", m.Appliance.Room.Name));
+                    Assert.Equal(new[] { "Boiler in Cellar", "Espresso machine in Kitchen" },
+                        plugs.Select(m => m.Appliance.Name + " in " + m.Appliance.Room.Name).OrderBy(s => s));
+                    Assert.Equal(new[] { "Boiler heater_central", "Espresso machine coffee_maker" },
+                        PWDBObject.FetchStringList("SELECT [Name] || ' ' || [Type] FROM [Appliance] ORDER BY [Name]"));
+                    Assert.Equal(new[] { "Cellar floor", "Kitchen room" },
+                        PWDBObject.FetchStringList("SELECT [Name] || ' ' || [Type] FROM [Room] ORDER BY [Name]"));
 
                     Assert.Equal("ConfigureSedPage", w.Page.Name);
                     page = w.Page;
@@ -182,7 +188,7 @@ namespace Valnelix.Tests.ValdeTor
                     WizardHarness.Field<PWComboBox>(page, "cbScanSwitchOffDelay").SelectedValue = "10";
                     WizardHarness.Field<PWComboBox>(page, "cbScanSensitivity").SelectedValue = "high";
                     w.Click(page, "btSave_Click");
-                    Assert.Equal("Kitchen", sensor.Room.Name);
+                    Assert.Equal(plugs[0].Appliance.Room.Name, sensor.Room.Name);
                     Assert.Same(lights, sensor.GetTrigger(1).BroadcastGroup);
                     Assert.Equal(10, sensor.ScanSwitchOffDelay);
                     Assert.Equal("high", sensor.ScanSensitivity);

@@ -337,6 +337,11 @@ namespace ValdeTor.Pages
                 return false;
             }
 
+            // The chosen types are read before a new appliance or room is selected below: their
+            // SelectedValueChanged handlers set the type boxes to the new one's own (default) type.
+            string appType = cbApplianceType.SelectedValue.ToString();
+            string roomType = cbRoomType.SelectedValue.ToString();
+
             // A new appliance is only created after every check has passed, so a failed check
             // creates nothing.
             if (app == null)
@@ -366,7 +371,7 @@ namespace ValdeTor.Pages
 
             PWCore.EraseModuleLog(_currentModule);
 
-            app.Type = cbApplianceType.SelectedValue.ToString();
+            app.Type = appType;
             app.Store();
 
             if (room == null)
@@ -380,7 +385,7 @@ namespace ValdeTor.Pages
                 cbRoom.SelectedValue = room;
             }
 
-            room.Type = cbRoomType.SelectedValue.ToString();
+            room.Type = roomType;
             room.Store();
             
             // The appliance is added to the room only after the room's type has been stored.
