@@ -106,7 +106,8 @@ namespace Valnelix.Stubs.Gateway
         /// <summary>
         /// A house with one smart meter: electricity consumed and produced every 15 minutes and
         /// gas every hour over the last 'days' days, one appliance on the electricity meter and
-        /// one building location on both meters.
+        /// one building location on both meters. On a P1 gateway (firmware 1.x) the gas meter is a
+        /// module of its own.
         /// </summary>
         public void AddSampleHouse(int days)
         {
@@ -134,8 +135,10 @@ namespace Valnelix.Stubs.Gateway
                 CreatedDate = start
             };
             module.Services.Add(electricity);
-            module.Services.Add(gasMeter);
             Modules.Add(module);
+            if (FirmwareVersion.StartsWith("1."))
+                Modules.Add(module = new GatewayModule { Id = NewId(), VendorName = module.VendorName, VendorModel = "Gas meter", Protocol = "dsmrgas", Serial = module.Serial, CreatedDate = start });
+            module.Services.Add(gasMeter);
 
             var appliance = new GatewayObject { Id = NewId(), Name = "Smart meter", Type = "central_meter", CreatedDate = start, ModifiedDate = Now };
             appliance.Services.Add(electricity);

@@ -103,11 +103,8 @@ namespace Valnelix.Tests.Core.Threads
                 // The smart meter's gas meter is a module of its own on a P1 gateway.
                 gateway.AddSampleHouse(2);
                 GatewayModule electricity = gateway.Modules[0];
-                GatewayService gasMeter = electricity.Services[1];
-                electricity.Services.Remove(gasMeter);
-                GatewayModule gasModule = new GatewayModule { Id = GatewayStandIn.NewId(), VendorName = electricity.VendorName, VendorModel = "Gas meter", Protocol = "dsmrgas", Serial = electricity.Serial, CreatedDate = electricity.CreatedDate };
-                gasModule.Services.Add(gasMeter);
-                gateway.Modules.Add(gasModule);
+                GatewayModule gasModule = gateway.Modules[1];
+                GatewayService gasMeter = gasModule.Services[0];
                 gateway.Start();
                 CoreThreads.Open(_dir, false);
                 PWGateway gway = PWCore.ResolveGateway(gateway.ShortId, "127.0.0.1:" + gateway.Port);
