@@ -1263,8 +1263,10 @@ namespace Valnelix.Core
                     infocmd.ApiHandle = cmd.IOModule.SendModuleInfoRequest(infocmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
                     break;
                 case ApiCommand.APICOMMAND.INFO:
-                    // A non-zero log index after the info reply means the erase did not take
+                    // A non-zero log index in the info reply means the erase did not take
                     // effect. The flag stays set so the clear is retried.
+                    PWModuleInfoResult info = cmd.ApiResult as PWModuleInfoResult;
+                    if (info != null) mod.LogAddress = (int)((uint)((int)info.Flash - 0x044000) >> 5);
                     if (mod.LogAddress > 0)
                     {
                         if (tracing)

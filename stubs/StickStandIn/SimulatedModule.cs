@@ -1,6 +1,6 @@
 // Stand-in: one simulated module of the stick's network (the stick itself, the network
-// coordinator or a plug). It keeps its own MAC, relay, load, clock, calibration and meter log;
-// StickSimulator computes every reply from this state.
+// coordinator or a plug). It keeps its own MAC, relay, load, clock, calibration, log intervals and
+// meter log; StickSimulator computes every reply from this state.
 using System;
 using System.Collections.Generic;
 
@@ -14,7 +14,7 @@ namespace StickStandIn
         public const double PulsesPerWattSecond = 0.4689385193;
 
         /// <summary>
-        /// Flash address of the first log entry; each entry (one hour) takes 8 address units.
+        /// Flash address of the first log entry; each entry (one log interval) takes 8 address units.
         /// </summary>
         public const uint LogBase = 278528;
 
@@ -31,8 +31,11 @@ namespace StickStandIn
         private readonly List<KeyValuePair<DateTime, double>> _powerChanges = new List<KeyValuePair<DateTime, double>>();
         private readonly Dictionary<ulong, ulong> _groups = new Dictionary<ulong, ulong>();
         private readonly ushort[] _schedule = new ushort[ScheduleSlots];
+        private readonly List<string> _log = new List<string>();
         private bool _relayOn;
         private DateTime _logStart;
+        private DateTime _logged;
+        private DateTime _nextEntry;
 
         public SimulatedModule(ulong pvMac, byte pvType, double pvLoadWatts, bool pvRelayOn, DateTime pvFirmwareDate, string pvHardware)
         {
@@ -47,10 +50,12 @@ namespace StickStandIn
             Answering = true;
             Joined = true;
             FillSchedule(0xFFFF);
+            UsageInterval = 60;
 
             // The module has been metering for a while: eight complete hours are in its log.
             DateTime now = DateTime.UtcNow;
-            _logStart = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0, DateTimeKind.Utc).AddHours(-8);
+            _logStart = _logged = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0, DateTimeKind.Utc).AddHours(-8);
+            _nextEntry = _logStart.AddHours(1);
             _powerChanges.Add(new KeyValuePair<DateTime, double>(_logStart.AddDays(-1), PowerWatts));
         }
 
@@ -204,27 +209,93 @@ namespace StickStandIn
         }
 
         /// <summary>
-        /// Sets the module clock; with pvRestartLog the log starts again at the current hour.
+        /// Minutes of usage in each log entry (0: none logged).
+        /// </summary>
+        public int UsageInterval { get; private set; }
+
+        /// <summary>
+        /// Minutes of production in each production entry; the simulated plugs only draw power,
+        /// so they log none.
+        /// </summary>
+        public int ProductionInterval { get; private set; }
+
+        /// <summary>
+        /// New log intervals; the entries written so far stay, the next ends on the new interval.
+        /// </summary>
+        public void SetLogIntervals(int pvUsage, int pvProduction)
+        {
+            lock (_lock)
+            {
+                WriteLog();
+                UsageInterval = pvUsage;
+                ProductionInterval = pvProduction;
+                _nextEntry = IntervalStart(Now).AddMinutes(pvUsage);
+            }
+        }
+
+        /// <summary>
+        /// Sets the module clock (the entries due by the old clock are written first); with
+        /// pvRestartLog the log starts again at the current interval.
         /// </summary>
         public void SetClock(DateTime pvNow, bool pvRestartLog)
         {
             lock (_lock)
             {
+                WriteLog();
                 ClockOffset = pvNow - DateTime.UtcNow;
                 if (pvRestartLog)
                 {
-                    DateTime now = Now;
-                    _logStart = DateTime.UtcNow - new TimeSpan(0, now.Minute, now.Second);
+                    DateTime start = IntervalStart(Now);
+                    _log.Clear();
+                    _logStart = _logged = DateTime.UtcNow - (Now - start);
+                    _nextEntry = start.AddMinutes(UsageInterval);
                 }
             }
         }
 
         /// <summary>
-        /// Index of the log entry (hour) now being filled.
+        /// Module time at which the usage interval holding pvTime began (intervals count from
+        /// midnight).
+        /// </summary>
+        private DateTime IntervalStart(DateTime pvTime)
+        {
+            int minutes = (int)(pvTime - pvTime.Date).TotalMinutes;
+            return pvTime.Date.AddMinutes(UsageInterval > 0 ? minutes - minutes % UsageInterval : minutes);
+        }
+
+        /// <summary>
+        /// Writes an entry for each interval whose end the module clock has passed: the raw
+        /// pulses counted since the entry before, stamped with the module time of the interval's
+        /// end (year since 2000, month, minutes into the month). Callers hold the lock.
+        /// </summary>
+        private void WriteLog()
+        {
+            DateTime now = DateTime.UtcNow;
+            while (UsageInterval > 0 && now + ClockOffset >= _nextEntry)
+            {
+                // A clock set ahead by more than an interval ends the skipped ones at once.
+                DateTime end = _nextEntry - ClockOffset < _logged ? _logged : _nextEntry - ClockOffset;
+                double seconds = (end - _logged).TotalSeconds;
+                int pulses = seconds <= 0 ? 0 : (int)Math.Round(RawPulseRate(Energy(_logged, end) / seconds) * seconds);
+                _log.Add(Hex.U8(_nextEntry.Year - 2000) + Hex.U8(_nextEntry.Month) + Hex.U16(MinutesOfMonth(_nextEntry)) + Hex.U32(unchecked((uint)pulses)));
+                _logged = end;
+                _nextEntry = _nextEntry.AddMinutes(UsageInterval);
+            }
+        }
+
+        /// <summary>
+        /// Index of the log entry (interval) now being filled.
         /// </summary>
         public int CurrentLogIndex
         {
-            get { lock (_lock) return (int)Math.Floor((DateTime.UtcNow - _logStart).TotalHours); }
+            get
+            {
+                lock (_lock)
+                {
+                    WriteLog();
+                    return _log.Count;
+                }
+            }
         }
 
         public uint CurrentLogAddress
@@ -286,23 +357,20 @@ namespace StickStandIn
         }
 
         /// <summary>
-        /// The log entry at a flash address as it stands in flash: module time of the hour
-        /// (year since 2000, month, minutes into the month) and the raw pulses of that hour.
-        /// Entries not written yet read as erased flash.
+        /// The log entry at a flash address as it stands in flash (see WriteLog). Entries not
+        /// written yet read as erased flash.
         /// </summary>
         public string LogEntry(uint pvAddress)
         {
             int index = (int)((long)pvAddress - LogBase) / 8;
-            DateTime start;
-            lock (_lock) start = _logStart;
-            if (pvAddress < LogBase || index >= CurrentLogIndex)
+            lock (_lock)
             {
-                return "FFFFFFFFFFFFFFFF";
+                if (pvAddress < LogBase || index >= CurrentLogIndex)
+                {
+                    return "FFFFFFFFFFFFFFFF";
+                }
+                return _log[index];
             }
-            DateTime from = start.AddHours(index);
-            DateTime moduleTime = from + ClockOffset;
-            int pulses = (int)Math.Round(RawPulseRate(Energy(from, from.AddHours(1)) / 3600.0) * 3600.0);
-            return Hex.U8(moduleTime.Year - 2000) + Hex.U8(moduleTime.Month) + Hex.U16(MinutesOfMonth(moduleTime)) + Hex.U32(unchecked((uint)pulses));
         }
 
         public static int MinutesOfMonth(DateTime pvTime)

@@ -1,8 +1,8 @@
 // Stand-in for the USB stick and the plugs of its network, reachable as a serial port (a
 // pseudo-terminal). It answers the frames the Valnelix.IO library sends, per the library's
 // protocol definition: stack status, module info, node table (populate), calibration, power
-// information, log data, relay, clock and real time clock, ping, reset, feature set, group table
-// clearing, time broadcast interval, schedules (load, send, activate, fill), joining (allow,
+// information, log data, log intervals, relay, clock and real time clock, ping, reset, feature set,
+// group table clearing, time broadcast interval, schedules (load, send, activate, fill), joining (allow,
 // join requests and permission, module joined), the public network search and ownership, and
 // firmware images (upload to the stick, hand-on to a plug, validation, activation). Every reply is computed
 // from the simulated modules' state. It replaces the real stick and plugs, which these machines
@@ -50,6 +50,7 @@ namespace StickStandIn
         private const string ActivateScheduleRequest = "0040";
         private const string FillScheduleRequest = "0059";
         private const string ClearGroupsRequest = "0058";
+        private const string LogIntervalsRequest = "0057";
 
         // Replies (numbers given to the reply classes in the library's protocol definition).
         private const string AckReply = "0000";
@@ -91,6 +92,7 @@ namespace StickStandIn
         private const string AckScheduleFilled = "00FA";
         private const string AckGroupsCleared = "00F9";
         private const string AckImageActivated = "00E8";
+        private const string AckLogIntervalsSet = "00F8";
 
         private const string EmptySlot = "FFFFFFFFFFFFFFFF";
 
@@ -426,6 +428,11 @@ namespace StickStandIn
                 case TimeBroadcastRequest:
                     Send(AckReply, handle, AckTimeBroadcast + mac);
                     break;
+                case LogIntervalsRequest:
+                    // usage (consumption) and production interval, in minutes
+                    module.SetLogIntervals(Hex.ToInt(args.Substring(0, 4)), Hex.ToInt(args.Substring(4, 4)));
+                    Send(AckReply, handle, AckLogIntervalsSet + mac);
+                    break;
                 case FeatureSetRequest:
                     // The feature bits travel inverted.
                     Send(FeatureSetReply, handle, mac + Hex.U64(~module.FeatureSet.Value));
@@ -515,7 +522,7 @@ namespace StickStandIn
                 case ResetRequest:
                 case ModuleInfoRequest: case CalibrationRequest: case PowerInfoRequest: case ReadFlashRequest: case RelayRequest:
                 case SetClockRequest: case GetClockRequest: case SetRtcRequest: case GetRtcRequest: case PopulateRequest: case PingRequest:
-                case FeatureSetRequest: case ClearGroupsRequest: case TimeBroadcastRequest:
+                case FeatureSetRequest: case ClearGroupsRequest: case TimeBroadcastRequest: case LogIntervalsRequest:
                 case SendScheduleRequest: case ActivateScheduleRequest: case FillScheduleRequest:
                 case ImageRequest: case ImageValidationRequest: case ImageActivateRequest:
                     return true;

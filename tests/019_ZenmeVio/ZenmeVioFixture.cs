@@ -65,6 +65,8 @@ namespace Valnelix.Tests.ZenmeVio
             PWSettings.ApplicationPath = PWApplication.StartupPath = Bin + Path.DirectorySeparatorChar;
             PWApplication.ParseCommandArguments(new[] { "/db=" + Db, "/comport=" + Stick.PortName, "/extraview=Extra" });
             PWSettings.ValidationUrl = PWSettings.ServiceUrl = "http://127.0.0.1:" + FreePort();
+            // A new process: a Main run here before marked this one as terminating on its exit.
+            global::Valnelix.Util.PWProcess.IsTerminating = false;
             global::Valnelix.UI.Util.Init(null);
             PWCore.FastInit();
             Configure();

@@ -182,6 +182,47 @@ namespace Valnelix.Tests.ZenmeVio
             Assert.NotNull(_z.Ui(() => _z.Find<PictureBox>(graphs, "cdGraph").Image));
         }
 
+        // Job 3 from the plugs' own logs: a plug's log is erased (as the wizards do when they
+        // link an appliance), the program sets the plug's log intervals, the plug logs its usage
+        // each hour, the hours are read into the appliance's log and Reports totals them. The
+        // plug's clock is run on past two hour ends (an hour in which the appliance was linked is
+        // not booked) and the program's next log round (every 20 minutes) is brought forward.
+        [Fact]
+        public void ReportsTotalThePlugsLoggedHours()
+        {
+            SimulatedModule plug = Plugs.ElementAt(1);
+            PWModule mod = PWModule.GetByAddress(plug.Mac);
+            Assert.True(ZenmeVioFixture.WaitFor(() => mod.Online, 90), "plug not online");
+            PWCore.EraseModuleLog(mod);
+            Assert.True(ZenmeVioFixture.WaitFor(() => !mod.LogNeedsCleared && plug.CurrentLogIndex == 0, 60), "log intervals not set");
+
+            DateTime now = plug.Now, hour = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0, DateTimeKind.Utc).AddHours(1);
+            plug.SetClock(hour.AddSeconds(1), false);
+            Thread.Sleep(45000);
+            plug.SetClock(hour.AddHours(1).AddSeconds(1), false);
+            mod.NextLogRequestDate = DateTime.Now;
+            DateTime booked = hour.ToLocalTime();
+            // Reports shows an hour from 0.001 kWh on.
+            Assert.True(ZenmeVioFixture.WaitFor(() => (double)PWApplianceLog.Get(booked.Date, mod.ApplianceId, 1)["Usage_" + booked.Hour] > 0.001, 60),
+                "the logged hour is not in the appliance's log");
+
+            Screen("btReports");
+            GraphsPanel graphs = _z.Find<GraphsPanel>();
+            var tree = _z.Find<PWLevelTreeView>(graphs, "tvAppliances");
+            var period = _z.Find<PWComboBox>(graphs, "cbPeriod");
+            var date = _z.Find<PWDateTimePicker>(graphs, "dtDate");
+            var total = _z.Find<Label>(graphs, "lbTotal");
+            _z.Ui(() => _z.Find<PWImageControl>(graphs, "btRefreshTree").PerformClick());
+            string shown = _z.Ui(() =>
+            {
+                Select(tree, mod.Appliance);
+                date.Value = booked.Date;
+                period.SelectedIndex = 0;
+                return total.Text;
+            });
+            Assert.True(double.Parse(shown.Split(' ')[1]) > 0, shown);
+        }
+
         // Job 4: a weekly schedule is made (switched off on Sunday morning in the raster), saved,
         // dropped on an appliance and sent: its upload to that appliance's plug starts.
         [Fact]
