@@ -192,6 +192,20 @@ namespace Valnelix.Tests.LanmeNex
             ((Control)MeterWizard.Get(page, box)).Text = text;
         }
 
+        /// <summary>
+        /// A new type "Beta-M2" on the type page, its energy in two registers from 0x0010.
+        /// </summary>
+        static void NewEnergyType(ModbusMeterTypePage types)
+        {
+            MeterWizard.Call(types, "btNew_Click");
+            Type(types, "cbBrandName", "Beta");
+            Type(types, "tbModelType", "M2");
+            Type(types, "tbTotalUsageAddress", "0010");
+            Type(types, "tbTotalUsageLength", "2");
+            Type(types, "tbTotalUsageMultiplier", "0.01");
+            ((ComboBox)MeterWizard.Get(types, "cbTotalUsageType")).SelectedItem = "UInt32";
+        }
+
         // Job 3: the type pages make a new definition and load one from a file; Next writes both
         // kinds into the definition files.
         [Fact]
@@ -224,13 +238,7 @@ namespace Valnelix.Tests.LanmeNex
                 MeterWizard.Call(mPage, "btEditTypes_Click");
                 var mTypes = w.Page<ModbusMeterTypePage>("pgModbusMeterTypePage");
                 Assert.True(mTypes.Visible);
-                MeterWizard.Call(mTypes, "btNew_Click");
-                Type(mTypes, "cbBrandName", "Beta");
-                Type(mTypes, "tbModelType", "M2");
-                Type(mTypes, "tbTotalUsageAddress", "0010");
-                Type(mTypes, "tbTotalUsageLength", "2");
-                Type(mTypes, "tbTotalUsageMultiplier", "0.01");
-                ((ComboBox)MeterWizard.Get(mTypes, "cbTotalUsageType")).SelectedItem = "UInt32";
+                NewEnergyType(mTypes);
                 MeterWizard.Call(mTypes, "btSave_Click");
                 Assert.True(mPage.Visible);
                 Assert.Contains("Beta-M2", ((ComboBox)MeterWizard.Get(mPage, "cbModel")).Items.Cast<ModBusSettings>().Select(t => t.Name));
@@ -269,13 +277,7 @@ namespace Valnelix.Tests.LanmeNex
                     var page = w.Page<ModbusMeterPage>("pgModbusMeterPage");
                     MeterWizard.Call(page, "btEditTypes_Click");
                     var types = w.Page<ModbusMeterTypePage>("pgModbusMeterTypePage");
-                    MeterWizard.Call(types, "btNew_Click");
-                    Type(types, "cbBrandName", "Beta");
-                    Type(types, "tbModelType", "M2");
-                    Type(types, "tbTotalUsageAddress", "0010");
-                    Type(types, "tbTotalUsageLength", "2");
-                    Type(types, "tbTotalUsageMultiplier", "0.01");
-                    ((ComboBox)MeterWizard.Get(types, "cbTotalUsageType")).SelectedItem = "UInt32";
+                    NewEnergyType(types);
                     Type(types, "tbCurrentUsageAddress", "0020");
                     Type(types, "tbCurrentUsageLength", "1");
                     Type(types, "tbCurrentUsageMultiplier", "0.001");

@@ -84,6 +84,28 @@ namespace Valnelix.Tests.ZenmeVio
             _z.Ui(() => MainForm.GotoScreen(name));
         }
 
+        /// <summary>
+        /// Opens Reports; the function it gives shows an object's total on the day for a period
+        /// (0 day, 1 week, 2 month, 3 year).
+        /// </summary>
+        private Func<PWClassObject, int, string> Reports(DateTime day)
+        {
+            Screen("btReports");
+            GraphsPanel graphs = _z.Find<GraphsPanel>();
+            var tree = _z.Find<PWLevelTreeView>(graphs, "tvAppliances");
+            var period = _z.Find<PWComboBox>(graphs, "cbPeriod");
+            var date = _z.Find<PWDateTimePicker>(graphs, "dtDate");
+            var total = _z.Find<Label>(graphs, "lbTotal");
+            _z.Ui(() => _z.Find<PWImageControl>(graphs, "btRefreshTree").PerformClick());
+            return (obj, p) => _z.Ui(() =>
+            {
+                Select(tree, obj);
+                date.Value = day;
+                period.SelectedIndex = p;
+                return total.Text;
+            });
+        }
+
         private void Page(string name)
         {
             Screen("btSettings");
@@ -158,20 +180,8 @@ namespace Valnelix.Tests.ZenmeVio
             PWApplianceLog.ResetTariff(PWTariff.GetByDate(day));
             PWClassObject.FlushStorageCache("ReportsChartUsagePerDayWeekMonthAndYear");
 
-            Screen("btReports");
+            Func<PWClassObject, int, string> show = Reports(day);
             GraphsPanel graphs = _z.Find<GraphsPanel>();
-            var tree = _z.Find<PWLevelTreeView>(graphs, "tvAppliances");
-            var period = _z.Find<PWComboBox>(graphs, "cbPeriod");
-            var date = _z.Find<PWDateTimePicker>(graphs, "dtDate");
-            var total = _z.Find<Label>(graphs, "lbTotal");
-            _z.Ui(() => _z.Find<PWImageControl>(graphs, "btRefreshTree").PerformClick());
-            Func<PWClassObject, int, string> show = (obj, p) => _z.Ui(() =>
-            {
-                Select(tree, obj);
-                date.Value = day;
-                period.SelectedIndex = p;
-                return total.Text;
-            });
             Func<double, string> kWh = v => string.Format("Total: {0:0.000} kWh", v);
 
             Assert.Equal(kWh(12), show(appl, 0));
@@ -206,20 +216,7 @@ namespace Valnelix.Tests.ZenmeVio
             Assert.True(ZenmeVioFixture.WaitFor(() => (double)PWApplianceLog.Get(booked.Date, mod.ApplianceId, 1)["Usage_" + booked.Hour] > 0.001, 60),
                 "the logged hour is not in the appliance's log");
 
-            Screen("btReports");
-            GraphsPanel graphs = _z.Find<GraphsPanel>();
-            var tree = _z.Find<PWLevelTreeView>(graphs, "tvAppliances");
-            var period = _z.Find<PWComboBox>(graphs, "cbPeriod");
-            var date = _z.Find<PWDateTimePicker>(graphs, "dtDate");
-            var total = _z.Find<Label>(graphs, "lbTotal");
-            _z.Ui(() => _z.Find<PWImageControl>(graphs, "btRefreshTree").PerformClick());
-            string shown = _z.Ui(() =>
-            {
-                Select(tree, mod.Appliance);
-                date.Value = booked.Date;
-                period.SelectedIndex = 0;
-                return total.Text;
-            });
+            string shown = Reports(booked.Date)(mod.Appliance, 0);
             Assert.True(double.Parse(shown.Split(' ')[1]) > 0, shown);
         }
 
