@@ -28,8 +28,9 @@ namespace Valnelix.Util
             {
                 lock(_threads)
                 {
+                    // Stop throws for a thread that never started; the threads after it are still stopped.
                     foreach (PWThread thrd in _threads)
-                        thrd.Stop();
+                        try { thrd.Stop(); } catch { }
                 }
             }
             catch { }

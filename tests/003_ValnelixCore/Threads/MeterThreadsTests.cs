@@ -54,9 +54,10 @@ namespace Valnelix.Tests.Core.Threads
             DateTime now = _meter.Now;
             double total = _meter.Used(1, now) + _meter.Used(2, now) - (pvNet ? _meter.Delivered(1, now) + _meter.Delivered(2, now) : 0);
             PWModule e = null;
-            Assert.True(CoreThreads.WaitFor(() => (e = Meter("E_E0031003000000")) != null, 30));
-            Assert.InRange(e.TotalUsage, total - 0.01, total + 0.01);
-            Assert.Equal((_meter.UsedKw - _meter.DeliveredKw) * 1000, e.PowerUsage, 3);
+            double power = (_meter.UsedKw - _meter.DeliveredKw) * 1000;
+            // The thread stores the meter, then its values.
+            Assert.True(CoreThreads.WaitFor(() => (e = Meter("E_E0031003000000")) != null
+                && Math.Abs(e.TotalUsage - total) < 0.01 && Math.Abs(e.PowerUsage - power) < 0.001, 30));
         }
 
         // Job 7: P1DirectThread reads the telegrams the meter pushes on its serial port.
