@@ -26,6 +26,7 @@ namespace Valnelix.Debug
 
         public DebugForm()
         {
+            InitializeComponent();
             // Set when a form is constructed and not cleared anywhere here.
             _windowOpen = true;
         }
