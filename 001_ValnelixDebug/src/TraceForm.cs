@@ -74,14 +74,16 @@ namespace Valnelix.Debug
                         if (isPktSrl && s.Contains("PutFifoUnicast"))
                             inscount++;
                         var ss = s.Replace('\0', '.');
-                        traceForm._messages.Enqueue(string.Format("{0:yyyy-MM-dd HH:mm:ss}: {1}: {2}", System.DateTime.Now, hdr, ss));
+                        lock (traceForm._messages)
+                            traceForm._messages.Enqueue(string.Format("{0:yyyy-MM-dd HH:mm:ss}: {1}: {2}", System.DateTime.Now, hdr, ss));
                     }
                 }
                 else
                 {
                     if (isPktSrl && msg.StartsWith("ember"))
                         inscount++;
-                    traceForm._messages.Enqueue(string.Format("{0:yyyy-MM-dd HH:mm:ss}: {1}: {2}", System.DateTime.Now, hdr, msg));
+                    lock (traceForm._messages)
+                        traceForm._messages.Enqueue(string.Format("{0:yyyy-MM-dd HH:mm:ss}: {1}: {2}", System.DateTime.Now, hdr, msg));
                 }
 
                 // if any instructions, calculate ms/line, add to queue.
