@@ -554,12 +554,12 @@ namespace Valnelix.PWChart
                 // counter and the Trim below keep the arrays consistent if entries are ever
                 // skipped.
                 k++;
-                xusage[k] = factor * usage0;
-                xpusage[k] = factor * usage1;
-                xusagetotal[k] = factor * (usage0 + usage1);
-                xproduction[k] = factor * production0;
-                xpproduction[k] = factor * production1;
-                xpusagetotal[k] = factor * (production0 + production1);
+                xusage[k] = (usage0 == NoValue ? NoValue : factor * usage0);
+                xpusage[k] = (usage1 == NoValue ? NoValue : factor * usage1);
+                xusagetotal[k] = (usage0 == NoValue || usage1 == NoValue ? NoValue : factor * (usage0 + usage1));
+                xproduction[k] = (production0 == NoValue ? NoValue : factor * production0);
+                xpproduction[k] = (production1 == NoValue ? NoValue : factor * production1);
+                xpusagetotal[k] = (production0 == NoValue || production1 == NoValue ? NoValue : factor * (production0 + production1));
 
                 maxk = Math.Max(k, lastJ);
                 if (maxk > lastK)
@@ -1281,8 +1281,10 @@ namespace Valnelix.PWChart
             }
 			list.valueformat = "{value|0}";
 			
-            // Both bounds start at 0, so GetMaxY yields 0 for each and the scale below uses the
-            // fixed 10 branch unless these are set from the data.
+            // Both bounds start at 0 and are widened by the data; a zero bound stays zero after
+            // GetMaxY, and a top of 10 uses the fixed 10 branch below.
+            maxy = Math.Max(maxy, new ArrayMath(xoccupation).max());
+            miny = Math.Min(miny, new ArrayMath(xoccupation).min());
             maxy = Math.Sign(maxy) * GetMaxY(f, Math.Abs(maxy) / f);
             miny = Math.Sign(miny) * GetMaxY(f, Math.Abs(miny) / f);
             int cOccupation = colorscheme["occupation"];
@@ -1390,7 +1392,7 @@ namespace Valnelix.PWChart
             // be non-empty by this point, and alist must not be null.
             int i = 0;
             PWEnum.LogDataType dt = alist.list[0].datatype;
-            while (clist.CompareLogDate(clist.list[i].date, alist.list[i].date) < 0)
+            while (i < cn && clist.CompareLogDate(clist.list[i].date, alist.list[i].date) < 0)
             {
                 PWFormattedLogData e = clist.list[i];
                 alist.list.Insert(i, new PWFormattedLogData(dt, 1e-100) { date = e.date, index = e.index } );

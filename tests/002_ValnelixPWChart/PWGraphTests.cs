@@ -90,6 +90,44 @@ namespace Valnelix.Tests.PWChart
             }
         }
 
+        // A comparison list of the day before the main list is padded in, not run past its end.
+        [Fact]
+        public void SavesComparativeChartOfAnEarlierComparisonList()
+        {
+            var clist = HourlyUsage("tv", 1, 0);
+            foreach (var d in clist.list)
+                d.date = d.date.AddDays(-1);
+            string path = Path.Combine(Path.GetTempPath(), "pwgraph-" + Guid.NewGuid().ToString("N") + ".png");
+            try
+            {
+                Assert.True(PWGraph.SaveComparativeXY(path, HourlyUsage("lamp", 0.5, 0), clist, 600, 400, true, 1, null));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        // The occupation chart's y axis is scaled to its data, so its bars show.
+        [Fact]
+        public void OccupationChartShowsItsBars()
+        {
+            var list = new PWFormattedMinutesDataList(PWEnum.LogPeriodType.Hour, PWEnum.LogViewType.Occupation, PWEnum.LogDataType.ScanMinutes);
+            for (int i = 0; i < 24; i++)
+                list.list.Add(new PWFormattedMinutesData(PWEnum.LogDataType.ScanMinutes, DateTime.Today.AddHours(i)) { occupation = 20 + 2 * i });
+            string path = Path.Combine(Path.GetTempPath(), "pwgraph-" + Guid.NewGuid().ToString("N") + ".png");
+            try
+            {
+                Assert.True(PWGraph.CreateOccupationXY(list, 600, 400, false, null).makeChart().outImage(path));
+                Size size;
+                Assert.True(Count(path, 0x008080, out size) > 1000);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         // The on/off chart of the web server: a bar per period, coloured by its kind.
         [Fact]
         public void SavesOnOffChartWithABarPerPeriod()
