@@ -796,9 +796,10 @@ namespace Valnelix.Core.Commands
                         #region PWCommandState.Success
                         case PWCommandState.Success:
                             bool _online = Module.Online;
-                            Module.Network.ErrorCount = 0;
+                            if (Module.Network != null)
+                                Module.Network.ErrorCount = 0;
                             Module.FailedCount = 0;
-                            Module.LastSeenDate = ApiResult == null ? DateTime.Now : ApiResult.Moment.Value;
+                            Module.LastSeenDate = ApiResult == null || ApiResult.Moment == null ? DateTime.Now : ApiResult.Moment.Value;
                             Module.Status = 1;
                             DateTime moment = e.CommandResult != null &&
                                               e.CommandResult.Moment != null ?
@@ -839,12 +840,12 @@ namespace Valnelix.Core.Commands
                         #endregion
                         #region PWCommandState.Error
                         case PWCommandState.Error:
-                            PWCore.dbgWrite("{0}-{1}: API error '{2}'.", Module.Network.Name, Module.Name, e.ErrorMessage);
+                            PWCore.dbgWrite("{0}-{1}: API error '{2}'.", Module.Network != null ? Module.Network.Name : "[null]", Module.Name, e.ErrorMessage);
                             Milliseconds = (int)DateTime.Now.Subtract(SentTime).TotalMilliseconds;
                             if (e.ErrorMessage.Contains("BOOTLOAD ABORTED") && Module.FirmwareUpdate != null)
                             {
                                 Module.FirmwareUpdate.BootLoadAbortCount++;
-                                PWCore.dbgWrite("{0}-{1}: BOOTLOAD ABORTED #{2}.", Module.Network.Name, Module.Name, Module.FirmwareUpdate.BootLoadAbortCount);
+                                PWCore.dbgWrite("{0}-{1}: BOOTLOAD ABORTED #{2}.", Module.Network != null ? Module.Network.Name : "[null]", Module.Name, Module.FirmwareUpdate.BootLoadAbortCount);
                             }
                             else if (!e.ErrorMessage.Contains("Invalid ACK") &&
                                      !e.ErrorMessage.Contains("ABORT") &&
