@@ -18,7 +18,7 @@ namespace Valnelix.Core
         int total = 0; int count = 0;
         lock(_durationEstimates){
           foreach(DurationEstimate est in _durationEstimates){
-            total = est.duration;
+            total += est.duration;
             count += est.count;
           }
         }
@@ -48,7 +48,7 @@ namespace Valnelix.Core
       while (_durations.Count > 200)
         _durations.RemoveAt(0);
       count = cnt;
-      duration = (Count*Average);
+      duration = (count*Average);
       LastTimeStamp = DateTime.Now; 
     }
 
