@@ -115,7 +115,7 @@ namespace Valnelix.Core.Gateways {
 			TcpPort = _gateway.Port;
 			ReadTimeout = _gateway.GetParameter ( "etti", ReadTimeout );
 
-			EthernetSettings settings = new EthernetSettings ( "" );
+			EthernetSettings settings = Settings as EthernetSettings ?? new EthernetSettings ( "" );
 			Settings = settings;
 
 			settings.Model = _gateway.Model;
