@@ -553,7 +553,7 @@ namespace Valnelix.Core
                     ProcessStartInfo psi = new ProcessStartInfo(StartupPath + "\\PWUtil.exe", "/setregistry");
                     psi.UseShellExecute = true;
                     psi.Verb = "runas";
-                    Process proc = Process.Start(psi); proc.WaitForExit(10000);
+                    try { Process proc = Process.Start(psi); proc.WaitForExit(10000); } catch (Exception) { /* ignored */ }
                 }
             }
             try
