@@ -278,10 +278,12 @@ namespace Valnelix.Core
 
             // 3rd stage: overwrite dbfilename with dbfile from backup
             FileInfo dat = new FileInfo(dbfilename);
+            string saved = null;
             if (dat.Exists)
             {
                 dat.Attributes = FileAttributes.Normal;
-                dat.Delete();
+                saved = PWApplication.Paths.TempPathName;
+                PWFile.Move(dbfilename, saved, true);
             }
 
             FileInfo dbf = new FileInfo(dbfilename);
@@ -293,6 +295,10 @@ namespace Valnelix.Core
             }
             catch (Exception ex)
             {
+                if (saved != null)
+                {
+                    PWFile.Move(saved, dbfilename, true);
+                }
                 throw ex;
             }
             if (flist != null)
@@ -321,6 +327,17 @@ namespace Valnelix.Core
                                 break;
                             }
                     }
+                }
+            }
+            if (saved != null)
+            {
+                if (flist != null)
+                {
+                    File.Delete(saved);
+                }
+                else
+                {
+                    PWFile.Move(saved, dbfilename, true);
                 }
             }
 

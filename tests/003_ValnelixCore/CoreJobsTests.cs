@@ -187,6 +187,13 @@ namespace Valnelix.Tests.Core
             long size = new FileInfo(restored).Length;
             Assert.ThrowsAny<Exception>(() => PWBackup.RestoreBackup(damaged, restored));
             Assert.Equal(size, new FileInfo(restored).Length);
+
+            // A backup whose data breaks while it is extracted leaves the target as it was.
+            bytes = File.ReadAllBytes(plu);
+            for (int i = bytes.Length / 2; i < bytes.Length / 2 + 16; i++) bytes[i] ^= 0xFF;
+            File.WriteAllBytes(damaged, bytes);
+            Assert.ThrowsAny<Exception>(() => PWBackup.RestoreBackup(damaged, restored));
+            Assert.Equal(size, new FileInfo(restored).Length);
         }
 
         // Job 4: the CSV export of appliances' usage, one line per hour with usage.
