@@ -2186,12 +2186,9 @@ namespace Valnelix.Core
             {
                 if (obj == null) return null;
                 if (!obj.EventTypes.Contains(eventtype)) return null;
-                // A script is read again when none is loaded or the file's write time has changed.
-                // The file text then replaces EventScriptFile, and the next read uses that text as
-                // a file name.
-                if (obj.EventScriptFile == null || obj.EventScriptDate != File.GetLastWriteTime(PWApplication.EventScriptsRootFolder + obj.EventScriptFile))
-                    obj.EventScriptFile = File.ReadAllText(PWApplication.EventScriptsRootFolder + obj.EventScriptFile);
-                return obj.EventScriptFile;
+                // The script text is read from the file named by EventScriptFile on every call.
+                if (obj.EventScriptFile == null) return null;
+                return File.ReadAllText(PWApplication.EventScriptsRootFolder + obj.EventScriptFile);
             }
             catch (Exception e)
             {
@@ -2326,6 +2323,7 @@ namespace Valnelix.Core
                             }
                             // Each event runs on its own lowest-priority background thread.
                             // EventLock keeps scripts for one object from overlapping.
+                            evs.Sender.EventLock = true;
                             new Thread(_EventScriptThread) { IsBackground = true, Priority = ThreadPriority.Lowest }.Start(evs);
                         }
                     }
