@@ -633,7 +633,7 @@ namespace Valnelix.Core.Server
                         return true;
                     }
                     res = args[0].Value.ToString();
-                    key = args[1].Value.ToString().ToLower();
+                    key = args.Count > 1 ? args[1].Value.ToString().ToLower() : "";
 
                     // The script path is appended directly to the event scripts root folder, so it
                     // is taken as relative to that folder.
@@ -649,7 +649,7 @@ namespace Valnelix.Core.Server
                     // Each requested event name must match, after lower-casing, the handler name
                     // of one of the object's event types. One unknown name rejects the whole call,
                     // and nothing is changed before that.
-                    string[] strlist = key.Split(',');
+                    string[] strlist = key.Length > 0 ? key.Split(',') : new string[0];
                     foreach (string item in strlist)
                     {
                         hasto = false;
