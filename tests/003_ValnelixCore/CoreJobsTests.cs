@@ -310,6 +310,33 @@ namespace Valnelix.Tests.Core
             }
         }
 
+        // Job 5, scripts: a page script sets a room's type, and the new type is in the database.
+        [Fact]
+        public void ScriptRoomTypeStored()
+        {
+            string db = Open(NewDatabase("script.db3"));
+            string type;
+            try
+            {
+                type = PWRoom.TypeList.Keys.First(k => k != PWCore.AddNewRoom("Kitchen", null).Type);
+                string www = Path.Combine(Bin, "www");
+                new PWPteParser(null, www, Path.Combine(www, "index.pte"), "test").Parse("<% foreach valnelix.rooms as $r %><%= $r.settype(\"" + type + "\") %><% /foreach %>");
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+            Open(db);
+            try
+            {
+                Assert.Equal(type, PWRoom.List.Single().Type);
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+        }
+
         // Job 6: the licence check stays in force. Without a licence hash it ends in code 2; with
         // a stored hash and the portal out of reach (its address points at a closed port here) it
         // ends in code 5, and the stored features stand: nothing is granted.

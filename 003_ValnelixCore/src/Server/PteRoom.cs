@@ -278,6 +278,7 @@ namespace Valnelix.Core.Server
 							return null;
 
 						room.Type = newType;
+						room.Store();
 						return room;
 					}
 				}
