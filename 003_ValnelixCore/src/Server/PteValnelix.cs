@@ -449,9 +449,9 @@ namespace Valnelix.Core.Server
                         {
                             PWArray porttest = arr[0] as PWArray;
                             portnames = new List<string>(porttest.Count);
-                            foreach (PWString pwstr in porttest)
+                            foreach (PWArrayElement pwel in porttest)
                             {
-                                portnames.Add(pwstr.ToString());
+                                portnames.Add(pwel.Value.ToString());
                             }
                         }
                         ScanPortsThread.StartThread(portnames);                       // Start background thread
