@@ -65,7 +65,7 @@ namespace Valnelix.Core.Threads {
             if(!_instances.TryGetValue(netw, out t))
                 return null;
             if(t == null || !t.IsAlive) {
-                _instances.Remove(netw);
+                Cleanup(netw);
                 return null;
             }
             return t;
@@ -155,7 +155,7 @@ namespace Valnelix.Core.Threads {
                         AddAllowed(m, false);
                     }
                 }
-                lock(_unknownMacs) {
+                lock(_allowedMacs) lock(_unknownMacs) {
                     // Only hex strings of 5 to 16 characters are accepted; anything else is
                     // dropped silently. A 16-character value is a full MAC, and shorter ones act
                     // as partial patterns.
@@ -685,7 +685,7 @@ namespace Valnelix.Core.Threads {
                 // The finally block withdraws join permission and deregisters the instance,
                 // however the loop ended. Stale failure counts are reset for the next run.
                 PWIO.SendAllowModulesToJoinRequest(netw, false);
-                _instances.Remove(netw);
+                Cleanup(netw);
                 // This balances the DoBusy increment made before the try block.
                 PWCore.DoBusy--;
                 PWClassObject.FlushStorageCache(string.Format("AcceptModuleThread.Finish('{0}')", netw.Name));
