@@ -276,9 +276,15 @@ namespace Valnelix.Core.Threads
                     PWApplication.SetRegisterValue("Ports", (actnet.Length > 0 ? actnet.ToString( 0, actnet.Length - 1 ) : "none") );
 
                     // Close networks
-                    while( _networksToClose.Count > 0 )
+                    while( true )
                     {
-                        PWNetwork pwnw = _networksToClose.Dequeue();
+                        PWNetwork pwnw;
+                        lock( _networksToClose )
+                        {
+                            if( _networksToClose.Count == 0 )
+                                break;
+                            pwnw = _networksToClose.Dequeue();
+                        }
                         PWCore.dbgWrite("Check Network Thread: Closing network {0}", pwnw.Name);
                         PWCore.CloseNetwork(pwnw);
                     }
