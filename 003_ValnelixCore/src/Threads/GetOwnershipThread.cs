@@ -73,14 +73,21 @@ namespace Valnelix.Core.Threads
         {
             try
             {
-                if (!_instances.ContainsKey(netw))
-                    return;
+                GetOwnershipThread thread;
+                lock (_instances)
+                {
+                    if (!_instances.TryGetValue(netw, out thread))
+                        return;
+                }
 
-                _instances[netw].Stop();
+                thread.Stop();
             }
             catch (Exception)
             { }
-            _instances.Remove(netw);
+            lock (_instances)
+            {
+                _instances.Remove(netw);
+            }
         }
 
         public static void StopThread()

@@ -119,7 +119,8 @@ namespace Valnelix.Core.Threads
 			}
 			// The entry is removed before the queues are cleared, so new requests no longer reach
 			// this worker while its queues are emptied.
-			_instances.Remove(netw);
+			lock (_instances)
+				_instances.Remove(netw);
 
 			ApiCommand.ClearQueue(qnt._newcommands);
 			ApiCommand.ClearQueue(qnt._commands);

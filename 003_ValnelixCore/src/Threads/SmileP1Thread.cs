@@ -66,7 +66,8 @@ namespace Valnelix.Core.Threads
       catch (Exception)
       {
       }
-      _instances.Remove(gway);
+      lock (_instances)
+        _instances.Remove(gway);
     }
     public static void StopThreads()
     {
