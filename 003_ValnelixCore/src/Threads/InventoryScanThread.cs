@@ -92,7 +92,10 @@ namespace Valnelix.Core.Threads
             {
             }
             // Removed even when Stop threw, so the network can be scanned again.
-            _instances.Remove(netw);
+            lock (_instances)
+            {
+                _instances.Remove(netw);
+            }
         }
 
         public static void StopThread()
