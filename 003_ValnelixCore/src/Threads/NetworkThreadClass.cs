@@ -156,7 +156,11 @@ namespace Valnelix.Core.Threads
             {
                 Dictionary<PWNetwork, NetworkThreadClass> instances = GetThreadList(GetType());
                 lock(instances)
-                    instances.Remove(_network);
+                {
+                    NetworkThreadClass th;
+                    if(instances.TryGetValue(_network, out th) && th == this)
+                        instances.Remove(_network);
+                }
             }catch{}
         }
 		protected virtual bool _initThread() { return false;}
