@@ -101,17 +101,17 @@ namespace Valnelix.Core.Threads
     {
       // A live thread for the network is only kicked. The wakeup flag and noappliances passed here
       // are then ignored.
-      if (NodeInfoThread.IsRunning(netw))
-      {
-        _instances[netw].Kick();
-        return;
-      }
-
       lock (_instances)
       {
+        if (NodeInfoThread.IsRunning(netw))
+        {
+          _instances[netw].Kick();
+          return;
+        }
+
         _instances.Remove(netw);
+        _instances[netw] = new NodeInfoThread(netw, noappliances, setwakeuptime);
       }
-      new NodeInfoThread(netw, noappliances, setwakeuptime);
 
     }
 

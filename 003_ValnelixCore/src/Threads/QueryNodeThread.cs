@@ -83,6 +83,8 @@ namespace Valnelix.Core.Threads
 
 		public static QueryNodeThread StartThread(PWNetwork netw)
 		{
+			lock (_instances)
+			{
 			if (IsRunning(netw))
 			{
 				_instances[netw].Kick();
@@ -101,6 +103,7 @@ namespace Valnelix.Core.Threads
 				PWModule.DefaultOffLineTimeoutSeconds = 300;
 			}
 			return new QueryNodeThread(netw);
+			}
 		}
 
 		public static void StopThread(PWNetwork netw)
@@ -308,8 +311,7 @@ namespace Valnelix.Core.Threads
 				if (!(_instances.ContainsKey(mod.Network)))
 				{
 					StartThread(mod.Network);
-					// The new worker adds itself to _instances from its own thread. This pause
-					// gives it time to do so before the second check.
+					// The pause gives the new worker time to start before the second check.
 					Thread.Sleep(500);
 					if (!(_instances.ContainsKey(mod.Network)))
 					{
@@ -547,6 +549,8 @@ namespace Valnelix.Core.Threads
 			{
 				return;
 			}
+			if (netw.Id != 0)
+				_instances[netw] = this;
 			// The network is passed as a one-element object array, which _ParameterizedThread
 			// requires.
 			this.Start(new object[] { netw });
