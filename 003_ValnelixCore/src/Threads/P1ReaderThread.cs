@@ -305,7 +305,7 @@ namespace Valnelix.Core.Threads
                 // Removing the entry lets IsThreadRunning report false, so the port can be started
                 // again.
                 lock (_instances)
-                    _instances.Remove(port);
+                    _instances.Remove(_p1port);
                 PWIO.dbgWrite("P1ReaderThread stopped.");
             }
         }
@@ -603,7 +603,7 @@ namespace Valnelix.Core.Threads
                         case "date":
                             if (!DateTime.TryParse(a[1], out p1timestamp))
                                 return Valnelix.Util.Constant.VALNELIX_MINDATE;
-                            p1timestamp.ToLocalTime();
+                            p1timestamp = p1timestamp.ToLocalTime();
                             break;
                         case "flags":
                             flags = new List<string>(a[1].Split(new String[] { ",", }, StringSplitOptions.RemoveEmptyEntries));
