@@ -259,6 +259,7 @@ LongMessage=^0\-0\:96\.13\.0[^(]*\(([^)]*)\)
         {
           _instances.Remove(port);
         }
+        try { if (_comport != null) _comport.Close(); } catch (Exception) { }
         PWIO.dbgWrite("P1DirectThread stopped.");
       }
     }

@@ -305,7 +305,7 @@ SwitchState=96\.3\.10[^(]*\(([\d\.]*)\)
 
                 }
             }
-            PWIO.dbgWrite("SN={0}, tu={1}, tpu={2}, pp={3}, tpp={4}, cu={5}, cp={6}, sw={7}", sn, usage1, peakusage1, production1, peakproduction1, currentusage1, currentproduction1);
+            PWIO.dbgWrite("SN={0}, tu={1}, tpu={2}, pp={3}, tpp={4}, cu={5}, cp={6}", sn, usage1, peakusage1, production1, peakproduction1, currentusage1, currentproduction1);
             if (Settings.PWSettings.TraceToWindow)
             {
                 Debug.Tracing.Trace(_p0port, " --> ", "SN={0}, tu={1}, tpu={2}, pp={3}, tpp={4}, cu={5}, cp={6}", sn, usage1, peakusage1, production1, peakproduction1, currentusage1, currentproduction1);
@@ -413,6 +413,7 @@ SwitchState=96\.3\.10[^(]*\(([\d\.]*)\)
             {
                 lock (_instances)
                     _instances.Remove(port);
+                try { if (_comport != null) _comport.Close(); } catch (Exception) { }
                 PWIO.dbgWrite("P6k21cThread stopped.");
             }
         }

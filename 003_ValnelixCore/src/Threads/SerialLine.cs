@@ -84,6 +84,14 @@ namespace Valnelix.Core.Threads
                 _stream.Write(buffer, offset, count);
         }
 
+        public void Close()
+        {
+            _open = false;
+            if (_stream != null && !_port.IsOpen)
+                _stream.Close();
+            _port.Close();
+        }
+
         private void ReadLoop()
         {
             byte[] buffer = new byte[1024];
