@@ -137,9 +137,9 @@ namespace Valnelix.Core.Threads
                 info.Serial = info.Mac.Replace(":", "").Replace("-", "").ToLower();
 
                 string txtfw = node.SelectSingleNode("FWVersion").InnerText;
-                // Matches a form like "Dec 6 2011": month name, day, year. The group (\d)+ keeps
-                // only the last digit, so a two-digit day like 16 reads as 6.
-                Regex reg = new Regex(@"(\w+)\s+(\d)+\s(\d+)");
+                // Matches a form like "Dec 6 2011": month name, day, year. The group (\d+) keeps
+                // all digits of the day, so a two-digit day like 16 reads as 16.
+                Regex reg = new Regex(@"(\w+)\s+(\d+)\s(\d+)");
                 Match m = reg.Match(txtfw);
                 int month;
                 if (m.Success)
@@ -403,7 +403,7 @@ namespace Valnelix.Core.Threads
                         lSensors.Add(PWCustomMeter.CheckMeter(1005, "P_", mi.Serial + "_2", null, DateTime.Now));
                         lSensors.Add(PWCustomMeter.CheckMeter(1005, "P_", mi.Serial + "_3", null, DateTime.Now));
 
-                        int interval = lSensors[1].Module.LogInterval;
+                        int interval = mi.LogInterval;
 
                         //--------------------
                         //get start up data
@@ -504,6 +504,11 @@ namespace Valnelix.Core.Threads
                             } while (rid > 0 && logre2.Date >= start);
                             rowIndex = rid;
                         }
+
+                        // The ring buffer has wrapped and the end was reached, so continue from entry 1
+                        // with the entry at the end as the baseline.
+                        if (mi.CurrentLogIndex < rowIndex && rowIndex >= mi.MaxLogIndex)
+                            rowIndex = 1;
 
                         //get max 100 at a time
                         int lastIndex = mi.CurrentLogIndex >= rowIndex ? mi.CurrentLogIndex : mi.MaxLogIndex;
