@@ -104,6 +104,11 @@ namespace Valnelix.Core.Threads
             }
             return false; 
         }
+        private void PWClassObject_OnRelationUpdate(PWClassObject obj1, PWClassObject obj2)
+        {
+            if (obj1 != null && obj2 != null)
+                PWClassObject_OnRelationUpdate(obj1.GetType(), obj1.Id, obj2.GetType(), obj2.Id);
+        }
         private void PWClassObject_OnRelationUpdate(Type rel1, int id1, Type rel2, int id2)
         {
             // Links involving schedule items or modules are never sent, so they are dropped here.
@@ -160,8 +165,19 @@ namespace Valnelix.Core.Threads
                 _updatedRooms.Add(room);
             }
         }
+        private void RequeueObjects(List<PWModule> modules, List<PWAppliance> appliances, List<PWGroup> groups, List<PWRoom> rooms)
+        {
+            foreach (PWModule mod in modules) { PWCore_onModuleInfoUpdate(mod); }
+            foreach (PWAppliance appl in appliances) { PWCore_onApplianceInfoUpdate(appl); }
+            foreach (PWGroup group in groups) { PWCore_onGroupInfoUpdate(group); }
+            foreach (PWRoom room in rooms) { PWCore_onRoomInfoUpdate(room); }
+        }
         private string PostUpdateXML(string url)
         {
+            List<PWModule> sentModules = new List<PWModule>();
+            List<PWAppliance> sentAppliances = new List<PWAppliance>();
+            List<PWGroup> sentGroups = new List<PWGroup>();
+            List<PWRoom> sentRooms = new List<PWRoom>();
             try
             {
                 // Above 60 seconds of polling only the ini file is fetched; queued changes stay
@@ -205,6 +221,7 @@ namespace Valnelix.Core.Threads
                         // empty list element.
                         List<String> columns = list.Count > 0 ? PWDBObject.ColumnNamens(list[0], excludeColumns) : new List<String>();
                         XmlEditor.AddXmlList(portalUpdateElement, "Modules", "Module", list, columns);
+                        sentModules.AddRange(_updatedModules);
                         _updatedModules.Clear();
                     }
                     lock (_updatedAppliances)
@@ -212,6 +229,7 @@ namespace Valnelix.Core.Threads
                         list = PWClassObject.ToRows(_updatedAppliances);
                         List<String> columns = list.Count > 0 ? PWDBObject.ColumnNamens(list[0], excludeColumns) : new List<String>();
                         XmlEditor.AddXmlList(portalUpdateElement, "Appliances", "Appliance", list, columns);
+                        sentAppliances.AddRange(_updatedAppliances);
                         _updatedAppliances.Clear();
                     }
                     lock (_updatedGroups)
@@ -219,6 +237,7 @@ namespace Valnelix.Core.Threads
                         list = PWClassObject.ToRows(_updatedGroups);
                         List<String> columns = list.Count > 0 ? PWDBObject.ColumnNamens(list[0], excludeColumns) : new List<String>();
                         XmlEditor.AddXmlList(portalUpdateElement, "Groups", "Group", list, columns);
+                        sentGroups.AddRange(_updatedGroups);
                         _updatedGroups.Clear();
                     }
                     lock (_updatedRooms)
@@ -226,6 +245,7 @@ namespace Valnelix.Core.Threads
                         list = PWClassObject.ToRows(_updatedRooms);
                         List<String> columns = list.Count > 0 ? PWDBObject.ColumnNamens(list[0], excludeColumns) : new List<String>();
                         XmlEditor.AddXmlList(portalUpdateElement, "Rooms", "Room", list, columns);
+                        sentRooms.AddRange(_updatedRooms);
                         _updatedRooms.Clear();
                     }
 
@@ -261,13 +281,16 @@ namespace Valnelix.Core.Threads
 
                     XmlEditor.AddChildElement(portalUpdateElement, "LogData");
                     PWPortal.License.FinalizeXML(doc.DocumentElement, "", "_UpdatedApplianceList");
-                    return Http.XMLRequest(String.Format("{0}/command.php?ts={1}", url, DateTime.Now.Ticks), XmlEditor.ToString(doc));
+                    String result = Http.XMLRequest(String.Format("{0}/command.php?ts={1}", url, DateTime.Now.Ticks), XmlEditor.ToString(doc));
+                    if (result == null) { RequeueObjects(sentModules, sentAppliances, sentGroups, sentRooms); }
+                    return result;
                 }
             }
             catch (Exception )
             {
                 // Any failure returns null, which the main loop counts as an error for the
                 // back-off.
+                RequeueObjects(sentModules, sentAppliances, sentGroups, sentRooms);
                 return null;
             }
         }
@@ -281,6 +304,8 @@ namespace Valnelix.Core.Threads
                 if (PWSettings.PollingUrl == null) { return; }
 
                 // SUBSCRIBE TO EVENTHANDLERS
+                PWCore.onModuleInfoUpdate += new PWCore.ModuleInfoUpdateHandler(PWCore_onModuleInfoUpdate);
+                PWClassObject.OnRelationUpdate += PWClassObject_OnRelationUpdate;
                 PWCore.onApplianceInfoUpdate += new PWCore.ApplianceInfoUpdateHandler(PWCore_onApplianceInfoUpdate);
                 PWCore.onGroupInfoUpdate += new PWCore.GroupInfoUpdateHandler(PWCore_onGroupInfoUpdate);
                 PWCore.onRoomInfoUpdate += new PWCore.RoomInfoUpdateHandler(PWCore_onRoomInfoUpdate);
@@ -396,6 +421,7 @@ namespace Valnelix.Core.Threads
                 // Runs on every exit so handlers from a stopped thread do not keep filling its
                 // queues.
                 PWCore.onModuleInfoUpdate -= new PWCore.ModuleInfoUpdateHandler(PWCore_onModuleInfoUpdate);
+                PWClassObject.OnRelationUpdate -= PWClassObject_OnRelationUpdate;
                 PWCore.onApplianceInfoUpdate -= new PWCore.ApplianceInfoUpdateHandler(PWCore_onApplianceInfoUpdate);
                 PWCore.onGroupInfoUpdate -= new PWCore.GroupInfoUpdateHandler(PWCore_onGroupInfoUpdate);
                 PWCore.onRoomInfoUpdate -= new PWCore.RoomInfoUpdateHandler(PWCore_onRoomInfoUpdate);
