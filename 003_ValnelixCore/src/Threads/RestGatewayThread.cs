@@ -284,6 +284,8 @@ namespace Valnelix.Core.Threads
                             break;
                         }
                         Wait(delay);
+                        if (_stopThread)
+                            return;
                         if (delay < 60000)
                             delay += 1000;
                     }
@@ -387,7 +389,10 @@ namespace Valnelix.Core.Threads
                 foreach (Log li in rcmtr.Logs)
                 {
                     Log log;
-                    if (_allGatewaysAllLogs.TryGetValue(li.Id, out log))
+                    bool found;
+                    lock (_allGatewaysAllLogs)
+                        found = _allGatewaysAllLogs.TryGetValue(li.Id, out log);
+                    if (found)
                     {
                         if (maxageminutes > 0)
                         {
@@ -603,7 +608,10 @@ namespace Valnelix.Core.Threads
                             if (logModules.TryGetValue(li.Id, out mod))
                             {
                                 // Refreshes the cross-gateway log cache used by CalculateUsage.
-                                _allGatewaysAllLogs[li.Id] = li;
+                                lock (_allGatewaysAllLogs)
+                                {
+                                    _allGatewaysAllLogs[li.Id] = li;
+                                }
                                 RStateObject cobj = RStateObject.Set(mod);
                                 PWModule pwm = cobj.LObject as PWModule;
                                 if (DetermineMeterType(gway, mod, pwm, LogTypeNone) > 0)
@@ -856,6 +864,7 @@ namespace Valnelix.Core.Threads
             // The gateway is refreshed so the module list below reflects what the last
             // synchronisation stored.
             gway.Refresh();
+            _nextLogRequest = DateTime.MaxValue;
 
             IList<PWModule> removeModules = gway.Modules;
             foreach (PWModule mod in removeModules)
@@ -971,6 +980,8 @@ namespace Valnelix.Core.Threads
                 mod.LastSeenDate = DateTime.Now;
                 mod.Store();
             }
+            if (_nextLogRequest == DateTime.MaxValue)
+                _nextLogRequest = DateTime.Now.AddHours(-1);
             return null;
         }
 

@@ -605,6 +605,8 @@ namespace Valnelix.Core.Threads
             _smile = PWCore.ResolveGateway(gway);
             if (_smile != null) break;
             Wait(nextWait);
+            if (_stopThread)
+              return;
             if (nextWait < 60000)
               nextWait += 1000;
           }
