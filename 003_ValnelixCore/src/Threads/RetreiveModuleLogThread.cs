@@ -342,14 +342,14 @@ namespace Valnelix.Core.Threads
                                 if (mod.IgonoreFirstLogEntry && le.index == 0)
                                     continue;
 
-                                success = success && ProcessPowerLogResult(mod, logE as PWCircleLogDataFlashEntry, laddress, le as PWPowerModuleLog.PowerLogEntry);
+                                success = ProcessPowerLogResult(mod, logE as PWCircleLogDataFlashEntry, laddress, le as PWPowerModuleLog.PowerLogEntry) && success;
                             }
                             break;
                         case PWModuleType.SEDSense:
-                            success = success && ProcessSenseLogResult(mod, logE as PWSenseLogDataFlashEntry, laddress, le as PWSensorModuleLog.SensorLogEntry);
+                            success = ProcessSenseLogResult(mod, logE as PWSenseLogDataFlashEntry, laddress, le as PWSensorModuleLog.SensorLogEntry) && success;
                             break;
                         case PWModuleType.SEDScan:
-                            success = success && ProcessScanLogResult(mod, logE as PWScanLogDataFlashEntry, laddress, le as PWSensorModuleLog.SensorLogEntry);
+                            success = ProcessScanLogResult(mod, logE as PWScanLogDataFlashEntry, laddress, le as PWSensorModuleLog.SensorLogEntry) && success;
                             break;
                         default:
                             continue;
