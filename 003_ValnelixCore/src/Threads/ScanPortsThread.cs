@@ -96,9 +96,9 @@ namespace Valnelix.Core.Threads {
                 // The lookup compares against the normalized port name, while opening uses the
                 // name as given.
                 string pn = PWSerialSSHInterface.GetPortName(portname);
-                foreach (PWNetworkInterface ion in PWNetworks.Instance.NetworkList) {
+                foreach (PWNetworkInterface ion in new List<PWNetworkInterface>(PWNetworks.Instance.NetworkList)) {
                     // Interfaces whose port name is null are closed and dropped while searching;
-                    // removing from the list being enumerated throws, which reaches the caller.
+                    // a copy of the list is enumerated so removing them is safe.
                     if (ion.PortName == null) {
                         try { ion.CloseSerialPort(); } catch (Exception) { }
                         PWIO.OpenNetworkInterfaces.Remove(ion);
