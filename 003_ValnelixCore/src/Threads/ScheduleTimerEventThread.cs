@@ -93,7 +93,7 @@ namespace Valnelix.Core.Threads
                     // the next line stops it firing twice in one minute.
                     if (DateTime.Now.Second > 10)
                         continue;
-                    if (DateTime.Now.Subtract(last).TotalMinutes < 1)
+                    if (DateTime.Now.Ticks / TimeSpan.TicksPerMinute == last.Ticks / TimeSpan.TicksPerMinute)
                         continue;
 
                     last = DateTime.Now;
