@@ -157,7 +157,7 @@ namespace Valnelix.Core.Threads
     /// </summary>
     public static void StopSearch()
     {
-      if (_searchThread != null && _searchThread.IsAlive)
+      if (_searchThread != null)
       {
         _quitSearch.Set();
         // Gives the search thread one second to exit before it is aborted.
@@ -208,7 +208,7 @@ namespace Valnelix.Core.Threads
         try
         {
           AutoResetEvent recieved = new AutoResetEvent(false);
-          ManualResetEvent close1 = new ManualResetEvent(false);
+          ManualResetEvent close1 = close;
 
           int timeout = 5000;
 
@@ -222,6 +222,10 @@ namespace Valnelix.Core.Threads
               // Start new thread at LocalIpAddress
               requestThread = new Thread(new ParameterizedThreadStart(_RequestThread));
               requestThread.IsBackground = true;
+              lock (_requesterThreads)
+              {
+                _requesterThreads[localIP.ToString()] = requestThread;
+              }
               // Every requester gets the same shared events, so setting close1 would stop all
               // interfaces at once. The timeout is 200 ms less than the 5000 ms base.
               requestThread.Start(new Object[] { gateways, localIP, PublicAnnounceMessage, timeout - 200, recieved, close1 });
@@ -340,7 +344,10 @@ namespace Valnelix.Core.Threads
 
         // Removing the entry lets the next search start a new requester for this address, because
         // StartSearch refuses to run while any entry remains.
-        _requesterThreads.Remove(localIp.ToString());
+        lock (_requesterThreads)
+        {
+          _requesterThreads.Remove(localIp.ToString());
+        }
       }
       catch (Exception x)
       {
