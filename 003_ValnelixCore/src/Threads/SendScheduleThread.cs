@@ -226,7 +226,8 @@ namespace Valnelix.Core.Threads
     			_modulesToSend.Remove(mod);
 		}
 		/// <summary>
-		/// Clears this worker's own queues on start and waits 10 s before the first step. The
+		/// Clears this worker's own queues on start, requeues this network's modules that are still
+		/// pending, and waits 10 s before the first step. The
 		/// duration estimate keeps the average from an earlier run of this instance, starting at
 		/// 12000.
 		/// </summary>
@@ -235,7 +236,14 @@ namespace Valnelix.Core.Threads
             Clear();
 			if(_estim == null)
                 _estim = new DurationEstimate(_modulesToSend.Count, _lastAverageDuration);
-            _modules.Clear();
+            lock (_modules)
+            {
+                _modules.Clear();
+                lock (_modulesToSend)
+                    foreach (PWModule m in _modulesToSend)
+                        if (m.Network == _network && !_modules.Contains(m))
+                            _modules.Add(m);
+            }
             _failedModules.Clear();
 			Wait(10000);
 			return true;
