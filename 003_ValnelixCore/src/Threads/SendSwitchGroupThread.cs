@@ -112,14 +112,17 @@ namespace Valnelix.Core.Threads
 			if (null == netw)
                  return null;
  
-            if (!IsThreadRunning(netw))
+            lock (_instances)
             {
-                // The new worker registers itself only once its thread body runs, so right after
-                // this returns GetThread may still give null for this network.
-                return new SendSwitchGroupThread(netw);
-            }
+                if (!IsThreadRunning(netw))
+                {
+                    // The new worker is registered by its constructor, so GetThread finds it
+                    // as soon as this returns.
+                    return new SendSwitchGroupThread(netw);
+                }
 
-            return GetThread(netw);
+                return GetThread(netw);
+            }
 		}
 
 		public static SendSwitchGroupThread StartThread(PWNetwork netw)
@@ -326,12 +329,16 @@ namespace Valnelix.Core.Threads
 		{
             // A second constructor call for a registered network starts no thread, leaving an
             // inert object.
-            if (_instances.ContainsKey(netw))
+            lock (_instances)
             {
-                return;
-            }
+                if (_instances.ContainsKey(netw))
+                {
+                    return;
+                }
 
-            base.Start(new object[] { netw });
+                base.Start(new object[] { netw });
+                _instances[netw] = this;
+            }
 		}
 
 		override protected void _ParameterizedThread(object data)
