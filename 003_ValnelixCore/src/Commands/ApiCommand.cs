@@ -219,12 +219,14 @@ namespace Valnelix.Core.Commands
             List<WaitHandle> hdts = new List<WaitHandle>();
             hdts.Add(trigger);
             // Walks backwards so RemoveAt does not shift the entries still to be visited. Finished
-            // commands are pruned from the caller's list as a side effect.
-            for (int i = list.Count-1; i >= 0; i--)
-                if (list[i].IsFinished)
-                    list.RemoveAt(i);
-                else
-                    hdts.Add(list[i].FinishedSignal);
+            // commands are pruned from the caller's list as a side effect, under the lock its
+            // other users take.
+            lock (list)
+                for (int i = list.Count-1; i >= 0; i--)
+                    if (list[i].IsFinished)
+                        list.RemoveAt(i);
+                    else
+                        hdts.Add(list[i].FinishedSignal);
             // 0x102 is WaitHandle.WaitTimeout, so this returns true when the trigger or any
             // unfinished command's FinishedSignal fires before the timeout. The trigger is always
             // index 0, so even with an empty list the call never waits on zero handles.

@@ -953,7 +953,7 @@ namespace Valnelix.Core.Threads
 								// The command goes into _commands before it is sent, so
 								// ProcessCommandResult can find it and remove it when the answer
 								// arrives.
-								_commands.Add(cmd);
+								lock (_commands) _commands.Add(cmd);
 								this.CheckPause(String.Format("{0}:QueryNodeThread", netw.Name));
 								try
 								{

@@ -268,6 +268,7 @@ namespace Valnelix.Core.Threads {
 
         internal SwitchAppliancesThread(PWNetwork netw) {
             if (netw == null) return;
+            this._network = netw;
             Start(new object[] {netw});
         }
 
@@ -515,7 +516,7 @@ namespace Valnelix.Core.Threads {
                                                     command.ForceState(PWCommandState.Error);
                                                     continue;
                                                 }
-                                                _commands.Add(command);
+                                                lock (_commands) _commands.Add(command);
                                                 command.PostTimeHandler = ProcessCommandResult;
                                                 // The pending list entry and result handler are set
                                                 // before sending, so a fast reply still finds them.
@@ -523,7 +524,7 @@ namespace Valnelix.Core.Threads {
                                                 break;
                                             case ApiCommand.APICOMMAND.SET_RELAY_BROADCAST:
                                                 SwitchBroadcastCommand comm2 = (SwitchBroadcastCommand)command;
-                                                _commands.Add(command);
+                                                lock (_commands) _commands.Add(command);
                                                 PWNetworkInterface module2 = command.IOModule.NetworkInterface;
                                                 ulong macid = PWHexEncoding.HexStringToUInt64(comm2.BroadcastMac);
                                                 uint port = comm2.BroadcastPort;
