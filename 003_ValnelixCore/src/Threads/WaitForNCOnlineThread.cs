@@ -45,33 +45,46 @@ namespace Valnelix.Core.Threads
 
         public static void StopThread(PWNetwork netw)
         {
+            WaitForNCOnlineThread thread;
+            lock (_instances)
+            {
+                if (!_instances.TryGetValue(netw, out thread))
+                    return;
+                _instances.Remove(netw);
+            }
             try
             {
-                if (!_instances.ContainsKey(netw))
-                    return;
-                _instances[netw].Stop();
+                thread.Stop();
             }
             catch (Exception) { }
-            _instances.Remove(netw);
         }
 
         public static void StopThreads()
         {
             // Copies the values first because finishing threads remove themselves from the map.
-            List<WaitForNCOnlineThread> threads = new List<WaitForNCOnlineThread>(_instances.Values);
+            List<WaitForNCOnlineThread> threads;
+            lock (_instances)
+            {
+                threads = new List<WaitForNCOnlineThread>(_instances.Values);
+            }
             foreach (WaitForNCOnlineThread thread in threads)
                 thread.Stop();
         }
 
         /// <summary>
-        /// Skips starting when the network already has an entry; registration itself happens on the
-        /// worker thread.
+        /// Skips starting when the network already has an entry; otherwise registers this thread
+        /// under the lock before starting it.
         /// </summary>
         private WaitForNCOnlineThread(PWNetwork netw)
         {
-            if (_instances.ContainsKey(netw))
-                return;
-            Start(new object[] { netw });
+            lock (_instances)
+            {
+                if (_instances.ContainsKey(netw))
+                    return;
+                if (netw.Id != 0)
+                    _instances.Add(netw, this);
+                Start(new object[] { netw });
+            }
         }
 
         protected override void _ParameterizedThread(object data)
@@ -86,12 +99,11 @@ namespace Valnelix.Core.Threads
             if (netw.Id == 0)
                 return;
 
-            // Replaces any earlier entry so the map holds the thread that is running now; the
-            // finally block removes it again.
+            // Registers this thread when no entry is present; the finally block removes it again.
             lock (_instances)
             {
-                _instances.Remove(netw);
-                _instances.Add(netw, this);
+                if (!_instances.ContainsKey(netw))
+                    _instances.Add(netw, this);
             }
 
             // Keeps the network marked busy for the whole wait; the finally block always undoes
@@ -150,7 +162,9 @@ namespace Valnelix.Core.Threads
                 PWIO.dbgWrite("Ending WaitForNCOnline");
                 lock (_instances)
                 {
-                    _instances.Remove(netw);
+                    WaitForNCOnlineThread current;
+                    if (_instances.TryGetValue(netw, out current) && current == this)
+                        _instances.Remove(netw);
                 }
                 netw.DoBusy -= 1;
             }
