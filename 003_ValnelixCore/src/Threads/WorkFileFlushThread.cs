@@ -86,6 +86,7 @@ namespace Valnelix.Core.Threads
                     {
                         // If copying the snapshot fails, the previous database is moved back so
                         // the main path is not left empty.
+                        PWFile.Delete(Settings.PWSettings.DatabasePath);
                         System.IO.File.Move(Settings.PWSettings.DatabasePath + ".old", Settings.PWSettings.DatabasePath);
                     }
                 }
