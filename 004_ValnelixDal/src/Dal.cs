@@ -132,9 +132,10 @@ namespace Valnelix.Dal
                 {
                     Hashtable row = PWDBObject.FetchRow(string.Format(
                         (PWDBObject.IsSqlite ? "TYPES DATETIME;" : "") + "SELECT MAX([LogDate]) AS ld FROM [{0}] WHERE [ModuleId]={1}", _tablename, mod.Id));
-                    // A module with no rows gets MAX() back as null, so the cast here can fail.
+                    // A module with no rows gets MAX() back as null and starts from the earliest date.
                     // Date is only used when no row is returned at all.
-                    ld = _sensorloglastdate[mod] = row != null ? (DateTime)row["ld"] : date;
+                    ld = _sensorloglastdate[mod] = row == null ? date
+                        : (row["ld"] == null || row["ld"] is DBNull) ? DateTime.MinValue : (DateTime)row["ld"];
                 }
                 ld = ld.AddMinutes(-ld.Minute);
                   // start van het uur
@@ -153,6 +154,7 @@ namespace Valnelix.Dal
             this.moduleId = mod.Id;
             // Rounds down to the module's log interval. Example: interval 15 at 10:37 gives 10:30.
             this.LogDate = date.AddMinutes(-(date.Minute % mod.GetLogInterval()));  // round to pre-interval
+            this.LogDate = this.LogDate.AddTicks(-(this.LogDate.Ticks % TimeSpan.TicksPerMinute));
             Load(mod.Id, this.LogDate);
             SetRoom(mod, this.LogDate);
         }
@@ -396,7 +398,7 @@ namespace Valnelix.Dal
             Hashtable row = PWDBObject.FetchRow(query);
             // With no rows the period is Now to Today, so start is later than end. Min or max at
             // or before the minimum date is replaced by Today.
-            if (row == null) { return new DateTime[] { DateTime.Now, DateTime.Today }; }
+            if (row == null || row["min"] == null || row["min"] is DBNull || row["max"] == null || row["max"] is DBNull) { return new DateTime[] { DateTime.Now, DateTime.Today }; }
             return new DateTime[] { (DateTime)row["min"]>Constant.VALNELIX_MINDATE ? (DateTime)row["min"] : DateTime.Today, (DateTime)row["max"]>Constant.VALNELIX_MINDATE ? (DateTime)row["max"] : DateTime.Today };
         }
     }

@@ -84,5 +84,34 @@ namespace Valnelix.Tests.Dal
             }
             finally { DalDatabase.Close(file); }
         }
+
+        static PWModule NewModule(int type, string mac)
+        {
+            var mod = PWModule.Get(0);
+            mod.Type = type;
+            mod.MACAddress = mac;
+            mod.Store();
+            return mod;
+        }
+
+        static int Count(string sql)
+        {
+            return PWDBObject.FetchIntList(sql).Single();
+        }
+
+        [Fact]
+        public void SensorLogsOfOneIntervalShareOneRow()
+        {
+            string file = DalDatabase.Copy();
+            try
+            {
+                DalDatabase.Open(file);
+                var mod = NewModule(5, "000D6F0000112244");
+                new PWSensorLog(mod, new DateTime(2024, 3, 1, 10, 7, 10)).Store(mod);
+                new PWSensorLog(mod, new DateTime(2024, 3, 1, 10, 7, 40)).Store(mod);
+                Assert.Equal(1, Count("SELECT COUNT(*) FROM [Sensor_Log]"));
+            }
+            finally { DalDatabase.Close(file); }
+        }
     }
 }
