@@ -633,7 +633,7 @@ namespace Valnelix.Dal {
             try {
 
                 string s = BuildQuery(GetTableName(clss), 0, null,
-                            whr, ordr, 1);
+                            whr, ordr, limit);
 
                 IDataReader reader = ReadQuery(s);
                 Hashtable retVal = new Hashtable();
@@ -1237,6 +1237,9 @@ namespace Valnelix.Dal {
 
             LoadRelations(rel);
 
+            if (whr != null)
+                return GetRelatedIds(clss, id, related, whr, null).Count;
+
             return rel.GetRelated(id).Count;
         }
 
@@ -1423,6 +1426,8 @@ namespace Valnelix.Dal {
 
                 Hashtable row = FetchRow(reader);
 
+                reader.Close(); reader.Dispose();
+
                 return row;
             }
             catch (Exception ex)
@@ -1455,8 +1460,8 @@ namespace Valnelix.Dal {
                 whr = "";
             }
 
-            string query = String.Format("SELECT * FROM [{0}] WHERE {1}",
-                         rel.RelationTableName, whr);
+            string query = String.Format("SELECT * FROM [{0}]{1}",
+                         rel.RelationTableName, whr.Length > 0 ? " WHERE " + whr : "");
             try
             {
                 IDataReader reader = ReadQuery(query);
@@ -1502,13 +1507,17 @@ namespace Valnelix.Dal {
             if (whr == null) {
                 whr = "";
             }
-            string query = String.Format("SELECT Count(CreatedDate) FROM [{0}] WHERE {2}",
-                                         rel.RelationTableName, tableName, whr);
+            string query = String.Format("SELECT Count(CreatedDate) FROM [{0}]{2}",
+                                         rel.RelationTableName, tableName, whr.Length > 0 ? " WHERE " + whr : "");
             try
             {
                 IDataReader reader = ReadQuery(query);
 
-                return FetchInt(reader);                
+                int count = FetchInt(reader);
+
+                reader.Close(); reader.Dispose();
+
+                return count;
             }
             catch (Exception ex)
             {
@@ -2537,7 +2546,7 @@ namespace Valnelix.Dal {
             List<int> ids = GetRelatedIds(parent.GetType());
             foreach (int oldid in ids)
                 if (oldid != parent.ID)
-                    Unrelate(parent);
+                    Unrelate(Get(parent.GetType(), oldid));
 
             Relate(parent);
         }
@@ -2597,7 +2606,7 @@ namespace Valnelix.Dal {
         public void UnrelateAllHard(Type related)/*throws PWDataException*/
         {
             Flush();
-            UnrelateAll(GetType(), ID, related);
+            UnrelateAllHard(GetType(), ID, related);
         }
 
         public List<Hashtable> GetRelated(Type related)
@@ -2827,7 +2836,7 @@ namespace Valnelix.Dal {
         public virtual bool NameExists(string name)
         {
             PWClassObject cls = GetByName(GetType(), name);
-            return cls.ID != ID;
+            return cls.ID > 0 && cls.ID != ID;
         }
 
         /// <summary>

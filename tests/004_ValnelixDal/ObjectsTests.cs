@@ -9,6 +9,21 @@ namespace Valnelix.Tests.Dal
     public class ObjectsTests
     {
         [Fact]
+        public void AStoredObjectMayTakeAnUnusedName()
+        {
+            string file = DalDatabase.Copy();
+            try
+            {
+                DalDatabase.Open(file);
+                var room = PWRoom.Get(0);
+                room.Name = "Hall";
+                room.Store();
+                Assert.False(room.NameExists("Porch"));
+            }
+            finally { DalDatabase.Close(file); }
+        }
+
+        [Fact]
         public void CreatesChangesDeletesAndReadsBackAfterReopen()
         {
             string file = DalDatabase.Copy();
