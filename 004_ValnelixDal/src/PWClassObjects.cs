@@ -386,7 +386,7 @@ namespace Valnelix.Dal
 		public int LastSeenSeconds {
 			get {
 				if (ID > 0) {
-					return (int)DateTime.Now.Subtract(_lastSeenDate).TotalSeconds;
+					return (int)Math.Min(DateTime.Now.Subtract(_lastSeenDate).TotalSeconds, int.MaxValue);
 				}
 				// An unsaved object (ID 0) reports the largest int, so it is never considered
 				// online.
