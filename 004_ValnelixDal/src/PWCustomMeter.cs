@@ -27,7 +27,10 @@ namespace Valnelix.Dal
           // meter if it shows up again.
           PWClassObject.SetUpdatehandler(typeof(PWClassObject), new PWClassObject.ObjectUpdateHandler(PWCustomMeter.ObjectUpdateHandler));
         }
-        PWCustomMeter._meters[mod] = this;
+        lock (PWCustomMeter._meters)
+        {
+          PWCustomMeter._meters[mod] = this;
+        }
       }
       catch (Exception)
       { }
@@ -62,8 +65,11 @@ namespace Valnelix.Dal
         PWClassObject.SetUpdatehandler(typeof(PWClassObject), new PWClassObject.ObjectUpdateHandler(PWCustomMeter.ObjectUpdateHandler));
       }
       PWCustomMeter meter;
-      // Reads without the lock, unlike Get and the delete handler.
-      if (!PWCustomMeter._meters.TryGetValue(mod, out meter)) return null;
+      // Reads under the same lock as Get and the delete handler.
+      lock (PWCustomMeter._meters)
+      {
+        if (!PWCustomMeter._meters.TryGetValue(mod, out meter)) return null;
+      }
       return meter;
     }
 
@@ -83,7 +89,10 @@ namespace Valnelix.Dal
       PWCustomMeter meter = PWCustomMeter.Find(mod);
       if (meter == null)
       {
-        meter = new PWCustomMeter(mod);
+        lock (PWCustomMeter._meters)
+        {
+          meter = PWCustomMeter.Find(mod) ?? new PWCustomMeter(mod);
+        }
       }
       // A reading without a valid timestamp leaves the seen dates alone, and the last-seen date
       // only moves forward.
@@ -268,8 +277,8 @@ namespace Valnelix.Dal
 
         DateTime prevdate = mod.GetParameter<DateTime>(strinda, DateTime.MinValue);
         // A stored date older than the module's creation is treated as stale, so counting restarts
-        // from the last-seen time instead of spreading usage over years.
-        if (prevdate < mod.CreatedDate) prevdate = mod.LastSeenDate;
+        // from the interval holding the last-seen time instead of spreading usage over years.
+        if (prevdate < mod.CreatedDate) prevdate = PWMinuteLog.MakeDate(mod.LastSeenDate, interval);
 
         double addusage = mod.TotalUsage - prevusage;
         DateTime newdate = PWMinuteLog.MakeDate(mod.LastSeenDate, interval);
