@@ -923,7 +923,7 @@ namespace Valnelix.Dal
             }
             else
             {
-                string q = $"SELECT IDENT_CURRENT('{tablename}')";
+                string q = "SELECT @@IDENTITY";
                 sql = q;
                 cmdtext = q;
             }
