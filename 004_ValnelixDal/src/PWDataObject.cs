@@ -163,23 +163,24 @@ namespace Valnelix.Dal
         protected static List< Hashtable> FetchList(Type clss, string what, string whr, string ordr, int limit)
         {
             string query = "";
+            IDataReader dr = null;
             try
             {
                 query = BuildQuery(GetTableName(clss), what, whr, ordr, limit);
-                IDataReader dr = ReadQuery(query);
+                dr = ReadQuery(query);
                 List< Hashtable> res = new List< Hashtable>();
                 Hashtable row;
                 // The reader overload returns null at the end of rows, which ends the loop.
                 while ((row = FetchRow(dr)) != null)
                     res.Add(row);
-                // On an exception the reader is not closed here; the catch only traces and
-                // rethrows.
+                // On an exception the catch disposes the reader, traces and rethrows.
                 dr.Close();
                 dr.Dispose();
                 return res;
             }
             catch(Exception x)
             {
+                if (dr != null) dr.Dispose();
                 PWException.Trace(clss, "FetchList: " + x.Message);
                 PWException.Trace(clss, "On  query: " + query);
                 // throw x resets the stack trace to this method.
@@ -288,14 +289,14 @@ namespace Valnelix.Dal
                     }
                     else if (value is double)
                     {
-                        // Unboxes the stored value as double; a stored value of another boxed type
-                        // throws InvalidCastException here. Floats were widened above so 1.5f
+                        // Compares only with a stored double; a stored value of another type counts
+                        // as changed. Floats were widened above so 1.5f
                         // compares equal to a stored 1.5.
-                        if ((double)data[column] == (double)value) return false;
+                        if (data[column] is double && (double)data[column] == (double)value) return false;
                     }
                     else if (value is int)
                     {
-                        if ((int)data[column] == (int)value) return false;
+                        if (data[column] is int && (int)data[column] == (int)value) return false;
                     }
                     else if (value is DateTime)
                     {
