@@ -78,7 +78,7 @@ namespace Valnelix.Dal
             HardwareType = ToHardwareType(mod.Type, hwversion);
 
             FirmwareDate = fwversion;
-            ImagePath = null;
+            ImagePath = imagepath;
             ImageSize = imagesize;
             _imageTimeStamp = null;
 
