@@ -475,6 +475,7 @@ namespace Valnelix.Dal
             _unassignables = null;
             _seds = null;
             _scans = null; _senses = null;
+            _sensors = null;
             _combinedModules = null;
 
             return true;
@@ -1215,7 +1216,7 @@ namespace Valnelix.Dal
                     // closed. The flag is read from _relayClosed directly rather than from
                     // RelayClosed, so a child without a relay is counted by its stored flag, not
                     // as always closed.
-                    foreach (PWModule m in ParentModule._combinedModules)
+                    foreach (PWModule m in ParentModule.CombinedModules)
                     {
                         b &= m._relayClosed;
                     }
@@ -1637,11 +1638,11 @@ namespace Valnelix.Dal
                 // example, moves 0 to 1 and fires "pwru".
                 int powerint = (int)Math.Round(_powerUsage);
 
-                // When IgnoreMeasuringSign is set, this assignment is always overwritten by one of
-                // the two branches below, because the if/else that follows does not depend on it.
+                // When IgnoreMeasuringSign is set, the sign of the incoming value is dropped before
+                // the two branches below use it.
                 if (this.IgnoreMeasuringSign)
                 {
-                    _powerUsage = Math.Abs(value);
+                    value = Math.Abs(value);
                 }
                 if (LogsBidirectional)
                 {
@@ -1676,7 +1677,7 @@ namespace Valnelix.Dal
                 {
 
                     double v=0;
-                    foreach (PWModule m in ParentModule._combinedModules)
+                    foreach (PWModule m in ParentModule.CombinedModules)
                     {
                         v+=m.PowerUsage;
                     }
@@ -3026,7 +3027,7 @@ namespace Valnelix.Dal
             }
             set
             {
-                SetParameterIf("daov", value, (value > 0));
+                SetParameterIf("daov", value, (value >= 0));
             }
         }
         public bool GetScanDaylightOverride()
@@ -3208,7 +3209,7 @@ namespace Valnelix.Dal
             {
                 if (IsCombi)
                 {
-                    foreach(PWModule m in _combinedModules)
+                    foreach(PWModule m in CombinedModules)
                     {
                         m.SendBroadcastGroups = value;
                     }
@@ -3574,13 +3575,13 @@ namespace Valnelix.Dal
 
             if (!_comboLogCache.TryGetValue(logdate, out cache))
             {
-                cache = _comboLogCache[logdate] = new Dictionary<PWModule, double>(_combinedModules.Count);
+                cache = _comboLogCache[logdate] = new Dictionary<PWModule, double>(CombinedModules.Count);
             }
 
             cache[mod] = usage;
             total = 0.0;
             // The total is only reported once every child has supplied a value for that bucket.
-            if (cache.Count != _combinedModules.Count)
+            if (cache.Count != CombinedModules.Count)
             {
                 return false;
             }
@@ -3605,7 +3606,7 @@ namespace Valnelix.Dal
                         PWModule zem = GetByAddress(mac);
                         _ZEParentModule = (zem.Id <= 0) ? null : zem;
 
-                        if (String.IsNullOrEmpty(MACAddress) || MACAddress.StartsWith("EN"))
+                        if ((_ZEParentModule != null) && !String.IsNullOrEmpty(MACAddress) && MACAddress.StartsWith("EN"))
                         { 
                             // The child's MAC is rebuilt from the ZE MAC, from index 12 onward,
                             // plus "EN" and the existing suffix. The existing MAC must already
