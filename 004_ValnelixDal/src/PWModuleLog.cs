@@ -266,7 +266,7 @@ namespace Valnelix.Dal
                     tablename, mod.Id, ToSQLDate(fromdate)));
             // Moves progress back to the lowest address logged since fromdate, so that those rows
             // are rechecked.
-            if ((row != null) && ((int)row["lc"] < mod.LastCompleteAddress))
+            if ((row != null) && (row["lc"] is int) && ((int)row["lc"] < mod.LastCompleteAddress))
             {
                 mod.LastCompleteAddress = (int)row["lc"];
             }
@@ -361,12 +361,12 @@ namespace Valnelix.Dal
                 foreach (int modid in modids)
                 {
                     Hashtable row = PWDBObject.FetchRow(String.Format("SELECT * FROM [Module] WHERE [ID]={0}", modid));
-                    // For a module id with no Module row, this deletes the rows of all lower
-                    // module ids in both tables, not the rows of this id.
+                    // For a module id with no Module row, this deletes the rows of that id in
+                    // both tables.
                     if (row == null)
                     {
-                        PWDBObject.ExecuteQuery(String.Format("DELETE FROM [{0}] WHERE [ModuleID]<{1}", srctbl, modid));
-                        PWDBObject.ExecuteQuery(String.Format("DELETE FROM [{0}] WHERE [ModuleID]<{1}", dsttbl, modid));
+                        PWDBObject.ExecuteQuery(String.Format("DELETE FROM [{0}] WHERE [ModuleID]={1}", srctbl, modid));
+                        PWDBObject.ExecuteQuery(String.Format("DELETE FROM [{0}] WHERE [ModuleID]={1}", dsttbl, modid));
                         continue;
                     }
                     // Rows up to 7 addresses before LastCompleteAddress are carried over. For
@@ -514,7 +514,7 @@ namespace Valnelix.Dal
                     {
                         logdate = (DateTime)row["SwitchOnDate"];
                     }
-                    else
+                    else if (!row.ContainsKey("LogDate"))
                     {
                         return (false);
                     }
@@ -555,6 +555,17 @@ namespace Valnelix.Dal
                 string tablename = GetTableName(mod);
                 PWDBObject.ForceQuery(String.Format("DELETE FROM [{0}] WHERE [ModuleID]={1}", tablename, mod.Id));
                 PWDBObject.ForceQuery(String.Format("DELETE FROM [{0}] WHERE [ModuleID]={1}", tablename, mod.Id));
+                lock (_modlogrowcache)
+                {
+                    List<ulong> cachedids = new List<ulong>(_modlogrowcache.Keys);
+                    foreach (ulong cachedid in cachedids)
+                    {
+                        if ((cachedid >> 32) == (ulong)mod.Id)
+                        {
+                            _modlogrowcache.Remove(cachedid);
+                        }
+                    }
+                }
                 lock (mod.MissingLogAddresses)
                 {
                     mod.MissingLogAddresses.Clear();

@@ -113,5 +113,21 @@ namespace Valnelix.Tests.Dal
             }
             finally { DalDatabase.Close(file); }
         }
+
+        [Fact]
+        public void MergeTablesKeepsRowsOfKnownModules()
+        {
+            string file = DalDatabase.Copy();
+            try
+            {
+                DalDatabase.Open(file);
+                var mod = NewModule(2, "000D6F0000112288");
+                PWDBObject.ExecuteQuery("CREATE TABLE [Buffer_Src] AS SELECT * FROM [Module_Data_Buffer]");
+                PWDBObject.ExecuteQuery(string.Format("INSERT INTO [Buffer_Src] ([ModuleID],[LogAddress]) VALUES ({0},1),({1},1)", mod.Id, mod.Id + 50));
+                PWModuleLog.MergeTables("Buffer_Src", "Module_Data_Buffer");
+                Assert.Equal(1, Count("SELECT COUNT(*) FROM [Module_Data_Buffer] WHERE [ModuleID]=" + mod.Id));
+            }
+            finally { DalDatabase.Close(file); }
+        }
     }
 }
