@@ -42,7 +42,7 @@ namespace Valnelix.Dal
                 {
                     lel.Add(new PowerLogEntry(row, i));
                 }
-                return (ProcessEntries(mod, lel, false,0) != null);
+                return (ProcessEntries(mod, lel, true,0) != null);
             }
             catch (Exception)
             {

@@ -93,9 +93,8 @@ namespace Valnelix.Dal
                 for (int i = 0; i < 4; i++)
                     les.Add(new SensorLogEntry(row, i));
 
-                // A row belonging to another module, or any exception, gives false. Since store is
-                // false here, ProcessEntries returns null on success too.
-                return (ProcessEntries(mod, les, false, 0) != null);
+                // A row belonging to another module, or any exception, gives false.
+                return (ProcessEntries(mod, les, true, 0) != null);
             }
             catch (Exception)
             {
