@@ -60,8 +60,8 @@ namespace Valnelix.Dal
             try
             {
                 ModuleId = (int)row["ModuleID"];
-                // Stored dates are turned to UTC, as in the date constructor.
-                LogDate = ((DateTime)row["LogDate"]).ToUniversalTime();
+                // Stored dates are already UTC, as in the date constructor, and are marked as such.
+                LogDate = DateTime.SpecifyKind((DateTime)row["LogDate"], DateTimeKind.Utc);
                 PulseCount = (double)row["PulseCount"];
             }
             catch (Exception) { }
@@ -117,8 +117,8 @@ namespace Valnelix.Dal
             _module = mod;
             ModuleId = mod.Id;
             LogDate = date.ToUniversalTime();
-            // The query uses the date as passed, while LogDate holds its UTC form.
-            Load(mod.Id, date);
+            // The query uses the UTC form held in LogDate.
+            Load(mod.Id, LogDate);
         }
 
         public PWModule Module
@@ -196,14 +196,14 @@ namespace Valnelix.Dal
 
         /// <summary>
         /// before x date (not including)
-        /// deletes all pulselogs
+        /// deletes all pulselogs of the module
         /// </summary>
         /// <param name="mod"></param>
         /// <param name="startdate"></param>
         public static void CleanUp(PWModule mod, DateTime startdate)
         {
-            // The delete ignores the module and removes older rows for every module.
-            string qry = string.Format(@"DELETE FROM {0} WHERE [LogDate]<{1}", _tablename, ToSQLDate(startdate));
+            // The delete removes older rows of the given module only.
+            string qry = string.Format(@"DELETE FROM {0} WHERE [ModuleID]={2} AND [LogDate]<{1}", _tablename, ToSQLDate(startdate), mod.Id);
             ForceQuery(qry);
         }
 

@@ -129,5 +129,26 @@ namespace Valnelix.Tests.Dal
             }
             finally { DalDatabase.Close(file); }
         }
+
+        [Fact]
+        public void PulseLogCleanUpKeepsOtherModules()
+        {
+            string file = DalDatabase.Copy();
+            try
+            {
+                DalDatabase.Open(file);
+                var day = new DateTime(2024, 1, 10);
+                var mods = new[] { NewModule(2, "000D6F0000112266"), NewModule(2, "000D6F0000112277") };
+                foreach (var m in mods)
+                {
+                    var log = PWPulseLog.Get(m, day);
+                    log.PulseCount = 5;
+                    log.Store();
+                }
+                PWPulseLog.CleanUp(mods[0], day.AddDays(1));
+                Assert.Equal(1, Count("SELECT COUNT(*) FROM [Pulse_Log] WHERE [ModuleID]=" + mods[1].Id));
+            }
+            finally { DalDatabase.Close(file); }
+        }
     }
 }
