@@ -372,7 +372,7 @@ namespace Valnelix.Dal
                     // always averaged over the same count.
                     if (double.IsNaN(obj.ConvertedTemperature) || double.IsNaN(obj.ConvertedHumidity)) continue;
                     tempTotal += obj.ConvertedTemperature;
-                    rhTotal += obj.Humidity;
+                    rhTotal += obj.ConvertedHumidity;
                     num++;
                 }
                 if (num == 0)
