@@ -238,10 +238,9 @@ namespace Valnelix.Dal
             else
             {
                 if (updatedData.Count == 0) return;
-                // An existing row is matched by the period that contains switchOnDate, not by an
-                // exact start date, so every stored period of this module that spans the start is
-                // updated.
-                query = PWDBObject.BuildUpdate(tbl, updatedData, string.Format("[ModuleID]={0} AND [SwitchOnDate]<={1} AND [SwitchOffdate]>={1}", moduleId, PWDBObject.ToSQLDateTime(switchOnDate)));
+                // An existing row is matched by its module and exact start date, the same row
+                // that Load read.
+                query = PWDBObject.BuildUpdate(tbl, updatedData, string.Format("[ModuleID]={0} AND [SwitchOnDate]={1}", moduleId, PWDBObject.ToSQLDateTime(switchOnDate)));
             }
             PWDBObject.ExecuteQuery(query);
             // Writing to the main table prunes the temp table only on every fifth InfoCount of the
@@ -258,26 +257,47 @@ namespace Valnelix.Dal
         public static List<Hashtable> GetOnOffData(IList<PWRoom> rooms, DateTime startdate, DateTime enddate)
         {
             List<Hashtable> currenttable = GetOnOffData(_tablename, rooms, startdate, enddate);
+            List<Hashtable> temptable = GetOnOffData(_tmptablename, rooms, startdate, enddate);
             if (currenttable.Count > 0)
             {
-                // The temp table is read only from the end of the last row of the main table
-                // onward. That row is the last one in Name order, so for several modules this is
-                // one module's end date, not the latest overall.
-                startdate = (DateTime)(currenttable[currenttable.Count - 1]["offd"]);
+                // Temp rows are kept per module only from the end of that module's last row in
+                // the main table onward.
+                temptable = SkipStoredOnOffData(currenttable, temptable);
             }
-            currenttable.AddRange(GetOnOffData(_tmptablename, rooms, startdate, enddate));
+            currenttable.AddRange(temptable);
             return currenttable;
         }
 		
         public static List<Hashtable> GetOnOffData(IList<PWModule> mods, DateTime startdate, DateTime enddate)
         {
             List<Hashtable> currenttable = GetOnOffData(_tablename, mods, startdate, enddate);
+            List<Hashtable> temptable = GetOnOffData(_tmptablename, mods, startdate, enddate);
             if (currenttable.Count > 0)
             {
-                startdate = (DateTime)(currenttable[currenttable.Count - 1]["offd"]);
+                temptable = SkipStoredOnOffData(currenttable, temptable);
             }
-            currenttable.AddRange(GetOnOffData(_tmptablename, mods, startdate, enddate));
+            currenttable.AddRange(temptable);
             return currenttable;
+        }
+
+        private static List<Hashtable> SkipStoredOnOffData(List<Hashtable> current, List<Hashtable> temp)
+        {
+            Dictionary<int, DateTime> lastoff = new Dictionary<int, DateTime>();
+            foreach (Hashtable rec in current)
+            {
+                int id = (int)rec["id"];
+                DateTime offd = (DateTime)rec["offd"];
+                DateTime last;
+                if (!lastoff.TryGetValue(id, out last) || offd > last) { lastoff[id] = offd; }
+            }
+            List<Hashtable> result = new List<Hashtable>(temp.Count);
+            foreach (Hashtable rec in temp)
+            {
+                DateTime last;
+                if (lastoff.TryGetValue((int)rec["id"], out last) && (DateTime)rec["offd"] < last) { continue; }
+                result.Add(rec);
+            }
+            return result;
         }
 
         public static List<Hashtable> GetOnOffData(string tbl, IList<PWRoom> rooms, DateTime startdate, DateTime enddate)
@@ -343,8 +363,13 @@ namespace Valnelix.Dal
 
             Dictionary<int, Hashtable> modsub = new Dictionary<int, Hashtable>();
             List<int> idstodo = new List<int>(0);
-            // The loop runs only while idstodo is non-empty, and idstodo starts empty and is never
-            // filled, so modsub stays empty and every temp row goes to the append branch below.
+            foreach (Hashtable temprec in tempdata)
+            {
+                int tempid = (int)temprec["md"];
+                if (!idstodo.Contains(tempid)) { idstodo.Add(tempid); }
+            }
+            // The loop walks the main rows backwards until the latest bucket of every module in
+            // the temp data is found, so modsub holds each module's latest main bucket.
             for (int i = data.Count - 1; idstodo.Count > 0 && i >= 0; i--)
             {
                 Hashtable rec = data[i];
@@ -352,6 +377,7 @@ namespace Valnelix.Dal
                 if (!modsub.ContainsKey(modid))
                 {
                     modsub[modid] = rec;
+                    idstodo.Remove(modid);
                 }
             }
             foreach (Hashtable rec in tempdata)
@@ -489,10 +515,9 @@ namespace Valnelix.Dal
             }
             if (data.offdate < info.firstdate) { info.firstdate = data.offdate; }
             if (data.ondate < info.firstdate) { info.firstdate = data.ondate; }
-            // The lastdate is lowered rather than raised, so it moves toward the earliest date
-            // seen, as firstdate does.
-            if (data.offdate < info.lastdate) { info.lastdate = data.offdate; }
-            if (data.ondate < info.lastdate) { info.lastdate = data.ondate; }
+            // The lastdate is raised to the latest date seen.
+            if (data.offdate > info.lastdate) { info.lastdate = data.offdate; }
+            if (data.ondate > info.lastdate) { info.lastdate = data.ondate; }
             info.totalminutes += data.minutes;
             if (!info.list.ContainsKey(nm))
             {
@@ -537,8 +562,8 @@ namespace Valnelix.Dal
                 data.minutes = (int)data.offdate.Subtract(data.ondate).TotalMinutes;
                 int modid = (int)row["id"];
                 // Rows come ordered by Name and SwitchOnDate, so a module's rows are consecutive
-                // and the lookup runs once per run of rows. When no room is found, nm keeps the
-                // previous module's label.
+                // and the lookup runs once per run of rows. When no room is found, the module
+                // name alone is the label.
                 if (modid != mod.Id)
                 {
                     mod = PWModule.GetFromHistory(modid, data.ondate);
@@ -561,6 +586,10 @@ namespace Valnelix.Dal
                         {
                             modulenames.Add(mod, nm);
                         }
+                    }
+                    else
+                    {
+                        nm = mod.Name;
                     }
                 }
                 AddToList(info, nm, data);
@@ -599,10 +628,9 @@ namespace Valnelix.Dal
                         }
                     }
                     
-                    // This compares LastSeenDate with itself plus the log interval, so it holds
-                    // whenever GetLogInterval is positive. In that case a special=2 period is
+                    // When the module was seen within its log interval, a special=2 period is
                     // added from the last stored end to now.
-                    if (mod.LastSeenDate < mod.LastSeenDate.AddMinutes(mod.GetLogInterval()))
+                    if (DateTime.Now < mod.LastSeenDate.AddMinutes(mod.GetLogInterval()))
                     {
                         DateTime lastentry = list2[list2.Count - 1].offdate;
                         PWFormattedOnOffData data = new PWFormattedOnOffData(dtype);

@@ -150,5 +150,22 @@ namespace Valnelix.Tests.Dal
             }
             finally { DalDatabase.Close(file); }
         }
+
+        [Fact]
+        public void StoringAScanPeriodLeavesTheSpanningPeriod()
+        {
+            string file = DalDatabase.Copy();
+            try
+            {
+                DalDatabase.Open(file);
+                var mod = NewModule(6, "000D6F0000112299");
+                var ten = new DateTime(2024, 3, 1, 10, 0, 0);
+                new PWScanLog(mod, ten, ten.AddHours(2)).Store(mod);
+                new PWScanLog(mod, ten.AddHours(1), ten.AddMinutes(90)).Store(mod);
+                new PWScanLog(mod, ten.AddHours(1), ten.AddMinutes(105)).Store(mod);
+                Assert.Equal(new[] { 120, 45 }, PWDBObject.FetchIntList("SELECT [Minutes] FROM [Scan_Log] ORDER BY [SwitchOnDate]"));
+            }
+            finally { DalDatabase.Close(file); }
+        }
     }
 }
