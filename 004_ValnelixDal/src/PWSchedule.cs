@@ -304,10 +304,11 @@ namespace Valnelix.Dal
                             sb.Append(';').Append(i.ToString());
 						index++;
 					}
-					// Drops the leading ';'. Writes only the columns; the cached array is cleared
-					// only by Store, so ScheduleValues keeps returning the old values until then.
+					// Drops the leading ';'. Writes only the column; the cached array is cleared
+					// below, so the next read of ScheduleValues parses the new columns.
 					Set("Day_" + d.ToString(), sb.ToString(1, sb.Length - 1));
 				}
+				_scheduleValues = null;
 			}
 		}
         /// <summary>
