@@ -137,9 +137,9 @@ namespace Valnelix.Dal
                     ld = _sensorloglastdate[mod] = row == null ? date
                         : (row["ld"] == null || row["ld"] is DBNull) ? DateTime.MinValue : (DateTime)row["ld"];
                 }
-                ld = ld.AddMinutes(-ld.Minute);
+                ld = ld.AddTicks(-(ld.Ticks % TimeSpan.TicksPerHour));
                   // start van het uur
-                if (date.AddMinutes(-date.Minute) > ld)
+                if (date.AddTicks(-(date.Ticks % TimeSpan.TicksPerHour)) > ld)
                 { // nieuw uur
                     _sensorloglastdate[mod] = date;
                     pwl = new PWSensorLog(mod, date, value1, value2, value3, value4, true); // alleen een tijdelijke is nodig

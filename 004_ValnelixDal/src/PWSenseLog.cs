@@ -94,8 +94,8 @@ namespace Valnelix.Dal {
                 // Hours are compared with minutes stripped, so at most one reading per module per
                 // clock hour passes. Example: last 10:05, new 10:50 gives 10:00 vs 10:00 and
                 // returns null; 11:02 passes.
-                lastdate = lastdate.AddMinutes(-lastdate.Minute);
-                if (date.AddMinutes(-date.Minute) > lastdate)
+                lastdate = lastdate.AddTicks(-(lastdate.Ticks % TimeSpan.TicksPerHour));
+                if (date.AddTicks(-(date.Ticks % TimeSpan.TicksPerHour)) > lastdate)
                 {
                     // The cache keeps the full timestamp, not the truncated hour; the next call
                     // truncates it again.

@@ -167,5 +167,19 @@ namespace Valnelix.Tests.Dal
             }
             finally { DalDatabase.Close(file); }
         }
+
+        [Fact]
+        public void SenseLogAcceptsOneReadingPerHour()
+        {
+            string file = DalDatabase.Copy();
+            try
+            {
+                DalDatabase.Open(file);
+                var mod = NewModule(5, "000D6F0000112255");
+                Assert.NotNull(PWSenseLog.GetFromHour(mod, new DateTime(2024, 3, 1, 10, 5, 10), 20, 50));
+                Assert.Null(PWSenseLog.GetFromHour(mod, new DateTime(2024, 3, 1, 10, 20, 30), 21, 51));
+            }
+            finally { DalDatabase.Close(file); }
+        }
     }
 }
