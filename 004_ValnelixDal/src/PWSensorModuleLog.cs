@@ -179,21 +179,23 @@ namespace Valnelix.Dal
         public static void ProcessIncompleteEntries(PWModule mod)
         {
             List<SensorLogEntry> incomplete = _getSensorIncompleteLog(mod.Id);
+            List<LogEntry> ies = null;
             lock (incomplete)
             {
                 if (incomplete.Count > 0)
                 {
-                    List<LogEntry> ies = new List<LogEntry>(incomplete.Count);
+                    ies = new List<LogEntry>(incomplete.Count);
                     foreach (LogEntry le in incomplete)
                         ies.Add(le);
 
                     incomplete.Clear();
-                    // The held entries are copied and the list cleared before reprocessing,
-                    // because ProcessEntries can add entries that still don't match back into this
-                    // same list. The row address passed in comes from the first held index.
-                    ProcessEntries(mod, ies, false, ies[0].index >> 2);
                 }
             }
+            // The held entries are copied and the list cleared before reprocessing,
+            // because ProcessEntries can add entries that still don't match back into this
+            // same list. The row address passed in comes from the first held index.
+            if (ies != null)
+                ProcessEntries(mod, ies, false, ies[0].index >> 2);
         }
 
         public static PWModuleLog ProcessEntries(PWModule mod, List<LogEntry> les, bool store, int logaddress)
@@ -364,7 +366,7 @@ namespace Valnelix.Dal
             if (_instance != null)
                 return;
             _tablename = GetTableName(GetType());
-            _instance = new PWPowerModuleLog();
+            _instance = new PWSensorModuleLog();
         }
 
         #endregion
