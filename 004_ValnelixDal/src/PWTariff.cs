@@ -298,11 +298,12 @@ namespace Valnelix.Dal
                 {
                     if (tar.Type == (int)dtype && tar.Status > 0)
                     {
-                        // A tariff is included when it covers the start or the end of the period.
-                        // Example: a tariff from 3 to 5 March is not returned for a period from 1
-                        // to 10 March, because it holds neither end.
+                        // A tariff is included when it covers the start or the end of the period,
+                        // or lies wholly within it. Example: a tariff from 3 to 5 March is returned
+                        // for a period from 1 to 10 March.
                         if ((tar.StartDate <= startdate && startdate <= tar.EndDate)
-                            || (tar.StartDate <= enddate && enddate <= tar.EndDate))
+                            || (tar.StartDate <= enddate && enddate <= tar.EndDate)
+                            || (startdate <= tar.StartDate && tar.EndDate <= enddate))
                         {
                             res.Add(tar);
                         }

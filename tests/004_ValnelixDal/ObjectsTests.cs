@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Valnelix.Dal;
+using Valnelix.Util;
 using Xunit;
 
 namespace Valnelix.Tests.Dal
@@ -85,6 +86,25 @@ namespace Valnelix.Tests.Dal
                 Assert.Equal(new[] { "Kitchen" }, PWRoom.List.Select(r => r.Name));
             }
             finally { PWClassObject.DisableLazyWrite = true; DalDatabase.Close(file); }
+        }
+
+        [Fact]
+        public void TariffsWithinAPeriodBelongToIt()
+        {
+            string file = DalDatabase.Copy();
+            try
+            {
+                DalDatabase.Open(file);
+                var tar = PWTariff.Get(0);
+                tar.Name = "March";
+                tar.Type = 1;
+                tar.StartDate = new DateTime(2024, 3, 3);
+                tar.EndDate = new DateTime(2024, 3, 5);
+                tar.Status = 1;
+                tar.Store();
+                Assert.Equal(new[] { tar.Id }, PWTariff.GetByPeriod(new DateTime(2024, 3, 1), new DateTime(2024, 3, 10), (PWEnum.LogDataType)1).Select(t => t.Id));
+            }
+            finally { DalDatabase.Close(file); }
         }
     }
 }
