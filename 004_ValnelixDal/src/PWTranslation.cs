@@ -63,7 +63,7 @@ namespace Valnelix.Dal {
             foreach (Hashtable row in rows)
             {
                 if (row!=null && 
-                    row["Form"].ToString() == nspace &&
+                    row["Form"].ToString() == _nspace &&
                     row["Code"].ToString() == code)
                 {
                     data = row;
@@ -108,7 +108,7 @@ namespace Valnelix.Dal {
             {
                 // Language columns are two-letter names other than ID, or longer names with a dash
                 // in position three, such as "en-us".
-                if ((col.Length==2 && col!="ID") || (col.Length>5 && col[2]=='-'))
+                if ((col.Length==2 && col!="ID") || (col.Length>=5 && col[2]=='-'))
                 {
                     lans.Add(col.ToLower());
                 }
