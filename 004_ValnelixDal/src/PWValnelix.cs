@@ -1508,14 +1508,14 @@ namespace Valnelix.Dal
                         if( (int)firstsensed["c"]>list.Count)
                         {
                             // The rows are deleted and then rebuilt from the grouped averages in
-                            // list. If an insert throws, the remaining rows are not rebuilt.
+                            // list. If an insert throws, only that row is not rebuilt.
                             PWDBObject.ForceQuery("DELETE FROM [Sense_Log] WHERE [LogDate]>=#2011-08-21#");
 
                             // A query will be too heavy to aggregate. So take the list of values and do it manually.
-                            try
+                            int moduleid = 0;
+                            foreach (Hashtable row in list)
                             {
-                                int moduleid = 0;
-                                foreach (Hashtable row in list)
+                                try
                                 {
                                     // The list is grouped by ModuleID, so a change of id marks the
                                     // next module for progress.
@@ -1530,8 +1530,8 @@ namespace Valnelix.Dal
                                         PWDBObject.BuildValue(row["T"]), PWDBObject.BuildValue(row["H"]), (int)row["R"], PWDBObject.ToSQLDateTime((DateTime)row["C"]));
                                     PWDBObject.ForceQuery(ins);
                                 }
+                                catch (Exception) { }
                             }
-                            catch (Exception) { }
                         }
                     }
 
@@ -2937,6 +2937,7 @@ namespace Valnelix.Dal
         {
             StreamReader fl = null;
             int exitcnt=0;
+            bool intransaction=false;
 
             try
             {
@@ -2954,6 +2955,7 @@ namespace Valnelix.Dal
                 // Each table's inserts run in one transaction. The transaction is closed when the
                 // next table header is read and at the end.
                 PWDBObject.ExecuteQuery("BEGIN TRANSACTION");
+                intransaction=true;
 
                 while(fl.EndOfStream==false)
                 {
@@ -2975,6 +2977,7 @@ namespace Valnelix.Dal
                     {
                         // table start
                         PWDBObject.ExecuteQuery("END TRANSACTION");
+                        intransaction=false;
                         // The name is put straight into SQL, so only letters, digits and
                         // underscore are accepted.
                         if(!IsValidTableName(tables[0]))
@@ -2990,6 +2993,7 @@ namespace Valnelix.Dal
                         PWDBObject.ExecuteQuery(String.Format("DELETE FROM [{0}]",tablename));
 
                         PWDBObject.ExecuteQuery("BEGIN TRANSACTION");
+                        intransaction=true;
                     }
                     else
                     {
@@ -3007,12 +3011,19 @@ namespace Valnelix.Dal
                     }
                 }
                 PWDBObject.ExecuteQuery("END TRANSACTION");
+                intransaction=false;
                 
                 if(handler!=null) handler(0,(int)fl.BaseStream.Position,100);
                 
                 _busyCallback(_step++,"Finished converting database (phase 2)");
 
                 return exitcnt;
+            }
+            catch
+            {
+                if(intransaction)
+                    PWDBObject.ExecuteQuery("END TRANSACTION");
+                throw;
             }
             finally
             {
@@ -3362,6 +3373,7 @@ namespace Valnelix.Dal
                                             continue;
                                         }
 
+                                        List<PWModule> mergemodules = null;
                                         // Networks are matched by MCMACAddress, not by UUID.
                                         PWClassObject p = match? (PWClassObject)(new PWNetwork(0)): PWNetwork.GetByAddress(row["MCMACAddress"].ToString());
                                         if(p.Id>0)
@@ -3391,8 +3403,7 @@ namespace Valnelix.Dal
                                                 
                                                 if(settings.NetworksMergeModules)
                                                 {
-                                                    foreach(var pdm in pm)
-                                                        pnet.AddModule(pdm);
+                                                    mergemodules = pm;
                                                 }
                                                 else
                                                 {
@@ -3401,7 +3412,8 @@ namespace Valnelix.Dal
                                                         // Without merging, each module of the replaced
                                                         // network is hard-deleted together with its
                                                         // appliance.
-                                                        pdm.Appliance.HardDelete(false);
+                                                        if(pdm.Appliance!=null)
+                                                            pdm.Appliance.HardDelete(false);
                                                         pdm.HardDelete(false);
                                                     }
                                                 }
@@ -3415,6 +3427,12 @@ namespace Valnelix.Dal
 
                                         p.Store(row);
                                         p.Load(newid);
+                                        if(mergemodules!=null)
+                                        {
+                                            var pnew = (object)p as PWNetwork;
+                                            foreach(var pdm in mergemodules)
+                                                pnew.AddModule(pdm);
+                                        }
                                         // Each network id in the file may be mapped only once.
                                         if(transtbl[typeof(PWNetwork)].ContainsKey(id))
                                             throw new PWException("duplicated import network id.");
