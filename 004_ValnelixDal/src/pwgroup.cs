@@ -225,10 +225,10 @@ namespace Valnelix.Dal {
 	    }
 	    
 	    public bool NoSoftBroadcast {
-			// Reads true whenever broadcast is off. While broadcast is on, the setter always
+			// Reads true whenever broadcast is off. While broadcast is off, the setter always
 			// stores false.
 			get { return (!this.UseBroadcast) || GetParameter("noso", false); }
-			set { SetParameter("noso", (this.UseBroadcast ? false : value)); }
+			set { SetParameter("noso", (this.UseBroadcast ? value : false)); }
 		}
 
 		public bool UnicastAfterBroadcast {
