@@ -58,6 +58,8 @@ namespace Valnelix.Dal {
 		
 		internal bool Loading = false;
 		
+		private static readonly object pairLock = new object();
+		
 		public static Related Find(List<Related> reld, int rid) {
 			lock (reld) {
 				foreach (Related e in reld) {
@@ -128,7 +130,7 @@ namespace Valnelix.Dal {
 		/// </summary>
 		protected void _unrelate(int id, int rid) {
 			// Objects are refreshed only when an entry was actually removed.
-			if (Relations!=null && Relations.ContainsKey(id) && Remove(Relations[id], rid)) { PWClassObject.Get(Class, id).Refresh(); PWClassObject.Get(RelatedClass, rid).Refresh(); }
+			if (Relations!=null && Relations.ContainsKey(id) && Remove(Relations[id], rid)) { if (Relations[id].Count==0) Relations.Remove(id); PWClassObject.Get(Class, id).Refresh(); PWClassObject.Get(RelatedClass, rid).Refresh(); }
 		}
 		
 		/// <summary>
@@ -158,6 +160,7 @@ namespace Valnelix.Dal {
 		/// <param name="ddate">DeletedDate of the relation</param>
 		public void Relate(int id, int rid, DateTime cdate, DateTime ddate) {
 
+			lock (pairLock)
 			lock (this) {
 				// Both sides get the same dates. Unlike the unrelate methods, ReverseRelation must
 				// not be null here.
@@ -175,6 +178,7 @@ namespace Valnelix.Dal {
 		/// <param name="rid">Id of receiver, mandatory</param>
 		public void Unrelate(int id, int rid) {
 
+			lock (pairLock)
 			lock (this) {
 				_unrelate(id, rid);
 				
@@ -191,6 +195,7 @@ namespace Valnelix.Dal {
 		/// <param name="id">Id of initiator, mandatory</param>
 		public void UnrelateAll(int id) {
 
+			lock (pairLock)
 			lock (this) {
 				_unrelate(id);
 				
@@ -207,6 +212,7 @@ namespace Valnelix.Dal {
 		/// <param name="rid">Id of receiver, mandatory</param>
 		public void UnrelateRelated(int rid) {
 			
+			lock (pairLock)
 			lock (this) {
 				_unrelateRelated(rid);
 				
