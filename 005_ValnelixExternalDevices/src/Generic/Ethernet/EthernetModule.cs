@@ -171,12 +171,13 @@ namespace Valnelix.ExternalDevices.Generic.Ethernet
         }
 
         /// <summary>
-        /// Always makes a new port and does not close the one before it. The command timeout is set
+        /// Always makes a new port and closes the one before it. The command timeout is set
         /// only after Open, and handlers are attached after Open, so events raised during Open are
         /// not seen.
         /// </summary>
         public void ConnectTcp()
         {
+            Disconnect();
             this.port = new EthernetPort(Host, TcpPort);
             this.port.Open();
             this.port.CommandTimeout = 10000;
