@@ -63,5 +63,18 @@ namespace Valnelix.Tests.ExternalDevices
             Assert.Same(gateways[0], readMeter.Parent);
             Assert.Contains(readMeter, WizardUtils.GetModBusDevices(doc));
         }
+
+        // A gateway that lists its meter by GUID only gets the meter of that GUID.
+        [Fact]
+        public void GatewayMeterStoredAsGuidReferenceIsReadBack()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<modbusmeters><modbusdevices><modbusdevice guid='A1' name='Meter 1'><model>standin</model><busaddress>0x0A</busaddress></modbusdevice></modbusdevices>" +
+                "<ethernetdevices><ethernetdevice guid='G1' name='Gateway 1'><model>gw</model><host>127.0.0.1</host><port>502</port><sockettimeout>10</sockettimeout><mode>RTU</mode>" +
+                "<modbusdevices><modbusdevice guid='A1' /></modbusdevices></ethernetdevice></ethernetdevices></modbusmeters>");
+            doc = Reload(doc);
+            var gateway = Assert.Single(WizardUtils.GetWizardEthernetDevices(doc));
+            Assert.Equal("Meter 1", Assert.Single(gateway.ModBusDevices).Name);
+        }
     }
 }

@@ -142,7 +142,7 @@ namespace Valnelix.ExternalDevices.Helpers
                     var register = powerUsage.SelectSingleNode("register").InnerText;
                     settings.SetPowerUsage( 
                         ushort.Parse(register.Replace("0x", ""), (register.Contains("x") ? NumberStyles.AllowHexSpecifier : NumberStyles.Integer), _NFI),
-                        ushort.Parse(powerUsage.SelectSingleNode("length").InnerText, NumberStyles.AllowHexSpecifier, _NFI), 
+                        ushort.Parse(powerUsage.SelectSingleNode("length").InnerText, NumberStyles.Integer, _NFI), 
                         double.Parse(powerUsage.SelectSingleNode("multiplier").InnerText, NumberStyles.AllowDecimalPoint, _NFI),
                         Conversion.GetType(powerUsage.SelectSingleNode("type").InnerText));
                 }
@@ -153,7 +153,7 @@ namespace Valnelix.ExternalDevices.Helpers
                     var register = energyUsage.SelectSingleNode("register").InnerText;
                     settings.SetEnergyUsage(
                         ushort.Parse(register.Replace("0x", ""), (register.Contains("x") ? NumberStyles.AllowHexSpecifier : NumberStyles.Integer)),
-                        ushort.Parse(energyUsage.SelectSingleNode("length").InnerText, NumberStyles.AllowHexSpecifier), 
+                        ushort.Parse(energyUsage.SelectSingleNode("length").InnerText, NumberStyles.Integer), 
                         double.Parse(energyUsage.SelectSingleNode("multiplier").InnerText, NumberStyles.AllowDecimalPoint, _NFI),
                         Conversion.GetType(energyUsage.SelectSingleNode("type").InnerText));
                 }
@@ -164,7 +164,7 @@ namespace Valnelix.ExternalDevices.Helpers
                     var register = powerProduction.SelectSingleNode("register").InnerText;
                     settings.SetPowerProduction(
                         ushort.Parse(register.Replace("0x", ""), (register.Contains("x") ? NumberStyles.AllowHexSpecifier : NumberStyles.Integer)),
-                        ushort.Parse(powerProduction.SelectSingleNode("length").InnerText, NumberStyles.AllowHexSpecifier), 
+                        ushort.Parse(powerProduction.SelectSingleNode("length").InnerText, NumberStyles.Integer), 
                         double.Parse(powerProduction.SelectSingleNode("multiplier").InnerText, NumberStyles.AllowDecimalPoint, _NFI),
                         Conversion.GetType(powerProduction.SelectSingleNode("type").InnerText));
                 }
@@ -175,7 +175,7 @@ namespace Valnelix.ExternalDevices.Helpers
                     var register = energyProduction.SelectSingleNode("register").InnerText;
                     settings.SetEnergyProduction(
                         ushort.Parse(register.Replace("0x", ""), (register.Contains("x") ? NumberStyles.AllowHexSpecifier : NumberStyles.Integer)),
-                        ushort.Parse(energyProduction.SelectSingleNode("length").InnerText, NumberStyles.AllowHexSpecifier), 
+                        ushort.Parse(energyProduction.SelectSingleNode("length").InnerText, NumberStyles.Integer), 
                         double.Parse(energyProduction.SelectSingleNode("multiplier").InnerText, NumberStyles.AllowDecimalPoint, _NFI),
                         Conversion.GetType(energyProduction.SelectSingleNode("type").InnerText));
                 }
@@ -244,9 +244,8 @@ namespace Valnelix.ExternalDevices.Helpers
             foreach (XmlElement element in modBusDevices)
             {
                 var modbusSetting = GetModBusSetting(element);
-                // A definition that failed to parse is null here, so every element under the root
-                // must parse for the scan to go on.
-                if (modbusSetting.Name.Replace(" ", "").Replace("-", "").Replace("_", "").ToLower() == name)
+                // A definition that failed to parse is null here and is skipped.
+                if (modbusSetting != null && modbusSetting.Name.Replace(" ", "").Replace("-", "").Replace("_", "").ToLower() == name)
                     return modbusSetting;
             }
 
@@ -810,11 +809,17 @@ namespace Valnelix.ExternalDevices.Helpers
                 var modbusDevices = element.SelectNodes("modbusdevices/modbusdevice");
                 if (modbusDevices != null)
                 {
-                    // Entries without child elements, such as GUID-only references, come back null
-                    // and are not added.
+                    // Entries without child elements, such as GUID-only references, are resolved
+                    // through the full definition with the same GUID; unresolved ones are not added.
                     foreach (XmlElement modbusGUIDElement in modbusDevices)
                     {
                         var modbusDevice = GetWizardModBusDevice(modbusGUIDElement);
+                        if (modbusDevice == null && modbusGUIDElement.HasAttribute("guid"))
+                        {
+                            var definition = modbusGUIDElement.OwnerDocument.SelectSingleNode("/*/modbusdevices/modbusdevice[@guid='" + modbusGUIDElement.GetAttribute("guid") + "']") as XmlElement;
+                            if (definition != null)
+                                modbusDevice = GetWizardModBusDevice(definition);
+                        }
                         if(modbusDevice != null)
                         {
                             modbusDevice.Parent = ethernetDevice;
