@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Valnelix.Utils;
 using Valnelix.Utils.Conversions;
 using System.Text;
+using System.Globalization;
 
 namespace Valnelix.ExternalDevices.Protocols.MeterBus
 {
@@ -188,7 +189,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                         record.RecordData[4] + record.RecordData[5] > 0)
                                     {
                                         // The bytes are printed in reverse order as yy-MM-dd
-                                        // HH:mm:ss and parsed with the current culture.
+                                        // HH:mm:ss and parsed as such in any culture.
                                         string parse = string.Format("{2:X2}-{1:X2}-{0:X2} {3:X2}:{4:X2}:{5:X2}",
                                                                       record.RecordData[5],
                                                                       record.RecordData[4],
@@ -197,7 +198,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                                                       record.RecordData[1],
                                                                       record.RecordData[0]);
 
-                                        s += Convert.ToDateTime(parse).ToString();
+                                        s += DateTime.ParseExact(parse, "yy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture).ToString();
                                     }
 
                                     return s;
@@ -216,7 +217,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                 // Bus Adress
                                 if (temp == 0x7A)
                                 {
-                                    deviceResponse.Address = (byte)record.Data;
+                                    deviceResponse.Address = Convert.ToByte(record.Data);
                                     return "Bus address: " + record.Data.ToString();
                                 }
                                 else
@@ -831,9 +832,9 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                             record.RecordData[0x01], 
                                             record.RecordData[0x00]);
 
-                                    // Convert.ToDateTime parses with the current culture and
+                                    // ParseExact reads the text as yy-MM-dd in any culture and
                                     // throws FormatException when the text is not a valid date.
-                                    record.Data = Convert.ToDateTime(parse);
+                                    record.Data = DateTime.ParseExact(parse, "yy-MM-dd", CultureInfo.InvariantCulture);
                                 }
 
                             }
@@ -851,7 +852,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                             record.RecordData[0x01],
                                             record.RecordData[0x00]);
 
-                                    record.Data = Convert.ToDateTime(parse);
+                                    record.Data = DateTime.ParseExact(parse, "yy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                                 }
                             }
                             else if ((record.ValueInformation.Length >= 0x02) && (record.ValueInformation[record.ValueInformation.Length - 1] == 0x17))
@@ -911,6 +912,9 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                             record = null;
                             currentPart = DataPart.Dif;
                             field = 0x00;
+                            // The byte belongs to the next record, so it is read again as a DIF.
+                            rawDataLength--;
+                            i--;
                         }
 
                         break;
@@ -990,7 +994,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
 
             BitArray day = new BitArray(BitConverter.GetBytes(dt.Day));
             BitArray month = new BitArray(BitConverter.GetBytes(dt.Month));
-            BitArray year = new BitArray(BitConverter.GetBytes(dt.Year));
+            BitArray year = new BitArray(BitConverter.GetBytes(dt.Year % 100));
 
             // Day bits 0 to 4 go to indexes 15 down to 11 and month bits 0 to 3 to indexes 7 down
             // to 4.
@@ -1003,15 +1007,15 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
             byteDate[6] = month[1];
             byteDate[5] = month[2];
             byteDate[4] = month[3];
-            // Year bits 0 to 2 are written to indexes 10 down to 8, and year bits 0 to 3 again to
+            // Year bits 0 to 2 are written to indexes 10 down to 8, and year bits 3 to 6 to
             // indexes 3 down to 0.
             byteDate[10] = year[0];
             byteDate[9] = year[1];
             byteDate[8] = year[2];
-            byteDate[3] = year[0];
-            byteDate[2] = year[1];
-            byteDate[1] = year[2];
-            byteDate[0] = year[3];
+            byteDate[3] = year[3];
+            byteDate[2] = year[4];
+            byteDate[1] = year[5];
+            byteDate[0] = year[6];
 
             return Conversion.BitArrayToByteArray(byteDate);
         }
