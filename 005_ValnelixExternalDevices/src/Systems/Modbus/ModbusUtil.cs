@@ -147,7 +147,10 @@ namespace Valnelix.ExternalDevices.Systems.Modbus {
             if (response.HasError) {
                 response.DataType = ExternalDevices.DataType.Error;
                 // An error response needs a third byte, the exception code. A 2-byte error frame
-                // would index past the end.
+                // is rejected.
+                if (data.Length < 3) {
+                    return null;
+                }
                 response.Status = (ReturnStatus)(byte)data[2];
                 return response;
             }
