@@ -448,7 +448,8 @@ namespace Valnelix.Settings {
             String v = ApplicationTempPath + name;
             while (!PWFile.Delete(v))
             {
-                v = v.Replace(@"\" + name, "/~" + name);
+                name = "~" + name;
+                v = ApplicationTempPath + name;
             }
             return v;
         }
