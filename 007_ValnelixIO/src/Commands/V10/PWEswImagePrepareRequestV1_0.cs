@@ -369,6 +369,7 @@ namespace Valnelix.IO.Commands.V10
             for (retryCount = 0; retryCount < RETRIES; retryCount++)
             {
                 String cReadData = ReadCommBlock();
+                this._dataEvent.Reset();
                 // A timeout (empty string) or a multi-character read counts as CAN for this step,
                 // so a silent link exhausts all 30 waits of up to 9 s each.
                 if (cReadData.Length != 1)
@@ -431,8 +432,7 @@ namespace Valnelix.IO.Commands.V10
                         break;
 
                     case ASCII_NAK:
-                        // If sending the last block, NAK is the end of transfer
-                        if (!lastBlock)
+                        // The current block, including the last one, is resent
                         {
                             error++;
                             // Errors are counted per block and reset by an ACK, so the 31st
@@ -478,7 +478,7 @@ namespace Valnelix.IO.Commands.V10
                 }
 
                 // Send final EOT when all has been sent
-                if (lastBlock)
+                if (lastBlock && data == ASCII_ACK)
                 {
                     retryCount = 0;
                     do
