@@ -54,9 +54,9 @@ namespace Valnelix.IO.Commands.V10
                     double correctedPulses = 0;
                
 
-                    // Each pulse count is corrected with the module calibration from a one-second
-                    // sample to an hourly figure, then converted to watts; the two counts are
-                    // handled the same way.
+                    // Each pulse count is corrected with the module calibration from its own
+                    // sample span (one or eight seconds) to an hourly figure, then converted to
+                    // watts.
                     correctedPulses = CalcPulses.CorrectPulses((UInt16)candidateReturnValue[1],
                                                                PowerConsumptionTimeSpan.OneSecond,
                                                                PowerConsumptionTimeSpan.OneHour, test.Calibration);
@@ -64,7 +64,7 @@ namespace Valnelix.IO.Commands.V10
                     var correctedPulsesConv = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
 
                     correctedPulses = CalcPulses.CorrectPulses((UInt16)candidateReturnValue[2],
-                                                               PowerConsumptionTimeSpan.OneSecond,
+                                                               PowerConsumptionTimeSpan.EightSeconds,
                                                                PowerConsumptionTimeSpan.OneHour, test.Calibration);
                     
                     var correctedPulsesConv2 = CalcPulses.CorrectedPulsesToWatt(correctedPulses);

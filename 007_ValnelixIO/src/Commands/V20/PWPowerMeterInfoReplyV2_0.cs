@@ -74,12 +74,12 @@ namespace Valnelix.IO.Commands.V20
 
                     double correctedPulses = 0;
 
-                    // Both pulse counts are corrected from a one-second to a one-hour basis before
-                    // conversion to watts.
+                    // Each pulse count is corrected from its own span (one or eight seconds) to a
+                    // one-hour basis before conversion to watts.
                     correctedPulses = CalcPulses.CorrectPulses((short)parsedData[1], PowerConsumptionTimeSpan.OneSecond, PowerConsumptionTimeSpan.OneHour, targetModuleNR.Calibration);
                     double pulses1s = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
 
-                    correctedPulses = CalcPulses.CorrectPulses((short)parsedData[2], PowerConsumptionTimeSpan.OneSecond, PowerConsumptionTimeSpan.OneHour, targetModuleNR.Calibration);
+                    correctedPulses = CalcPulses.CorrectPulses((short)parsedData[2], PowerConsumptionTimeSpan.EightSeconds, PowerConsumptionTimeSpan.OneHour, targetModuleNR.Calibration);
                     double pulses8s = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
 
                     this.Result = new PWPowerMeterInfoResult(pulses1s, pulses8s, (UInt32)parsedData[3], (UInt32)parsedData[4]);
