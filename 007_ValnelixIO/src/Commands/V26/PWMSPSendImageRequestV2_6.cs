@@ -217,7 +217,8 @@ namespace Valnelix.IO.Commands.V26
             {
                 if (item.Key < VectorOffset)
                 {
-                    for (int i = 0; i < (VectorOffset - item.Key + 1); i++)
+                    int insertCount = VectorOffset - item.Key + (outlist.Count == 0 ? 1 : 0);
+                    for (int i = 0; i < insertCount; i++)
                     {
                         outlist.Insert(0, 0xFF);
                     }
