@@ -227,8 +227,8 @@ namespace Valnelix.IO
         public static Boolean SkipActiveModuleOnDequeue
         {
             get { return _SkipActiveModuleOnDequeue; }
-            // The setter always stores true, whatever value is assigned.
-            set { _SkipActiveModuleOnDequeue = true; }
+            // The setter stores the value that is assigned.
+            set { _SkipActiveModuleOnDequeue = value; }
         }
 
         public static Int32 DelayAfterNetworkHandleReceived
