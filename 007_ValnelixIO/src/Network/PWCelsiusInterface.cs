@@ -98,9 +98,10 @@ namespace Valnelix.IO.Network
             {
                 PWCelsiusAckNackResult resultHandler = new PWCelsiusAckNackResult(StartDispatcher, time.DispatchedHandler, time.Priority);
                 // The follow-up start request sends the device's time pointer as four hex digits
-                // after "01". Its handle is stored so the final callback can be routed back to the
-                // caller.
-                resultHandler.OriginalHandle = ProcessRawI2CDataRequest(resultHandler, e.Tag, time.Priority, "01" + time.Raw.ToString("X4"));
+                // after "01". The caller's handle is kept so the final callback can be routed back
+                // to the caller.
+                resultHandler.OriginalHandle = time.OriginalHandle;
+                ProcessRawI2CDataRequest(resultHandler, e.Tag, time.Priority, "01" + time.Raw.ToString("X4"));
                 return;
             }
 
@@ -157,9 +158,10 @@ namespace Valnelix.IO.Network
             if (e.CommandState == PWCommandState.Success && scheduleResult != null && scheduleResult.MSPResult == PWBaseI2CDataResult.MSP_Result.Success && scheduleResult.DispatchedHandler != null)
             {
                 PWCelsiusScheduleEntryResult entryResult = new PWCelsiusScheduleEntryResult(scheduleResult.NumberOfSchedulesRequest, ReadScheduleDispatcher, scheduleResult.DispatchedHandler, scheduleResult.Priority);
-                // The OriginalHandle is replaced by the handle of this second request, and
+                // The OriginalHandle is carried over from the first request, and
                 // ReadScheduleDispatcher reports the result under that handle.
-                entryResult.OriginalHandle = ProcessRawI2CDataRequest(entryResult, e.Tag, scheduleResult.Priority, "8D");
+                entryResult.OriginalHandle = scheduleResult.OriginalHandle;
+                ProcessRawI2CDataRequest(entryResult, e.Tag, scheduleResult.Priority, "8D");
                 return;
             }
 
@@ -241,7 +243,7 @@ namespace Valnelix.IO.Network
             // The device encodes temperature as tenths of a degree above 4. Example: 21.5 gives
             // 17.5 * 10 = 175 = 0xAF, so the payload is "05AF".
             temperature -= 4;
-            if (temperature < 0 || (temperature * 10) > 256)
+            if (temperature < 0 || Math.Round(temperature * 10, 0) > 255)
             {
                 throw new ArgumentOutOfRangeException("Temperature must be between 4 and 29,6 degrees", "temperature");
             }
@@ -265,7 +267,7 @@ namespace Valnelix.IO.Network
         public ulong AddScheduleEntry(object tag, PWCommandResultHandler resultHandler, PWRequestPriority priority, byte Day, ushort Minutes, double Temperature, byte ValvePosition)
         {
             Temperature -= 4;
-            if (Temperature < 0 || (Temperature * 10) > 256)
+            if (Temperature < 0 || Math.Round(Temperature * 10, 0) > 255)
             {
                 throw new ArgumentOutOfRangeException("Temperature must be between 4 and 29,6 degrees", "temperature");
             }
@@ -360,7 +362,7 @@ namespace Valnelix.IO.Network
 
         public ulong SetTemperatureDeltaThreshold(object tag, PWCommandResultHandler resultHandler, PWRequestPriority priority, double Delta)
         {
-            if ((Delta * 10) > 256)
+            if (Math.Round(Delta * 10, 0) > 255)
             {
                 throw new ArgumentOutOfRangeException("Delta must be below 25,6 degrees", "Delta");
             }
@@ -412,7 +414,7 @@ namespace Valnelix.IO.Network
             // The setpoint uses the same encoding as the temperature override: tenths of a degree
             // above 4. The valve position byte follows it.
             HighTempSetpoint -= 4;
-            if (HighTempSetpoint < 0 || (HighTempSetpoint * 10) > 256)
+            if (HighTempSetpoint < 0 || Math.Round(HighTempSetpoint * 10, 0) > 255)
             {
                 throw new ArgumentOutOfRangeException("Temperature setpoint must be between 4 and 29,6 degrees", "temperature");
             }
@@ -428,7 +430,7 @@ namespace Valnelix.IO.Network
         public ulong SetSwitchLowSetpoint(object tag, PWCommandResultHandler resultHandler, PWRequestPriority priority, double LowTempSetpoint, byte ValvePosition)
         {
             LowTempSetpoint -= 4;
-            if (LowTempSetpoint < 0 || (LowTempSetpoint * 10) > 256)
+            if (LowTempSetpoint < 0 || Math.Round(LowTempSetpoint * 10, 0) > 255)
             {
                 throw new ArgumentOutOfRangeException("Temperature setpoint must be between 4 and 29,6 degrees", "temperature");
             }
