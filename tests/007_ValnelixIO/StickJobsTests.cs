@@ -211,6 +211,15 @@ namespace Valnelix.Tests.IO
         }
 
         [Fact]
+        public void LocateFreeMCs_OnAPortThatDoesNotOpen_ReportsAnEmptyResult()
+        {
+            PWCommandResultEventArgs found = StickFixture.Run(h => PWNetworks.Instance.SystemLocateFreeMCsRequest(null, h, "/dev/ttyNoStickHere"));
+
+            Assert.Equal(PWCommandState.Success, found.CommandState);
+            Assert.Empty(((PWLocateMCResult)found.CommandResult).Ports);
+        }
+
+        [Fact]
         public void UnknownMac_TimesOut_AndTheQueueGoesOn()
         {
             PWNetworkInterface network = _fixture.Network;

@@ -121,14 +121,12 @@ namespace Valnelix.IO.Network
 
                     string port = pvPort as string;
                     string[] AvailablePorts;
-                    // With an explicit port only that port is probed. StackRequestSent is set up
-                    // front, so the empty-result report below is skipped even if that port fails
-                    // to open.
+                    // With an explicit port only that port is probed. If that port fails to open,
+                    // the empty result is reported below.
                     if (!String.IsNullOrEmpty(port))
                     {
                         AvailablePorts = new string[1];
                         AvailablePorts[0] = port;
-                        StackRequestSent = true;
                     }
                     else
                         AvailablePorts = System.IO.Ports.SerialPort.GetPortNames();
@@ -139,7 +137,6 @@ namespace Valnelix.IO.Network
                         // CommandResult. The path below reports an empty PWLocateMCResult instead,
                         // so handlers must accept both.
                         _LocateFreeMCsMethodresultHandler(this, _systemLocateMcCommandHandle, new PWCommandResultEventArgs(_LocateFreeMCsMethodTag, 0, 1, 0, PWCommandState.Success, null, null));
-                        Interlocked.Decrement(ref _numThreadsWaiting);
                         return;
                     }
 
@@ -193,14 +190,15 @@ namespace Valnelix.IO.Network
                         _LocateFreeMCsMethodTag = null;
                         _LocateFreeMCsMethodResult = null;
                         _LocateFreeMCsMethodresultHandler = null;
-                        Interlocked.Decrement(ref _numThreadsWaiting);
                         return;
                     }
                 }
                 catch { }
                 finally
                 {
-                    Interlocked.Decrement(ref _numThreadsWaiting);
+                    // While probes are pending, the last reply releases the scan instead.
+                    if (_TestingPWNetworkInterfaces.Count == 0)
+                        Interlocked.Decrement(ref _numThreadsWaiting);
                 }
             }
         }
@@ -214,6 +212,7 @@ namespace Valnelix.IO.Network
         {
             lock (_TestingPWNetworkInterfaces)
             {
+                bool scanCompleted = false;
                 try
                 {
                     PWNetworkInterface testingNetworkInterface = null;
@@ -239,11 +238,13 @@ namespace Valnelix.IO.Network
                             }
                             break;
                         case PWCommandState.Timeout:
-                            // On timeout the port is closed but the entry stays, so this reply
-                            // alone does not bring the count toward completion.
+                            // On timeout the port is closed and the entry is removed.
                             if (_TestingPWNetworkInterfaces.TryGetValue(e.Tag.ToString(), out testingNetworkInterface))
                             {
                                 testingNetworkInterface.CloseSerialPort();
+                                _TestingPWNetworkInterfaces.Remove(e.Tag.ToString());
+                                testingNetworkInterface.Dispose();
+                                testingNetworkInterface = null;
                             }
                             break;
                         case PWCommandState.ErrorQueuing:
@@ -267,14 +268,16 @@ namespace Valnelix.IO.Network
                     if (_TestingPWNetworkInterfaces.Count == 0)
                     {
                         e = new PWCommandResultEventArgs(_LocateFreeMCsMethodTag, 1, 1, 0, PWCommandState.Success, _LocateFreeMCsMethodResult, "");
+                        scanCompleted = true;
                         if (_LocateFreeMCsMethodresultHandler != null)
-                            _LocateFreeMCsMethodresultHandler(this, CommandHandle, e);
+                            _LocateFreeMCsMethodresultHandler(this, _systemLocateMcCommandHandle, e);
                     }
                 }
                 catch { }
                 finally
                 {
-                    Interlocked.Decrement(ref _numThreadsWaiting);
+                    if (scanCompleted)
+                        Interlocked.Decrement(ref _numThreadsWaiting);
                 }
             }
         }
