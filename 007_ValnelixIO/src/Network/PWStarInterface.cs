@@ -94,7 +94,7 @@ namespace Valnelix.IO.Network
 
             // Replies are skipped for broadcasts and for messages that ask for no response, so one
             // broadcast does not trigger a reply from every receiver.
-            if (!routedAMR.IsBroadcast && routedAMR.ResponseRequired)
+            if (routedAMR != null && !routedAMR.IsBroadcast && routedAMR.ResponseRequired)
             {
                 SendRoutedCommandReply(routedAMR);
             }
