@@ -338,6 +338,7 @@ namespace Valnelix.IO.Queue
                 ISendableCommand cmd;
                 foreach (var cmdQ in _NormalQueues.Values)
                 {
+                    cmdQ.SkipMacOnDequeue = null;
                     do
                     {
                         cmd = cmdQ.Dequeue();
@@ -345,6 +346,7 @@ namespace Valnelix.IO.Queue
                             cmd.RequestProtocol.CommandState = PWCommandState.Canceled;
                     }
                     while (cmd != null);
+                    cmdQ.SkipMacOnDequeue = _SkipMacOnDequeueTestDelegate;
 
                 }
                 return true;
