@@ -91,7 +91,8 @@ namespace Valnelix.IO.Results
                                 }
                             }
 
-                            _version = (defaultCommandVersion.DefaultVersion);
+                            if (defaultCommandVersion != null)
+                                _version = (defaultCommandVersion.DefaultVersion);
                         }
                     }
                 }
