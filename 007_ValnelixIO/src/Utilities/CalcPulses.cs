@@ -200,9 +200,9 @@ namespace Valnelix.IO.Utilities
             if (pvWatt == 0)
                 return 0;
 
-            // The watts are divided by the span in seconds before scaling, which is not the exact
-            // inverse of CorrectedPulsesToWatt.
-            double res = Convert.ToDouble(pvWatt / (int)pvTimeSpan * 468.9385193 / 1000);
+            // The watts are multiplied by the span in seconds before scaling, giving the pulses
+            // for the whole span.
+            double res = Convert.ToDouble(pvWatt * (int)pvTimeSpan * 468.9385193 / 1000);
             //Ensure sign is correct
             if (pvWatt > 0 && res < 0)
                 return 0;
