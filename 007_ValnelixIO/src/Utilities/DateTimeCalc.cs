@@ -112,8 +112,9 @@ namespace Valnelix.IO.Utilities
                 // Get jan 1 of the year
                 DateTime lvFirstDayOfTheYear = DateTime.Parse("01-01-" + year.ToString(GlobalSettings.Culture), GlobalSettings.Culture);
 
-                // Step back from 1 January to the culture's first day of the week, so week 1
-                // always starts on or before 1 January, possibly in the previous year.
+                // Step back from 4 January to the culture's first day of the week, so week 1
+                // is the first week with at least four days in the year, possibly starting in the previous year.
+                lvFirstDayOfTheYear = lvFirstDayOfTheYear.AddDays(3);
                 while (lvCalendar.GetDayOfWeek(lvFirstDayOfTheYear) != lfirstDayOfWeek)
                     lvFirstDayOfTheYear = lvFirstDayOfTheYear.AddDays(-1);
 
