@@ -288,7 +288,7 @@ namespace Valnelix.IO.Utilities
 				return value;
 			//Adjust string
 			while (pvValue.Length < 4)
-				pvValue = "00" + pvValue;
+				pvValue = "0" + pvValue;
 			if (pvValue.Length != 4)
 				return 0;
 
@@ -312,7 +312,7 @@ namespace Valnelix.IO.Utilities
 				return value;
 			//Adjust string
 			while (pvValue.Length < 8)
-				pvValue = "00" + pvValue;
+				pvValue = "0" + pvValue;
 			if (pvValue.Length != 8)
 				return 0;
 
@@ -336,7 +336,7 @@ namespace Valnelix.IO.Utilities
 				return value;
 			//Adjust string
 			while (pvValue.Length < 8)
-				pvValue = "00" + pvValue;
+				pvValue = "0" + pvValue;
 
 			if (pvValue.Length != 8)
 				return 0;
@@ -384,7 +384,7 @@ namespace Valnelix.IO.Utilities
 				return value;
 			//Adjust string
 			while (pvValue.Length < 16)
-				pvValue = "00" + pvValue;
+				pvValue = "0" + pvValue;
 			byte[] bytes = GetBytes(pvValue, out discarded);
 			bytes = ReverseBytes(bytes);
 			value = System.BitConverter.ToUInt64(bytes, 0);
