@@ -192,11 +192,18 @@ namespace Valnelix.IO.Utilities
                     var moduletype = (PWModuleType)Enum.Parse(typeof(PWModuleType), device.Attributes["type"].Value);
                     DeviceToEsw.Add(moduletype, new Dictionary<DateTime, PWSimpleVersion>());
 
-                    // Unlike the protocol mapping, non-element children are not filtered here.
+                    // As in the protocol mapping, non-element children and elements without a
+                    // timestamp are skipped.
                     // Only an XmlException is caught, so other parse failures still escape the
                     // constructor.
                     foreach (XmlNode versions in device.ChildNodes)
                     {
+                        var eswelement = versions as XmlElement;
+                        if (eswelement == null || !eswelement.HasAttribute("timestamp"))
+                        {
+                            continue;
+                        }
+
                         string timestamphex = versions.Attributes["timestamp"].Value;
                         DateTime? timestamp = PWHexEncoding.HexStringToTimestampDateTime(timestamphex);
 
