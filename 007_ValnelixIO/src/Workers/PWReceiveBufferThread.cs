@@ -83,7 +83,9 @@ namespace Valnelix.IO.Workers
         {
             // The lock is tried in one-second attempts so that a stop (_run false) ends the wait
             // instead of blocking forever behind a long WorkerMethod.
-            while (_run && !System.Threading.Monitor.TryEnter(_ReceiveBufferImlLock, 1000))
+            bool lockTaken = false;
+
+            while (_run && !(lockTaken = System.Threading.Monitor.TryEnter(_ReceiveBufferImlLock, 1000)))
             {
                 System.Threading.Thread.Sleep(500);
             }
@@ -92,6 +94,11 @@ namespace Valnelix.IO.Workers
             // returning here prevents calling Monitor.Exit on a lock that is not held.
             if (!_run)
             {
+                if (lockTaken)
+                {
+                    System.Threading.Monitor.Exit(_ReceiveBufferImlLock);
+                }
+
                 return;
             }
 
