@@ -509,6 +509,7 @@ namespace Valnelix.IO.Ports
             // buffer. For example, offset 10 and count 5 fill _readBuffer[10..14], and those bytes
             // are then decoded into buffer[10..14]. The sum offset + count must therefore fit both
             // buffers.
+            if (_readBuffer == null) _readBuffer = new Byte[ReadBufferSize];
             int result = BaseStream.Read(_readBuffer, offset, count);
             if (buffer != null)
                 Encoding.ASCII.GetChars(_readBuffer, offset, result, buffer, offset);
@@ -530,7 +531,7 @@ namespace Valnelix.IO.Ports
         public String ReadExisting()
         {
             String result = String.Empty;
-            while (true)
+            while (BaseStream.DataAvailable)
             {
                 int data = BaseStream.ReadByte();
                 if (data < 0) break;
@@ -680,12 +681,22 @@ namespace Valnelix.IO.Ports
         {
             try
             {
+                BaseStream.EndWrite(result);
                 if (result.AsyncState.GetType() != typeof(EthernetDataSentEventArgs)) return;
 
                 OnDataSent(this, (EthernetDataSentEventArgs)result.AsyncState);
             }
             catch
             {
+                try
+                {
+                    var sentArgs = result.AsyncState as EthernetDataSentEventArgs;
+                    if (sentArgs != null)
+                        OnErrorReceived(this, new EthernetErrorReceivedEventArgs(sentArgs.Tag, sentArgs.RequestData));
+                }
+                catch
+                {
+                }
             }
         }
 
@@ -732,6 +743,7 @@ namespace Valnelix.IO.Ports
             {
                 components.Dispose();
             }
+            if (disposing) Close();
             base.Dispose(disposing);
         }
 
