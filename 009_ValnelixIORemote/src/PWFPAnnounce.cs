@@ -165,6 +165,7 @@ namespace Valnelix.IO.Remote
             {
                 if (!_unusableIPAddresses.Contains(localip.ToString()))
                 {
+                    _unusableIP = false;
                     PWFPInfo minfo = QueryForModule(localip, serial);
                     if (minfo != null)
                     {
@@ -180,6 +181,7 @@ namespace Valnelix.IO.Remote
                 }
             }
 
+            _firstRound = false;
             return null;
         }
 
@@ -263,6 +265,11 @@ namespace Valnelix.IO.Remote
                 }
 
                 receivedFlag.Value = true;
+
+                if (stopFlag.Value)
+                {
+                    listenerSocket.Close();
+                }
 
                 DateTime t2 = DateTime.Now.AddSeconds(stopFlag.Value ? 30 : 5);
                 while (proc.IsAlive && t2 > DateTime.Now)
