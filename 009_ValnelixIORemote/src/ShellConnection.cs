@@ -114,7 +114,7 @@ namespace Valnelix.IO.Remote
                     // If the probe does not bring up the client marker, an empty command is sent
                     // just to check that a shell prompt answers. Only when both attempts time out
                     // is the connection treated as refused.
-                    if (SendCommandAndWait("30303041423433430D0A\r\n", 5) == null || !IsClientRunning)//30303041423433430D0A is hex representation of 000AB43C{CR}{LF}
+                    if (SendCommandAndWait("30303041423433430D0A\r\n", 5) == null || !(IsClientRunning = _reader.ClientRunning))//30303041423433430D0A is hex representation of 000AB43C{CR}{LF}
                     {
                         if (SendCommandAndWait("", 5) == null)
                         {
