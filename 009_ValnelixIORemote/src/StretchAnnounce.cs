@@ -279,15 +279,17 @@ namespace Valnelix.IO.Remote
 
                 // run
                 byte[] bMsg = PWBin.StrToByteArray(msg);
+                Socket recvSocket = null;
+                Socket sendSocket = null;
                 try
                 {
                     // prepare answers
                     IPAddress mcastAddress = IPAddress.Parse(MulticastAddress);
-                    Socket recvSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                    recvSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     tListner.Start(new object[] { results, host, recvSocket, arEnd, mrClose });
 
                     // prepare requester
-                    Socket sendSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                    sendSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     IPAddress LocalIpAddress = host;
                     IPEndPoint localEndPoint = new IPEndPoint(LocalIpAddress, 0);
                     sendSocket.Bind(localEndPoint);
@@ -308,6 +310,8 @@ namespace Valnelix.IO.Remote
                 }
                 catch(Exception ex)
                 {
+                    if (sendSocket != null) sendSocket.Close();
+                    if (recvSocket != null) recvSocket.Close();
 					System.Diagnostics.Trace.WriteLine(string.Format("MCAST Requester: {0}", ex.Message));
 					if (PWSettings.TraceToWindow) Tracing.Trace(IPto, " --- ", ex.Message);
 				}
