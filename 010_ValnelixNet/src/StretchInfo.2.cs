@@ -165,6 +165,7 @@ namespace Valnelix.IO.Remote
                 StretchInfo stretch = new StretchInfo(_host, _ip, "ttyUSB0", _mac);
                 stretch.Model = model;
                 stretch.ClientIpAddress = client;
+                stretch.TimeStamp = time;
                 XmlNodeList networks = node.SelectNodes("Networks/Network");
                 // Only the first Network element that has all of port, mc and nc is used; elements
                 // missing any of them are skipped.
