@@ -97,12 +97,22 @@ namespace Valnelix.Net
                         }
                         // The response is closed even when HandleRequest throws, so the client is
                         // never left waiting.
-                        ctx.Response.Close();
+                        try
+                        {
+                            ctx.Response.Close();
+                        }
+                        catch (Exception ex)
+                        {
+                            System.Diagnostics.Trace.WriteLine(string.Format("{0}: CloseException: {1}", PWFormat.ISODateTimeString(DateTime.Now), ex.Message));
+                        }
                         Thread.Sleep(10);
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.WriteLine(string.Format("{0}: WorkerException: {1}", PWFormat.ISODateTimeString(DateTime.Now), ex.Message));
+            }
             finally
             {
                 // Unregistering frees the index so a new thread can later start with it.
