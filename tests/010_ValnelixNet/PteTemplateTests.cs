@@ -59,6 +59,14 @@ namespace Valnelix.Tests.Net
         }
 
         [Fact]
+        public void Template_ArrayUnionRemovenullsAndToxmlKeepData()
+        {
+            Assert.Equal("2:1,2", Render("<% $a = {}; $a[\"x\"] = 1; $b = {}; $b[\"y\"] = 2; $a |= $b; %><%= $a.count %>:<%= $a.join(\",\") %>"));
+            Assert.Equal("1,5", Render("<% $a = {}; $a[\"x\"] = 1; $a[\"n\"] = 0; $a[\"n\"] = null; $a.removenulls(); $a[\"n\"] = 5; %><%= $a.join(\",\") %>"));
+            Assert.Equal("<t>\n<s></s>\n</t>\n", Render("<% $a = {}; $a[\"s\"] = {}; %><%= $a.toxml(\"t\") %>"));
+        }
+
+        [Fact]
         public void Template_UnclosedBlockIsReported_BreakOutsideLoopThrows()
         {
             Assert.EndsWith("Missing closing /IF, /WHILE or /FOREACH", Render("<% if (1 == 1) %>x"));

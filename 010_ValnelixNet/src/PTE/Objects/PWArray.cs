@@ -602,6 +602,7 @@ namespace Valnelix.Net.PTE.Objects {
 			PWArray aResult = new PWArray();
 			aResult._elements = _elements;
 			aResult._sortedelements = _sortedelements;
+			aResult._value = _elements;
 			return aResult;
 		}
 
@@ -660,8 +661,12 @@ namespace Valnelix.Net.PTE.Objects {
 						// This is an assignement operator.
 						if(!Info.IsAssignable) return null;
 						// reassign the array to arr2 - discarding arr1
-						_elements = new List<PWArrayElement>(arr2._elements);
-						_sortedelements = new SortedList<object, PWArrayElement>(arr2._sortedelements);
+						arr2._Reindex();
+						List<PWArrayElement> src = arr2._elements;
+						_elements = new List<PWArrayElement>(src.Count);
+						_sortedelements = new SortedList<object, PWArrayElement>(_elements.Capacity);
+						_value = _elements;
+						foreach (PWArrayElement srcElmt in src) Add(srcElmt.IndexKey, srcElmt.Value);
 						_Reindex();
 						return this;
 
@@ -696,9 +701,9 @@ namespace Valnelix.Net.PTE.Objects {
 					case "|=":
 						// union the values in the second array in to the first (non-destructive)
 						foreach (PWArrayElement elmt2 in arr2) {
-							// An element from arr2 is added when exactly one of the two tests
+							// An element from arr2 is added when either of the two tests
 							// holds: a new key, or a value not yet present.
-							if ((elmt2.Key != null && !ContainsKey(elmt2.Key)) ^ !Contains(elmt2.Value)) _Set(elmt2);
+							if ((elmt2.Key != null && !ContainsKey(elmt2.Key)) || !Contains(elmt2.Value)) _Set(elmt2);
 						}
 						return this;
 					
@@ -866,7 +871,7 @@ namespace Valnelix.Net.PTE.Objects {
 							if(elmt.Value is PWNull || elmt.Value is PWUndefined) lstRemove.Add(elmt);
 						}
 						foreach (PWArrayElement eRemove in lstRemove) {
-							_elements.Remove(eRemove);
+							_Remove(eRemove);
 						}
 					}
 					return this;
@@ -922,7 +927,7 @@ namespace Valnelix.Net.PTE.Objects {
 							foreach (PWArrayElement subelmt in (PWArray)elmt.Value) {
 								sb2.AppendFormat("{0}{1}{2}{3}", quote, subelmt.Key, equals, subelmt.Value);
 							}
-							sbsub.AppendFormat("<{0}>{1}</{0}>\n", elmt.Key, sb2.ToString().Substring(1));
+							sbsub.AppendFormat("<{0}>{1}</{0}>\n", elmt.Key, sb2.Length > 0 ? sb2.ToString().Substring(1) : "");
 						} else {
 							sbpar.AppendFormat(" {0}=\"{1}\"", elmt.Key, elmt.Value.Value);
 						}
