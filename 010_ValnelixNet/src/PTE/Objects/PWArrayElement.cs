@@ -21,7 +21,7 @@ namespace Valnelix.Net.PTE.Objects {
 		public int CompareTo(object y) {
 			var isElem = y as PWArrayElement;
 			if (isElem == null) return -1;
-			int comp = Key.CompareTo(isElem.Key);
+			int comp = (Key == null && isElem.Key == null) ? Index.CompareTo(isElem.Index) : string.Compare(Key, isElem.Key);
 			if (comp != 0) return comp;
 			return Value.CompareTo(isElem.Value);
 		}
@@ -64,8 +64,8 @@ namespace Valnelix.Net.PTE.Objects {
 				if (value is string && (value as string).Length > 0 && !char.IsDigit(((string)value)[0]) && ((string)value)[0] != '.') {
 					Index = value is double ? (int)Math.Round((double)value) : value is int ? (int)value : -1;
 				}
-				else if (value is int){
-					Index = (int)value;
+				else if (value is double || value is int){
+					Index = value is double ? (int)Math.Round((double)value) : (int)value;
 				}
 				else Index = -1;
 				// A negative or missing index makes the value's text the key; setting an index
@@ -96,7 +96,7 @@ namespace Valnelix.Net.PTE.Objects {
 			return Index == elmt.Index;
 		}
 		public override int GetHashCode() {
-			return Value.GetHashCode();
+			return LowerKey != null ? LowerKey.GetHashCode() : Value != null ? Value.GetHashCode() : Index;
 		}
 	}
 }
