@@ -28,7 +28,7 @@ namespace Valnelix.Net.PTE.Objects {
 
         public bool Equals(IPWValue val2) {
             IPWValue val1 = this._element.Value;
-            if (val2 is PWElement) val2 = ((PWArrayElement)val2.Value).Value;
+            if (val2 is PWElement) val2 = ((PWElement)val2).Element.Value;
             return val1.Equals(val2);
         }
 
@@ -78,7 +78,7 @@ namespace Valnelix.Net.PTE.Objects {
 
         public object Member(PteExpression expr, string name) {
             switch (name) {
-                case "classname": return _info.TypeName;
+                case "classname": return this.Info.TypeName;
             }
             return this.Info.ObjectType.RunCustomMethod(expr, this, name);
         }
