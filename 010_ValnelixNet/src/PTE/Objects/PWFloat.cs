@@ -164,7 +164,7 @@ namespace Valnelix.Net.PTE.Objects {
 					if (args.Count <= 0) {
 						return ToString();
 					}
-					return ToString((args[0].Value as PWString).String);
+					return ToString((args[0] as PWString).String);
 				}
 			}
 			return null;
