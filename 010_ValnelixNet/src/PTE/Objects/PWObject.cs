@@ -150,7 +150,7 @@ namespace Valnelix.Net.PTE.Objects
 			if (obj is int)
 				return new PWFloat((int)obj);
 			if (obj is long)
-				return new PWFloat((int)(long)obj);
+				return new PWFloat((double)(long)obj);
 			if (obj is String)
 				return new PWString(obj.ToString());
 			if (obj is DateTime)
