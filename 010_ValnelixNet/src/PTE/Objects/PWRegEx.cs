@@ -74,8 +74,8 @@ namespace Valnelix.Net.PTE.Objects
                         return res;
                     }
             }
-            // Any other member name yields null.
-            return null;
+            // Any other member name is looked up on the base type.
+            return base.Member(expr, name);
         }
     }
 }
