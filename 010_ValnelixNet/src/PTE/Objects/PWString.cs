@@ -85,7 +85,7 @@ namespace Valnelix.Net.PTE.Objects {
                     // The count is rounded half away from zero: 2.5 gives 3. Zero or a negative
                     // count gives an empty string.
                     int repeat = (int)Math.Round((double)obj2.Value, MidpointRounding.AwayFromZero);
-                    StringBuilder sb = new StringBuilder(repeat);
+                    StringBuilder sb = new StringBuilder(Math.Max(0, repeat));
                     while (repeat-- > 0) { sb.Append(Value); }
                     _value = sb.ToString();
                     break;
