@@ -160,11 +160,15 @@ namespace Valnelix.Net.PTE.Objects {
 											ad["IPAddress"] = PWObject.Box(string.Format("{0}.{1}.{2}.{3}", m[0], m[1], m[2], m[3]));
 											m = addr.IPv4Mask.GetAddressBytes();
 											ad["IPMask"] = PWObject.Box(string.Format("{0}.{1}.{2}.{3}", m[0], m[1], m[2], m[3]));
-											// Reads only the first gateway; an adapter with no
-											// gateway throws here and the remaining address fields
-											// are skipped.
-											m = adprops.GatewayAddresses[0].Address.GetAddressBytes();
-											ad["Gateway"] = PWObject.Box(string.Format("{0}.{1}.{2}.{3}", m[0], m[1], m[2], m[3]));
+											// Reads the first IPv4 gateway; an adapter with none
+											// gets no Gateway field.
+											foreach (var gw in adprops.GatewayAddresses) {
+												if (gw.Address.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
+													continue;
+												m = gw.Address.GetAddressBytes();
+												ad["Gateway"] = PWObject.Box(string.Format("{0}.{1}.{2}.{3}", m[0], m[1], m[2], m[3]));
+												break;
+											}
 											break;
 										case System.Net.Sockets.AddressFamily.InterNetworkV6:
 											ad["IP6Address"] = PWObject.Box(string.Format("{0:x2}:{1:x2}:{2:x2}:{3:x2}:{4:x2}:{5:x2}:{6:x2}:{7:x2}:{8:x2}:{9:x2}:{10:x2}:{11:x2}:{12:x2}:{13:x2}:{14:x2}:{15:x2}", m[0], m[1], m[2], m[3], m[4], m[5], m[6], m[7], m[8], m[9], m[10], m[11], m[12], m[13], m[14], m[15]));
