@@ -298,7 +298,7 @@ namespace Valnelix.Net.PTE.Parser
                 return true;
             }
             op = _script.NextOperator;
-            if (op.Length < 0) return false;
+            if (op.Length == 0) return false;
             switch (op)
             {
                 case "/*":
