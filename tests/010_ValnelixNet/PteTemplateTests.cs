@@ -67,6 +67,12 @@ namespace Valnelix.Tests.Net
         }
 
         [Fact]
+        public void Template_NumberFormatAndNestedBracketsInSkippedBranch()
+        {
+            Assert.Equal("3.14|n|y", Render("<% $f = 3.14159; $n = (1 == 2) ? ((2)) : \"n\"; $y = (1 == 1) ? \"y\" : ((2)); %><%= $f.string(\"0.00\") %>|<%= $n %>|<%= $y %>"));
+        }
+
+        [Fact]
         public void Template_UnclosedBlockIsReported_BreakOutsideLoopThrows()
         {
             Assert.EndsWith("Missing closing /IF, /WHILE or /FOREACH", Render("<% if (1 == 1) %>x"));

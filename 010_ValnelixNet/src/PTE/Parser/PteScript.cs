@@ -54,6 +54,7 @@ namespace Valnelix.Net.PTE.Parser {
 
         private string _source;
         private  List<int> _linestarts;
+        private int _startline;
         private int _linecount;
         private int _pointer = 0;
         private int _length;
@@ -75,17 +76,18 @@ namespace Valnelix.Net.PTE.Parser {
         /// </summary>
         public PteScript(int startline, string source) {
             _source = source;
+            _startline = startline;
             _linestarts = new List<int>();
             _linecount = 0;
             int nwlPointer = 0;
             _length = source.Length;
             Match m = (new Regex("^//(\\d*)\\n")).Match(source);
             if (!m.Success) {
-                _linestarts.Add(startline);  // Remember 1st line in script
-                // Stored entries are startline plus a character offset, not a line count; with
-                // startline 0, newlines at offsets 5 and 12 give entries 0, 5, 12.
+                _linestarts.Add(0);  // Remember 1st line in script
+                // Stored entries are character offsets, not line counts; newlines at offsets 5
+                // and 12 give entries 0, 5, 12.
                 while (nwlPointer < _length && (nwlPointer = _source.IndexOf('\n', nwlPointer + 1)) >= 0) {
-                    _linestarts.Add(startline + nwlPointer);
+                    _linestarts.Add(nwlPointer);
                 }
             }
             _linecount = _linestarts.Count;
@@ -100,7 +102,7 @@ namespace Valnelix.Net.PTE.Parser {
             // Counts table entries that lie before the pointer; the result is used as a line
             // number.
             while (index < _linestarts.Count && _pointer > _linestarts[index]) { index++; }
-            return (index > 0 ? index : 0);
+            return (index > 0 ? index + _startline : 0);
         }
 
         public override string ToString() {
@@ -306,7 +308,7 @@ namespace Valnelix.Net.PTE.Parser {
             int nest = 0;
             // The non-short-circuit & means EOLN, and with it EOB, is always evaluated, refreshing
             // _lastchar.
-            while (!(CurrentChar == endchar) & !EOLN) {
+            while (!(CurrentChar == endchar && nest == 0) & !EOLN) {
                 if (CurrentChar == startchar) {
                     nest++;
                 } else if (CurrentChar == endchar) {
