@@ -44,8 +44,11 @@ namespace Valnelix.Net
 			string scriptpath = path.Substring(this.Path.Length);
 
 			string cachedpath;
-			if (!_cachepaths.TryGetValue(scriptpath, out cachedpath))
-				return null;
+			lock (_cachepaths)
+			{
+				if (!_cachepaths.TryGetValue(scriptpath, out cachedpath))
+					return null;
+			}
 			if (System.IO.File.GetLastWriteTime(cachedpath) <= System.IO.File.GetLastWriteTime(path))
 				return null;
 			return cachedpath;
@@ -62,8 +65,11 @@ namespace Valnelix.Net
 
 			string cachedfilename = path.Replace("\\","_").Replace(":", "_");
 
-			_cachepaths[path] = _cachePath+cachedfilename;
-			_scriptpaths[cachedfilename] = path;
+			lock (_cachepaths)
+			{
+				_cachepaths[path] = _cachePath+cachedfilename;
+				_scriptpaths[cachedfilename] = path;
+			}
 
 			System.IO.File.WriteAllText(_cachePath+cachedfilename, source);
 
@@ -73,8 +79,11 @@ namespace Valnelix.Net
 		public string GetScriptPath(string cache)
 		{
 			string p;
-			if (!_scriptpaths.TryGetValue(cache, out p))
-				return null;
+			lock (_cachepaths)
+			{
+				if (!_scriptpaths.TryGetValue(cache, out p))
+					return null;
+			}
 			return p;
 		}
 
@@ -85,7 +94,10 @@ namespace Valnelix.Net
 		public static void ClearCache(string path)
 		{
 			string cachedpath;
-			if (_cachepaths.TryGetValue(path, out cachedpath))
+			bool found;
+			lock (_cachepaths)
+				found = _cachepaths.TryGetValue(path, out cachedpath);
+			if (found)
 			{
 				try
 				{
@@ -93,8 +105,11 @@ namespace Valnelix.Net
 				}
 				catch (Exception)
 				{}
-				_scriptpaths.Remove(cachedpath);
-				_cachepaths.Remove(path);
+				lock (_cachepaths)
+				{
+					_scriptpaths.Remove(cachedpath);
+					_cachepaths.Remove(path);
+				}
 			}
 		}
 
@@ -236,7 +251,9 @@ namespace Valnelix.Net
 				if (request.ContentLength64 > 65536) // 64kb
 					return "";
 				var reader = new System.IO.StreamReader(inputstream, encoding);
-				_rawpost = reader.ReadToEnd();
+				var buf = new char[65537];
+				int n = reader.ReadBlock(buf, 0, buf.Length);
+				_rawpost = n > 65536 ? "" : new string(buf, 0, n);
 				reader.Close();
 				inputstream.Close();
 			}
