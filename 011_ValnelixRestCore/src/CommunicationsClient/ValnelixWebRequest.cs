@@ -51,13 +51,11 @@ namespace Valnelix.Rest.Core.CommunicationsClient
                 {
                     return null;
                 }
-                // ASCII encoding turns every non-ASCII character into '?', so Text does not
-                // round-trip such characters.
-                return System.Text.Encoding.ASCII.GetString(Data);
+                return System.Text.Encoding.UTF8.GetString(Data);
             }
             set
             {
-                Data = value != null ? System.Text.Encoding.ASCII.GetBytes(value) : null;
+                Data = value != null ? System.Text.Encoding.UTF8.GetBytes(value) : null;
             }
         }
         public Object UserState { get; set; }
