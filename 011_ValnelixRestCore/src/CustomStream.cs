@@ -82,9 +82,9 @@ namespace Valnelix.Rest.Core
                 count -= read;
                 offset += read;
 
-                // Any read shorter than requested moves on to the next child. The child being left
+                // A read that returns no bytes moves on to the next child. The child being left
                 // is closed, and that includes the caller's wrapped stream.
-                if (count > 0)
+                if (count > 0 && read == 0)
                 {
                     // After the suffix there is nothing left, so the method returns what it has,
                     // and 0 once all data is used. The suffix itself is not closed here.
