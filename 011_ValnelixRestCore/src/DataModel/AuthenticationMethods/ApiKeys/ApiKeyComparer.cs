@@ -23,7 +23,7 @@ namespace Valnelix.Rest.Core.DataModel.AuthenticationMethods.ApiKeys
         /// Initializes a new instance of ApiKeyComparer.
         /// </summary>
         public ApiKeyComparer()
-            : this("Name", ListSortDirection.Ascending)
+            : this("Id", ListSortDirection.Ascending)
         {}
 
         /// <summary>
@@ -69,8 +69,7 @@ namespace Valnelix.Rest.Core.DataModel.AuthenticationMethods.ApiKeys
             {
                 switch (_property)
                 {
-                    // The default property "Name" has no case here, so a comparer built with the
-                    // parameterless constructor treats every pair as equal.
+                    // The parameterless constructor uses "Id" as its default property.
                     case "Id":
                         return item1.Id.CompareTo(item2.Id);
                     case "CreatedDate":

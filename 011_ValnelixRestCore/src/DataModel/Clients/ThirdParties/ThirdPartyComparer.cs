@@ -23,7 +23,7 @@ namespace Valnelix.Rest.Core.DataModel.Clients.ThirdParties
         /// Initializes a new instance of ThirdPartyComparer.
         /// </summary>
         public ThirdPartyComparer()
-            : this("Name", ListSortDirection.Ascending)
+            : this("Id", ListSortDirection.Ascending)
         {}
 
         /// <summary>
@@ -63,8 +63,7 @@ namespace Valnelix.Rest.Core.DataModel.Clients.ThirdParties
             if (string.IsNullOrEmpty(_property))
                 return 0;
 
-            // The default property "Name" has no case below, so the parameterless comparer returns
-            // 0 for every pair.
+            // The parameterless comparer sorts by "Id".
             if (_direction == ListSortDirection.Ascending)
             {
                 switch (_property)
