@@ -41,9 +41,9 @@ namespace Valnelix.Rest.Core.DataModel.AuthenticationMethods
             get { return (!String.IsNullOrEmpty(this._CreatedDate)) ? DateTime.Parse(this._CreatedDate) : (DateTime?)null; }
             set {
                 // Setting null clears the backing element so it is left out of the XML; any other
-                // value is stored as text using the current culture's format.
+                // value is stored as text in the XML date-time format.
                 if(!value.HasValue) this._CreatedDate = null;
-                else this._CreatedDate = value.ToString();
+                else this._CreatedDate = XmlConvert.ToString(value.Value, XmlDateTimeSerializationMode.RoundtripKind);
             }
         }
 
@@ -64,9 +64,9 @@ namespace Valnelix.Rest.Core.DataModel.AuthenticationMethods
             get { return (!String.IsNullOrEmpty(this._DeletedDate)) ? DateTime.Parse(this._DeletedDate) : (DateTime?)null; }
             set {
                 // Null clears the backing string; a value is written back through its
-                // culture-dependent string form.
+                // XML date-time string form.
                 if(!value.HasValue) this._DeletedDate = null;
-                else this._DeletedDate = value.ToString();
+                else this._DeletedDate = XmlConvert.ToString(value.Value, XmlDateTimeSerializationMode.RoundtripKind);
             }
         }
 
