@@ -5,7 +5,7 @@ using System.ComponentModel;
 namespace Valnelix.Rest.Core.DataModel.Clients.Apps
 {
     /// <summary>
-    /// Sorts apps by one named field; the default constructor sorts by "Name" ascending.
+    /// Sorts apps by one named field; the default constructor sorts by "Id" ascending.
     /// </summary>
     public class AppComparer : Comparer<App>
     {
@@ -13,7 +13,7 @@ namespace Valnelix.Rest.Core.DataModel.Clients.Apps
         ListSortDirection _direction;
 
         public AppComparer()
-            : this("Name", ListSortDirection.Ascending)
+            : this("Id", ListSortDirection.Ascending)
         {
             // no-op
         }
@@ -57,13 +57,13 @@ namespace Valnelix.Rest.Core.DataModel.Clients.Apps
                         return item1.CreatedDate.Value.CompareTo(item2.CreatedDate.Value);
 
                     case "HostDevice":
-                        return item1.HostDevice.CompareTo(item2.HostDevice);
+                        return string.Compare(item1.HostDevice, item2.HostDevice);
 
                     case "HostOS":
-                        return item1.HostOS.CompareTo(item2.HostOS);
+                        return string.Compare(item1.HostOS, item2.HostOS);
 
                     case "Version":
-                        return item1.Version.CompareTo(item2.Version);
+                        return string.Compare(item1.Version, item2.Version);
                 }
             }
             else if (_direction == ListSortDirection.Descending)
@@ -77,17 +77,17 @@ namespace Valnelix.Rest.Core.DataModel.Clients.Apps
                         return item2.CreatedDate.Value.CompareTo(item1.CreatedDate.Value);
 
                     case "HostDevice":
-                        return item2.HostDevice.CompareTo(item1.HostDevice);
+                        return string.Compare(item2.HostDevice, item1.HostDevice);
 
                     case "HostOS":
-                        return item2.HostOS.CompareTo(item1.HostOS);
+                        return string.Compare(item2.HostOS, item1.HostOS);
 
                     case "Version":
-                        return item2.Version.CompareTo(item1.Version);
+                        return string.Compare(item2.Version, item1.Version);
                 }
             }
 
-            // "Name", any unknown field name and any other direction all end up here and treat
+            // Any unknown field name and any other direction end up here and treat
             // every pair as equal, leaving the order unsorted.
             return 0;
         }
