@@ -32,7 +32,7 @@ namespace Valnelix.Rest.Core.DataModel
 				if(!value.HasValue)
 					_CreatedDate = null;
 				else
-					_CreatedDate = value.ToString();
+					_CreatedDate = value.Value.ToString("o");
 			}
 		}
 		
@@ -48,7 +48,7 @@ namespace Valnelix.Rest.Core.DataModel
 				if(!value.HasValue)
 					_ModifiedDate = null;
 				else
-					_ModifiedDate = value.ToString();
+					_ModifiedDate = value.Value.ToString("o");
 			}
 		}
 		
@@ -63,7 +63,7 @@ namespace Valnelix.Rest.Core.DataModel
 				if(!value.HasValue)
 					_DeletedDate = null;
 				else
-					_DeletedDate = value.ToString();
+					_DeletedDate = value.Value.ToString("o");
 			}
 		}
 		

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 using Valnelix.Rest.Core.DataModel.Clients.Gateways;
 
@@ -44,8 +45,8 @@ namespace Valnelix.Rest.Core.DataModel.Clients
 					_CreatedDate = null;
 					return;
 				}
-				// Round-trips with the getter only under the same culture.
-				_CreatedDate = value.ToString();
+				// Round-trip ISO 8601 text, independent of the current culture.
+				_CreatedDate = value.Value.ToString("o", CultureInfo.InvariantCulture);
 			}
 		}
 		[XmlIgnore]
@@ -62,7 +63,7 @@ namespace Valnelix.Rest.Core.DataModel.Clients
 					_DeletedDate = null;
 					return;
 				}
-				_DeletedDate = value.ToString();
+				_DeletedDate = value.Value.ToString("o", CultureInfo.InvariantCulture);
 			}
 		}
 		[XmlIgnore]
@@ -79,7 +80,7 @@ namespace Valnelix.Rest.Core.DataModel.Clients
 					_LastLogin = null;
 					return;
 				}
-				_LastLogin = value.ToString();
+				_LastLogin = value.Value.ToString("o", CultureInfo.InvariantCulture);
 			}
 		}
 	}

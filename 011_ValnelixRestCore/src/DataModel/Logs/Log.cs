@@ -68,9 +68,8 @@ namespace Valnelix.Rest.Core.DataModel.Logs
                 }
                 else
                 {
-                    // Formatted with the current culture, so the text reads back reliably only
-                    // under the same culture.
-                    _LastConsecutiveLogDate = value.ToString();
+                    // Written in the invariant round-trip format.
+                    _LastConsecutiveLogDate = value.Value.ToString("o");
                 }
             }
         }
@@ -96,7 +95,7 @@ namespace Valnelix.Rest.Core.DataModel.Logs
                 }
                 else
                 {
-                    _UpdatedDate = value.ToString();
+                    _UpdatedDate = value.Value.ToString("o");
                 }
             }
         }

@@ -31,7 +31,7 @@ namespace Valnelix.Rest.Core.DataModel.System
                 if (!value.HasValue)
                     _CreatedDate = null;
                 else
-                    _CreatedDate = value.ToString();
+                    _CreatedDate = value.Value.ToString("o");
             }
         }
         /// <summary>
@@ -51,7 +51,7 @@ namespace Valnelix.Rest.Core.DataModel.System
                 if (!value.HasValue)
                     _DeletedDate = null;
                 else
-                    _DeletedDate = value.ToString();
+                    _DeletedDate = value.Value.ToString("o");
             }
         }
         [XmlElement("deleted_date")]

@@ -31,10 +31,9 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Firmwares
             }
             set
             {
-                // value.ToString() writes the current culture's format, which may not match what
-                // the gateway sent and may not parse back under another culture.
+                // The value is written in the invariant round-trip format.
                 if (!value.HasValue) _CreatedDate = null;
-                else _CreatedDate = value.ToString();
+                else _CreatedDate = value.Value.ToString("o");
             }
         }
 
@@ -47,7 +46,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Firmwares
 
         /// <summary>
         /// Same rules as CreatedDate: empty gives null, bad text throws, and writing uses the
-        /// current culture.
+        /// round-trip format.
         /// </summary>
         [XmlIgnore]
         public DateTime? ModifiedDate
@@ -60,7 +59,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Firmwares
             set
             {
                 if (!value.HasValue) _ModifiedDate = null;
-                else _ModifiedDate = value.ToString();
+                else _ModifiedDate = value.Value.ToString("o");
             }
         }
 
@@ -81,7 +80,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Firmwares
             set
             {
                 if (!value.HasValue) _DeletedDate = null;
-                else _DeletedDate = value.ToString();
+                else _DeletedDate = value.Value.ToString("o");
             }
         }
 

@@ -30,7 +30,7 @@ namespace Valnelix.Rest.Core.DataModel.Logs.Measurements
         public string Value { get; set; }
 
         /// <summary>
-        /// Uses the current culture for both parse and write, and an empty string reads as null.
+        /// Parses with the current culture, writes the round-trip format, and an empty string reads as null.
         /// </summary>
         [XmlIgnore]
         public DateTime? LogDate
@@ -43,7 +43,7 @@ namespace Valnelix.Rest.Core.DataModel.Logs.Measurements
                     _LogDate = null;
                     return;
                 }
-                _LogDate = value.ToString();
+                _LogDate = value.Value.ToString("o");
             }
         }
     }

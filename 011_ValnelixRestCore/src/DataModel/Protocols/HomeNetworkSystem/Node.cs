@@ -49,8 +49,7 @@ namespace Valnelix.Rest.Core.DataModel.Protocols.HomeNetworkSystem
             {
                 if (!string.IsNullOrEmpty(_SightedDate))
                 {
-                    // Parsed with the current culture, and the setter also writes with it, so a
-                    // value written under one culture may not read back under another.
+                    // Parsed with the current culture; the setter writes the round-trip format.
                     return DateTime.Parse(_SightedDate);
                 }
                 return null;
@@ -63,7 +62,7 @@ namespace Valnelix.Rest.Core.DataModel.Protocols.HomeNetworkSystem
                 }
                 else
                 {
-                    _SightedDate = value.ToString();
+                    _SightedDate = value.Value.ToString("o");
                 }
             }
         }

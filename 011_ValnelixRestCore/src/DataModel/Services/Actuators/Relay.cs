@@ -82,7 +82,7 @@ namespace Valnelix.Rest.Core.DataModel.Services.Actuators
         [XmlElement("delegation_strategy")]
         public RelayDelegationStrategy DelegationStrategy { get; set; }
         /// <summary>
-        /// Typed update date; like the firmware version, it is written and parsed with the current
+        /// Typed update date; it is written in the round-trip format and parsed with the current
         /// culture's format.
         /// </summary>
         [XmlIgnore]
@@ -103,7 +103,7 @@ namespace Valnelix.Rest.Core.DataModel.Services.Actuators
                     return;
                 }
 
-                _UpdatedDate = value.ToString();
+                _UpdatedDate = value.Value.ToString("o");
             }
         }
     }
