@@ -118,6 +118,13 @@ namespace Valnelix.Tests.RestCore
         }
 
         [Fact]
+        public void ConnectsToAGatewayWithATwoPartFirmwareVersion()
+        {
+            _gateway.FirmwareVersion = "2.1";
+            Assert.Equal(new Version(2, 1), Connect().FirmwareVersion);
+        }
+
+        [Fact]
         public void SigningOutWithoutAPortalFailsWithoutThrowing()
         {
             // Every client signs out in its finalizer; without a portal address that must not throw.

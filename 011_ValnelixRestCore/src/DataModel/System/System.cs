@@ -28,7 +28,7 @@ namespace Valnelix.Rest.Core.DataModel.System
         [global::System.Xml.Serialization.XmlElement("version")]
         public string _Version { get; set; }
         [global::System.Xml.Serialization.XmlIgnore()]
-        public global::System.Version Version { get { if (string.IsNullOrEmpty(_Version)) { return null; } return new global::System.Version(_Version); } set { if (value == null) { _Version = null; } else { _Version = value.ToString(3); } } }
+        public global::System.Version Version { get { if (string.IsNullOrEmpty(_Version)) { return null; } return new global::System.Version(_Version); } set { if (value == null) { _Version = null; } else { _Version = value.ToString(value.Build < 0 ? 2 : 3); } } }
 
         [global::System.Xml.Serialization.XmlElement("kernel")]
         public string Kernel { get; set; }

@@ -85,7 +85,7 @@ namespace Valnelix.Rest.Core.DataModel.System
                 if (value == null)
                     _Version = null;
                 else
-                    _Version = value.ToString(3);
+                    _Version = value.ToString(value.Build < 0 ? 2 : 3);
             }
         }
 

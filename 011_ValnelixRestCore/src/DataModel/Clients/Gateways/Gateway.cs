@@ -78,7 +78,7 @@ namespace Valnelix.Rest.Core.DataModel.Clients.Gateways
 					_FirmwareVersion = null;
 					return;
 				}
-				_FirmwareVersion = value.ToString(3);
+				_FirmwareVersion = value.Build < 0 ? value.ToString(2) : value.ToString(3);
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace Valnelix.Rest.Core.DataModel.Clients.Gateways
 					_LastResetDate = null;
 					return;
 				}
-				_LastResetDate = value.ToString();
+				_LastResetDate = value.Value.ToString("o");
 			}
 		}
 

@@ -31,7 +31,7 @@ namespace Valnelix.Rest.Core.DataModel.Update.Firmware {
 					_Version = null;
 					return;
 				}
-				_Version = value.ToString(3);
+				_Version = value.ToString(value.Build < 0 ? 2 : 3);
 			}
 		}
 	}
