@@ -23,7 +23,7 @@ namespace Valnelix.Rest.Core.DataModel.Clients.Gateways
         /// Initializes a new instance of the GatewayComparer class.
         /// </summary>
         public GatewayComparer()
-            : this("Name", ListSortDirection.Ascending)
+            : this("Id", ListSortDirection.Ascending)
         {
         }
 
@@ -63,17 +63,17 @@ namespace Valnelix.Rest.Core.DataModel.Clients.Gateways
                         // Throws when either CreatedDate has no value.
                         return item1.CreatedDate.Value.CompareTo(item2.CreatedDate.Value);
                     case "ShortId":
-                        return item1.ShortId.CompareTo(item2.ShortId);
+                        return string.Compare(item1.ShortId, item2.ShortId);
                     case "VendorName":
-                        // A null string property on item1 throws here, while a null on item2 sorts
+                        // A null string property sorts
                         // first.
-                        return item1.VendorName.CompareTo(item2.VendorName);
+                        return string.Compare(item1.VendorName, item2.VendorName);
                     case "VendorModel":
-                        return item1.VendorModel.CompareTo(item2.VendorModel);
+                        return string.Compare(item1.VendorModel, item2.VendorModel);
                     case "HardwareVersion":
-                        return item1.HardwareVersion.CompareTo(item2.HardwareVersion);
+                        return string.Compare(item1.HardwareVersion, item2.HardwareVersion);
                     case "FirmwareVersion":
-                        return item1.FirmwareVersion.CompareTo(item2.FirmwareVersion);
+                        return Comparer<object>.Default.Compare(item1.FirmwareVersion, item2.FirmwareVersion);
 
                 }
             }
@@ -87,15 +87,15 @@ namespace Valnelix.Rest.Core.DataModel.Clients.Gateways
                     case "CreatedDate":
                         return item2.CreatedDate.Value.CompareTo(item1.CreatedDate.Value);
                     case "ShortId":
-                        return item2.ShortId.CompareTo(item1.ShortId);
+                        return string.Compare(item2.ShortId, item1.ShortId);
                     case "VendorName":
-                        return item2.VendorName.CompareTo(item1.VendorName);
+                        return string.Compare(item2.VendorName, item1.VendorName);
                     case "VendorModel":
-                        return item2.VendorModel.CompareTo(item1.VendorModel);
+                        return string.Compare(item2.VendorModel, item1.VendorModel);
                     case "HardwareVersion":
-                        return item2.HardwareVersion.CompareTo(item1.HardwareVersion);
+                        return string.Compare(item2.HardwareVersion, item1.HardwareVersion);
                     case "FirmwareVersion":
-                        return item2.FirmwareVersion.CompareTo(item1.FirmwareVersion);
+                        return Comparer<object>.Default.Compare(item2.FirmwareVersion, item1.FirmwareVersion);
 
                 }
             }

@@ -73,7 +73,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Beacons
                     case "Product":
                         return item1.Product.CompareTo(item2.Product);
                     case "Version":
-                        return item1.Version.CompareTo(item2.Version);
+                        return Comparer<object>.Default.Compare(item1.Version, item2.Version);
                     case "LanIP":
                         return item1.LanIP.ToString().CompareTo(item2.LanIP.ToString());
                     case "WifiIP":
@@ -99,7 +99,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Beacons
                     case "Product":
                         return item2.Product.CompareTo(item1.Product);
                     case "Version":
-                        return item2.Version.CompareTo(item1.Version);
+                        return Comparer<object>.Default.Compare(item2.Version, item1.Version);
                     case "LanIP":
                         return item2.LanIP.ToString().CompareTo(item1.LanIP.ToString());
                     case "WifiIP":
