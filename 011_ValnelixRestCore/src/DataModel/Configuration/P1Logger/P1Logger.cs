@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace Valnelix.Rest.Core.DataModel.Configuration.P1Logger {
@@ -21,16 +22,16 @@ namespace Valnelix.Rest.Core.DataModel.Configuration.P1Logger {
 		/// </summary>
 		[XmlElement("factor")]
 		public String _Factor {
-			get { return Factor.HasValue ? Factor.Value.ToString() : null; }
+			get { return Factor.HasValue ? Factor.Value.ToString(CultureInfo.InvariantCulture) : null; }
 			set {
 				// Cleared first so an empty or unparsable element leaves no stale value; both end
 				// up as null.
 				Factor = default(Double?);
 				if(String.IsNullOrEmpty(value)) return;
 				var f = 0D;
-				// TryParse uses the current culture, so "0,5" or "0.5" parses differently by
+				// TryParse uses the invariant culture, so "0.5" parses the same on every
 				// machine locale.
-				if(Double.TryParse(value, out f))
+				if(Double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out f))
 					Factor = f;
 			}
 		}
