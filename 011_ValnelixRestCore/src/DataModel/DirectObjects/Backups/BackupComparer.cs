@@ -10,10 +10,9 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Backups
 		private ListSortDirection _direction;
 
 		/// <summary>
-		/// Sorts by "Name" ascending by default, but Compare has no "Name" case, so this comparer
-		/// treats every pair as equal.
+		/// Sorts by "Id" ascending by default.
 		/// </summary>
-		public BackupComparer() : this("Name", ListSortDirection.Ascending)
+		public BackupComparer() : this("Id", ListSortDirection.Ascending)
 		{}
 
 		public BackupComparer(string property) : this(property, ListSortDirection.Ascending)
@@ -49,15 +48,15 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Backups
 						return item1.Id.CompareTo(item2.Id);
 
 					case "CreatedDate":
-						// The date cases call .Value, so a backup with no date set throws when
-						// sorted on that date.
+						// The created and modified cases call .Value, so a backup with no date set
+						// throws when sorted on that date; no deleted date sorts first.
 						return item1.CreatedDate.Value.CompareTo(item2.CreatedDate.Value);
 
 					case "ModifiedDate":
 						return item1.ModifiedDate.Value.CompareTo(item2.ModifiedDate.Value);
 
 					case "DeletedDate":
-						return item1.DeletedDate.Value.CompareTo(item2.DeletedDate.Value);
+						return Nullable.Compare(item1.DeletedDate, item2.DeletedDate);
 
 					case "FileSize":
 						return item1.FileSize.CompareTo(item2.FileSize);
@@ -84,7 +83,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Backups
 							return item2.ModifiedDate.Value.CompareTo(item1.ModifiedDate.Value);
 
 						case "DeletedDate":
-							return item2.DeletedDate.Value.CompareTo(item1.DeletedDate.Value);
+							return Nullable.Compare(item2.DeletedDate, item1.DeletedDate);
 
 						case "FileSize":
 							return item2.FileSize.CompareTo(item1.FileSize);
