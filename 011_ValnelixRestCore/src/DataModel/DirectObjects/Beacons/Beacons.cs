@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Serialization;
 using Valnelix.Rest.Core.Helpers;
 using System.Net;
@@ -51,9 +52,9 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Beacons
                     else return timestamp.Value;
                 }
             }
-            // The format puts a literal Z after the time without converting to UTC, so a local
-            // time is written as if it were UTC.
-            set { _ServerTimeStamp = value.ToString("yyyy-MM-dd\\THH:mm:ss\\Z"); }
+            // The format puts a literal Z after the time, so a local time is converted to UTC
+            // first.
+            set { _ServerTimeStamp = (value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : value).ToString("yyyy-MM-dd\\THH:mm:ss\\Z", CultureInfo.InvariantCulture); }
         }
 
         [XmlElement("product")]
@@ -73,7 +74,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Beacons
             set
             {
                 if (value == null) _Version = null;
-                else _Version = value.ToString(3);
+                else _Version = value.ToString(value.Build < 0 ? 2 : 3);
             }
         }
 
@@ -124,7 +125,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Beacons
                     else return timestamp.Value;
                 }
             }
-            set { _TimeStamp = value.ToString("yyyy-MM-dd\\THH:mm:ss\\Z"); }
+            set { _TimeStamp = (value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : value).ToString("yyyy-MM-dd\\THH:mm:ss\\Z", CultureInfo.InvariantCulture); }
         }
 
         [XmlElement("zoneinfo")]
@@ -134,16 +135,16 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Beacons
         public string RestRoot { get; set; }
 
         /// <summary>
-        /// LAN first, then WiFi, otherwise Any. The != is a reference comparison, but the getters
-        /// return the IPAddress.Any instance itself for empty text, so that case is caught.
+        /// LAN first, then WiFi, otherwise Any. The comparison is by value, so both empty text and
+        /// a parsed all-zero address are caught.
         /// </summary>
         [XmlIgnore]
         public IPAddress PreferedIP
         {
             get
             {
-                if (LanIP != null && LanIP != IPAddress.Any) return LanIP;
-                else if (WifiIP != null && WifiIP != IPAddress.Any) return WifiIP;
+                if (LanIP != null && !LanIP.Equals(IPAddress.Any)) return LanIP;
+                else if (WifiIP != null && !WifiIP.Equals(IPAddress.Any)) return WifiIP;
                 else return IPAddress.Any;
             }
         }
