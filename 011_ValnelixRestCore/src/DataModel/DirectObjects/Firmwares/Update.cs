@@ -8,7 +8,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Firmwares
     /// Holds the current and upgrade firmware entries; element names pick the subclass.
     /// </summary>
     [Serializable]
-    [XmlRoot("uspdate")]
+    [XmlRoot("update")]
     [XmlType("update")]
     public class Update
     {
