@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 using Valnelix.Rest.Core.DataModel.Logs.Measurements;
 
@@ -25,8 +26,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Logs.Periods
         public MeasurementCollection Measurements { get; set; }
 
         /// <summary>
-        /// Parsed and written with the current culture, so text written on one culture may not
-        /// parse on another.
+        /// Written in the invariant round-trip format and parsed with the current culture.
         /// </summary>
         [XmlIgnore]
         public DateTime? StartDate
@@ -39,8 +39,8 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Logs.Periods
                     _StartDate = null;
                     return;
                 }
-                // ToString on the nullable produces the value's current-culture text.
-                _StartDate = value.ToString();
+                // The value is written in the invariant round-trip format.
+                _StartDate = value.Value.ToString("o", CultureInfo.InvariantCulture);
             }
         }
 
@@ -58,7 +58,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Logs.Periods
                     _EndDate = null;
                     return;
                 }
-                _EndDate = value.ToString();
+                _EndDate = value.Value.ToString("o", CultureInfo.InvariantCulture);
             }
         }
     }
