@@ -66,7 +66,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Modules
 			{
 				if (_direction == ListSortDirection.Ascending)
 				{
-					// The date and FirmwareVersion cases read .Value, and the string cases call
+					// The created, modified and FirmwareVersion cases read .Value, and the Name case calls
 					// CompareTo on item1's value, so both items need those fields set.
 					switch (_property)
 					{
@@ -77,22 +77,22 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Modules
 						case "ModifiedDate":
 							return item1.ModifiedDate.Value.CompareTo(item2.ModifiedDate.Value);
 						case "DeletedDate":
-							return item1.DeletedDate.Value.CompareTo(item2.DeletedDate.Value);
+							return Nullable.Compare(item1.DeletedDate, item2.DeletedDate);
 						case "Name":
 							return item1.Name.CompareTo(item2.Name);
 						case "VendorName":
-							return item1.VendorName.CompareTo(item2.VendorName);
+							return string.Compare(item1.VendorName, item2.VendorName);
 						case "VendorModel":
-							return item1.VendorModel.CompareTo(item2.VendorModel);
+							return string.Compare(item1.VendorModel, item2.VendorModel);
 						case "FirmwareVersion":
 							return item1.FirmwareVersion.Value.CompareTo(item2.FirmwareVersion.Value);
 						case "HardwareVersion":
-							return item1.HardwareVersion.CompareTo(item2.HardwareVersion);
+							return string.Compare(item1.HardwareVersion, item2.HardwareVersion);
 					}
 				}
 				else if (_direction == ListSortDirection.Descending)
 				{
-					// Descending swaps the operands instead of negating, so the string cases need
+					// Descending swaps the operands instead of negating, so the Name case needs
 					// item2's value to be non-null.
 					switch (_property)
 					{
@@ -103,17 +103,17 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Modules
 						case "ModifiedDate":
 							return item2.ModifiedDate.Value.CompareTo(item1.ModifiedDate.Value);
 						case "DeletedDate":
-							return item2.DeletedDate.Value.CompareTo(item1.DeletedDate.Value);
+							return Nullable.Compare(item2.DeletedDate, item1.DeletedDate);
 						case "Name":
 							return item2.Name.CompareTo(item1.Name);
 						case "VendorName":
-							return item2.VendorName.CompareTo(item1.VendorName);
+							return string.Compare(item2.VendorName, item1.VendorName);
 						case "VendorModel":
-							return item2.VendorModel.CompareTo(item1.VendorModel);
+							return string.Compare(item2.VendorModel, item1.VendorModel);
 						case "FirmwareVersion":
 							return item2.FirmwareVersion.Value.CompareTo(item1.FirmwareVersion.Value);
 						case "HardwareVersion":
-							return item2.HardwareVersion.CompareTo(item1.HardwareVersion);
+							return string.Compare(item2.HardwareVersion, item1.HardwareVersion);
 					}
 				}
 				
