@@ -36,11 +36,11 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Projects
                 switch (_property)
                 {
                     case "Id": return item1.Id.CompareTo(item2.Id);
-                    // Value on a null date throws InvalidOperationException, so sorting by a date
-                    // needs it set on every item.
+                    // Value on a null created or modified date throws InvalidOperationException;
+                    // a null deleted date sorts first.
                     case "CreatedDate": return item1.CreatedDate.Value.CompareTo(item2.CreatedDate.Value);
                     case "ModifiedDate": return item1.ModifiedDate.Value.CompareTo(item2.ModifiedDate.Value);
-                    case "DeletedDate": return item1.DeletedDate.Value.CompareTo(item2.DeletedDate.Value);
+                    case "DeletedDate": return global::System.Nullable.Compare(item1.DeletedDate, item2.DeletedDate);
                     case "Name": return item1.Name.CompareTo(item2.Name);
                     case "Description": return item1.Description.CompareTo(item2.Description);
                 }
@@ -53,7 +53,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Projects
                     case "Id": return item2.Id.CompareTo(item1.Id);
                     case "CreatedDate": return item2.CreatedDate.Value.CompareTo(item1.CreatedDate.Value);
                     case "ModifiedDate": return item2.ModifiedDate.Value.CompareTo(item1.ModifiedDate.Value);
-                    case "DeletedDate": return item2.DeletedDate.Value.CompareTo(item1.DeletedDate.Value);
+                    case "DeletedDate": return global::System.Nullable.Compare(item2.DeletedDate, item1.DeletedDate);
                     case "Name": return item2.Name.CompareTo(item1.Name);
                     case "Description": return item2.Description.CompareTo(item1.Description);
                 }

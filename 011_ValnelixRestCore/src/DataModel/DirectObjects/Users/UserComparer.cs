@@ -46,14 +46,14 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Users
                     case "Id":
                         return (item1.Id.CompareTo(item2.Id));
                     case "CreatedDate":
-                        // The date cases use .Value and throw InvalidOperationException when
-                        // either date is null. Name and Description throw when the left-hand
+                        // CreatedDate and ModifiedDate use .Value and throw InvalidOperationException when
+                        // either date is null; a null DeletedDate sorts before any date. Name and Description throw when the left-hand
                         // operand's value is null.
                         return (item1.CreatedDate.Value.CompareTo(item2.CreatedDate.Value));
                     case "ModifiedDate":
                         return (item1.ModifiedDate.Value.CompareTo(item2.ModifiedDate.Value));
                     case "DeletedDate":
-                        return (item1.DeletedDate.Value.CompareTo(item2.DeletedDate.Value));
+                        return (Nullable.Compare(item1.DeletedDate, item2.DeletedDate));
                     case "Name":
                         return (item1.Name.CompareTo(item2.Name));
                     case "Description":
@@ -73,7 +73,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Users
                     case "ModifiedDate":
                         return (item2.ModifiedDate.Value.CompareTo(item1.ModifiedDate.Value));
                     case "DeletedDate":
-                        return (item2.DeletedDate.Value.CompareTo(item1.DeletedDate.Value));
+                        return (Nullable.Compare(item2.DeletedDate, item1.DeletedDate));
                     case "Name":
                         return (item2.Name.CompareTo(item1.Name));
                     case "Description":
