@@ -12,7 +12,7 @@ namespace Valnelix.Util
 	{
 		public static string ISODateStringTZ(System.DateTime dt)
 		{
-			return dt.ToString("yyyy-MM-ddTHH:mm:sszzz");
+			return dt.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture);
 		}
 
 

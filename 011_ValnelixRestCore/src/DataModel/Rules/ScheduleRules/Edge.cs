@@ -82,7 +82,7 @@ namespace Valnelix.Rest.Core.DataModel.Rules.ScheduleRules
                     _Time = null;
                     return;
                 }
-                _Time = value.Value.ToString("HH:mm");
+                _Time = value.Value.ToString("HH:mm", CultureInfo.InvariantCulture);
             }
         }
 
