@@ -33,7 +33,7 @@ namespace Valnelix.Rest.Core.DataModel.System.Status
 				}
 				else
 				{
-					_Version = value.ToString(3);
+					_Version = value.ToString(value.Build < 0 ? 2 : 3);
 				}
 			}
 		}
@@ -73,8 +73,7 @@ namespace Valnelix.Rest.Core.DataModel.System.Status
 			get
 			{
 				if (_Counters == null) { return null; }
-				_Counters = _Counters + ",";
-				return _Counters.StringToIntArray();
+				return (_Counters + ",").StringToIntArray();
 			}
 			set
 			{
@@ -125,8 +124,8 @@ namespace Valnelix.Rest.Core.DataModel.System.Status
 			{
 				if (!string.IsNullOrEmpty(_LocalClock))
 				{
-					// Parsed and written with the current culture, so text in another format can
-					// throw FormatException.
+					// Parsed with the current culture, so text in another format can throw
+					// FormatException.
 					return DateTime.Parse(_LocalClock);
 				}
 				else
@@ -142,7 +141,7 @@ namespace Valnelix.Rest.Core.DataModel.System.Status
 				}
 				else
 				{
-					_LocalClock = value.ToString();
+					_LocalClock = value.Value.ToString("o");
 				}
 			}
 		}
