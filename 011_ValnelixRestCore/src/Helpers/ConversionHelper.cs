@@ -164,7 +164,7 @@ namespace Valnelix.Rest.Core.Helpers
             totalSeconds = Math.Abs(totalSeconds % 3600);
             double minutes = totalSeconds / 60;
             totalSeconds %= 60;
-            return string.Format("{0}° {1}' {2}\"", Math.Floor(degrees), Math.Floor(minutes), Math.Round(totalSeconds));
+            return string.Format("{0}° {1}' {2}\"", Math.Truncate(degrees), Math.Floor(minutes), Math.Round(totalSeconds));
         }
 
         public static string ExtractHexNumbers(string str)
@@ -409,12 +409,12 @@ namespace Valnelix.Rest.Core.Helpers
 
         public static string ISODateStringTZ(DateTime dt)
         {
-            return dt.ToString("yyyy-MM-ddTHH:mm:sszzz");
+            return dt.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture);
         }
 
         public static string ISODateString(DateTime dt)
         {
-            return dt.ToString("yyyy-MM-ddTHH:mm:ss");
+            return dt.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
         }
 
         public static string UrlEncode(string str)
