@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -24,6 +25,22 @@ namespace Valnelix.Rest.Core.Helpers
         private static XmlAttributeOverrides _Overrides;
         private static XmlReaderSettings _ReaderSettings;
         private static XmlWriterSettings _WriterSettings;
+        private static readonly Dictionary<string, XmlSerializer> _Serializers = new Dictionary<string, XmlSerializer>();
+
+        private static XmlSerializer GetSerializer(string key, Func<XmlSerializer> create, out bool created)
+        {
+            lock (_Serializers)
+            {
+                XmlSerializer serializer;
+                created = !_Serializers.TryGetValue(key, out serializer);
+                if (created)
+                {
+                    serializer = create();
+                    _Serializers.Add(key, serializer);
+                }
+                return serializer;
+            }
+        }
 
         public static XmlSerializerNamespaces Namespaces
         {
@@ -179,9 +196,9 @@ namespace Valnelix.Rest.Core.Helpers
             // document level.
             XmlNodeList nodes = root.ChildNodes;
             xdoc.RemoveChild(root);
-            foreach (XmlNode node in nodes)
+            while (nodes.Count > 0)
             {
-                xdoc.AppendChild(node);
+                xdoc.AppendChild(nodes[0]);
             }
 
             // Save And Return The Document
@@ -206,11 +223,15 @@ namespace Valnelix.Rest.Core.Helpers
             }
             // Passing Overrides means the members listed above are left out of the output for the
             // matching types.
-            XmlSerializer serializer = new XmlSerializer(obj.GetType(), Overrides);
-            serializer.UnknownAttribute += new XmlAttributeEventHandler(serializer_UnknownAttribute);
-            serializer.UnknownElement += new XmlElementEventHandler(serializer_UnknownElement);
-            serializer.UnknownNode += new XmlNodeEventHandler(serializer_UnknownNode);
-            serializer.UnreferencedObject += new UnreferencedObjectEventHandler(serializer_UnreferencedObject);
+            bool created;
+            XmlSerializer serializer = GetSerializer("O|" + obj.GetType().AssemblyQualifiedName, () => new XmlSerializer(obj.GetType(), Overrides), out created);
+            if (created)
+            {
+                serializer.UnknownAttribute += new XmlAttributeEventHandler(serializer_UnknownAttribute);
+                serializer.UnknownElement += new XmlElementEventHandler(serializer_UnknownElement);
+                serializer.UnknownNode += new XmlNodeEventHandler(serializer_UnknownNode);
+                serializer.UnreferencedObject += new UnreferencedObjectEventHandler(serializer_UnreferencedObject);
+            }
 
             string filename = @"C:\Temp\Valnelix.Rest.Core\{0}.xml";
             string folder = Path.GetDirectoryName(filename);
@@ -245,20 +266,24 @@ namespace Valnelix.Rest.Core.Helpers
             }
 
             XmlSerializer serializer = null;
+            bool created = true;
             if (root != null)
             {
                 // This changes the caller's XmlRootAttribute instance itself.
                 root.IsNullable = true;
-                serializer = new XmlSerializer(type, root);
+                serializer = GetSerializer("R|" + type.AssemblyQualifiedName + "|" + root.ElementName + "|" + root.Namespace + "|" + root.DataType, () => new XmlSerializer(type, root), out created);
             }
             else
             {
                 serializer = extraTypes != null ? new XmlSerializer(type, extraTypes) : new XmlSerializer(type);
             }
-            serializer.UnknownAttribute += new XmlAttributeEventHandler(serializer_UnknownAttribute);
-            serializer.UnknownElement += new XmlElementEventHandler(serializer_UnknownElement);
-            serializer.UnknownNode += new XmlNodeEventHandler(serializer_UnknownNode);
-            serializer.UnreferencedObject += new UnreferencedObjectEventHandler(serializer_UnreferencedObject);
+            if (created)
+            {
+                serializer.UnknownAttribute += new XmlAttributeEventHandler(serializer_UnknownAttribute);
+                serializer.UnknownElement += new XmlElementEventHandler(serializer_UnknownElement);
+                serializer.UnknownNode += new XmlNodeEventHandler(serializer_UnknownNode);
+                serializer.UnreferencedObject += new UnreferencedObjectEventHandler(serializer_UnreferencedObject);
+            }
 
             try
             {
