@@ -313,7 +313,7 @@ namespace Valnelix.Rest.Core
 		{
 			// The query is appended verbatim, so it must carry its own separator, for example
 			// "?x=1" or "/id".
-			string url = string.Format("domainObjects{0}", query ?? string.Empty);
+			string url = string.Format("domain_objects{0}", query ?? string.Empty);
 			Stream stream = GetValnelixReadStream(url);
 			// The read stream is wrapped in a Rest container before deserializing, because the
 			// result is read as a RestXml whose DomainObjects member holds the list. Appliances
