@@ -933,9 +933,8 @@ namespace Valnelix.Rest.Core
 		/// <param name="moduleId">ID of the Module to remove.</param>
 		public virtual void RemoveModuleFromApplianceAsync(string applianceId, string moduleId, object userState = null)
 		{
-			// Only the appliance id is checked here. The module id goes into the URL just as it is
-			// given.
-			if (string.IsNullOrEmpty(applianceId))
+			// A null or empty applianceId or moduleId queues nothing.
+			if (string.IsNullOrEmpty(applianceId) || string.IsNullOrEmpty(moduleId))
 				return;
 
 			string url = GetUrl(string.Format("appliances/{0}/modules/{1}", applianceId, moduleId));

@@ -451,12 +451,11 @@ namespace Valnelix.Rest.Core
         }
 
         /// <summary>
-        /// Only the group id is checked here. A null or empty applianceId still builds a URL ending
-        /// in "appliances/" and queues a DELETE to it.
+        /// Both ids are checked here. A null or empty groupId or applianceId queues nothing.
         /// </summary>
         public virtual void RemoveApplianceFromGroupAsync(String groupId, String applianceId, Object userState = null)
         {
-            if (String.IsNullOrEmpty(groupId))
+            if (String.IsNullOrEmpty(groupId) || String.IsNullOrEmpty(applianceId))
                 return;
 
             var url = GetUrl(String.Format("groups/{0}/appliances/{1}", groupId, applianceId));

@@ -143,8 +143,8 @@ namespace Valnelix.Rest.Core
 
         public virtual void RemoveGatewayFromLicenseAsync(string licenseId, string gatewayId, object userState = null)
         {
-            // Only the license id is checked before the URL is built here.
-            if (string.IsNullOrEmpty(licenseId))
+            // A null or empty licenseId or gatewayId queues nothing.
+            if (string.IsNullOrEmpty(licenseId) || string.IsNullOrEmpty(gatewayId))
             {
                 return;
             }
@@ -1062,8 +1062,8 @@ namespace Valnelix.Rest.Core
         /// <param name="userState">An optional object to return in Async events.</param>
         public virtual void RemoveApplianceFromLocationAsync(string locationId, string applianceId, object userState = null)
         {
-            // Only the location id is checked before the URL is built here.
-            if (string.IsNullOrEmpty(locationId))
+            // A null or empty locationId or applianceId queues nothing.
+            if (string.IsNullOrEmpty(locationId) || string.IsNullOrEmpty(applianceId))
             {
                 return;
             }
@@ -1497,8 +1497,8 @@ namespace Valnelix.Rest.Core
         /// <param name="userState">An optional object to return in Async events.</param>
         public virtual void RemoveSubLocationFromLocationAsync(string locationId, string subLocationId, object userState = null)
         {
-            // Only the parent location id is checked before the URL is built here.
-            if (string.IsNullOrEmpty(locationId))
+            // A null or empty locationId or subLocationId queues nothing.
+            if (string.IsNullOrEmpty(locationId) || string.IsNullOrEmpty(subLocationId))
             {
                 return;
             }

@@ -974,11 +974,10 @@ namespace Valnelix.Rest.Core {
         }
 
         /// <summary>
-        /// Only the project id is checked here. An empty gateway id still yields a url ending in
-        /// "gateways/".
+        /// A null or empty projectId or gatewayId queues nothing.
         /// </summary>
         public virtual void RemoveGatewayFromProjectAsync(string projectId, string gatewayId, object userState = null) {
-            if (string.IsNullOrEmpty(projectId))
+            if (string.IsNullOrEmpty(projectId) || string.IsNullOrEmpty(gatewayId))
                 return;
 
             string url = GetUrl(string.Format("projects/{0}/gateways/{1}", projectId, gatewayId));
