@@ -124,8 +124,8 @@ namespace Valnelix.Rest.Core {
 			Stream stream = null;
 			try {
 				// Only a 401 Unauthorized is handled here. In that case the client logs in again
-				// with the stored Credentials and repeats the whole call, including building a new
-				// client. If the login fails, the original exception is rethrown. Any other
+				// with the stored Credentials and repeats the request once on the same client.
+				// If the login fails, the original exception is rethrown. Any other
 				// WebException leaves stream null, so the caller gets null.
 				// The reply is read whole and its connection freed here, as no caller closes the
 				// stream it gets; an open reply holds one of the few connections to the host.
@@ -134,9 +134,10 @@ namespace Valnelix.Rest.Core {
 				var httpResponse = ex.Response as HttpWebResponse;
 				if(httpResponse != null && httpResponse.StatusCode == HttpStatusCode.Unauthorized) {
 					if(!AuthenticatePortal(Credentials)) { throw ex; }
-					// The retry repeats for as long as each 401 is followed by a successful
-					// AuthenticatePortal.
-					return GetValnelixReadStream(query);
+					// The request is retried once after a successful AuthenticatePortal. A
+					// further failure is passed to the caller.
+					if(!UpdateAuthentication(client)) { return null; }
+					using(var reply = client.OpenRead(url)) { stream = new MemoryStream(); reply.CopyTo(stream); stream.Position = 0; }
 				}
 			} catch(Exception ex) {
 				throw ex;
@@ -163,9 +164,10 @@ namespace Valnelix.Rest.Core {
 				var httpResponse = ex.Response as HttpWebResponse;
 				if(httpResponse != null && httpResponse.StatusCode == HttpStatusCode.Unauthorized) {
 					if(!AuthenticatePortal(Credentials)) { throw ex; }
-					// The retry passes the method on, so a re-authenticated call still uses the
-					// verb the caller asked for.
-					return GetValnelixWriteStream(query, method);
+					// The single retry passes the method on, so a re-authenticated call still
+					// uses the verb the caller asked for.
+					if(!UpdateAuthentication(client)) { return null; }
+					stream = client.OpenWrite(url, method.ToString().ToUpper());
 				}
 			} catch(Exception ex) {
 				throw ex;
