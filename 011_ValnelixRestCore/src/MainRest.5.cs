@@ -250,7 +250,7 @@ namespace Valnelix.Rest.Core {
 				if(r != null) { r(this, request); }
 			} catch(WebException ex) {
 				var httpResponse = (HttpWebResponse)ex.Response;
-				Console.WriteLine("Failed while handling request:\r\n{0}: {1}", httpResponse.StatusCode, httpResponse.StatusDescription);
+				if(httpResponse != null) { Console.WriteLine("Failed while handling request:\r\n{0}: {1}", httpResponse.StatusCode, httpResponse.StatusDescription); } else { Console.WriteLine(ex); }
 			} catch(Exception ex) {
 				Console.WriteLine("{0}: {1}\r\n{2}", request.Method.ToString().ToUpper(), request.Url, ex);
 			}

@@ -163,7 +163,10 @@ namespace Valnelix.Rest.Core
             {
                 // resp can be null when no HTTP response came back.
                 HttpWebResponse resp = (HttpWebResponse)wex.Response;
-                Console.WriteLine("Failed while removing Gateway:\r\n{0}: {1}", resp.StatusCode, resp.StatusDescription);
+                if (resp != null)
+                    Console.WriteLine("Failed while removing Gateway:\r\n{0}: {1}", resp.StatusCode, resp.StatusDescription);
+                else
+                    Console.WriteLine("Failed while removing Gateway:\r\n{0}", wex.Message);
             }
             catch (Exception ex)
             {

@@ -354,7 +354,8 @@ namespace Valnelix.Rest.Core {
                 return true;
             } catch (WebException webException) {
                 HttpWebResponse response = (HttpWebResponse) webException.Response;
-                Console.WriteLine("Failed while requesting Backup:\r\n{0}: {1}", response.StatusCode, response.StatusDescription);
+                if (response != null) Console.WriteLine("Failed while requesting Backup:\r\n{0}: {1}", response.StatusCode, response.StatusDescription);
+                else Console.WriteLine(webException);
             } catch (Exception exception) {
                 Console.WriteLine(exception);
             }
@@ -453,7 +454,8 @@ namespace Valnelix.Rest.Core {
                 
             } catch (WebException webException) {
                 HttpWebResponse response = (HttpWebResponse)webException.Response;
-                Console.WriteLine("Failed while replacing Gateway:\r\n{0}: {1}", response.StatusCode, response.StatusDescription);
+                if (response != null) Console.WriteLine("Failed while replacing Gateway:\r\n{0}: {1}", response.StatusCode, response.StatusDescription);
+                else Console.WriteLine(webException);
             } catch (Exception exception) {
                 Console.WriteLine(exception);
             }
@@ -745,7 +747,8 @@ namespace Valnelix.Rest.Core {
                 return true;
             } catch (WebException webException) {
                 HttpWebResponse response = (HttpWebResponse)webException.Response;
-                Console.WriteLine("Failed while removing Project:\r\n{0}: {1}", response.StatusCode, response.StatusDescription);
+                if (response != null) Console.WriteLine("Failed while removing Project:\r\n{0}: {1}", response.StatusCode, response.StatusDescription);
+                else Console.WriteLine(webException);
             } catch (Exception exception) {
                 Console.WriteLine(exception);
             }
@@ -829,7 +832,8 @@ namespace Valnelix.Rest.Core {
                 return true;
             } catch (WebException webException) {
                 HttpWebResponse response = (HttpWebResponse)webException.Response;
-                Console.WriteLine("Failed while adding Gateway to Project:\r\n{0}: {1}", response.StatusCode, response.StatusDescription);
+                if (response != null) Console.WriteLine("Failed while adding Gateway to Project:\r\n{0}: {1}", response.StatusCode, response.StatusDescription);
+                else Console.WriteLine(webException);
             } catch (Exception exception) {
                 Console.WriteLine(exception);
             }
@@ -935,7 +939,8 @@ namespace Valnelix.Rest.Core {
                 return true;
             } catch (WebException webException) {
                 HttpWebResponse response = (HttpWebResponse)webException.Response;
-                Console.WriteLine("Failed while assigning Gateway to Project:\r\n{0}: {1}", response.StatusCode, response.StatusDescription);
+                if (response != null) Console.WriteLine("Failed while assigning Gateway to Project:\r\n{0}: {1}", response.StatusCode, response.StatusDescription);
+                else Console.WriteLine(webException);
             } catch (Exception exception) {
                 Console.WriteLine(exception);
             }
