@@ -47,7 +47,8 @@ namespace Valnelix.Rest.Core
                 // wex.Response is null for failures with no HTTP reply, such as a timeout or name
                 // lookup failure, so resp can be null here.
                 HttpWebResponse resp = (HttpWebResponse)wex.Response;
-                Console.WriteLine("Failed while adding Service to Appliance:\r\n{0}: {1}", resp.StatusCode, resp.StatusDescription);
+                if (resp != null) Console.WriteLine("Failed while adding Service to Appliance:\r\n{0}: {1}", resp.StatusCode, resp.StatusDescription);
+                else Console.WriteLine(wex);
             }
             catch (Exception ex)
             {
@@ -155,7 +156,8 @@ namespace Valnelix.Rest.Core
             {
                 // resp can be null here when the failure produced no HTTP response.
                 HttpWebResponse resp = (HttpWebResponse)wex.Response;
-                Console.WriteLine("Failed while assigning Service to Appliance:\r\n{0}: {1}", resp.StatusCode, resp.StatusDescription);
+                if (resp != null) Console.WriteLine("Failed while assigning Service to Appliance:\r\n{0}: {1}", resp.StatusCode, resp.StatusDescription);
+                else Console.WriteLine(wex);
             }
             catch (Exception ex)
             {
@@ -189,12 +191,11 @@ namespace Valnelix.Rest.Core
             return true;
         }
         /// <summary>
-        /// Only applianceId is checked here. An empty or null serviceId still builds a URL ending
-        /// in "services/" and queues a DELETE for it.
+        /// An empty or null applianceId or serviceId queues nothing.
         /// </summary>
         public virtual void RemoveServiceFromApplianceAsync(String applianceId, String serviceId, Object userState = null)
         {
-            if (String.IsNullOrEmpty(applianceId)) return;
+            if (String.IsNullOrEmpty(applianceId) || String.IsNullOrEmpty(serviceId)) return;
 
             String url = GetUrl(String.Format("appliances/{0}/services/{1}", applianceId, serviceId));
             if (String.IsNullOrEmpty(url)) return;
