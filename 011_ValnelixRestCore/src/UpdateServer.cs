@@ -119,14 +119,18 @@ namespace Valnelix.Rest.Core
             }
 
             // Only firmware collections are handled here; a response whose data does not convert
-            // returns early and skips the base handling.
+            // raises the event without a collection and still reaches the base handling.
             if (response.Type == typeof(FirmwareCollection))
             {
                 var firmwares = (FirmwareCollection)ConversionHelper.DataToObject(response.Data, response.Type);
-                if (firmwares == null) return;
-                foreach (var fmw in firmwares)
-                    AddToCache(fmw.Id, fmw);
-                RaiseFirmwaresReceived(this, firmwares, error, cancelled, response.UserState);
+                if (firmwares != null)
+                {
+                    foreach (var fmw in firmwares)
+                        AddToCache(fmw.Id, fmw);
+                    RaiseFirmwaresReceived(this, firmwares, error, cancelled, response.UserState);
+                }
+                else if (FirmwaresReceived != null)
+                    FirmwaresReceived(this, new FirmwaresReceivedEventArgs(null, error, cancelled, response.UserState));
             }
 
 
