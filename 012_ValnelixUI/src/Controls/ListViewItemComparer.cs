@@ -103,7 +103,8 @@ namespace Valnelix.UI.Controls
                 if (m != null)
                     cy = m.Value;
                 double dx, dy;
-                if (Double.TryParse(cx, out dx) && Double.TryParse(cy, out dy)) {
+                if (Double.TryParse(cx, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out dx)
+                    && Double.TryParse(cy, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out dy)) {
                     dx *= mx;
                     dy *= my;
                     result = (dx < dy) ? -1 : (dx > dy) ? 1 : 0;
