@@ -35,7 +35,7 @@ namespace Valnelix.UI.Controls
         [Category("Image"), DefaultValue(typeof(int), "0"), Description("Interval of status blinking in milisecondes or 0 if no blinking")]
         public int BlinkInterval
         {
-            get { return tmBlink.Interval; }
+            get { return tmBlink.Enabled ? tmBlink.Interval : 0; }
             set
             {
                 if (value == 0)
