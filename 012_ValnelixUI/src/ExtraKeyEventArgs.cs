@@ -12,20 +12,19 @@ namespace Valnelix.UI
   {
     public static ExtraKeyEventArgs GetEventData(KeyEventArgs e)
     {
-      // Lookup is by reference. At most one expired entry is pruned per call, because removing
-      // during foreach invalidates the enumerator, hence the break.
-      foreach (ExtraKeyEventArgs data in _eventdata)
+      // Lookup is by reference. Expired entries met during the scan are pruned; the scan runs
+      // backwards so that removing an entry keeps the remaining indices valid.
+      for (int i = _eventdata.Count - 1; i >= 0; i--)
+      {
+        ExtraKeyEventArgs data = _eventdata[i];
         if (data.ke == e)
           return data;
         else
           if (data.Expired)
-          {
-            _eventdata.Remove(data);
-            break;
-          }
+            _eventdata.RemoveAt(i);
+      }
 
-      // Reached when no entry matches, including after a prune cut the scan short, so an existing
-      // event may get a second entry.
+      // Reached when no entry matches.
       ExtraKeyEventArgs newdata = new ExtraKeyEventArgs(e);
       _eventdata.Add(newdata);
       return newdata;
@@ -33,15 +32,15 @@ namespace Valnelix.UI
 
     public static ExtraKeyEventArgs GetEventData(KeyPressEventArgs e)
     {
-      foreach (ExtraKeyEventArgs data in _eventdata)
+      for (int i = _eventdata.Count - 1; i >= 0; i--)
+      {
+        ExtraKeyEventArgs data = _eventdata[i];
         if (data.kpe == e)
           return data;
         else
           if (data.Expired)
-          {
-            _eventdata.Remove(data);
-            break;
-          }
+            _eventdata.RemoveAt(i);
+      }
 
       ExtraKeyEventArgs newdata = new ExtraKeyEventArgs(e);
       _eventdata.Add(newdata);
