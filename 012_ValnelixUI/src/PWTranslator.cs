@@ -19,15 +19,15 @@ namespace Valnelix.UI
         private static PWForm _form = null;
 
         /// <summary>
-        /// Caches the nearest PWForm ancestor in _form, which the form-less _T(code) overload also
+        /// Caches the nearest PWForm (the control itself or an ancestor) in _form, which the form-less _T(code) overload also
         /// reads. A non-null control always rescans its parents. If no PWForm ancestor exists,
         /// _form becomes null and later lookups use an empty owner name.
         /// </summary>
         public static PWForm GetForm(Control control)
         {
-            if (_form == null || control != null)
+            if (control != null)
             {
-                Control ctr = control.Parent;
+                Control ctr = control;
                 while (ctr != null)
                 {
                     // Only strict subclasses of PWForm match, so a plain PWForm instance is passed
