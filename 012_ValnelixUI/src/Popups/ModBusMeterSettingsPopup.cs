@@ -658,11 +658,15 @@ namespace Valnelix.UI.Popups
                 return false;
             }
 
-            // The table is altered before the new interval is stored on the module. Picking 60
-            // runs neither branch, so the stored interval stays as it was.
+            // 60 only stores the interval; for 5 and 15 the table is altered before it is stored.
+            if (object.Equals(cbLogInterval.SelectedValue, 60))
+            {
+                _module.LogInterval = 60;
+                _module.Store();
+            }
             if (PWApplication.F_5IntervalSubmeters)
             {
-                if ((int)(cbLogInterval.SelectedValue) == 5)
+                if (object.Equals(cbLogInterval.SelectedValue, 5))
                 {
                     PWMinuteLog.AlterTable(5);
                     _module.LogInterval = 5;
@@ -671,7 +675,7 @@ namespace Valnelix.UI.Popups
             }
             if (PWApplication.F_15IntervalSubmeters)
             {
-                if ((int)(cbLogInterval.SelectedValue) == 15)
+                if (object.Equals(cbLogInterval.SelectedValue, 15))
                 {
                     PWMinuteLog.AlterTable(15);
                     _module.LogInterval = 15;
