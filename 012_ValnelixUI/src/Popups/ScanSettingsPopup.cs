@@ -84,14 +84,14 @@ namespace Valnelix.UI.Popups
 
 			PWTrigger trigger = PWTrigger.GetByModule(mod, 1);
 			// An Id of 0 means no trigger is linked to the module yet. A trigger already named
-			// after the module is attached to it before a new one is built.
+			// after the module is attached to it instead of building a new one.
 			if(trigger.Id == 0)
 			{
 				string trigName = "{Scan_{0}}";
 				trigger = PWTrigger.GetByName(String.Format(PWTranslate.T(trigName), mod.Name));
 				if(trigger.Id > 0) trigger.AddToParent(mod);
             
-				trigger = PWTrigger.CreateFromModule(mod, 1, PWTranslate.T(trigName));
+				else trigger = PWTrigger.CreateFromModule(mod, 1, PWTranslate.T(trigName));
 			}
 
 			if (trigger != null) trigger.Store();
