@@ -387,14 +387,15 @@ namespace Valnelix.UI.Popups
                     {
                         string eventType = ck.Tag.ToString();
 
-                        modified = PWCore.AddEventHandler(_object, ref script, eventType);
+                        modified |= PWCore.AddEventHandler(_object, ref script, eventType);
 
                         // Builds ",type1,type2"; the leading comma is dropped again on reading,
                         // because SetEventScript splits with RemoveEmptyEntries.
                         events += "," + eventType;
-                        _object.EventTypes = events;
                     }
                 }
+
+                _object.EventTypes = events;
 
                 if (modified)
                 {
