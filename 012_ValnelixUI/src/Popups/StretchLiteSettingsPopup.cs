@@ -623,7 +623,6 @@ namespace Valnelix.UI.Popups
             // The password is masked in the displayed connection string, for example
             // "user:secret@host" is shown as "user:*****@host".
             tbConnection.Text = stretch.ConnectionString.Replace(":" + stretch.UserPassword + "@", ":*****@");
-            tbStatus.Text = string.IsNullOrEmpty(stretch.StatusMessage) ? "" : stretch.StatusMessage;
         }
 
         private void Util_onStretchInfoUpdate(StretchLite stretch)
