@@ -212,6 +212,32 @@ namespace Valnelix.Tests.UI
             }
         }
 
+        // Job 3: a sub meter logging every 15 minutes set back to 60 in its popup keeps 60.
+        [Fact]
+        public void SubMeterPopupSavesIntervalOf60()
+        {
+            string db = UiHelper.OpenNewDatabase(_dir);
+            try
+            {
+                PWModule sub = Meter(PWModule.TYPE_SUBMETER, "Sub meter");
+                sub.LogInterval = 15;
+                sub.Store();
+                PWGateway gw = PWGateway.Get(0);
+                gw.Type = "smile2";
+                gw.Store();
+                gw.AddModule(sub);
+                Assert.True(ShowAndSave(sub, p => UiHelper.Ctl<PWComboBox>(p, "cbLogInterval").SelectedValue = 60, p => { }));
+
+                PWCore.Exit();
+                UiHelper.Reopen(db);
+                Assert.Equal(60, PWModule.Get(sub.Id).LogInterval);
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+        }
+
         // Job 3: a new appliance's type changed in its popup is saved, its total recalculated
         // from its logs (none: 0).
         [Fact]

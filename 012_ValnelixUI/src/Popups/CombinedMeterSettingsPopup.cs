@@ -676,20 +676,22 @@ namespace Valnelix.UI.Popups
 
             _module.Name = _module.MACAddress = tbName.Text;
 
-            // Each interval is applied only when its feature flag allows it. Choosing 60 goes
-            // through neither branch and leaves the stored interval as it was.
-            if (PWApplication.F_5IntervalSubmeters && (int)cbLogInterval.SelectedValue == 5)
+            // 5 and 15 are applied only when their feature flag allows it; 60 only changes the
+            // stored interval.
+            if (PWApplication.F_5IntervalSubmeters && object.Equals(cbLogInterval.SelectedValue, 5))
             {
                 // The minute log table is altered before the module's interval is changed, so the
                 // interval is only set once the table has been adjusted.
                 PWMinuteLog.AlterTable(5);
                 _module.LogInterval = 5;
             }
-            if (PWApplication.F_15IntervalSubmeters && (int)cbLogInterval.SelectedValue == 15)
+            if (PWApplication.F_15IntervalSubmeters && object.Equals(cbLogInterval.SelectedValue, 15))
             {
                 PWMinuteLog.AlterTable(15);
                 _module.LogInterval = 15;
             }
+            if (object.Equals(cbLogInterval.SelectedValue, 60))
+                _module.LogInterval = 60;
 
             // Store runs before Refresh so that the refreshed state includes the saved name and
             // interval.

@@ -531,16 +531,18 @@ namespace Valnelix.UI.Popups
             _module.Name = tbName.Text;
 
 
-            if (PWApplication.F_5IntervalSubmeters && (int)cbLogInterval.SelectedValue == 5)
+            if (PWApplication.F_5IntervalSubmeters && object.Equals(cbLogInterval.SelectedValue, PWEnum.LogPeriodType.FiveMinutes))
             {
                 PWMinuteLog.AlterTable(5);
                 _module.LogInterval = 5;
             }
-            if (PWApplication.F_15IntervalSubmeters && (int)cbLogInterval.SelectedValue == 15)
+            if (PWApplication.F_15IntervalSubmeters && object.Equals(cbLogInterval.SelectedValue, PWEnum.LogPeriodType.QuarterHour))
             {
                 PWMinuteLog.AlterTable(15);
                 _module.LogInterval = 15;
             }
+            if (object.Equals(cbLogInterval.SelectedValue, PWEnum.LogPeriodType.Hour))
+                _module.LogInterval = 60;
 
             _module.Store();
             _module.Refresh();

@@ -172,18 +172,20 @@ namespace Valnelix.UI.Popups
             if (tbName.Text.Length == 0) return false;
             _module.Name = tbName.Text;
 
-            // Only 5 and 15 change the stored interval; choosing 60 leaves LogInterval as it was.
-            if (PWApplication.F_5IntervalSubmeters && (int)cbLogInterval.SelectedValue == 5)
+            // 5 and 15 alter the minute log table; 60 only changes the stored interval.
+            if (PWApplication.F_5IntervalSubmeters && object.Equals(cbLogInterval.SelectedValue, 5))
             {
                 // The minute log table is altered before the module stores the new interval.
                 PWMinuteLog.AlterTable(5);
                 _module.LogInterval = 5;
             }
-            if (PWApplication.F_15IntervalSubmeters && (int)cbLogInterval.SelectedValue == 15)
+            if (PWApplication.F_15IntervalSubmeters && object.Equals(cbLogInterval.SelectedValue, 15))
             {
                 PWMinuteLog.AlterTable(15);
                 _module.LogInterval = 15;
             }
+            if (object.Equals(cbLogInterval.SelectedValue, 60))
+                _module.LogInterval = 60;
             _module.Store();
             _module.Refresh();
             return true;
