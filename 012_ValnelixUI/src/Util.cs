@@ -300,32 +300,53 @@ namespace Valnelix.UI
 
 			// A module is queued but does not cause a return, so a module paired with an appliance
 			// or a trigger queues both objects.
-			if( mod != null && !_updatedModRels.Contains( mod))
-				_updatedModRels.Enqueue( mod);
+			lock( _updatedModRels)
+			{
+				if( mod != null && !_updatedModRels.Contains( mod))
+					_updatedModRels.Enqueue( mod);
+			}
 			if( (appl = obj1 as PWAppliance) != null)
 			{
-				if( !_updatedAppRels.Contains( appl))
-					_updatedAppRels.Enqueue( appl);
+				lock( _updatedAppRels)
+				{
+					if( !_updatedAppRels.Contains( appl))
+						_updatedAppRels.Enqueue( appl);
+				}
 				return;
 			}
 			if( (trig = obj1 as PWTrigger) != null)
 			{
-				if( !_updatedTrigRels.Contains( trig))
-					_updatedTrigRels.Enqueue( trig);
+				lock( _updatedTrigRels)
+				{
+					if( !_updatedTrigRels.Contains( trig))
+						_updatedTrigRels.Enqueue( trig);
+				}
 				return;
 			}
 
 			mod = obj2 as PWModule;
-			if( mod != null && !_updatedModRels.Contains( mod))
-				_updatedModRels.Enqueue( mod);
+			lock( _updatedModRels)
+			{
+				if( mod != null && !_updatedModRels.Contains( mod))
+					_updatedModRels.Enqueue( mod);
+			}
 			if( (appl = obj2 as PWAppliance) != null)
 			{
-				if( !_updatedAppRels.Contains( appl))
-					_updatedAppRels.Enqueue( appl);
+				lock( _updatedAppRels)
+				{
+					if( !_updatedAppRels.Contains( appl))
+						_updatedAppRels.Enqueue( appl);
+				}
 				return;
 			}
-			if( (trig = obj2 as PWTrigger) != null && !_updatedTrigRels.Contains( trig))
-				_updatedTrigRels.Enqueue( trig);
+			if( (trig = obj2 as PWTrigger) != null)
+			{
+				lock( _updatedTrigRels)
+				{
+					if( !_updatedTrigRels.Contains( trig))
+						_updatedTrigRels.Enqueue( trig);
+				}
+			}
 		}
 
 		/// <summary>
@@ -822,9 +843,9 @@ namespace Valnelix.UI
 				List<PWAppliance> swagg = new List<PWAppliance>(appls.Count);
 				foreach (PWAppliance appl in appls)
 				{
-					// An appliance with an unset state that is not flagged as hazardous is added
-					// here, and it can be added again below after a "No" answer. The list
-					// therefore can hold the same appliance twice.
+					// JpIsHazardous counts an unset state as hazardous, so only appliances marked
+					// not hazardous are added here. One with an unset state is added below only
+					// after a "No" answer.
 					if (!appl.JpIsHazardous)
 						swagg.Add(appl);
 
@@ -2164,7 +2185,7 @@ namespace Valnelix.UI
 			if( !CheckModuleName(id, newname))
 				return 0;
 
-			PWModule mod = PWModule.GetByAddress(newname);
+			PWModule mod = PWModule.Get(id);
 			mod.Name = newname;
 			mod.Store();
 			return mod.Id;
@@ -2358,7 +2379,7 @@ namespace Valnelix.UI
 				if( !ValidateName( newname))
 					return false;
 
-				if( obj.NameExists( newname))
+				if( !obj.NameExists( newname))
 				{
 					obj.Name = newname;
 					obj.Store();

@@ -238,6 +238,38 @@ namespace Valnelix.Tests.UI
             }
         }
 
+        // Job 3: an object renamed in place to a name no other object has is stored.
+        [Fact]
+        public void AfterLabelEditStoresUniqueName()
+        {
+            string db = UiHelper.OpenNewDatabase(_dir);
+            try
+            {
+                PWRoom room = PWCore.AddNewRoom("Kitchen", null);
+                bool renamed = false;
+                UiHelper.RunUi(() =>
+                {
+                    UiHelper.Script(() =>
+                    {
+                        PWMessageBox box = UiHelper.Open<PWMessageBox>();
+                        if (box == null) return false;
+                        UiHelper.Ctl<PWTextButton>(box, "btOk").PerformClick();
+                        return true;
+                    });
+                    renamed = Valnelix.UI.Util.AfterLabelEdit(room, "Bathroom");
+                });
+                Assert.True(renamed);
+
+                PWCore.Exit();
+                UiHelper.Reopen(db);
+                Assert.Equal("Bathroom", PWRoom.Get(room.Id).Name);
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+        }
+
         // Job 3: a new appliance's type changed in its popup is saved, its total recalculated
         // from its logs (none: 0).
         [Fact]
