@@ -38,9 +38,12 @@ namespace Valnelix.UI.Wizard.Controls
                     readyImage.Dispose();
 
                 readyImage = value;
-                // Whatever BackgroundImage holds now becomes the not-done image, so set ReadyImage
-                // before IsDone is set true.
-                notReadyImage = BackgroundImage;
+                // While not done, whatever BackgroundImage holds now becomes the not-done image;
+                // while done, the background shows the new ready image instead.
+                if (isDone)
+                    BackgroundImage = readyImage;
+                else
+                    notReadyImage = BackgroundImage;
             }
         }
 
