@@ -550,14 +550,14 @@ namespace Valnelix.UI.Wizard.Forms {
 			currentPage = pg;
 
 			// At the last page?
-			int ix = _pageList.IndexOf(pg);
+			int ix = _pageList.IndexOf(pg) + 1;
 			for (; ix < _pageList.Count; ix++) {
 				if (!_pageList[ix].Hidden)
 					break;
 			}
-			// For a visible page the scan stops at its own position, so Finish replaces Next only
-			// when the page is the last entry of the sorted _pageList.
-			bool canFinish = (ix >= _pageList.Count - 1);
+			// The scan starts after the page itself, so Finish replaces Next only when no visible
+			// page follows it in the sorted _pageList.
+			bool canFinish = (ix >= _pageList.Count);
 
 			// Update the navigation buttons
 			EnabledNavigationButtons =
@@ -654,7 +654,9 @@ namespace Valnelix.UI.Wizard.Forms {
 
 		public void ToLastPage() {
 			// Navigate to last page
-			ShowPage(_pageList.Count - 1);
+			for (int i = _pageList.Count - 1; i >= 0; i--) {
+				if (!_pageList[i].Hidden) { ShowPage(_pageList[i]); return; }
+			}
 		}
 
 		private void WizardForm_Paint(object sender, PaintEventArgs e) {
