@@ -258,7 +258,7 @@ namespace Valnelix.Util
             // becomes "00000102", and after reversal a little-endian host reads it as 258.
             while(pvValue.Length < 8)
             {
-                pvValue = "00"+pvValue;
+                pvValue = "0"+pvValue;
             }
             byte[] bytevalue = GetBytes(pvValue, out discarded);
             // The text is most significant byte first, so it is reversed into the order
@@ -279,7 +279,7 @@ namespace Valnelix.Util
                 int discarded = 0;
                 while (pvValue.Length < 16)
                 {
-                    pvValue = "00" + pvValue;
+                    pvValue = "0" + pvValue;
                 }
                 byte[] bytevalue = GetBytes(pvValue, out discarded);
                 bytevalue = ReverseBytes(bytevalue);
