@@ -275,10 +275,10 @@ namespace Valnelix.Util
                             }
                             continue;
                         }
-                        // Only the first "=" separates key from value; anything after a second "="
-                        // is dropped, e.g. "a=b=c" gives value "b". The key is lower-cased but not
+                        // Only the first "=" separates key from value; any later "=" stays in the
+                        // value, e.g. "a=b=c" gives value "b=c". The key is lower-cased but not
                         // trimmed, so "Key = v" yields key "key ".
-                        args = ln.Split(new char[] { '=' });
+                        args = ln.Split(new char[] { '=' }, 2);
                         ln = args[0].ToLower();
                         // Surrounding quotes, apostrophes and spaces are stripped from the value;
                         // a line with no "=" is passed with an empty value.
