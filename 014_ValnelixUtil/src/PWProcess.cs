@@ -476,9 +476,10 @@ namespace Valnelix.Util
             _thread.IsBackground = true;
             _startEvent = new AutoResetEvent(false);
             _thread.Start();
-            // Waits at most 5 seconds. The result is whether the helper thread is still running,
-            // not whether the start succeeded.
-            _startEvent.WaitOne(5000, false);
+            // Waits at most 5 seconds. If the start has finished by then, the result is whether it
+            // succeeded; otherwise it is whether the helper thread is still running.
+            if (_startEvent.WaitOne(5000, false))
+                return ProcessInfo != null && Error == "";
             return _thread.IsAlive;
         }
     }
