@@ -274,7 +274,8 @@ namespace Valnelix.Util
                 // The map entries are removed even when an exception occurs, so Stop can be called
                 // more than once.
                 _threadsMap.Remove(this);
-                _sysThreadsMap.Remove(_thread);
+                if (_thread != null)
+                    _sysThreadsMap.Remove(_thread);
             }
         }
 
