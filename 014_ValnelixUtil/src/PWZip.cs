@@ -58,10 +58,11 @@ namespace Valnelix.Util
 
 						try
 						{
+							System.IO.Directory.CreateDirectory(Path.GetDirectoryName(pathToCreate));
 							streamWriter = System.IO.File.Create(pathToCreate);
 
 							long size = theEntry.Size;
-							byte[] bin = new byte[size];
+							byte[] bin = new byte[size < 0 ? 256 * 1024 : size];
 							while(true)
 							{
 								size = zis.Read(bin, 0, bin.Length);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using ICSharpCode.SharpZipLib.Zip;
 using Valnelix.Util;
 using Xunit;
 
@@ -35,6 +36,26 @@ namespace Valnelix.Tests.Util
 
             var bad = Directory.CreateDirectory(Path.Combine(_dir, "bad"));
             Assert.ThrowsAny<Exception>(() => PWZip.ExtractZipFile(new FileInfo(zip), bad, false, "wrong"));
+        }
+
+        private class NoSeekStream : MemoryStream { public override bool CanSeek { get { return false; } } }
+
+        // An archive written in streaming mode (sizes after the data) with a file in a subfolder
+        // that has no entry of its own.
+        [Fact]
+        public void StreamedArchiveWithFileInSubfolderExtracts()
+        {
+            var ms = new NoSeekStream();
+            using (var zo = new ZipOutputStream(ms))
+            {
+                zo.PutNextEntry(new ZipEntry("sub/c.txt"));
+                zo.Write(new byte[] { 97, 98, 99 }, 0, 3);
+            }
+            string zip = Path.Combine(_dir, "s.zip");
+            File.WriteAllBytes(zip, ms.ToArray());
+            var dst = Directory.CreateDirectory(Path.Combine(_dir, "dst"));
+            Assert.Single(PWZip.ExtractZipFile(new FileInfo(zip), dst, false, null));
+            Assert.Equal("abc", File.ReadAllText(Path.Combine(dst.FullName, "sub", "c.txt")));
         }
     }
 }
