@@ -169,7 +169,7 @@ namespace Valnelix.Util
                                 if (PortKey != null && PortKey.GetValue(portname + ":") != null)
                                     PortKey.ToString();
                                 VcpInfo vpi = new VcpInfo(portname.ToString(), frn.ToString(),
-                                    "FTDIBUS/" + k, portname.ToString() + ":");
+                                    @"FTDIBUS\" + k, portname.ToString() + ":");
                                 // Only ports that are in the device map now and report "USB
                                 // Serial" are kept.
                                 if (vpi.IsOperational && vpi.FriendlyName.Contains("USB Serial"))
@@ -226,9 +226,9 @@ namespace Valnelix.Util
             if (regkey == null)
                 return false;
             byte[] arb = (byte[])regkey.GetValue("ComDB");
-            // Bit number % 8 of byte number / 8; for port 10 this clears bit 2 of byte 1.
-            byte amask = (byte)~(1 << ((byte)(number % 8)));
-            int index = number / 8;
+            // Bit (number - 1) % 8 of byte (number - 1) / 8; for port 10 this clears bit 1 of byte 1.
+            byte amask = (byte)~(1 << ((byte)((number - 1) % 8)));
+            int index = (number - 1) / 8;
             if (index < arb.Length) 
                 arb[index] &= amask;
             regkey.SetValue("ComDB", arb, RegistryValueKind.Binary);
@@ -247,8 +247,8 @@ namespace Valnelix.Util
                 return false;
             byte[] arb = (byte[])regkey.GetValue("ComDB");
             regkey.Close();
-            byte amask = (byte)(1 << ((byte)(number % 8)));
-            int index = number / 8;
+            byte amask = (byte)(1 << ((byte)((number - 1) % 8)));
+            int index = (number - 1) / 8;
             // if arb size is < index than this port has not been used before
             return index < arb.Length && (arb[index] & amask) != 0;
         }
@@ -263,8 +263,8 @@ namespace Valnelix.Util
             if (regkey == null)
                 return false;
             byte[] arb = (byte[])regkey.GetValue("ComDB");
-            byte amask = (byte)(1 << ((byte)(number % 8)));
-            int index = number / 8;
+            byte amask = (byte)(1 << ((byte)((number - 1) % 8)));
+            int index = (number - 1) / 8;
             if (index < arb.Length)
                 arb[index] |= amask;
             regkey.SetValue("ComDB", arb, RegistryValueKind.Binary);
@@ -282,7 +282,7 @@ namespace Valnelix.Util
             List<int> check = new List<int>();
             foreach (var v in pl)
                 check.Add(v.Number);
-            for (int i = 0; i < 256; i++)
+            for (int i = 1; i <= 256; i++)
             {
                 if (check.Contains(i))
                     Use(i);
@@ -325,7 +325,8 @@ namespace Valnelix.Util
         public bool Rename(int number)
         {
             string newname = @"COM" + number.ToString();
-            RegistryKey vcpkey = DeviceKey;
+            RegistryKey vcpkey = Registry.LocalMachine.OpenSubKey(
+                        @"Hardware\DeviceMap\SerialComm", true);
             string[] keys = vcpkey.GetValueNames();
             foreach (var s in keys)
             {
@@ -338,7 +339,8 @@ namespace Valnelix.Util
             vcpkey.Close();
             Clear(this.Number);
 
-            RegistryKey PortKey = PortsKey;
+            RegistryKey PortKey = Registry.LocalMachine.OpenSubKey(
+                    @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Ports", true);
             object pitem = PortKey.GetValue(WindowsRegistryName);
             if (pitem != null)
             {
