@@ -296,12 +296,14 @@ namespace SyteRio
 
     private void btCancel_Click(object sender, EventArgs e)
     {
-      CurrentAction = Action.STOP;
-
       switch (_action)
       {
         case Action.BACKUP:
+          _stop = true;
           PWBackup.CancelBackup();
+          break;
+        default:
+          CurrentAction = Action.STOP;
           break;
       }
     }
