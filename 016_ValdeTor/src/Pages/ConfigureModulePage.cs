@@ -57,6 +57,8 @@ namespace ValdeTor.Pages
 
 
 
+            Enabled = true;
+
             // get Combo lists
             cbApplianceType.Data = PWAppliance.TypeIList;
             cbRoomType.Data = PWRoom.TypeIList;

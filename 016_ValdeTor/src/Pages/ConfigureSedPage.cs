@@ -26,6 +26,7 @@ namespace ValdeTor.Pages
 		{
 			if( Visible ) {
 				_currentModule = null;
+				Enabled = true;
 				cbRoomType.Data = PWRoom.TypeIList;
 				cbScanSwitchOffDelay.SetItems( PWTranslate.TranslateList( "{1|2|5|10|15|20|30|45|60|90|120|180|240}" ) );
 				cbScanSensitivity.SetItems( PWTranslate.TranslateList( "{off|medium|high}" ) );
