@@ -178,7 +178,7 @@ namespace ValdeTor.Pages
 			}
 			room.Store();
 			_currentModule.Room = room;
-			if( pnGroup.Enabled ) {
+			if( pnGroup.Visible ) {
 
 				PWTrigger t = _currentModule.Triggers.Count > 0 ? _currentModule.Triggers[0] : null;
 				if( t == null ) {
@@ -210,7 +210,7 @@ namespace ValdeTor.Pages
 					tmStatus.Start();
 				}
 			}
-			if( pnScan.Enabled ) {
+			if( pnScan.Visible ) {
 				_currentModule.ScanSwitchOffDelay = int.Parse( cbScanSwitchOffDelay.SelectedValue.ToString() );
 				_currentModule.ScanSensitivity = cbScanSensitivity.SelectedValue.ToString();
 			}
