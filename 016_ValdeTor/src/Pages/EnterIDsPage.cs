@@ -589,7 +589,7 @@ namespace ValdeTor.Pages
 							if (dialogResult1 == DialogResult.Cancel)
 							{
 								this.Wizard.Close();
-								break;
+								return;
 							}
 							else
 							{
