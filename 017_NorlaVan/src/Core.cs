@@ -69,14 +69,14 @@ namespace NorlaVan
             // The module is queued for a quick info request only if nothing was heard from it for
             // more than 60 seconds. LastAnnounce is stamped so the node-info thread can drop the
             // entry if it is not handled within 4 seconds.
-            if (!_awakeAnnounceQueue.Contains(item) && DateTime.Now.Subtract(item.LastContact).TotalSeconds > 60)
+            lock (_awakeAnnounceQueue) if (!_awakeAnnounceQueue.Contains(item) && DateTime.Now.Subtract(item.LastContact).TotalSeconds > 60)
             {
                 item.LastAnnounce = DateTime.Now;
                 _awakeAnnounceQueue.Enqueue(item);
             }
             // A module that has pending log reads is moved to _logSedQueue. fetchNextLog serves
             // that queue first, while the module is still awake.
-            if (!_logSedQueue.Contains(item) && _logmodulesQueue.Contains(item)) _logSedQueue.Enqueue(item);
+            lock (_logSedQueue) if (!_logSedQueue.Contains(item) && _logmodulesQueue.Contains(item)) _logSedQueue.Enqueue(item);
         }
 
         internal static void Clear()
@@ -151,9 +151,10 @@ namespace NorlaVan
 
         internal static PWNetworkInterface scanPort(string device)
         {
+            PWNetworkInterface io = null;
             try
             {
-                PWNetworkInterface io = Cmd.ScanPort(device);
+                io = Cmd.ScanPort(device);
                 if (io != null)
                 {
                     // The interface is kept under the port name with its port closed.
@@ -166,7 +167,7 @@ namespace NorlaVan
             {
                 _status = string.Format("{0}: {1}", device, ex.Message);
             }
-            return _ionetw;
+            return io;
         }
 
         internal static Dictionary<string, PWNetworkInterface> scanPorts()
@@ -226,7 +227,7 @@ namespace NorlaVan
                 {
                     if (_ionetw != null) _ionetw.CloseSerialPort();
                     _ionetw = null;
-                    scanPort(name);
+                    _ionetw = scanPort(name);
                 }
                 if (_ionetw == null) return _ionetw;
                 if (!_ionetw.OpenSerialPort())
@@ -416,7 +417,7 @@ namespace NorlaVan
                         {
                             if (_awakeAnnounceQueue.Count > 0)
                             {
-                                mod = _awakeAnnounceQueue.Dequeue();
+                                lock (_awakeAnnounceQueue) mod = _awakeAnnounceQueue.Dequeue();
                                 // The announce is too old; the module has probably gone back to
                                 // sleep, so the request is skipped.
                                 if (DateTime.Now.Subtract(mod.LastAnnounce).TotalSeconds > 4) continue;
