@@ -139,9 +139,9 @@ namespace LanmeNex.Pages
                     return false;
                 }
 
-                // Only an empty stored name is generated. Otherwise the typed name keeps just
+                // Only an empty name box is generated. Otherwise the typed name keeps just
                 // letters, digits and _ , . - @ :, so "Meter #1" becomes "Meter1".
-                if (string.IsNullOrEmpty(setting.Name)) 
+                if (string.IsNullOrEmpty(tbName.Text)) 
 	                setting.Name = string.Format("{0}@{1}:{2}", setting.Model, setting.Host, setting.Port);
                 else
 					setting.Name = Regex.Replace(tbName.Text, @"[^a-zA-Z0-9_\,\.\-\@\:]", "");
