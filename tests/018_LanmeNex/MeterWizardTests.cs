@@ -262,6 +262,20 @@ namespace Valnelix.Tests.LanmeNex
             });
         }
 
+        // Deleting the only gateway type leaves the type page on a new, empty type.
+        [Fact]
+        public void DeletingTheOnlyGatewayTypeStartsANewOne()
+        {
+            MeterWizard.Run(w =>
+            {
+                MeterWizard.Call(w.Page<ModulesTreePage>("pgModulesTreePage"), "btNewModule_Click");
+                MeterWizard.Call(w.Page<EthernetModulePage>("pgEthernetModulePage"), "btEditTypes_Click");
+                var gwTypes = w.Page<EthernetModuleTypePage>("pgEthernetModuleTypePage");
+                MeterWizard.Call(gwTypes, "btDeleteTypeDefinition_Click");
+                Assert.IsType<string>(((ComboBox)MeterWizard.Get(gwTypes, "cbModuleTypeDefinition")).SelectedItem);
+            });
+        }
+
         // Job 4: Test on the meter page reads the meter's energy and power registers through its
         // gateway and shows the values; a meter of a type made in the same run is read by
         // ModbusThread after Next.

@@ -77,9 +77,15 @@ namespace LanmeNex.Pages
       WizardUtils.RemoveEthernetSettingElement(CurrentEthernetSetting, ModuleSettingsXmlDoc);
 
       cbModuleTypeDefinition.Items.Remove(cbModuleTypeDefinition.SelectedItem);
-      UpdateFields(null);
+
+      if (cbModuleTypeDefinition.Items.Count == 0)
+      {
+        btNew_Click(null, null);
+        return;
+      }
 
       cbModuleTypeDefinition.SelectedIndex = index < cbModuleTypeDefinition.Items.Count ? index : cbModuleTypeDefinition.Items.Count - 1;
+      UpdateFields(cbModuleTypeDefinition.SelectedItem as EthernetSettings);
     }
 
     private void btLoadFile_Click(object sender, EventArgs e)
@@ -97,7 +103,15 @@ namespace LanmeNex.Pages
       XmlDocument xml = new XmlDocument();
       // No resolver, so DTDs and external entities in the chosen file are not fetched.
       xml.XmlResolver = null;
-      xml.Load(dialog.FileName);
+      try
+      {
+        xml.Load(dialog.FileName);
+      }
+      catch (XmlException ex)
+      {
+        PWMessageBox.Show(this, ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        return;
+      }
 
       int count = 0; int replaced = 0;
       foreach (EthernetSettings setting in WizardUtils.GetEthernetSettings(xml))
