@@ -197,7 +197,10 @@ namespace LanmeNex.Pages
 
                 return true;
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                PWMessageBox.Show(this, _F("{Error:\n{0}}", ex.Message), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
             return false;
         }
 
@@ -266,7 +269,13 @@ namespace LanmeNex.Pages
             {
                 ModBusSettings settings = cbModel.SelectedItem as ModBusSettings;
                 if (settings != null)
-                    tbName.Text = String.Format("{0}_{1:x2}", settings.Name, GetBusAddress());
+                {
+                    try
+                    {
+                        tbName.Text = String.Format("{0}_{1:x2}", settings.Name, GetBusAddress());
+                    }
+                    catch { }
+                }
             }
         }
 
@@ -288,7 +297,16 @@ namespace LanmeNex.Pages
                 return;
 
             var settings = (cbModel.SelectedItem as ModBusSettings);
-            byte address = GetBusAddress();
+            byte address;
+            try
+            {
+                address = GetBusAddress();
+            }
+            catch
+            {
+                PWMessageBox.Show(this.Wizard, _F("{'{0}' is invalid or empty.}", _T("{Adres}")), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             try
             {
                 // Unhook the handler before disconnecting so late responses from the previous test
@@ -338,6 +356,7 @@ namespace LanmeNex.Pages
                 tbEnergyValue.Text = "ERROR";
 
                 PWMessageBox.Show(this.Wizard, _F("Error:\n{0}", ex), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
 
             tmTestTimer.Start();
@@ -367,6 +386,7 @@ namespace LanmeNex.Pages
         /// </summary>
         private void tmTestTimer_Tick(object sender, EventArgs e)
         {
+            tmTestTimer.Stop();
             // pnResult is hidden when the gateway selection changes, so a pending tick leaves the
             // fields alone.
             if (!pnResult.Visible) return;
