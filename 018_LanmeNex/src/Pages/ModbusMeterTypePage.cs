@@ -76,10 +76,10 @@ namespace LanmeNex.Pages
       WizardUtils.RemoveModBusSettingElement(CurrentMeterSetting, MeterSettingsXmlDoc);
       cbMeterTypeDefinition.Items.Remove(cbMeterTypeDefinition.SelectedItem);
 
-      UpdateFields(null);
       // The same position stays selected, or the last item if the deleted one was at the end. An
       // empty list gives -1, which clears the selection.
       cbMeterTypeDefinition.SelectedIndex = (index < cbMeterTypeDefinition.Items.Count) ? index : cbMeterTypeDefinition.Items.Count - 1;
+      UpdateFields(cbMeterTypeDefinition.SelectedItem as ModBusSettings);
     }
 
     /// <summary>
@@ -319,10 +319,11 @@ namespace LanmeNex.Pages
       {
         // no meter type definition given
         setting = new ModBusSettings("");
-        // This needs at least one list item, or it throws. Changing the selection can raise
+        // Index 0 is selected only when the list has an item. Changing the selection can raise
         // SelectedIndexChanged and run UpdateFields for index 0 before the blank setting below
         // takes over.
-        cbMeterTypeDefinition.SelectedIndex = 0;
+        if (cbMeterTypeDefinition.Items.Count > 0)
+          cbMeterTypeDefinition.SelectedIndex = 0;
       }
       CurrentMeterSetting = setting;
       cbBrandName.SelectedItem = setting.Brand;
