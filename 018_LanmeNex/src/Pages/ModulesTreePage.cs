@@ -112,7 +112,7 @@ namespace LanmeNex.Pages
                             // twice in the XML is listed once.
                             if (modbusDevices.Contains(md))
                             {
-                                if (ModulelessMeters.ModBusDevices.Contains(md))
+                                if (ModulelessMeters != null && ModulelessMeters.ModBusDevices.Contains(md))
                                 {
                                     ModulelessMeters.ModBusDevices.Remove(md);
                                     WizardUtils.SetEthernetDeviceElement(ModulelessMeters, MetersXmlDoc);
