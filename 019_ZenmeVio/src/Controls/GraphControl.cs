@@ -67,6 +67,12 @@ namespace ZenmeVio.Controls
             // Each instance adds its own handler to the static PWGraph event, so every live
             // control stays registered with it.
             PWGraph.TranslateText += new PWGraph.TranslateTextHandler(PWGraph_TranslateText);
+            Disposed += new EventHandler(GraphControl_Disposed);
+        }
+
+        private void GraphControl_Disposed(object sender, EventArgs e)
+        {
+            PWGraph.TranslateText -= new PWGraph.TranslateTextHandler(PWGraph_TranslateText);
         }
 
         string PWGraph_TranslateText(string code)
