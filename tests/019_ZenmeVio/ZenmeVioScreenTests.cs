@@ -292,6 +292,20 @@ namespace Valnelix.Tests.ZenmeVio
             }
         }
 
+        // Filling one day of a schedule leaves the next day's first quarter off.
+        [Fact]
+        public void FillingOneDayLeavesTheNextDayAlone()
+        {
+            Assert.Equal(0, _z.Ui(() =>
+            {
+                using (var raster = new TimeScheduleControl())
+                {
+                    raster.FillSchedule(0);
+                    return raster.GetValue(1, 0);
+                }
+            }));
+        }
+
         // Job 5: the extra view; the page script the local web server runs for it fills the
         // appliance tree, and the tree switches an appliance on and off at its plug.
         [Fact]

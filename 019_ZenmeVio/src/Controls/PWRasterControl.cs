@@ -92,6 +92,8 @@ namespace ZenmeVio.Controls
             set
             {
                 colorOn = value;
+                if (brOn != null) brOn.Dispose();
+                brOn = new SolidBrush(colorOn);
                 Invalidate();
             }
         }
@@ -108,6 +110,8 @@ namespace ZenmeVio.Controls
             set
             {
                 colorOff = value;
+                if (brOff != null) brOff.Dispose();
+                brOff = new SolidBrush(colorOff);
                 Invalidate();
             }
         }
@@ -140,6 +144,8 @@ namespace ZenmeVio.Controls
             set
             {
                 colorStandby = value;
+                if (brOffIf != null) brOffIf.Dispose();
+                brOffIf = new SolidBrush(colorStandby);
                 Invalidate();
             }
         }
@@ -156,6 +162,8 @@ namespace ZenmeVio.Controls
             set
             {
                 colorStandbyText = value;
+                if (brStandbyText != null) brStandbyText.Dispose();
+                brStandbyText = new SolidBrush(Enabled ? colorStandbyText : Color.LightGray);
                 Invalidate();
             }
         }
@@ -169,6 +177,8 @@ namespace ZenmeVio.Controls
             set
             {
                 colorRaster = value;
+                if (brBlack != null) brBlack.Dispose();
+                brBlack = new SolidBrush(Enabled ? colorRaster : Color.Gray);
                 Invalidate();
             }
         }
@@ -661,12 +671,12 @@ namespace ZenmeVio.Controls
             if (day < 0)
             {
                 for (int d = 0; d < 7; d++)
-                    for (int j = start; j <= end; j++)
+                    for (int j = start; j <= end && j < 24 * schemaPartsPerHour; j++)
                         SetValue(d, j, value);
             }
             else
             {
-                for (int j = start; j <= end; j++)
+                for (int j = start; j <= end && j < 24 * schemaPartsPerHour; j++)
                     SetValue(day, j, value);
             }
             // Every change is followed by the switch-limit pass; its result is not passed on.
