@@ -347,7 +347,7 @@ namespace Valnelix.Tests.ZenmeVio
             _z.Click(_z.Find<PWImageControl>(_z.Find<AppliancesPanel>(), "btAdd"));
             SavePopup(p => ZenmeVioFixture.Ctl<TextBox>(p, "tbName").Text = "Fridge");
             PWAppliance fridge = PWAppliance.List.Single(a => a.Name == "Fridge");
-            Assert.Contains(_z.Ui(() => Objects(_z.Find<PWObjectListView>(_z.Find<AppliancesPanel>(), "lvAppliances"))), o => o.Id == fridge.Id);
+            Assert.True(ZenmeVioFixture.WaitFor(() => _z.Ui(() => Objects(_z.Find<PWObjectListView>(_z.Find<AppliancesPanel>(), "lvAppliances"))).Any(o => o.Id == fridge.Id)));
 
             Page("rooms");
             _z.Click(_z.Find<PWImageControl>(_z.Find<RoomsPanel>(), "btAdd"));
