@@ -59,6 +59,9 @@ namespace Valnelix.Tests.SyteRio
                         {
                             foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList())
                                 f.Close();
+                            // Mono's message loop sees that its main form has closed only when a
+                            // message wakes it; a timer keeps waking it until Main returns.
+                            new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
                         }));
                     }
                     catch (InvalidOperationException) { }
