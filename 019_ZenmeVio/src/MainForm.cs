@@ -760,6 +760,7 @@ namespace ZenmeVio
                         PWSettings.DatabasePath, new FileInfo(ProgramFile)) == null)
                     {
                         PWMessageBox.Show(this, PWApplication.ProcessError, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        Enabled = true;
                     }
                     else
                     {
