@@ -126,16 +126,16 @@ namespace Valnelix.Tests.ZenmeVio
         }
 
         /// <summary>
-        /// A user's drop of a list item onto a tree node: the tree's own drag over and drop of the
-        /// item as the list sends it.
+        /// A user's drop of a list item or a tree node onto a tree node: the tree's own drag over
+        /// and drop of the item as the list or the tree sends it.
         /// </summary>
-        private void Drop(PWLevelTreeView tree, TreeNode target, ListViewItem item)
+        private void Drop(PWLevelTreeView tree, TreeNode target, object item)
         {
             _z.Ui(() =>
             {
                 Rectangle r = target.Bounds;
                 Point pt = tree.PointToScreen(new Point(r.X + r.Width / 2, r.Y + r.Height / 2));
-                var e = new DragEventArgs(new DataObject(typeof(ListViewItem).FullName, item), 0, pt.X, pt.Y, DragDropEffects.Move, DragDropEffects.None);
+                var e = new DragEventArgs(new DataObject((item is TreeNode ? typeof(TreeNode) : typeof(ListViewItem)).FullName, item), 0, pt.X, pt.Y, DragDropEffects.Move, DragDropEffects.None);
                 foreach (string handler in new[] { "OnDragOver", "OnDragDrop" })
                     typeof(PWLevelTreeView).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { e });
             });
@@ -429,6 +429,25 @@ namespace Valnelix.Tests.ZenmeVio
             var meters = _z.WaitForm<global::LanmeNex.MainForm>(60);
             _z.Ui(() => meters.Close());
             Assert.True(ZenmeVioFixture.WaitFor(() => _z.Ui(() => _z.Form.Enabled)), "ZenmeVio stays disabled");
+        }
+
+        // Job 6, rooms: a room dragged onto a path node of the rooms tree (which the tree lets
+        // drop) is moved under that path.
+        [Fact]
+        public void RoomDraggedOntoAPathMovesUnderIt()
+        {
+            PWRoom bedroom = PWCore.AddNewRoom("Upstairs_Bedroom", null);
+            PWRoom den = PWCore.AddNewRoom("Den", null);
+            Page("rooms");
+            var tree = _z.Find<PWLevelTreeView>(_z.Find<RoomsPanel>(), "tvRooms");
+            _z.Ui(() => _z.Find<PWImageControl>(_z.Find<RoomsPanel>(), "btRefreshTree").PerformClick());
+            TreeNode upstairs = _z.Ui(() =>
+            {
+                Select(tree, bedroom);
+                return tree.SelectedNode.Parent;
+            });
+            Drop(tree, upstairs, _z.Ui(() => Node(tree.Nodes, den)));
+            Assert.Equal("Upstairs_Den", PWRoom.Get(den.Id).Name);
         }
 
         /// <summary>

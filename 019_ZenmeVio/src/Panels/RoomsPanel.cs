@@ -398,10 +398,10 @@ namespace ZenmeVio.Panels
                 if (obj != null && obj.IsReadOnly) return; // only on read only i can imagine
             }
 
-            if (draggednode.Tag is string)
+            if (draggednode.Tag is string || draggednode.Tag is PWRoom)
             {
-                // Every room below the moved path node gets its name prefix replaced by the
-                // target's full path, and each is stored one by one.
+                // The moved room, or every room below the moved path node, gets its name
+                // prefix replaced by the target's full path, and each is stored one by one.
                 IList<PWClassObject> rooms = PWLevelTreeView.GetItems(draggednode, null, typeof(PWRoom));
                 string name = PWLevelTreeView.GetFullName(targetnd);
 
