@@ -480,6 +480,8 @@ namespace ZenmeVio.Panels
             PWScheduleItem.IOwner who = draggednode.Tag as PWScheduleItem.IOwner;
             if (who == null || who.ScheduleItem == null) return;
             PWScheduleItem.Clear(who);
+            AddToUpdate(who as PWClassObject);
+            btRefreshTree_Click(null, null);
         }
 
         //----------------------------------
@@ -893,6 +895,7 @@ namespace ZenmeVio.Panels
                 if (lv.SelectedItems.Count <= 0 || !(lv.SelectedItems[0].Tag is PWSchedule))
                 {
                     urControl.activeSchedule = null;
+                    _currentSchedule = null;
                     tsSchedule.ClearSchedule(-1);
                     _updateBlocked = false;
                     return;
