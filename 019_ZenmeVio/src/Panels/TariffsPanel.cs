@@ -222,6 +222,7 @@ namespace ZenmeVio.Panels
                     cbPeakStart.SelectedIndex = tar.FirstPeakHour;
                     cbPeakEnd.SelectedIndex = tar.LastPeakHour;
                     pnPeakTariff.Enabled = true;
+                    ck_weekday0.Checked = ck_weekday1.Checked = ck_weekday2.Checked = ck_weekday3.Checked = ck_weekday4.Checked = ck_weekday5.Checked = ck_weekday6.Checked = false;
                     foreach (DayOfWeek day in tar.PeakDaysOfWeek)
                         _peakdaychecks[day].Checked = true;
                 }
@@ -231,6 +232,7 @@ namespace ZenmeVio.Panels
                     tbPeakTariff.Value = tbOffPeakTariff.Value = 0;
                     cbPeakStart.SelectedIndex = cbPeakEnd.SelectedIndex = -1;
                     ckPeak.Checked = false;
+                    tbTariff.Value = tar.Tariff;
                 }
             }
         }
