@@ -263,7 +263,7 @@ namespace ZenmeVio.Screens
 			{
 				case Keys.Back:
 					// Shift+Alt+Back with empty history is left unhandled. On success node stays
-					// null and SwitchPanel falls back to the menu.
+					// null and no further page is switched to.
 					if (!GoBack())
 						return;
 					break;
@@ -294,7 +294,8 @@ namespace ZenmeVio.Screens
 			if (!Visible)
 				MainForm.GotoScreen("btSettings");
 
-			SwitchPanel(node);
+			if (node != null)
+				SwitchPanel(node);
 			e.Handled = true;
 		}
 
