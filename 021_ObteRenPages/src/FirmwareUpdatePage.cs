@@ -405,7 +405,7 @@ namespace ObteRen.Pages
                         FirmwareUpdate fwudate = PWPortal.GetFirmwareUpdate(Network.NC);
                         // Versions are read again when the NC's own update is not finished or it
                         // is waiting for a reset. State 7 then waits for that thread.
-                        if ((fwudate != null && !fwudate.IsUpToDate && !fwudate.ReadyForActivate) || fwudate.ReadyForReset)
+                        if (fwudate != null && ((!fwudate.IsUpToDate && !fwudate.ReadyForActivate) || fwudate.ReadyForReset))
                             OTAThread.StartThread(Network, _updatemods, PWPortal.FirmwareUpdates, OTAThread.OTASTAGE.GetVersions);
                     }
                     _status++;
@@ -466,11 +466,11 @@ namespace ObteRen.Pages
                 remove.Add(mod);
                 cnt++;
             }
-            if (cnt > 0)
+            if (cnt > 0 || mc || nc)
             {
                 // Declining keeps the page. Accepting drops the unprepared nodes from this update
                 // and marks them as failed.
-                if (PWMessageBox.Show(this, "{Not all nodes updated. Continue?}", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != DialogResult.Yes)
+                if (cnt > 0 && PWMessageBox.Show(this, "{Not all nodes updated. Continue?}", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != DialogResult.Yes)
                 {
                     e.Cancel = true;
                     return;
