@@ -388,7 +388,8 @@ namespace ObteRen.Pages
 						{
 							fu = PWPortal.GetFirmwareUpdate(mod);
 							mod.LastSessionInfoDate = DateTime.Now.AddMinutes(-5);
-							fu.Phase = "waiting";
+							if (fu != null)
+								fu.Phase = "waiting";
 						}
 
 						MCFirmwareUpdate = PWPortal.GetFirmwareUpdate(Network.MC);
