@@ -39,9 +39,9 @@ namespace ObteRen.Pages
                 UpdateWizardPage.AutoUpdate = this.ckAutoUpdate.Checked;
                 UpdateWizardPage.AutoActivate = this.ckRebuild.Checked;
                 UpdateWizardPage.AutoRestartSourceAfterPreparation = this.ckAutoStartSource.Checked;
-                // The path is rewritten only when RestartProg already has a value; with a null
-                // RestartProg, checking this box alone leaves it null.
-                if (UpdateWizardPage.AutoRestartSourceAfterPreparation && PWSettings.RestartProg != null)
+                // The path is set whenever the restart box is checked, whether or not RestartProg
+                // already has a value.
+                if (UpdateWizardPage.AutoRestartSourceAfterPreparation)
                     PWSettings.RestartProg = PWApplication.Paths.MainApplicationExe(PWSettings.ApplicationPath).FullName;
             }
         }
