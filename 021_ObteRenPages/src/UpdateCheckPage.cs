@@ -181,7 +181,7 @@ namespace ObteRen.Pages
             {
                 pbModules.Percentage = 100;
                 if (PWMessageBox.Show(this, _F("{Error. Retry?\nThe error was:\n{0}}", error.Message), MessageBoxButtons.RetryCancel, MessageBoxIcon.Error) == DialogResult.Retry)
-                    return false;
+                    return CheckFirmwareUpdate();
                 else Application.Exit();
             }
 
@@ -325,6 +325,7 @@ namespace ObteRen.Pages
 							}
 						}
 					}
+					else _status = 10;
 					break;
 				case 7:
 					if (_updateproc != null && !_updateproc.HasExited)
