@@ -117,7 +117,9 @@ namespace Valnelix.Tests.Core.Threads
             Start();
             PWModule plug = PWModule.GetByAddress(PowerPlug);
             double watts = _stick.Find(PowerPlug).LoadWatts;
-            Assert.True(CoreThreads.WaitFor(() => plug.PowerUsage > 0 && Plugs.All(m => m.LastCompleteAddress >= 1), 30));
+            // The node info thread reads each plug's power once a minute; a first reading lost while
+            // the logs are read comes a minute later.
+            Assert.True(CoreThreads.WaitFor(() => plug.PowerUsage > 0 && Plugs.All(m => m.LastCompleteAddress >= 1), 90));
             Assert.InRange(plug.PowerUsage, watts * 0.98, watts * 1.02);
 
             // The stand-in's eight complete hours (log addresses 0 and 1) on the appliance.
