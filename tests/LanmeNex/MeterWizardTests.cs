@@ -62,7 +62,7 @@ namespace Valnelix.Tests.LanmeNex
             return tree.Nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(n.Nodes.Cast<TreeNode>())).FirstOrDefault(n => n.Text == name);
         }
 
-        // Job 1: gateways and meters are made, edited, moved and deleted on the module tree; Next
+        // Gateways and meters are made, edited, moved and deleted on the module tree; Next
         // stores them in the database and writes the Modbus XML files.
         [Fact]
         public void TreeEditsGatewaysAndMetersAndNextSavesThem()
@@ -146,7 +146,7 @@ namespace Valnelix.Tests.LanmeNex
             return meter;
         }
 
-        // Job 2: Test on the gateway page connects to the gateway's host and port; a port where
+        // Test on the gateway page connects to the gateway's host and port; a port where
         // nothing listens is reported as an error.
         [Fact]
         public void GatewayTestConnectsAndReportsClosedPort()
@@ -206,7 +206,7 @@ namespace Valnelix.Tests.LanmeNex
             ((ComboBox)MeterWizard.Get(types, "cbTotalUsageType")).SelectedItem = "UInt32";
         }
 
-        // Job 3: the type pages make a new definition and load one from a file; Next writes both
+        // The type pages make a new definition and load one from a file; Next writes both
         // kinds into the definition files.
         [Fact]
         public void TypePagesEditLoadAndSaveDefinitions()
@@ -276,7 +276,7 @@ namespace Valnelix.Tests.LanmeNex
             });
         }
 
-        // Job 4: Test on the meter page reads the meter's energy and power registers through its
+        // Test on the meter page reads the meter's energy and power registers through its
         // gateway and shows the values; a meter of a type made in the same run is read by
         // ModbusThread after Next.
         [Fact]
@@ -324,7 +324,7 @@ namespace Valnelix.Tests.LanmeNex
             }, "EthernetConfig.xml", GatewayTypes, "ModbusConfig.xml", MeterTypes);
         }
 
-        // Job 5: in the standalone wizard (behind the licence pages) the meters saved on the tree
+        // In the standalone wizard (behind the licence pages) the meters saved on the tree
         // are given an appliance and a room, then the tariff and usage data pages follow.
         [Fact]
         public void ValdeTorPagesFollowTheTree()

@@ -121,7 +121,7 @@ namespace Valnelix.Tests.NorlaVan
             Modules.Items[mac].Selected = true;
         }
 
-        // Job 1: the port window lists the port given with /comport and the stick gateways of the
+        // The port window lists the port given with /comport and the stick gateways of the
         // database; the scan fills the port list with the stick found on the port.
         [Fact]
         public void PortsFormListsPortsAndDatabaseGateways()
@@ -148,7 +148,7 @@ namespace Valnelix.Tests.NorlaVan
             Assert.Contains("stretch-test:ttyUSB0", names);
         }
 
-        // Job 2: choosing the port opens the network: the stick and its coordinator answer and
+        // Choosing the port opens the network: the stick and its coordinator answer and
         // "List NC" is enabled.
         [Fact]
         public void SelectingThePortOpensTheNetwork()
@@ -164,7 +164,7 @@ namespace Valnelix.Tests.NorlaVan
             Pump(() => Cell(_stick.Coordinator.Mac.ToString("X16"), "type") == "NC");
         }
 
-        // Job 3: "List NC" reads the node table from the coordinator; each plug gets its row with
+        // "List NC" reads the node table from the coordinator; each plug gets its row with
         // type, firmware and usage.
         [Fact]
         public void ListNcReadsTheNodeTable()
@@ -177,7 +177,7 @@ namespace Valnelix.Tests.NorlaVan
             Pump(() => Cell(LogPlug, "usage") == "105.0");
         }
 
-        // Job 4: "List DB" lists the modules stored for the network in the database, and only
+        // "List DB" lists the modules stored for the network in the database, and only
         // those.
         [Fact]
         public void ListDbReadsTheStoredModules()
@@ -198,7 +198,7 @@ namespace Valnelix.Tests.NorlaVan
             Assert.Null(Modules.Items[LogPlug]);
         }
 
-        // Job 5: a double-click asks the plug for its module info again; the row shows the new
+        // A double-click asks the plug for its module info again; the row shows the new
         // log address after the plug's log started over.
         [Fact]
         public void DoubleClickRefreshesModuleInfo()
@@ -214,7 +214,7 @@ namespace Valnelix.Tests.NorlaVan
             Pump(() => Cell(LogPlug, "logaddress") == "0");
         }
 
-        // Job 6: the switch buttons open and close the plug's relay.
+        // The switch buttons open and close the plug's relay.
         [Fact]
         public void SwitchOffAndOn()
         {
@@ -229,7 +229,7 @@ namespace Valnelix.Tests.NorlaVan
             Pump(() => plug.RelayOn);
         }
 
-        // Job 7: reset sends the plug a reset with the chosen delay; the row shows it was done.
+        // Reset sends the plug a reset with the chosen delay; the row shows it was done.
         [Fact]
         public void ResetIsSentAndShown()
         {
@@ -242,7 +242,7 @@ namespace Valnelix.Tests.NorlaVan
             Pump(() => Cell(RelayPlug, "action") == "Reset");
         }
 
-        // Job 8 (/admin): Retrieve opens the plug's log window, which reads the plug's flash log
+        // With /admin: Retrieve opens the plug's log window, which reads the plug's flash log
         // and lists every hour logged with its pulses.
         [Fact]
         public void RetrieveListsTheLogInLogDump()
@@ -266,7 +266,7 @@ namespace Valnelix.Tests.NorlaVan
                 Assert.Equal(Convert.ToInt32(plug.LogEntry(uint.Parse(hour.SubItems[1].Text)).Substring(8), 16).ToString(), hour.SubItems[3].Text);
         }
 
-        // Job 9 (/admin): erase, confirmed with Yes, starts the plug's log over.
+        // With /admin: erase, confirmed with Yes, starts the plug's log over.
         [Fact]
         public void EraseStartsTheLogOver()
         {
@@ -291,7 +291,7 @@ namespace Valnelix.Tests.NorlaVan
     }
 
     /// <summary>
-    /// Job 10: a remote stick, given with /comport as an ssh:// port, on the gateway of
+    /// A remote stick, given with /comport as an ssh:// port, on the gateway of
     /// tests/009 (sshd on 127.0.0.1:22 whose session runs the stick client; needs root).
     /// </summary>
     [Collection("SSH gateway")]

@@ -30,7 +30,7 @@ namespace Valnelix.Tests.UpdateWizard
             return port;
         }
 
-        // Job 1: the wizard starts on its welcome page; the update check runs the licence check,
+        // The wizard starts on its welcome page; the update check runs the licence check,
         // which cannot reach the portal (its address points at a closed port here): the page says
         // so and the wizard ends when the user gives up.
         [Fact]
@@ -56,7 +56,7 @@ namespace Valnelix.Tests.UpdateWizard
             }
         }
 
-        // Job 2, behind the checks: the preparation page sets the update options, the switches
+        // Behind the checks: the preparation page sets the update options, the switches
         // check lists the switch that gets new firmware (asleep, so the user is asked before going
         // on), and the modules check lists the plugs, which come online again.
         [Fact]
@@ -101,7 +101,7 @@ namespace Valnelix.Tests.UpdateWizard
             }
         }
 
-        // Job 3, behind the checks: with the preparation page's defaults (install and activate by
+        // Behind the checks: with the preparation page's defaults (install and activate by
         // themselves) the firmware page sends the new image to the stand-in's plugs and shows the
         // progress, the activation page activates it, and then the plugs report the new version.
         [Fact]
@@ -140,7 +140,7 @@ namespace Valnelix.Tests.UpdateWizard
             }
         }
 
-        // Job 4, behind the checks: after the coordinator's activation (the stick has lost its
+        // Behind the checks: after the coordinator's activation (the stick has lost its
         // link), the rebuild page links the stick to the coordinator again, accepts the plugs and
         // sends their groups and schedules again; the finish page ends the wizard by itself, with
         // the source to restart (/restart).

@@ -114,7 +114,7 @@ namespace Valnelix.Tests.SyteRio
             return driver;
         }
 
-        // Job 1: /silentbackup compacts the database and writes a backup into the working folder,
+        // /silentbackup compacts the database and writes a backup into the working folder,
         // with no window, and exits.
         [Fact]
         public void SilentBackupWritesRestorableBackup()
@@ -143,7 +143,7 @@ namespace Valnelix.Tests.SyteRio
             return (int)PWDBObject.FetchRow("PRAGMA freelist_count")["freelist_count"];
         }
 
-        // Job 2: Backup writes the chosen file; Restore brings a backup back and keeps the
+        // Backup writes the chosen file; Restore brings a backup back and keeps the
         // replaced database as .old; a file that is no backup is reported and changes nothing.
         // The backup restored was taken as /silentbackup takes it, with a quarter-hour log not yet
         // totalled: reopened after the restore, the database totals it into its own day log.
@@ -179,7 +179,7 @@ namespace Valnelix.Tests.SyteRio
             Assert.Equal(new[] { "Attic" }, Rooms(PWBackup.RestoreBackup(plu, Path.Combine(_dir, "main.db3.restored.db3"))));
         }
 
-        // Job 3 (/import): a selected backup is checked and counted, Import takes it as the work
+        // With /import: a selected backup is checked and counted, Import takes it as the work
         // database, a second backup is added to it, and Save writes the merge as a backup.
         [Fact]
         public void ImportFormCountsMergesAndSaves()
@@ -198,7 +198,7 @@ namespace Valnelix.Tests.SyteRio
             Assert.Equal(new[] { "Attic", "Cellar", "Hall" }, Rooms(restored));
         }
 
-        // Job 3, the other start: New makes a work database from the template and the selected
+        // /import, the other start: New makes a work database from the template and the selected
         // backup is added to it.
         [Fact]
         public void ImportFormAddsToNewDatabase()
@@ -214,7 +214,7 @@ namespace Valnelix.Tests.SyteRio
             Assert.Equal(new[] { "Attic" }, Rooms(restored));
         }
 
-        // Job 4: /tosqlite on a database that is SQLite already opens it (running its upgrade)
+        // /tosqlite on a database that is SQLite already opens it (running its upgrade)
         // and closes it again; nothing is converted or renamed.
         [Fact]
         public void ToSqliteOpensAndClosesSqliteDatabase()
@@ -236,7 +236,7 @@ namespace Valnelix.Tests.SyteRio
             Assert.Equal(new[] { "Attic" }, Rooms(db));
         }
 
-        // Job 5: when the window closes (here on a stop request, as other programs ask it), the
+        // When the window closes (here on a stop request, as other programs ask it), the
         // program named by /restart is started again on the same database.
         [Fact]
         public void ExitRestartsTheStartingProgram()

@@ -27,7 +27,7 @@ namespace Valnelix.Tests.ValdeTor
     [Collection("Valnelix.Dal")]
     public class WizardJobsTests
     {
-        // Job 1: the wizard opens on the welcome page, then the licence page; without a key Next
+        // The wizard opens on the welcome page, then the licence page; without a key Next
         // stays off, and a key that fails its check is refused, with no manual activation offered.
         [Fact]
         public void WelcomeThenLicencePage_RefusesEmptyAndMalformedKeys()
@@ -54,7 +54,7 @@ namespace Valnelix.Tests.ValdeTor
             }
         }
 
-        // Job 2: a stick is chosen; the link page finds the stand-in sticks on their ports and,
+        // A stick is chosen; the link page finds the stand-in sticks on their ports and,
         // with two, the network page lets one be chosen; the NC of that one is linked and online;
         // the module page scans its plugs, adds and deletes ids, takes an unknown module in from
         // the unknown-modules page and accepts the plugs.
@@ -134,7 +134,7 @@ namespace Valnelix.Tests.ValdeTor
             }
         }
 
-        // Job 3: behind the module pages of a stick network (plugs and a sensor in the database):
+        // Behind the module pages of a stick network (plugs and a sensor in the database):
         // a new appliance and a new room of the chosen types per plug, room, group and settings of
         // the sensor, the tariffs, the data-sharing and e-mail choices, proxy settings, and Finish,
         // which asks for ZenmeVio and makes a backup.
@@ -253,7 +253,7 @@ namespace Valnelix.Tests.ValdeTor
             }
         }
 
-        // Job 4: the id page refuses an empty and an unknown id, and with a gateway's id (and its
+        // The id page refuses an empty and an unknown id, and with a gateway's id (and its
         // address) adds the gateway and goes on.
         [Fact]
         public void GatewayIdAddsTheGateway()

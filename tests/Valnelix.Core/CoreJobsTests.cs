@@ -76,7 +76,7 @@ namespace Valnelix.Tests.Core
             return port;
         }
 
-        // Job 1: /db and /newdb set the database (a fresh copy of the template), the program
+        // /db and /newdb set the database (a fresh copy of the template), the program
         // registers, a second start of it is refused, a stop request reaches it and it unregisters.
         [Fact]
         public void StartRegisterRefuseSecondStopUnregister()
@@ -111,7 +111,7 @@ namespace Valnelix.Tests.Core
             }
         }
 
-        // Job 2: FastInit opens the SQLite database with every class and type list ready; Exit
+        // FastInit opens the SQLite database with every class and type list ready; Exit
         // closes it, and what was made stays in the file.
         [Fact]
         public void FastInitOpensEveryClassAndExitCloses()
@@ -151,7 +151,7 @@ namespace Valnelix.Tests.Core
             }
         }
 
-        // Job 3: a backup holds the database and restores it under another name; a damaged backup
+        // A backup holds the database and restores it under another name; a damaged backup
         // file is refused before the target is touched.
         [Fact]
         public void BackupRestoresAndRefusesDamagedFile()
@@ -196,7 +196,7 @@ namespace Valnelix.Tests.Core
             Assert.Equal(size, new FileInfo(restored).Length);
         }
 
-        // Job 4: the CSV export of appliances' usage, one line per hour with usage.
+        // The CSV export of appliances' usage, one line per hour with usage.
         [Fact]
         public void ExportWritesUsagePerHour()
         {
@@ -244,7 +244,7 @@ namespace Valnelix.Tests.Core
                 return rd.ReadToEnd();
         }
 
-        // Job 5: the web server on this machine serves the shipped www pages through PWPteParser
+        // The web server on this machine serves the shipped www pages through PWPteParser
         // with the database objects, an icon under /pwimg/ and a chart under /pwgraph/, asks
         // callers from elsewhere for the user set, and runs _catch404.pte for a missing page.
         // The server is made as PWApplication.StartWebServer makes it behind the licence check.
@@ -310,7 +310,7 @@ namespace Valnelix.Tests.Core
             }
         }
 
-        // Job 5, scripts: a page script sets a room's type, and the new type is in the database.
+        // Scripts: a page script sets a room's type, and the new type is in the database.
         [Fact]
         public void ScriptRoomTypeStored()
         {
@@ -337,7 +337,7 @@ namespace Valnelix.Tests.Core
             }
         }
 
-        // Job 6: the licence check stays in force. Without a licence hash it ends in code 2; with
+        // The licence check stays in force. Without a licence hash it ends in code 2; with
         // a stored hash and the portal out of reach (its address points at a closed port here) it
         // ends in code 5, and the stored features stand: nothing is granted.
         [Fact]

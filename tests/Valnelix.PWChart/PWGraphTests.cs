@@ -46,7 +46,7 @@ namespace Valnelix.Tests.PWChart
             }
         }
 
-        // Job: the XY, climate and comparative charts of hourly data are saved as PNG images
+        // The XY, climate and comparative charts of hourly data are saved as PNG images
         // that hold their series, in the colours of the default scheme.
         [Fact]
         public void SavesXYClimateAndComparativeChartsAsPng()

@@ -69,7 +69,7 @@ namespace Valnelix.Tests.UI.Wizard
             UiHelper.Ctl<PWTextButton>(box, answer == DialogResult.Yes ? "btYes" : "btNo").PerformClick();
         }
 
-        // Job 4: the wizard goes forward and back with its indicator following, Cancel asks (No
+        // The wizard goes forward and back with its indicator following, Cancel asks (No
         // stays, Yes closes) and the last page finishes.
         [Fact]
         public void WizardMovesFollowsIndicatorCancelsAndFinishes()

@@ -37,7 +37,7 @@ namespace Valnelix.Tests.UI
             return (string)c.Invoke(new Func<string>(() => c.Text));
         }
 
-        // Job 1: the splash shows the product name and version it is created with, then the
+        // The splash shows the product name and version it is created with, then the
         // version the core reports (UpdateVersion, which Create hooks to the core's splash
         // update); UpdateText changes its status line; Kill closes it.
         [Fact]
@@ -67,7 +67,7 @@ namespace Valnelix.Tests.UI
             }
         }
 
-        // Job 2: the message box shows the translated prompt with the buttons and icon asked for
+        // The message box shows the translated prompt with the buttons and icon asked for
         // and returns the button pressed; the timed box closes by itself with the default result.
         [Fact]
         public void MessageBoxReturnsButtonPressedAndTimedOneClosesItself()
@@ -134,7 +134,7 @@ namespace Valnelix.Tests.UI
             return mod;
         }
 
-        // Job 3: the settings popup of each kind of object opens filled with the object; a new
+        // The settings popup of each kind of object opens filled with the object; a new
         // name typed in it and saved is in the database afterwards (the Modbus meter's popup only
         // shows it: Cancel leaves it unchanged).
         [Theory]
@@ -212,7 +212,7 @@ namespace Valnelix.Tests.UI
             }
         }
 
-        // Job 3: a sub meter logging every 15 minutes set back to 60 in its popup keeps 60.
+        // A sub meter logging every 15 minutes set back to 60 in its popup keeps 60.
         [Fact]
         public void SubMeterPopupSavesIntervalOf60()
         {
@@ -238,7 +238,7 @@ namespace Valnelix.Tests.UI
             }
         }
 
-        // Job 3: an object renamed in place to a name no other object has is stored.
+        // An object renamed in place to a name no other object has is stored.
         [Fact]
         public void AfterLabelEditStoresUniqueName()
         {
@@ -270,7 +270,7 @@ namespace Valnelix.Tests.UI
             }
         }
 
-        // Job 3: a new appliance's type changed in its popup is saved, its total recalculated
+        // A new appliance's type changed in its popup is saved, its total recalculated
         // from its logs (none: 0).
         [Fact]
         public void ApplianceSettingsPopupSavesNewType()
@@ -294,7 +294,7 @@ namespace Valnelix.Tests.UI
             }
         }
 
-        // Job 3: an empty name is refused with a message and the popup stays open; nothing is
+        // An empty name is refused with a message and the popup stays open; nothing is
         // stored.
         [Fact]
         public void SettingsPopupRefusesEmptyName()

@@ -10,7 +10,7 @@ namespace Valnelix.Tests.ImageLists
 {
     public class ImagesUtilTests
     {
-        // Job: ResourceFrm.Init loads the image lists and Images.Util hands the UI its lists and
+        // ResourceFrm.Init loads the image lists and Images.Util hands the UI its lists and
         // the icon keys it sets on list items.
         [Fact]
         public void ImageListsAndIconsForTheUI()

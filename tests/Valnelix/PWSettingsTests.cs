@@ -8,7 +8,7 @@ namespace Valnelix.Tests.Settings
 {
     public class PWSettingsTests
     {
-        // Job: the database given by /db picks the database kind (ParseCommand sets DatabasePath).
+        // The database given by /db picks the database kind (ParseCommand sets DatabasePath).
         [Fact]
         public void DatabasePathPicksSqliteByExtensionOrPrefix()
         {
@@ -24,7 +24,7 @@ namespace Valnelix.Tests.Settings
             PWSettings.DatabasePath = null;
         }
 
-        // Job: the licence features are decoded with the expiry dates PWLicense.Validate stores
+        // The licence features are decoded with the expiry dates PWLicense.Validate stores
         // (keyed by feature letter and place): an expired feature is dropped, a dated valid one
         // and one without a date stay.
         [Fact]

@@ -47,7 +47,7 @@ namespace Valnelix.Tests.ZaldaTra
             return port;
         }
 
-        // Job 1: without a licence hash the start ends at the check: the program hands over to the
+        // Without a licence hash the start ends at the check: the program hands over to the
         // configuration wizard with its database and itself to restart, and ends. The program
         // folder is given with /path, where a probe in the wizard's place records how it was
         // started.
@@ -71,7 +71,7 @@ namespace Valnelix.Tests.ZaldaTra
             Assert.Contains(PWSettings.ServerExe, line);
         }
 
-        // Job 2: behind the checks, where Main goes on with the image lists and the web server:
+        // Behind the checks, where Main goes on with the image lists and the web server:
         // the server (made as PWApplication.StartWebServer makes it once the licence check has
         // passed) answers on 127.0.0.1 with the page from the web root; MainForm shows it running
         // on its port and beats for the watchdog; a stop request (PWApplication.StopApplication)

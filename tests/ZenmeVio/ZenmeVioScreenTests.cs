@@ -141,7 +141,7 @@ namespace Valnelix.Tests.ZenmeVio
             });
         }
 
-        // Job 2: MainForm opens with its top bar (Reports, Schedules, Extra) and bottom bar (Help,
+        // MainForm opens with its top bar (Reports, Schedules, Extra) and bottom bar (Help,
         // Update, Settings, USB); the stand-in's plugs come online and are listed as modules
         // and appliances.
         [Fact]
@@ -165,7 +165,7 @@ namespace Valnelix.Tests.ZenmeVio
             Assert.All(plugs, m => Assert.Contains(listed, o => o.Id == m.Appliance.Id));
         }
 
-        // Job 3: the Reports screen charts the usage of the appliance or room picked in its tree
+        // The Reports screen charts the usage of the appliance or room picked in its tree
         // for the day, week, month or year of the date picked.
         [Fact]
         public void ReportsChartUsagePerDayWeekMonthAndYear()
@@ -192,7 +192,7 @@ namespace Valnelix.Tests.ZenmeVio
             Assert.NotNull(_z.Ui(() => _z.Find<PictureBox>(graphs, "cdGraph").Image));
         }
 
-        // Job 3 from the plugs' own logs: a plug's log is erased (as the wizards do when they
+        // Reports from the plugs' own logs: a plug's log is erased (as the wizards do when they
         // link an appliance), the program sets the plug's log intervals, the plug logs its usage
         // each hour, the hours are read into the appliance's log and Reports totals them. The
         // plug's clock is run on past two hour ends (an hour in which the appliance was linked is
@@ -220,7 +220,7 @@ namespace Valnelix.Tests.ZenmeVio
             Assert.True(double.Parse(shown.Split(' ')[1]) > 0, shown);
         }
 
-        // Job 4: a weekly schedule is made (switched off on Sunday morning in the raster), saved,
+        // A weekly schedule is made (switched off on Sunday morning in the raster), saved,
         // dropped on an appliance and sent: its upload to that appliance's plug starts.
         [Fact]
         public void ScheduleIsMadeAssignedAndSentToThePlug()
@@ -306,7 +306,7 @@ namespace Valnelix.Tests.ZenmeVio
             }));
         }
 
-        // Job 5: the extra view; the page script the local web server runs for it fills the
+        // The extra view; the page script the local web server runs for it fills the
         // appliance tree, and the tree switches an appliance on and off at its plug.
         [Fact]
         public void ExtraTreeSwitchesAnApplianceAtItsPlug()
@@ -337,7 +337,7 @@ namespace Valnelix.Tests.ZenmeVio
             }
         }
 
-        // Job 6: the settings pages show and save their objects; Back up writes a backup file
+        // The settings pages show and save their objects; Back up writes a backup file
         // with BackupProgressPopup; Modules opens the add-modules wizard on the stick network,
         // Meters the gateway wizard without the Modbus licence feature, LanmeNex's wizard behind it.
         [Fact]
@@ -431,7 +431,7 @@ namespace Valnelix.Tests.ZenmeVio
             Assert.True(ZenmeVioFixture.WaitFor(() => _z.Ui(() => _z.Form.Enabled)), "ZenmeVio stays disabled");
         }
 
-        // Job 6, rooms: a room dragged onto a path node of the rooms tree (which the tree lets
+        // Settings, rooms: a room dragged onto a path node of the rooms tree (which the tree lets
         // drop) is moved under that path.
         [Fact]
         public void RoomDraggedOntoAPathMovesUnderIt()
@@ -462,7 +462,7 @@ namespace Valnelix.Tests.ZenmeVio
             _z.Post(() => dialog.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick());
         }
 
-        // Job 7: Update reports that the portal is out of reach, as the code does without an
+        // Update reports that the portal is out of reach, as the code does without an
         // internet connection; Help says that the manual is missing.
         [Fact]
         public void UpdateReportsNoPortalAndHelpNoManual()

@@ -17,7 +17,7 @@ using ZenmeVio;
 namespace Valnelix.Tests.ZenmeVio
 {
     /// <summary>
-    /// Job 1, the start through Main: the README start line run as a process, and Main run here
+    /// The start through Main: the README start line run as a process, and Main run here
     /// for a database that does not exist.
     /// </summary>
     [Collection("Valnelix.Dal")]

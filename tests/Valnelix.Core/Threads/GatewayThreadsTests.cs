@@ -30,7 +30,7 @@ namespace Valnelix.Tests.Core.Threads
             _gateway.Stop();
         }
 
-        // Job 7: the gateway added by its id and address, its thread reads the modules, appliances,
+        // The gateway added by its id and address, its thread reads the modules, appliances,
         // rooms and the interval logs into the database.
         [Fact]
         public void RestGatewayReadIntoDatabase()

@@ -60,7 +60,7 @@ namespace Valnelix.Tests.Core.Threads
                 && Math.Abs(e.TotalUsage - total) < 0.01 && Math.Abs(e.PowerUsage - power) < 0.001, 30));
         }
 
-        // Job 7: P1DirectThread reads the telegrams the meter pushes on its serial port.
+        // P1DirectThread reads the telegrams the meter pushes on its serial port.
         [Fact]
         public void P1DirectReadsPushedTelegrams()
         {
@@ -73,7 +73,7 @@ namespace Valnelix.Tests.Core.Threads
             Assert.Equal(_meter.Gas(_meter.Now), gas.TotalUsage, 3);
         }
 
-        // Job 7: P6k21cThread asks the meter's optical port for its data (IEC 62056-21 mode C).
+        // P6k21cThread asks the meter's optical port for its data (IEC 62056-21 mode C).
         [Fact]
         public void P6k21cReadsTheDataBlock()
         {
@@ -83,7 +83,7 @@ namespace Valnelix.Tests.Core.Threads
             AssertElectricityMeter(false);
         }
 
-        // Job 7: P1ReaderThread reads a P1 reader box over HTTP: the telegram now, then the log.
+        // P1ReaderThread reads a P1 reader box over HTTP: the telegram now, then the log.
         [Fact]
         public void P1ReaderReadsTelegramAndLog()
         {
@@ -94,7 +94,7 @@ namespace Valnelix.Tests.Core.Threads
             AssertElectricityMeter(true);
         }
     
-        // Job 7: a P1 gateway (firmware 1) added by its id and host:port; SmileP1Thread reads its
+        // A P1 gateway (firmware 1) added by its id and host:port; SmileP1Thread reads its
         // smart meter's totals, power and hourly totals over HTTP.
         [Fact]
         public void SmileP1ReadsTheSmartMeter()
@@ -126,7 +126,7 @@ namespace Valnelix.Tests.Core.Threads
             }
         }
 
-        // Job 7: a Modbus gateway and meter as the meter wizard adds them; ModbusThread reads the
+        // A Modbus gateway and meter as the meter wizard adds them; ModbusThread reads the
         // meter's registers into the meter's totals and power.
         [Fact]
         public void ModbusReadsTheMeter()

@@ -80,7 +80,7 @@ namespace Valnelix.Tests.Core.Threads
             return PWNetwork.List.Single();
         }
 
-        // Job 1: the stick is found on the /comport port, the plugs of the coordinator's table are
+        // The stick is found on the /comport port, the plugs of the coordinator's table are
         // stored as modules (with the appliances the wizard gives them), and at the program's
         // start the network threads read them.
         [Fact]
@@ -97,7 +97,7 @@ namespace Valnelix.Tests.Core.Threads
             Assert.All(Plugs, m => Assert.Equal(_stick.Find(m.MACId).RelayOn, m.RelayClosed));
         }
 
-        // Job 2: power readings, and the hours of the plugs' logs end up as appliance logs.
+        // Power readings, and the hours of the plugs' logs end up as appliance logs.
         [Fact]
         public void PowerAndLogsStored()
         {
@@ -133,7 +133,7 @@ namespace Valnelix.Tests.Core.Threads
             Assert.InRange(kwh, 8 * watts / 1000 * 0.98, 8 * watts / 1000 * 1.02);
         }
     
-        // Job 3: an appliance switched off and on: the stand-in's relay follows and the stored
+        // An appliance switched off and on: the stand-in's relay follows and the stored
         // state changes; a group switches all its appliances. The group thread clears the group
         // tables of the plugs (no group here has a broadcast address).
         [Fact]
@@ -160,7 +160,7 @@ namespace Valnelix.Tests.Core.Threads
             Assert.True(CoreThreads.WaitFor(() => _stick.Find(PowerPlug).GroupCount == 0, 20));
         }
     
-        // Job 8: a plug that stops answering goes offline while the others stay online, are read
+        // A plug that stops answering goes offline while the others stay online, are read
         // and can be switched.
         [Fact]
         public void SilentPlugGoesOfflineOthersGoOn()
@@ -192,7 +192,7 @@ namespace Valnelix.Tests.Core.Threads
             }
         }
     
-        // Job 4: a schedule given to an appliance is sent to its plug (the plug then holds it,
+        // A schedule given to an appliance is sent to its plug (the plug then holds it,
         // switched on); the schedule's timer raises its edge at the start of a minute with the
         // value of that quarter hour (switching on that edge is the licensed event scripts' job).
         [Fact]
@@ -238,7 +238,7 @@ namespace Valnelix.Tests.Core.Threads
             }
         }
     
-        // Job 5: as the set-up wizard links a stick that knows no coordinator yet and adds a plug
+        // As the set-up wizard links a stick that knows no coordinator yet and adds a plug
         // by its MAC: the ownership thread links the stick to the coordinator, the inventory reads
         // the coordinator's plugs and the accept thread lets the new plug join; all are stored.
         [Fact]
@@ -279,7 +279,7 @@ namespace Valnelix.Tests.Core.Threads
             Assert.Contains(netw.Modules, m => m.MACId == NewPlug);
         }
     
-        // Job 6: as the update wizard's firmware stage: the image goes to the stick (XMODEM) and
+        // As the update wizard's firmware stage: the image goes to the stick (XMODEM) and
         // from there to the plug block by block; progress is reported, and at the end the plug
         // validates the new image and the update is prepared for activation.
         [Fact]
