@@ -292,7 +292,7 @@ namespace Valnelix.Tests.NorlaVan
 
     /// <summary>
     /// A remote stick, given with /comport as an ssh:// port, on the gateway of
-    /// tests/009 (sshd on 127.0.0.1:22 whose session runs the stick client; needs root).
+    /// tests/Valnelix.IO.Remote (sshd on 127.0.0.1:22 whose session runs the stick client; needs root).
     /// </summary>
     [Collection("SSH gateway")]
     public class NorlaVanSshTests : IDisposable
