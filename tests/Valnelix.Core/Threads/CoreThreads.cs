@@ -54,7 +54,7 @@ namespace Valnelix.Tests.Core.Threads
         public static void Close(string pvDir)
         {
             PWCore.Exit();
-            // The appliance log cache outlives the database (see the report): leave none behind.
+            // The appliance log cache outlives the database: leave none behind.
             PWApplianceLog.ClearCache();
             PWSettings.ComPortNames.Clear();
             PWSettings.P1PortNames.Clear();
