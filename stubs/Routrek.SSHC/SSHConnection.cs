@@ -110,8 +110,7 @@ namespace Routrek.SSHC
         /// </summary>
         public SSHChannel OpenShell(ISSHChannelEventReceiver receiver)
         {
-            ShellStream shell = _client.CreateShellStream("vt100", 80, 24, 0, 0, 4096);
-            return new SSHChannel(shell, receiver);
+            return new SSHChannel(_client.CreateShellStream("vt100", 80, 24, 0, 0, 4096), receiver);
         }
 
         public void Disconnect(string msg)

@@ -36,8 +36,7 @@ namespace StickStandIn
 
             if (link != null)
             {
-                Process ln = Process.Start(new ProcessStartInfo("ln", "-sfn \"" + simulator.PortName + "\" \"" + link + "\"") { UseShellExecute = false });
-                ln.WaitForExit();
+                Process.Start(new ProcessStartInfo("ln", "-sfn \"" + simulator.PortName + "\" \"" + link + "\"") { UseShellExecute = false }).WaitForExit();
             }
 
             Console.WriteLine("port " + simulator.PortName + (link != null ? " (" + link + ")" : ""));

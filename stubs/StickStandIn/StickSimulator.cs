@@ -395,8 +395,7 @@ namespace StickStandIn
                     }
                     else if (Image != null)
                     {
-                        SimulatedModule plug = module;
-                        new Thread(() => SendImage(plug, handle)) { IsBackground = true }.Start();
+                        new Thread(() => SendImage(module, handle)) { IsBackground = true }.Start();
                     }
                     break;
                 case ImageValidationRequest:
