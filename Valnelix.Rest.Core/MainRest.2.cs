@@ -132,15 +132,15 @@ namespace Valnelix.Rest.Core
 		{
 			// A null item is dropped silently, even when an error or cancellation is being
 			// reported with it.
-			if (t == null || appliance == null) return;
-			t(sender, new ApplianceReceivedEventArgs(appliance, error, cancelled, userState));
+			if (_ApplianceReceived == null || appliance == null) return;
+			_ApplianceReceived(sender, new ApplianceReceivedEventArgs(appliance, error, cancelled, userState));
 		}
 		protected virtual void RaiseAppliancesReceived(object sender, ApplianceCollection appliances, Exception error = null, bool cancelled = false, object userState = null)
 		{
 			// Nothing is raised, not even for single items, unless a collection handler is
 			// attached and the collection is non-null.
-			if (u == null || appliances == null) return;
-			u(sender, new AppliancesReceivedEventArgs(appliances, error, cancelled, userState));
+			if (_AppliancesReceived == null || appliances == null) return;
+			_AppliancesReceived(sender, new AppliancesReceivedEventArgs(appliances, error, cancelled, userState));
 
 			// The collection event fires first, then one per-item event for each element, so a
 			// subscriber to both sees the whole set before the individual items. The per-item call
@@ -156,13 +156,13 @@ namespace Valnelix.Rest.Core
 		#region Backups
 		protected virtual void RaiseBackupReceived(object sender, Backup backup, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (v == null || backup == null) return;
-			v(sender, new BackupReceivedEventArgs(backup, error, cancelled, userState));
+			if (_BackupReceived == null || backup == null) return;
+			_BackupReceived(sender, new BackupReceivedEventArgs(backup, error, cancelled, userState));
 		}
 		protected virtual void RaiseBackupsReceived(object sender, BackupCollection backups, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (w == null || backups == null) return;
-			w(sender, new BackupsReceivedEventArgs(backups, error, cancelled, userState));
+			if (_BackupsReceived == null || backups == null) return;
+			_BackupsReceived(sender, new BackupsReceivedEventArgs(backups, error, cancelled, userState));
 
 			foreach (Backup backup in backups)
 			{
@@ -174,13 +174,13 @@ namespace Valnelix.Rest.Core
 		#region Features
 		protected virtual void RaiseFeatureReceived(object sender, Feature feature, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (x == null || feature == null) return;
-			x(sender, new FeatureReceivedEventArgs(feature, error, cancelled, userState));
+			if (_FeatureReceived == null || feature == null) return;
+			_FeatureReceived(sender, new FeatureReceivedEventArgs(feature, error, cancelled, userState));
 		}
 		protected virtual void RaiseFeaturesReceived(object sender, FeatureCollection features, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (y == null || features == null) return;
-			y(sender, new FeaturesReceivedEventArgs(features, error, cancelled, userState));
+			if (_FeaturesReceived == null || features == null) return;
+			_FeaturesReceived(sender, new FeaturesReceivedEventArgs(features, error, cancelled, userState));
 
 			foreach (Feature feature in features)
 			{
@@ -192,13 +192,13 @@ namespace Valnelix.Rest.Core
 		#region Gateways
 		protected virtual void RaiseGatewayReceived(object sender, Gateway gateway, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (z == null || gateway == null) return;
-			z(sender, new GatewayReceivedEventArgs(gateway, error, cancelled, userState));
+			if (_GatewayReceived == null || gateway == null) return;
+			_GatewayReceived(sender, new GatewayReceivedEventArgs(gateway, error, cancelled, userState));
 		}
 		protected virtual void RaiseGatewaysReceived(object sender, GatewayCollection gateways, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (aa == null || gateways == null) return;
-			aa(sender, new GatewaysReceivedEventArgs(gateways, error, cancelled, userState));
+			if (_GatewaysReceived == null || gateways == null) return;
+			_GatewaysReceived(sender, new GatewaysReceivedEventArgs(gateways, error, cancelled, userState));
 
 			foreach (Gateway gateway in gateways)
 			{
@@ -210,13 +210,13 @@ namespace Valnelix.Rest.Core
 		#region Groups
 		protected virtual void RaiseGroupReceived(object sender, Group group, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (ab == null || group == null) return;
-			ab(sender, new GroupReceivedEventArgs(group, error, cancelled, userState));
+			if (_GroupReceived == null || group == null) return;
+			_GroupReceived(sender, new GroupReceivedEventArgs(group, error, cancelled, userState));
 		}
 		protected virtual void RaiseGroupsReceived(object sender, GroupCollection groups, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (ac == null || groups == null) return;
-			ac(sender, new GroupsReceivedEventArgs(groups, error, cancelled, userState));
+			if (_GroupsReceived == null || groups == null) return;
+			_GroupsReceived(sender, new GroupsReceivedEventArgs(groups, error, cancelled, userState));
 
 			foreach (Group group in groups)
 			{
@@ -228,13 +228,13 @@ namespace Valnelix.Rest.Core
 		#region Licenses
 		protected virtual void RaiseLicenseReceived(object sender, License license, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (ad == null || license == null) return;
-			ad(sender, new LicenseReceivedEventArgs(license, error, cancelled, userState));
+			if (_LicenseReceived == null || license == null) return;
+			_LicenseReceived(sender, new LicenseReceivedEventArgs(license, error, cancelled, userState));
 		}
 		protected virtual void RaiseLicensesReceived(object sender, LicenseCollection licenses, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (ae == null || licenses == null) return;
-			ae(sender, new LicensesReceivedEventArgs(licenses, error, cancelled, userState));
+			if (_LicensesReceived == null || licenses == null) return;
+			_LicensesReceived(sender, new LicensesReceivedEventArgs(licenses, error, cancelled, userState));
 
 			foreach (License license in licenses)
 			{
@@ -246,13 +246,13 @@ namespace Valnelix.Rest.Core
 		#region Locations
 		protected virtual void RaiseLocationReceived(object sender, Location location, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (af == null || location == null) return;
-			af(sender, new LocationReceivedEventArgs(location, error, cancelled, userState));
+			if (_LocationReceived == null || location == null) return;
+			_LocationReceived(sender, new LocationReceivedEventArgs(location, error, cancelled, userState));
 		}
 		protected virtual void RaiseLocationsReceived(object sender, LocationCollection locations, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (ag == null || locations == null) return;
-			ag(sender, new LocationsReceivedEventArgs(locations, error, cancelled, userState));
+			if (_LocationsReceived == null || locations == null) return;
+			_LocationsReceived(sender, new LocationsReceivedEventArgs(locations, error, cancelled, userState));
 
 			foreach (Location location in locations)
 			{
@@ -264,13 +264,13 @@ namespace Valnelix.Rest.Core
 		#region Modules
 		protected virtual void RaiseModuleReceived(object sender, Module module, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (ah == null || module == null) return;
-			ah(sender, new ModuleReceivedEventArgs(module, error, cancelled, userState));
+			if (_ModuleReceived == null || module == null) return;
+			_ModuleReceived(sender, new ModuleReceivedEventArgs(module, error, cancelled, userState));
 		}
 		protected virtual void RaiseModulesReceived(object sender, ModuleCollection modules, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (ai == null || modules == null) return;
-			ai(sender, new ModulesReceivedEventArgs(modules, error, cancelled, userState));
+			if (_ModulesReceived == null || modules == null) return;
+			_ModulesReceived(sender, new ModulesReceivedEventArgs(modules, error, cancelled, userState));
 
 			foreach (Module module in modules)
 			{
@@ -282,13 +282,13 @@ namespace Valnelix.Rest.Core
 		#region Rules
 		protected virtual void RaiseRuleReceived(object sender, Rule rule, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (aj == null || rule == null) return;
-			aj(sender, new RuleReceivedEventArgs(rule, error, cancelled, userState));
+			if (_RuleReceived == null || rule == null) return;
+			_RuleReceived(sender, new RuleReceivedEventArgs(rule, error, cancelled, userState));
 		}
 		protected virtual void RaiseRulesReceived(object sender, RuleCollection rules, Exception error = null, bool cancelled = false, object userState = null)
 		{
-			if (ak == null || rules == null) return;
-			ak(sender, new RulesReceivedEventArgs(rules, error, cancelled, userState));
+			if (_RulesReceived == null || rules == null) return;
+			_RulesReceived(sender, new RulesReceivedEventArgs(rules, error, cancelled, userState));
 
 			foreach (Rule rule in rules)
 			{

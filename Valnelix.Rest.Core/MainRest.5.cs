@@ -120,7 +120,7 @@ namespace Valnelix.Rest.Core {
 			var  url    = GetUrl(query);
 			if(string.IsNullOrEmpty(url)) { return null; }
 			//fire if subscribed
-			if(r != null) { r(this, new ValnelixWebRequest() { HandledDate = DateTime.Now, Method = RequestMethod.Get, Type = typeof(Stream), Url = url }); }
+			if(_RequestSent != null) { _RequestSent(this, new ValnelixWebRequest() { HandledDate = DateTime.Now, Method = RequestMethod.Get, Type = typeof(Stream), Url = url }); }
 			Stream stream = null;
 			try {
 				// Only a 401 Unauthorized is handled here. In that case the client logs in again
@@ -143,7 +143,7 @@ namespace Valnelix.Rest.Core {
 				throw ex;
 			}
 			//fire if subscribed
-			if(s != null) { s(this, new ValnelixWebResponse() { HandledDate = DateTime.Now, Method = RequestMethod.Get, Type = typeof(Stream), Url = url }); }
+			if(_ResponseReceived != null) { _ResponseReceived(this, new ValnelixWebResponse() { HandledDate = DateTime.Now, Method = RequestMethod.Get, Type = typeof(Stream), Url = url }); }
 			return stream;
 		}
 		protected Stream GetValnelixWriteStream(string query = null, RequestMethod method = RequestMethod.Post) {
@@ -153,7 +153,7 @@ namespace Valnelix.Rest.Core {
 			var url = GetUrl(query);
 			if(string.IsNullOrEmpty(url)) { return null; }
 			//fire if subscribed
-			if(r != null) { r(this, new ValnelixWebRequest() { HandledDate = DateTime.Now, Method = method, Type = typeof(Stream), Url = url }); }
+			if(_RequestSent != null) { _RequestSent(this, new ValnelixWebRequest() { HandledDate = DateTime.Now, Method = method, Type = typeof(Stream), Url = url }); }
 			Stream stream = null;
 			try {
 				// The method name is sent upper-cased, so RequestMethod.Post becomes "POST". The
@@ -173,7 +173,7 @@ namespace Valnelix.Rest.Core {
 				throw ex;
 			}
 			//fire if subscribed
-			if(s != null) { s(this, new ValnelixWebResponse() { HandledDate = DateTime.Now, Method = method, Type = typeof(Stream), Url = url }); }
+			if(_ResponseReceived != null) { _ResponseReceived(this, new ValnelixWebResponse() { HandledDate = DateTime.Now, Method = method, Type = typeof(Stream), Url = url }); }
 			return stream;
 		}
 
@@ -247,7 +247,7 @@ namespace Valnelix.Rest.Core {
 				} catch(Exception ex) { Console.WriteLine(ex); }
 				// HandledDate is set even when the inner call threw and only logged its exception.
 				request.HandledDate = DateTime.Now;
-				if(r != null) { r(this, request); }
+				if(_RequestSent != null) { _RequestSent(this, request); }
 			} catch(WebException ex) {
 				var httpResponse = (HttpWebResponse)ex.Response;
 				if(httpResponse != null) { Console.WriteLine("Failed while handling request:\r\n{0}: {1}", httpResponse.StatusCode, httpResponse.StatusDescription); } else { Console.WriteLine(ex); }

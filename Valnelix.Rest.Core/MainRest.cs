@@ -23,60 +23,60 @@ namespace Valnelix.Rest.Core
 	{
 		#region Events
 		// Backing fields of the events below; the partial files raise the events through them.
-		private StatusChangedEventHandler m;
-		private StatusChangedEventHandler n;
-		private DownloadDataCompletedEventHandler o;
-		private StatusChangedEventHandler p;
-		private UploadDataCompletedEventHandler q;
-		private ValnelixWebRequestSent r;
-		private ValnelixWebResponseReceived s;
-		private ApplianceReceivedEventHandler t;
-		private AppliancesReceivedEventHandler u;
-		private BackupReceivedEventHandler v;
-		private BackupsReceivedEventHandler w;
-		private FeatureReceivedEventHandler x;
-		private FeaturesReceivedEventHandler y;
-		private GatewayReceivedEventHandler z;
-		private GatewaysReceivedEventHandler aa;
-		private GroupReceivedEventHandler ab;
-		private GroupsReceivedEventHandler ac;
-		private LicenseReceivedEventHandler ad;
-		private LicensesReceivedEventHandler ae;
-		private LocationReceivedEventHandler af;
-		private LocationsReceivedEventHandler ag;
-		private ModuleReceivedEventHandler ah;
-		private ModulesReceivedEventHandler ai;
-		private RuleReceivedEventHandler aj;
-		private RulesReceivedEventHandler ak;
+		private StatusChangedEventHandler _StatusChanged;
+		private StatusChangedEventHandler _DownloadStatusChanged;
+		private DownloadDataCompletedEventHandler _DownloadCompleted;
+		private StatusChangedEventHandler _UploadStatusChanged;
+		private UploadDataCompletedEventHandler _UploadCompleted;
+		private ValnelixWebRequestSent _RequestSent;
+		private ValnelixWebResponseReceived _ResponseReceived;
+		private ApplianceReceivedEventHandler _ApplianceReceived;
+		private AppliancesReceivedEventHandler _AppliancesReceived;
+		private BackupReceivedEventHandler _BackupReceived;
+		private BackupsReceivedEventHandler _BackupsReceived;
+		private FeatureReceivedEventHandler _FeatureReceived;
+		private FeaturesReceivedEventHandler _FeaturesReceived;
+		private GatewayReceivedEventHandler _GatewayReceived;
+		private GatewaysReceivedEventHandler _GatewaysReceived;
+		private GroupReceivedEventHandler _GroupReceived;
+		private GroupsReceivedEventHandler _GroupsReceived;
+		private LicenseReceivedEventHandler _LicenseReceived;
+		private LicensesReceivedEventHandler _LicensesReceived;
+		private LocationReceivedEventHandler _LocationReceived;
+		private LocationsReceivedEventHandler _LocationsReceived;
+		private ModuleReceivedEventHandler _ModuleReceived;
+		private ModulesReceivedEventHandler _ModulesReceived;
+		private RuleReceivedEventHandler _RuleReceived;
+		private RulesReceivedEventHandler _RulesReceived;
 
 
-		public event StatusChangedEventHandler StatusChanged { add { m += value; } remove { m -= value; } }
-		public event StatusChangedEventHandler DownloadStatusChanged { add { n += value; } remove { n -= value; } }
-		public event DownloadDataCompletedEventHandler DownloadCompleted { add { o += value; } remove { o -= value; } }
-		public event StatusChangedEventHandler UploadStatusChanged { add { p += value; } remove { p -= value; } }
-		public event UploadDataCompletedEventHandler UploadCompleted { add { q += value; } remove { q -= value; } }
+		public event StatusChangedEventHandler StatusChanged { add { _StatusChanged += value; } remove { _StatusChanged -= value; } }
+		public event StatusChangedEventHandler DownloadStatusChanged { add { _DownloadStatusChanged += value; } remove { _DownloadStatusChanged -= value; } }
+		public event DownloadDataCompletedEventHandler DownloadCompleted { add { _DownloadCompleted += value; } remove { _DownloadCompleted -= value; } }
+		public event StatusChangedEventHandler UploadStatusChanged { add { _UploadStatusChanged += value; } remove { _UploadStatusChanged -= value; } }
+		public event UploadDataCompletedEventHandler UploadCompleted { add { _UploadCompleted += value; } remove { _UploadCompleted -= value; } }
 
-		public event ValnelixWebRequestSent RequestSent { add { r += value; } remove { r -= value; } }
-		public event ValnelixWebResponseReceived ResponseReceived { add { s += value; } remove { s -= value; } }
+		public event ValnelixWebRequestSent RequestSent { add { _RequestSent += value; } remove { _RequestSent -= value; } }
+		public event ValnelixWebResponseReceived ResponseReceived { add { _ResponseReceived += value; } remove { _ResponseReceived -= value; } }
 
-		public event ApplianceReceivedEventHandler ApplianceReceived { add { t += value; } remove { t -= value; } }
-		public event AppliancesReceivedEventHandler AppliancesReceived { add { u += value; } remove { u -= value; } }
-		public event BackupReceivedEventHandler BackupReceived { add { v += value; } remove { v -= value; } }
-		public event BackupsReceivedEventHandler BackupsReceived { add { w += value; } remove { w -= value; } }
-		public event FeatureReceivedEventHandler FeatureReceived { add { x += value; } remove { x -= value; } }
-		public event FeaturesReceivedEventHandler FeaturesReceived { add { y += value; } remove { y -= value; } }
-		public event GatewayReceivedEventHandler GatewayReceived { add { z += value; } remove { z -= value; } }
-		public event GatewaysReceivedEventHandler GatewaysReceived { add { aa += value; } remove { aa -= value; } }
-		public event GroupReceivedEventHandler GroupReceived { add { ab += value; } remove { ab -= value; } }
-		public event GroupsReceivedEventHandler GroupsReceived { add { ac += value; } remove { ac -= value; } }
-		public event LicenseReceivedEventHandler LicenseReceived { add { ad += value; } remove { ad -= value; } }
-		public event LicensesReceivedEventHandler LicensesReceived { add { ae += value; } remove { ae -= value; } }
-		public event LocationReceivedEventHandler LocationReceived { add { af += value; } remove { af -= value; } }
-		public event LocationsReceivedEventHandler LocationsReceived { add { ag += value; } remove { ag -= value; } }
-		public event ModuleReceivedEventHandler ModuleReceived { add { ah += value; } remove { ah -= value; } }
-		public event ModulesReceivedEventHandler ModulesReceived { add { ai += value; } remove { ai -= value; } }
-		public event RuleReceivedEventHandler RuleReceived { add { aj += value; } remove { aj -= value; } }
-		public event RulesReceivedEventHandler RulesReceived { add { ak += value; } remove { ak -= value; } }
+		public event ApplianceReceivedEventHandler ApplianceReceived { add { _ApplianceReceived += value; } remove { _ApplianceReceived -= value; } }
+		public event AppliancesReceivedEventHandler AppliancesReceived { add { _AppliancesReceived += value; } remove { _AppliancesReceived -= value; } }
+		public event BackupReceivedEventHandler BackupReceived { add { _BackupReceived += value; } remove { _BackupReceived -= value; } }
+		public event BackupsReceivedEventHandler BackupsReceived { add { _BackupsReceived += value; } remove { _BackupsReceived -= value; } }
+		public event FeatureReceivedEventHandler FeatureReceived { add { _FeatureReceived += value; } remove { _FeatureReceived -= value; } }
+		public event FeaturesReceivedEventHandler FeaturesReceived { add { _FeaturesReceived += value; } remove { _FeaturesReceived -= value; } }
+		public event GatewayReceivedEventHandler GatewayReceived { add { _GatewayReceived += value; } remove { _GatewayReceived -= value; } }
+		public event GatewaysReceivedEventHandler GatewaysReceived { add { _GatewaysReceived += value; } remove { _GatewaysReceived -= value; } }
+		public event GroupReceivedEventHandler GroupReceived { add { _GroupReceived += value; } remove { _GroupReceived -= value; } }
+		public event GroupsReceivedEventHandler GroupsReceived { add { _GroupsReceived += value; } remove { _GroupsReceived -= value; } }
+		public event LicenseReceivedEventHandler LicenseReceived { add { _LicenseReceived += value; } remove { _LicenseReceived -= value; } }
+		public event LicensesReceivedEventHandler LicensesReceived { add { _LicensesReceived += value; } remove { _LicensesReceived -= value; } }
+		public event LocationReceivedEventHandler LocationReceived { add { _LocationReceived += value; } remove { _LocationReceived -= value; } }
+		public event LocationsReceivedEventHandler LocationsReceived { add { _LocationsReceived += value; } remove { _LocationsReceived -= value; } }
+		public event ModuleReceivedEventHandler ModuleReceived { add { _ModuleReceived += value; } remove { _ModuleReceived -= value; } }
+		public event ModulesReceivedEventHandler ModulesReceived { add { _ModulesReceived += value; } remove { _ModulesReceived -= value; } }
+		public event RuleReceivedEventHandler RuleReceived { add { _RuleReceived += value; } remove { _RuleReceived -= value; } }
+		public event RulesReceivedEventHandler RulesReceived { add { _RulesReceived += value; } remove { _RulesReceived -= value; } }
 
 		#endregion
 

@@ -240,18 +240,18 @@ namespace Valnelix.Rest.Core
 
 		private void DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
 		{
-			if (m != null)
+			if (_StatusChanged != null)
 			{
 				// This status gives only the bytes received; the second handler also gets the
 				// total.
 				string status = string.Format("Downloading data: {0} received", e.BytesReceived.FormatDataSize());
-				m(this, e.BytesReceived, e.TotalBytesToReceive, status);
+				_StatusChanged(this, e.BytesReceived, e.TotalBytesToReceive, status);
 			}
 
-			if (n != null)
+			if (_DownloadStatusChanged != null)
 			{
 				string status = string.Format("Downloading data: {0} of {1}", e.BytesReceived.FormatDataSize(), e.TotalBytesToReceive.FormatDataSize());
-				n(this, e.BytesReceived, e.TotalBytesToReceive, status);
+				_DownloadStatusChanged(this, e.BytesReceived, e.TotalBytesToReceive, status);
 			}
 		}
 
@@ -264,9 +264,9 @@ namespace Valnelix.Rest.Core
 
 			// Raised before any error check, so subscribers see failed and cancelled downloads
 			// too.
-			if (o != null)
+			if (_DownloadCompleted != null)
 			{
-				o(this, e);
+				_DownloadCompleted(this, e);
 			}
 
 			// UserState is assumed to be the ValnelixWebRequest that started the transfer; any
@@ -275,14 +275,14 @@ namespace Valnelix.Rest.Core
 
 			if (e.Error != null)
 			{
-				if (m != null)
+				if (_StatusChanged != null)
 				{
-					m(this, 0, 0, "Downloading data failed");
+					_StatusChanged(this, 0, 0, "Downloading data failed");
 				}
 
-				if (n != null)
+				if (_DownloadStatusChanged != null)
 				{
-					n(this, 0, 0, "Downloading data failed");
+					_DownloadStatusChanged(this, 0, 0, "Downloading data failed");
 				}
 			
 				Console.WriteLine("Failed while handling download request:\r\n{0}\r\n{1}", ((ValnelixWebRequest)e.UserState).Url, e.Error);
@@ -322,14 +322,14 @@ namespace Valnelix.Rest.Core
 			}
 			else
 			{
-				if (m != null)
+				if (_StatusChanged != null)
 				{
-					m(this, 0, 0, "Downloading data completed");
+					_StatusChanged(this, 0, 0, "Downloading data completed");
 				}
 
-				if (n != null)
+				if (_DownloadStatusChanged != null)
 				{
-					n(this, 0, 0, "Downloading data completed");
+					_DownloadStatusChanged(this, 0, 0, "Downloading data completed");
 				}
 
 				// A cancelled transfer, or a UserState of any other type, makes no response, and
@@ -345,9 +345,9 @@ namespace Valnelix.Rest.Core
 
 					// Raised before the response is queued, so a subscriber sees it before
 					// HandleResponse processes it.
-					if (s != null)
+					if (_ResponseReceived != null)
 					{
-						s(this, response);
+						_ResponseReceived(this, response);
 					}
 					
 					QueueResponse(response);
@@ -359,24 +359,24 @@ namespace Valnelix.Rest.Core
 
 		private void UploadProgressChanged(object sender, UploadProgressChangedEventArgs e)
 		{
-			if (m != null)
+			if (_StatusChanged != null)
 			{
 				string status = string.Format("Uploading data: {0} sent, {1} received", e.BytesSent.FormatDataSize(), e.BytesReceived.FormatDataSize());
 				// The bytes and totals passed here are for receiving, while the status text also
 				// gives the bytes sent.
-				m(this, e.BytesReceived, e.TotalBytesToReceive, status);
+				_StatusChanged(this, e.BytesReceived, e.TotalBytesToReceive, status);
 			}
 
-			if (p != null)
+			if (_UploadStatusChanged != null)
 			{
 				string status = string.Format("Uploading data: {0} of {1}", e.BytesSent.FormatDataSize(), e.TotalBytesToSend.FormatDataSize());
-				p(this, e.BytesSent, e.TotalBytesToSend, status);
+				_UploadStatusChanged(this, e.BytesSent, e.TotalBytesToSend, status);
 			}
 
-			if (n != null)
+			if (_DownloadStatusChanged != null)
 			{
 				string status = string.Format("Downloading data: {0} of {1}", e.BytesReceived.FormatDataSize(), e.TotalBytesToReceive.FormatDataSize());
-				n(this, e.BytesReceived, e.TotalBytesToReceive, status);
+				_DownloadStatusChanged(this, e.BytesReceived, e.TotalBytesToReceive, status);
 			}
 		}
 
@@ -387,9 +387,9 @@ namespace Valnelix.Rest.Core
 				return;
 			}
 
-			if (q != null)
+			if (_UploadCompleted != null)
 			{
-				q(this, e);
+				_UploadCompleted(this, e);
 			}
 
 			// Same assumption as the download path: UserState must be the ValnelixWebRequest that
@@ -398,14 +398,14 @@ namespace Valnelix.Rest.Core
 
 			if (e.Error != null)
 			{
-				if (m != null)
+				if (_StatusChanged != null)
 				{
-					m(this, 0, 0, "Uploading data failed: " + e.Error);
+					_StatusChanged(this, 0, 0, "Uploading data failed: " + e.Error);
 				}
 
-				if (p != null)
+				if (_UploadStatusChanged != null)
 				{
-					p(this, 0, 0, "Uploading data failed: " + e.Error);
+					_UploadStatusChanged(this, 0, 0, "Uploading data failed: " + e.Error);
 				}
 
 				Console.WriteLine("Failed while handling upload request:\r\n{0}\r\n{1}", ((ValnelixWebRequest)e.UserState).Url, e.Error);
@@ -436,14 +436,14 @@ namespace Valnelix.Rest.Core
 			}
 			else
 			{
-				if (m != null)
+				if (_StatusChanged != null)
 				{
-					m(this, 0, 0, "Uploading data completed");
+					_StatusChanged(this, 0, 0, "Uploading data completed");
 				}
 
-				if (p != null)
+				if (_UploadStatusChanged != null)
 				{
-					p(this, 0, 0, "Uploading data completed");
+					_UploadStatusChanged(this, 0, 0, "Uploading data completed");
 				}
 
 				if (e.Cancelled == false && e.UserState != null && e.UserState.GetType() == typeof(ValnelixWebRequest))
@@ -455,9 +455,9 @@ namespace Valnelix.Rest.Core
 					response.UserState = request.UserState;
 					response.Data = e.Result;
 
-					if (s != null)
+					if (_ResponseReceived != null)
 					{
-						s(this, response);
+						_ResponseReceived(this, response);
 					}
 
 					QueueResponse(response);
