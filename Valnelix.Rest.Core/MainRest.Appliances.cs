@@ -344,11 +344,11 @@ namespace Valnelix.Rest.Core
 			if (string.IsNullOrEmpty(url))
 				return;
 
-			ValnelixWebRequest by = new ValnelixWebRequest();
-			by.Type = typeof(Valnelix.Rest.Core.DataModel.RestXml);
-			by.Url = url;
-			by.UserState = userState;
-			QueueRequest(by);
+			ValnelixWebRequest request = new ValnelixWebRequest();
+			request.Type = typeof(Valnelix.Rest.Core.DataModel.RestXml);
+			request.Url = url;
+			request.UserState = userState;
+			QueueRequest(request);
 		}
 		#endregion
 
@@ -415,12 +415,12 @@ namespace Valnelix.Rest.Core
 			if (data == null)
 				return;
 
-			ValnelixWebRequest by = new ValnelixWebRequest();
-			by.Type = typeof(ApplianceCollection);
-			by.Url = url;
-			by.Data = data;
-			by.UserState = userState;
-			QueueRequest(by);
+			ValnelixWebRequest request = new ValnelixWebRequest();
+			request.Type = typeof(ApplianceCollection);
+			request.Url = url;
+			request.Data = data;
+			request.UserState = userState;
+			QueueRequest(request);
 		}
 
 		// READ:
@@ -470,11 +470,11 @@ namespace Valnelix.Rest.Core
 			if (string.IsNullOrEmpty(url))
 				return;
 
-			ValnelixWebRequest by = new ValnelixWebRequest();
-			by.Type = typeof(ApplianceCollection);
-			by.Url = url;
-			by.UserState = userState;
-			QueueRequest(by);
+			ValnelixWebRequest request = new ValnelixWebRequest();
+			request.Type = typeof(ApplianceCollection);
+			request.Url = url;
+			request.UserState = userState;
+			QueueRequest(request);
 		}
 
 		// UPDATE:
@@ -533,12 +533,12 @@ namespace Valnelix.Rest.Core
 			if (data == null)
 				return;
 
-			ValnelixWebRequest by = new ValnelixWebRequest();
-			by.Type = typeof(ApplianceCollection);
-			by.Url = url;
-			by.Data = data;
-			by.UserState = userState;
-			QueueRequest(by);
+			ValnelixWebRequest request = new ValnelixWebRequest();
+			request.Type = typeof(ApplianceCollection);
+			request.Url = url;
+			request.Data = data;
+			request.UserState = userState;
+			QueueRequest(request);
 		}
 
 		/// <summary>
@@ -642,12 +642,12 @@ namespace Valnelix.Rest.Core
 
 			// The Delete method is set explicitly, because a queued request without a method is
 			// not used for removals in this file.
-			ValnelixWebRequest by = new ValnelixWebRequest();
-			by.Method = RequestMethod.Delete;
-			by.Type = typeof(Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances.ApplianceCollection);
-			by.Url = url;
-			by.UserState = userState;
-			QueueRequest(by);
+			ValnelixWebRequest request = new ValnelixWebRequest();
+			request.Method = RequestMethod.Delete;
+			request.Type = typeof(Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances.ApplianceCollection);
+			request.Url = url;
+			request.UserState = userState;
+			QueueRequest(request);
 		}
 
 		/// <summary>
@@ -794,12 +794,12 @@ namespace Valnelix.Rest.Core
 				return;
 
 			// The request has no body, and the expected result type is ApplianceCollection.
-			ValnelixWebRequest by = new ValnelixWebRequest();
-			by.Method = RequestMethod.Post;
-			by.Type = typeof(Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances.ApplianceCollection);
-			by.Url = url;
-			by.UserState = userState;
-			QueueRequest(by);
+			ValnelixWebRequest request = new ValnelixWebRequest();
+			request.Method = RequestMethod.Post;
+			request.Type = typeof(Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances.ApplianceCollection);
+			request.Url = url;
+			request.UserState = userState;
+			QueueRequest(request);
 		}
 
 		/// <summary>
@@ -941,12 +941,12 @@ namespace Valnelix.Rest.Core
 			if (string.IsNullOrEmpty(url))
 				return;
 
-			ValnelixWebRequest by = new ValnelixWebRequest();
-			by.Method = RequestMethod.Delete;
-			by.Type = typeof(Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances.ApplianceCollection);
-			by.Url = url;
-			by.UserState = userState;
-			QueueRequest(by);
+			ValnelixWebRequest request = new ValnelixWebRequest();
+			request.Method = RequestMethod.Delete;
+			request.Type = typeof(Valnelix.Rest.Core.DataModel.DirectObjects.Leafs.Appliances.ApplianceCollection);
+			request.Url = url;
+			request.UserState = userState;
+			QueueRequest(request);
 		}
 
 		/// <summary>
