@@ -94,7 +94,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Composites.Groups
                 {
                     if(actuator == null || actuator.GetType() != typeof(Relay)) continue;
                     // A missing lock value reads as false.
-                    return (Boolean)((Relay)actuator).Lock.GetValueOrDefault();
+                    return ((Relay)actuator).Lock.GetValueOrDefault();
                 }
                 return false;
             }
