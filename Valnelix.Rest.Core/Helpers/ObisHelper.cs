@@ -84,8 +84,7 @@ namespace Valnelix.Rest.Core.Helpers
             if (RegexHelper.ExtMeter1.IsMatch(value))
             {
                 Match m = RegexHelper.ExtMeter1.Match(value);
-                Line line = new Line(m.Groups["ObisCode"].Value, string.Format("{0}*{1}", m.Groups["Value"].Value, m.Groups["Unit"].Value));
-                return line;
+                return new Line(m.Groups["ObisCode"].Value, string.Format("{0}*{1}", m.Groups["Value"].Value, m.Groups["Unit"].Value));
             }
             // With several parenthesised values, an OBIS-code part wins and a Line is returned.
             // Otherwise timestamps become dates, and the slots of OBIS parts stay null.
