@@ -3,7 +3,7 @@ using Valnelix.Net;
 namespace Valnelix.IO.Remote {
     /// <summary>
     /// One class for a stretch found by its beacon (GatewayInfo) and by its announce (009's
-    /// discovery, StretchInfo.2.cs); it stands in 010 so that GatewayInfo can make one.
+    /// discovery, StretchInfo.Announce.cs); it stands in 010 so that GatewayInfo can make one.
     /// </summary>
     public partial class StretchInfo: GatewayInfo {
         public StretchInfo(string id): base(id) { }
