@@ -264,7 +264,6 @@ namespace Valnelix.Net.PTE.Parser
     public override void Exit()
     {
       base.Exit();
-      var x = _ptesessionvars.Keys;
       lock( _sessionvars )
       {
         _sessionvars.Clear();
