@@ -448,14 +448,14 @@ namespace Valnelix.Net.PTE.Parser
 
     public IPWValue Evaluate( PteScript prog )
     {
-      PteExpression fmp;
+      PteExpression expression;
 
       try
       {
         SaveStack();
 
-        fmp = new PteExpression( this, _wordHandler );
-        return fmp.Evaluate( CurrentContext, prog );
+        expression = new PteExpression( this, _wordHandler );
+        return expression.Evaluate( CurrentContext, prog );
       }
       finally
       {
