@@ -41,7 +41,7 @@ namespace Valnelix.Net.PTE.Parser
     private static Regex reBlock = new Regex(@"\s*(.*?)\s*%>\s*(.*?)\s*<%\s*/block\s*%>\s*", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
     private static Regex reFunction = new Regex(@"^\s*([\w.]*)\(([^)]*)\)\s*%>\s*<%\s*(.*?)%>\s*<%\s*/function\s*", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
     private static Regex reFastFunction = new Regex(@"\s+function\s+([\w.]*)\(([^)]*)\)\s*(.*?)/function\s*", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Multiline | RegexOptions.Singleline);
-    private static Regex reFastFunction2 = new Regex(@"^\s*([\w.]*)\(([^)]*)\)\s*(.*?)/function\s*", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Multiline | RegexOptions.Singleline);
+    private static Regex reFunctionAfterKeyword = new Regex(@"^\s*([\w.]*)\(([^)]*)\)\s*(.*?)/function\s*", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Multiline | RegexOptions.Singleline);
     private static Regex reKeyword = new Regex(@"^(?:<%)?\s*(\/?[a-z_]+\w*|%>)[^\S\n]*", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
     #endregion
 
@@ -687,7 +687,7 @@ namespace Valnelix.Net.PTE.Parser
       Match match = prog.NextMatch( reFunction );
       if( !match.Success )
       {
-        match = prog.NextMatch( reFastFunction2 );
+        match = prog.NextMatch( reFunctionAfterKeyword );
         if( !match.Success ) throw new PteException( prog, "FUNCTION: Missing name or matching /FUNCTION statement" );
       }
       string name = match.Groups[ 1 ].Value.ToLower();
