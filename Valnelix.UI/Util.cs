@@ -30,15 +30,15 @@ namespace Valnelix.UI
 		public delegate void NetworkInfoUpdateHandler(PWNetwork netw);
 		public delegate void RoomInfoUpdateHandler(PWRoom room);
 		public delegate void ScheduleInfoUpdateHandler(PWSchedule sched);
-		public delegate void ScheduleRelationUpdateHandler(PWSchedule swi);
+		public delegate void ScheduleRelationUpdateHandler(PWSchedule sched);
 		public delegate void StretchInfoUpdateHandler(PWStretch stretch);
 		public delegate void TriggerInfoUpdateHandler(PWTrigger swi);
 		public delegate void TriggerRelationUpdateHandler(PWTrigger swi);
 
 		public delegate bool cbAddItem( ListView lv);
-		public delegate bool cbAddNode( TreeView lv);
+		public delegate bool cbAddNode( TreeView tv);
 		public delegate bool cbDeleteSelectedItems( ListView lv);
-		public delegate bool cbDeleteSelectedNode( TreeView lv);
+		public delegate bool cbDeleteSelectedNode( TreeView tv);
 
 		static string _fontname = "Tahoma";
 		static float _fontsize = 8.25f;
