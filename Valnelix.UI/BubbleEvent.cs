@@ -221,7 +221,7 @@ namespace Valnelix.UI
         bubble.Bubble_KeyUp(e);
       else
         if (onKeyUp != null)
-          onKeyUp((Control) ctrl, e);
+          onKeyUp(ctrl, e);
     }
 
     public static void Event_KeyPress(Control ctrl, KeyPressEventArgs e)
@@ -236,7 +236,7 @@ namespace Valnelix.UI
         bubble.Bubble_KeyPress(e);
       else
         if (onKeyPress != null)
-          onKeyPress((Control)ctrl, e);
+          onKeyPress(ctrl, e);
     }
 
     public static bool ProcessCmdKey(Control ctl, ref Message msg, Keys keyData)

@@ -15,11 +15,11 @@ namespace Valnelix.Net.PTE.Objects {
         }
 
         public PWString(string s) {
-            _value = (object)s;
+            _value = s;
         }
 
         public PWString(PWString s) {
-            _value = (object)(s._value);
+            _value = s._value;
         }
 
         public PWString(IPWValue var) {
