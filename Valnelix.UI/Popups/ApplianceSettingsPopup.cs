@@ -177,7 +177,7 @@ namespace Valnelix.UI.Popups {
                 rooms.Insert(0, new PWItem(null, _T("{ }")));
                 // Electricity with bit 0x100 set asks for a production tariff. The production
                 // column is only added when one exists for today.
-                bool hasTariff = PWTariff.GetByDate(DateTime.Now, (PWEnum.LogDataType)((int)PWEnum.LogDataType.ElectricityUsage | 0x100)).Id > 0;
+                bool hasTariff = PWTariff.GetByDate(DateTime.Now, (PWEnum.LogDataType)((int)PWEnum.LogDataType.ElectricityUsage | PWEnum.LOGDATATYPE_PRODUCING)).Id > 0;
 
                 lvAppliances.LargeImageList = Valnelix.Images.Util.GetImageList(32);
                 lvAppliances.SmallImageList = Valnelix.Images.Util.GetImageList(20);
@@ -302,7 +302,7 @@ namespace Valnelix.UI.Popups {
             }
             // The low byte holds the log type and bit 0x100 marks production (see Save). Masking
             // with 0xFF treats a producing electricity appliance as electricity too.
-            if ((tariffType & 0xFF) == (int)PWEnum.LogDataType.ElectricityUsage) {
+            if ((tariffType & PWEnum.LOGDATATYPE_USING_MASK) == (int)PWEnum.LogDataType.ElectricityUsage) {
                 double useUsage;
                 lbUnit.Text = PWTranslate.Usage(actualUsage, out useUsage);
                 tbUsage.Value = (actualUsage < 0.0 ? -useUsage : useUsage);
@@ -502,7 +502,7 @@ namespace Valnelix.UI.Popups {
             btSchedule.Enabled = (tbSchedule.Text != "");
             // Only electricity appliances can be marked as producers, judged by the first
             // appliance.
-            if ((_appliances[0].TariffType & 0xFF) != (int)PWEnum.LogDataType.ElectricityUsage) {
+            if ((_appliances[0].TariffType & PWEnum.LOGDATATYPE_USING_MASK) != (int)PWEnum.LogDataType.ElectricityUsage) {
                 ckProducesEnergy.Enabled = false;
             }
             // The refresh interval grows by one second per appliance and is clamped to 5 to 60
@@ -620,11 +620,11 @@ namespace Valnelix.UI.Popups {
                                 usedAsProducer = true;
                                 // Bit 0x100 selects the production variant of the log type.
                                 // Masking with 0xFF clears it.
-                                useType |= 0x100;
+                                useType |= PWEnum.LOGDATATYPE_PRODUCING;
                                 break;
                             case CheckState.Unchecked:
                                 usedAsProducer = false;
-                                useType &= 0xFF;
+                                useType &= PWEnum.LOGDATATYPE_USING_MASK;
                                 break;
                             case CheckState.Indeterminate:
                                 break;
