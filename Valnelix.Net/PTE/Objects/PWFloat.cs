@@ -70,7 +70,7 @@ namespace Valnelix.Net.PTE.Objects {
 
 		public override bool Equals(IPWValue val2) {
 			try {
-				return (double)Float == ToFloat(val2);
+				return Float == ToFloat(val2);
 			}
 			catch {
 				return false;
