@@ -62,10 +62,10 @@ namespace Valnelix.Net.PTE.Objects {
 		}
 
 		public override int CompareTo(object y) {
-			var isNum = y as PWFloat;
+			var other = y as PWFloat;
 			// Anything that is not a PWFloat sorts before this number.
-			if (isNum == null) return -1;
-			return Float.CompareTo(isNum.Float);
+			if (other == null) return -1;
+			return Float.CompareTo(other.Float);
 		}
 
 		public override bool Equals(IPWValue val2) {
