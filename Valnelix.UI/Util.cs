@@ -840,14 +840,14 @@ namespace Valnelix.UI
 			// switched, even appliances that were already approved.
 			if (PWSettings.JpFollowRegulations)
 			{
-				List<PWAppliance> swagg = new List<PWAppliance>(appls.Count);
+				List<PWAppliance> toSwitch = new List<PWAppliance>(appls.Count);
 				foreach (PWAppliance appl in appls)
 				{
 					// JpIsHazardous counts an unset state as hazardous, so only appliances marked
 					// not hazardous are added here. One with an unset state is added below only
 					// after a "No" answer.
 					if (!appl.JpIsHazardous)
-						swagg.Add(appl);
+						toSwitch.Add(appl);
 
 					if (appl.JpHazardousState == "")
 					{
@@ -856,13 +856,13 @@ namespace Valnelix.UI
 						if (res != DialogResult.Cancel)
 						{
 							if (res == DialogResult.No)
-								swagg.Add(appl);
+								toSwitch.Add(appl);
 						}
 						else
 							return;
 					}
 				}
-				PWCore.SwitchAppliances(swagg, switchon);
+				PWCore.SwitchAppliances(toSwitch, switchon);
 			}
 			else
 				PWCore.SwitchAppliances(appls, switchon);
