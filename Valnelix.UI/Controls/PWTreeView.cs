@@ -200,7 +200,7 @@ namespace Valnelix.UI.Controls
             private set;
         }
         PWMenu.ContextMenuItem _enabledItems;
-        TreeNode _nodeToeEdit;
+        TreeNode _nodeToEdit;
         /// <summary>
         /// The tick begins editing whatever SelectedNode is at that moment.
         /// </summary>
@@ -209,7 +209,7 @@ namespace Valnelix.UI.Controls
             // _tmcmd picks the tick action: 0 begins an edit, 1 sets LabelEdit. There is one
             // timer, so a later call overwrites the pending action.
             _tmcmd = 0;
-            _nodeToeEdit = nd;
+            _nodeToEdit = nd;
             tmDelayedEdit.Interval = 200;
             tmDelayedEdit.Start();
         }
