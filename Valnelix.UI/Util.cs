@@ -942,8 +942,7 @@ namespace Valnelix.UI
 			if (lvi == null || lvi.ListView == null)
 				return null;
 
-			PWClassObject obj = lvi.Tag is PWClassObject ? lvi.Tag as PWClassObject : (lvi.ListView as PWListView).GetObject(lvi);
-			return obj;
+			return lvi.Tag is PWClassObject ? lvi.Tag as PWClassObject : (lvi.ListView as PWListView).GetObject(lvi);
 		}
 
 		public static string GetType(ListViewItem lvi)

@@ -826,15 +826,13 @@ namespace Valnelix.UI.Popups
         public static bool ShowSettings(Control parent, PWClassObject obj)
         {
             EventScriptTestPopup dlg = CreateEventScriptTestPopup(parent, obj, false);
-            bool saved = ShowSettings(parent, obj, dlg);
-            return saved;
+            return ShowSettings(parent, obj, dlg);
         }
 
         public static bool ShowSettings(Control parent, PWClassObject obj, bool ro)
         {
             EventScriptTestPopup dlg = CreateEventScriptTestPopup(parent, obj, ro);
-            bool saved = ShowSettings(parent, obj, dlg);
-            return saved;
+            return ShowSettings(parent, obj, dlg);
         }
 
         public static EventScriptTestPopup CreateEventScriptTestPopup(Control parent, PWClassObject obj, bool ro)

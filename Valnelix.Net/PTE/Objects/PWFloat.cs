@@ -104,8 +104,7 @@ namespace Valnelix.Net.PTE.Objects {
 				return null;
 			}
 			if (oper == "=>") {
-				var elem = new PWArrayElement(null, _value, obj2);
-				return elem;
+				return new PWArrayElement(null, _value, obj2);
 			}
 			double val = ToFloat(obj2);
 			// Comparisons and arithmetic treat a non-numeric operand as 0, but == and != use the

@@ -369,8 +369,7 @@ namespace Valnelix.Net.PTE.Parser
         {
             _script.SkipChar();
             string name = _script.NextWord;
-            IPWValue tmpContext = _parser.Get(name);
-            return tmpContext;
+            return _parser.Get(name);
         }
 
         public IPWValue Operate(IPWValue obj, IPWValue obj2, string oper)
