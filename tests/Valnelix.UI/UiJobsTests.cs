@@ -14,7 +14,7 @@ using Xunit;
 namespace Valnelix.Tests.UI
 {
     /// <summary>
-    /// The jobs of 012 on the real forms under Xvfb. The Dal keeps one static connection, so
+    /// The jobs of Valnelix.UI on the real forms under Xvfb. The Dal keeps one static connection, so
     /// these tests share the Dal tests' collection.
     /// </summary>
     [Collection("Valnelix.Dal")]
