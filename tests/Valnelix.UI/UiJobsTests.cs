@@ -126,7 +126,7 @@ namespace Valnelix.Tests.UI
             return saved;
         }
 
-        private static PWModule Meter(int type, string name)
+        private static PWModule StoredModule(int type, string name)
         {
             PWModule mod = PWCore.AddNewModule(type, name);
             mod.Name = name;
@@ -163,9 +163,9 @@ namespace Valnelix.Tests.UI
                     case "group": obj = PWCore.AddNewGroup("Lights", null); break;
                     case "room": obj = PWCore.AddNewRoom("Kitchen", null); break;
                     case "schedule": obj = PWCore.AddNewSchedule("Night"); break;
-                    case "trigger": obj = PWTrigger.CreateFromModule(Meter(PWModule.TYPE_SWITCH, "000D6F0000112233"), 1, null); break;
-                    case "module": obj = Meter(PWModule.TYPE_NR, "000D6F0000AABBCC"); break;
-                    case "scan": obj = Meter(PWModule.TYPE_SCAN, "000D6F0000445566"); break;
+                    case "trigger": obj = PWTrigger.CreateFromModule(StoredModule(PWModule.TYPE_SWITCH, "000D6F0000112233"), 1, null); break;
+                    case "module": obj = StoredModule(PWModule.TYPE_NR, "000D6F0000AABBCC"); break;
+                    case "scan": obj = StoredModule(PWModule.TYPE_SCAN, "000D6F0000445566"); break;
                     case "network":
                         PWNetwork netw = PWNetwork.Get(0);
                         netw.Name = "Home";
@@ -173,12 +173,12 @@ namespace Valnelix.Tests.UI
                         netw.Store();
                         obj = netw;
                         break;
-                    case "p1meter": obj = Meter(PWModule.TYPE_EMETER, "P1 meter"); break;
-                    case "modbusmeter": obj = Meter(PWModule.TYPE_MODBUSMETER, "Modbus meter"); break;
-                    case "combinedmeter": obj = Meter(PWModule.TYPE_COMBIMETER, "Combined meter"); break;
-                    case "enoceansensor": obj = Meter(PWModule.TYPE_ENOCEAN_T, "EN0180A1B2"); break;
+                    case "p1meter": obj = StoredModule(PWModule.TYPE_EMETER, "P1 meter"); break;
+                    case "modbusmeter": obj = StoredModule(PWModule.TYPE_MODBUSMETER, "Modbus meter"); break;
+                    case "combinedmeter": obj = StoredModule(PWModule.TYPE_COMBIMETER, "Combined meter"); break;
+                    case "enoceansensor": obj = StoredModule(PWModule.TYPE_ENOCEAN_T, "EN0180A1B2"); break;
                     default:
-                        PWModule sub = Meter(PWModule.TYPE_SUBMETER, "Sub meter");
+                        PWModule sub = StoredModule(PWModule.TYPE_SUBMETER, "Sub meter");
                         PWGateway gw = PWGateway.Get(0);
                         gw.Name = "Smile";
                         gw.Type = "smile2";
@@ -219,7 +219,7 @@ namespace Valnelix.Tests.UI
             string db = UiHelper.OpenNewDatabase(_dir);
             try
             {
-                PWModule sub = Meter(PWModule.TYPE_SUBMETER, "Sub meter");
+                PWModule sub = StoredModule(PWModule.TYPE_SUBMETER, "Sub meter");
                 sub.LogInterval = 15;
                 sub.Store();
                 PWGateway gw = PWGateway.Get(0);
