@@ -44,7 +44,7 @@ namespace Valnelix.Net
             }
             _thread.Priority = ThreadPriority.Lowest;
 
-            HttpServer m = (HttpServer)((Object[])data)[0];
+            HttpServer server = (HttpServer)((Object[])data)[0];
             int wIx = (int)((Object[])data)[1];
 
             lock (_instances)
@@ -64,23 +64,23 @@ namespace Valnelix.Net
             {
                 HttpListenerContext ctx = null;
 
-                while (!m._quit)
+                while (!server._quit)
                 {
                     // The one-second timeout lets the loop recheck _quit even when no signal
                     // arrives.
-                    m._newctxsignal.WaitOne(1000,true);
+                    server._newctxsignal.WaitOne(1000,true);
 
-                    while (!m._quit && m._requestQueue.Count > 0)
+                    while (!server._quit && server._requestQueue.Count > 0)
                     {
-                        lock (m._requestQueue)
+                        lock (server._requestQueue)
                         {
                             // Checked again under the lock, since another worker may have emptied
                             // the queue after the unlocked Count test.
-                            if (m._requestQueue.Count == 0)
+                            if (server._requestQueue.Count == 0)
                             {
                                 break;
                             }
-                            ctx = m._requestQueue.Dequeue();
+                            ctx = server._requestQueue.Dequeue();
                             if (ctx == null)
                             {
                                 break;
@@ -88,7 +88,7 @@ namespace Valnelix.Net
                         }
                         try
                         {
-                            m.HandleRequest(ctx);
+                            server.HandleRequest(ctx);
                         }
                         catch (Exception ex)
                         {
