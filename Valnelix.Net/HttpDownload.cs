@@ -16,7 +16,7 @@ namespace Valnelix.Net
         private volatile bool _cancel;
 
         public HttpDownload()
-            : this((IPWPercentageIndicator)null)
+            : this(null)
         {
         }
 
