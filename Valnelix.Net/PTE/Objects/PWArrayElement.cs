@@ -19,11 +19,11 @@ namespace Valnelix.Net.PTE.Objects {
 		public PWArray Owner;
 		
 		public int CompareTo(object y) {
-			var isElem = y as PWArrayElement;
-			if (isElem == null) return -1;
-			int comp = (Key == null && isElem.Key == null) ? Index.CompareTo(isElem.Index) : string.Compare(Key, isElem.Key);
+			var other = y as PWArrayElement;
+			if (other == null) return -1;
+			int comp = (Key == null && other.Key == null) ? Index.CompareTo(other.Index) : string.Compare(Key, other.Key);
 			if (comp != 0) return comp;
-			return Value.CompareTo(isElem.Value);
+			return Value.CompareTo(other.Value);
 		}
 
 		// Construction
