@@ -14,8 +14,8 @@ namespace Valnelix.UI.Popups
         /// Shared by all instances; the constructor captures them once from the designer images,
         /// then they are swapped between buttons to show the switch action.
         /// </summary>
-        private static Image _imLapOn;
-        private static Image _imLapOff;
+        private static Image _imLampOn;
+        private static Image _imLampOff;
         /// <summary>
         /// Re-entry guard: while true, both Update methods return at once, so value changes they
         /// cause do not start another update.
@@ -32,12 +32,12 @@ namespace Valnelix.UI.Popups
             InitializeComponent();
 
             // lamp images
-            if (_imLapOn == null)
+            if (_imLampOn == null)
             {
                 // The designer gives btLampLo the off image and btLampHi the on image, so these
                 // two become the off and on images.
-                _imLapOff = btLampLo.Image;
-                _imLapOn = btLampHi.Image;
+                _imLampOff = btLampLo.Image;
+                _imLampOn = btLampHi.Image;
             }
 
             // setup the select of measurement frequency
@@ -170,8 +170,8 @@ namespace Valnelix.UI.Popups
             pnSenseAdvancedBoudaries.Enabled = (type.StartsWith("tem") || type.StartsWith("hum")); // enable number oly on tem/hum, not on boundary type none
 
             bool ison = (actn != null && actn.ToString() == "on");
-            btAdvancedLampLo.Image = ison ? _imLapOff : _imLapOn;
-            btAdvancedLampHi.Image = ison ? _imLapOn : _imLapOff;
+            btAdvancedLampLo.Image = ison ? _imLampOff : _imLampOn;
+            btAdvancedLampHi.Image = ison ? _imLampOn : _imLampOff;
 
             tbSenseBoundaryMax.Text = trSenseBoundaryMax.Value.ToString();
             tbSenseBoundaryMin.Text = trSenseBoundaryMin.Value.ToString();
@@ -244,8 +244,8 @@ namespace Valnelix.UI.Popups
             tbSenseSimpleBoundary.Text = trSenseSimpleBoundary.Value.ToString();
 
             // set the lamps state
-            btLampLo.Image = switchon ? _imLapOff : _imLapOn;
-            btLampHi.Image = switchon ? _imLapOn : _imLapOff;
+            btLampLo.Image = switchon ? _imLampOff : _imLampOn;
+            btLampHi.Image = switchon ? _imLampOn : _imLampOff;
 
             _isUpdating = false;
         }
