@@ -1172,20 +1172,20 @@ namespace Valnelix.UI
 							// type. Types not listed show nothing.
 							switch( mod.Type)
 							{
-								case 5:
+								case PWModule.TYPE_SENSE:
 									s = String.Format( "{0} {1}", mod.FormattedTemperature, mod.FormattedHumidity);
 									break;
-								case 1002:
-								case 1003:
+								case PWModule.TYPE_WMETER:
+								case PWModule.TYPE_GMETER:
 									s = _mainForm._F( "{{0:0.00} m³}", mod.TotalUsage);
 									break;
-								case 1005:
+								case PWModule.TYPE_PULSEMETER:
 									s = PWTranslate.UsageW( mod.PowerUsage);
 									break;
-								case 2002:
+								case PWModule.TYPE_ENOCEAN_CO2T:
 									s = String.Format( "{0} {1}", _mainForm._F( "{{0:0} ppm}", mod.CO2ppm), mod.FormattedTemperature);
 									break;
-								case 2005:
+								case PWModule.TYPE_ENOCEAN_T:
 									s = mod.FormattedTemperature;
 									break;
 								default:
@@ -1427,7 +1427,7 @@ namespace Valnelix.UI
 						PWCore.LeaveNetwork(mod);
 					}
 					break;
-				case 0: // circle network
+				case PWModule.TYPE_MC: // circle network
 					if( mod.Online)
 					{
 						PWMessageBox.Show( _mainForm,
@@ -1448,7 +1448,7 @@ namespace Valnelix.UI
 					}
 					mod.Delete();
 					break;
-				case 1: // NC
+				case PWModule.TYPE_NC: // NC
 					// An NC that is online, or that is still set as its network's NC, is refused.
 					// Otherwise the network's NC reference is cleared before the module is
 					// deleted.
@@ -1462,11 +1462,11 @@ namespace Valnelix.UI
 						mod.Network.NC = null;
 					mod.Delete();
 					break;
-				case 2:
-				case 3:
-				case 5:
-				case 6:
-				case 100:
+				case PWModule.TYPE_NR:
+				case PWModule.TYPE_SWITCH:
+				case PWModule.TYPE_SENSE:
+				case PWModule.TYPE_SCAN:
+				case PWModule.TYPE_LGZED:
 					// Power or Sense
 					AcceptModulesThread.RemoveAllowed(mod.Network, mod.MACAddress);
 
@@ -1564,9 +1564,9 @@ namespace Valnelix.UI
 						return prechoice;
 					}
 					break;
-				case 2000:
-				case 2001:
-				case 2002:
+				case PWModule.TYPE_ENOCEAN:
+				case PWModule.TYPE_ENOCEAN_SWITCH:
+				case PWModule.TYPE_ENOCEAN_CO2T:
 					// Enocean Module
 					res = (prechoice == DialogResult.None
 						   ? PWMessageBox.Show( _mainForm,
@@ -1614,11 +1614,11 @@ namespace Valnelix.UI
 					{
 						switch (mod.Type)
 						{
-							case 1001:
+							case PWModule.TYPE_MODBUSEMETER:
 								PWGateway gway = mod.Gateway;
 
 								break;
-							case 1004:
+							case PWModule.TYPE_MODBUSMETER:
 								XmlDocument xd = new XmlDocument();
 								xd.Load(PWSettings.ModBusConfigFolder + "ModbusMeters.xml");
 								

@@ -708,7 +708,7 @@ namespace Valnelix.UI.Popups
             if (mod != _module)
                 return;
 
-            if (mod.Type != 1009)
+            if (mod.Type != PWModule.TYPE_COMBIMETER)
                 return;
 
             // Positive PowerUsage is shown as usage and negative as production; both boxes reject

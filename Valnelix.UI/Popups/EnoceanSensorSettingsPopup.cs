@@ -145,10 +145,10 @@ namespace Valnelix.UI.Popups
       // other type the label keeps its previous text.
       switch (mod.Type)
       {
-        case 2002:
+        case PWModule.TYPE_ENOCEAN_CO2T:
           lbMeasuredValue.Text = string.Format("{0:0} ppm/{1:.0} °C", mod.CO2ppm, mod.Temperature);
           break;
-        case 2005:
+        case PWModule.TYPE_ENOCEAN_T:
           // Readings of 1000 °C or more are shown as empty rather than as a temperature.
           lbMeasuredValue.Text = mod.Temperature < 1000.0 ? string.Format("{0:0} °C", mod.Temperature) : "";
           break;

@@ -186,14 +186,14 @@ namespace Valnelix.UI.Popups
 
                     switch (module.Type)
                     {
-                        case 1001:
-                        case 1002:
-                        case 1003:
+                        case PWModule.TYPE_EMETER:
+                        case PWModule.TYPE_WMETER:
+                        case PWModule.TYPE_GMETER:
                             // Module types 1001 to 1003 share the P1 meter dialog.
                             dlg = new P1MeterSettingsPopup(module);
                             break;
 
-                        case 1004:
+                        case PWModule.TYPE_SUBMETER:
                             // Type 1004 depends on the gateway: a "smile2" gateway gets the
                             // sub-meter dialog, any other or missing gateway gets the ModBus
                             // dialog.
@@ -207,7 +207,7 @@ namespace Valnelix.UI.Popups
                             }
                             break;
 
-                        case 1009:
+                        case PWModule.TYPE_COMBIMETER:
                             dlg = new CombinedMeterSettingsPopup(module);
                             break;
 
