@@ -879,8 +879,8 @@ namespace Valnelix.UI.Popups
                 return;
             switch ((int)e.KeyChar)
             {
-                case 13: btSave_Click(null, null); break;
-                case 27: btClose_Click(null, null); break;
+                case (int)Keys.Enter: btSave_Click(null, null); break;
+                case (int)Keys.Escape: btClose_Click(null, null); break;
                 default: return;
             }
             e.Handled = true;
