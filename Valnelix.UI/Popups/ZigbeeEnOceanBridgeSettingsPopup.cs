@@ -54,7 +54,7 @@ namespace Valnelix.UI.Popups
 
 			// Any other module type closes the dialog before the event handlers are attached, so
 			// Exit has nothing of this form to detach.
-			if (mod.RealType != 9)
+			if (mod.RealType != PWModule.TYPE_STZE)
 			{
 				Close();
 				return;
