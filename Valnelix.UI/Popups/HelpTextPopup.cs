@@ -67,7 +67,7 @@ namespace Valnelix.UI.Popups
 
         private void HelpTextPopup_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == (char)27)
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 e.Handled = true;
                 Close();

@@ -291,11 +291,11 @@ namespace Valnelix.UI.Popups
 
             switch (e.KeyChar)
             {
-                case (char)13:      // Enter
+                case (char)Keys.Enter:
                     btSave_Click(null, null);
                     break;
 
-                case (char)27:      // Esc
+                case (char)Keys.Escape:
                     btClose_Click(null, null);
                     break;
 
