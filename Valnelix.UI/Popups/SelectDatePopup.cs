@@ -64,11 +64,11 @@ namespace Valnelix.UI.Popups
 		{
 			switch (e.KeyChar)
 			{
-				case (char)(int)Keys.Escape:
+				case (char)Keys.Escape:
 					((Form)sender).DialogResult = DialogResult.Cancel;
 					((Form)sender).Close();
 					break;
-				case (char)(int)Keys.Enter:
+				case (char)Keys.Enter:
 					((Form)sender).DialogResult = DialogResult.OK;
 					((Form)sender).Close();
 					break;
