@@ -157,8 +157,7 @@ namespace Valnelix.UI.Popups
 
     private void cbSensorType_SelectedIndexChanged(object sender, EventArgs e)
     {
-      PWEnum.SwitchState state = (PWEnum.SwitchState)0;
-      this.lbImage.ImageKey = PWImages.Util.MakeStatusIcon(this.lbImage.ImageList, "type_" + cbSensorType.SelectedValue.ToString(), state, false);
+      this.lbImage.ImageKey = PWImages.Util.MakeStatusIcon(this.lbImage.ImageList, "type_" + cbSensorType.SelectedValue.ToString(), PWEnum.SwitchState.None, false);
     }
 
     protected override bool Save()
