@@ -36,7 +36,7 @@ namespace Valnelix.Tests.Net
         }
 
         /// <summary>
-        /// As 003's PWWebServer drives it: an authentication handler checking the basic identity,
+        /// As Valnelix.Core's PWWebServer drives it: an authentication handler checking the basic identity,
         /// a request handler writing the page, the realm set after construction, then Quit.
         /// </summary>
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 namespace Valnelix.Tests.Net
 {
     /// <summary>
-    /// Renders .pte templates the way 003's PWWebServer.Parse drives its PWPteParser: preprocess,
+    /// Renders .pte templates the way Valnelix.Core's PWWebServer.Parse drives its PWPteParser: preprocess,
     /// cache, Run, Flush.
     /// </summary>
     public class PteTemplateTests : IDisposable
