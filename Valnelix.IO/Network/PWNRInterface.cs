@@ -190,7 +190,7 @@ namespace Valnelix.IO.Network
                 {
                     expectedScheduleInHex += "0000";
                 }
-                else if (expectedSchedule[i] > 0 && expectedSchedule[i] < 65535)
+                else if (expectedSchedule[i] > 0 && expectedSchedule[i] < ushort.MaxValue)
                 {
                     double CorrectedPulses = CalcPulses.WattToCorrectedPulses(expectedSchedule[i], PowerConsumptionTimeSpan.OneSecond);
 
@@ -375,7 +375,7 @@ namespace Valnelix.IO.Network
                     {
                         scheduleArray[i][x] = "0000";
                     }
-                    else if (pvSchedule[scheduleArrayCopyCounter] > 0 && pvSchedule[scheduleArrayCopyCounter] < 65535)
+                    else if (pvSchedule[scheduleArrayCopyCounter] > 0 && pvSchedule[scheduleArrayCopyCounter] < ushort.MaxValue)
                     {
                         double correctedPulses = CalcPulses.WattToCorrectedPulses(pvSchedule[scheduleArrayCopyCounter], PowerConsumptionTimeSpan.OneSecond);
                         ushort UncorrectedPulses = (ushort)CalcPulses.UncorrectPulses(
@@ -405,7 +405,7 @@ namespace Valnelix.IO.Network
         {
             // This accepts -1 through 65535 inclusive, a wider range than the per-slot schedule
             // methods accept. The value is passed on without conversion to pulses.
-            if ((scheduleValue < -1) || (scheduleValue > 65535))
+            if ((scheduleValue < -1) || (scheduleValue > ushort.MaxValue))
             {
                 Module.NetworkInterface.LogMessage("ScheduleValue parameter invalid", PWMessageType.IOException);
                 throw new ArgumentException("ScheduleValue parameter invalid");

@@ -27,7 +27,7 @@ namespace Valnelix.IO.Commands.V22
         /// <summary>
         /// 84 load parts plus 42 send parts gives 126.
         /// </summary>
-        private ushort _partCount       = 84 + 42;
+        private ushort _partCount       = _loadTableSize + _sendTableSize;
         private ushort _partIndex;
 
         private string Data = string.Empty;
