@@ -294,7 +294,7 @@ namespace Valnelix.IO.Utilities
 
 			byte[] bytes = GetBytes(pvValue, out discarded);
 			bytes = ReverseBytes(bytes);
-			value = (Int16)System.BitConverter.ToInt16(bytes, 0);
+			value = System.BitConverter.ToInt16(bytes, 0);
 			return value;
 		}
 
@@ -318,7 +318,7 @@ namespace Valnelix.IO.Utilities
 
 			byte[] bytes = GetBytes(pvValue, out discarded);
 			bytes = ReverseBytes(bytes);
-			value = (UInt32)System.BitConverter.ToUInt32(bytes, 0);
+			value = System.BitConverter.ToUInt32(bytes, 0);
 			return value;
 		}
 
@@ -344,7 +344,7 @@ namespace Valnelix.IO.Utilities
 
 			byte[] bytes = GetBytes(pvValue, out discarded);
 			bytes = ReverseBytes(bytes);
-			value = (Int32)System.BitConverter.ToInt32(bytes, 0);
+			value = System.BitConverter.ToInt32(bytes, 0);
 			return value;
 		}
 
@@ -402,7 +402,7 @@ namespace Valnelix.IO.Utilities
 			int discarded = 0;
 			byte[] bytes = GetBytes(pvValue, out discarded);
 			bytes = ReverseBytes(bytes);
-			value = (Single)System.BitConverter.ToSingle(bytes, 0);
+			value = System.BitConverter.ToSingle(bytes, 0);
 			return value;
 		}
 
@@ -461,7 +461,7 @@ namespace Valnelix.IO.Utilities
 			if (pvBytes.Length != 4)
 				return null;
 			int timeSinceEpoch = 0;
-			timeSinceEpoch = (int)System.BitConverter.ToInt32(pvBytes, 0);
+			timeSinceEpoch = System.BitConverter.ToInt32(pvBytes, 0);
 			return DateTimeCalc.UnixDateSecondsToUtcDateTime(timeSinceEpoch);
 		}
 

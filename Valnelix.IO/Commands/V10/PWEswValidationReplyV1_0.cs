@@ -31,7 +31,7 @@ namespace Valnelix.IO.Commands.V10
         {
             // Exactly 24 characters: a 16-digit MAC plus an 8-character date field.
             if (this.ReceivedProtocol.Data.Length != 24) throw new FormatException();
-            object[] tData = new object[] { (UInt64)0, (DateTime)default(DateTime) };
+            object[] tData = new object[] { (UInt64)0, default(DateTime) };
             tData = PWCommandFactory.Instance.ParseData(this.ReceivedProtocol.Data, tData);
             // A date that cannot be parsed comes back as null and is stored as MinValue instead.
             if (tData[1] == null) tData[1] = DateTime.MinValue;

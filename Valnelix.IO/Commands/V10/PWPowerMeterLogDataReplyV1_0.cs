@@ -43,7 +43,7 @@ namespace Valnelix.IO.Commands.V10
             }
             else
             {
-                object[] tData2 = new object[] { (UInt64)0, (Byte)0, (Byte)0, (UInt16)0, (Int32)0, (UInt32)0 };
+                object[] tData2 = new object[] { (UInt64)0, (Byte)0, (Byte)0, (UInt16)0, 0, (UInt32)0 };
                 tData2 = PWCommandFactory.Instance.ParseData(ReceivedProtocol.Data, tData2);
                 // Year, month and minutes of the month, e.g. 13, 2, 1500 gives 2013-02-02 01:00
                 // UTC.

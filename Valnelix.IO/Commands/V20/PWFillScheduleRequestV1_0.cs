@@ -66,7 +66,7 @@ namespace Valnelix.IO.Commands.V20
                     Double HasValue = CalcPulses.WattToCorrectedPulses(_switchValue, PowerConsumptionTimeSpan.OneSecond);
                     // Watts are turned into corrected pulses per second, then the calibration is
                     // undone to get the raw value the device compares against.
-                    UInt16 tValue = (UInt16)CalcPulses.UncorrectPulses(HasValue, PowerConsumptionTimeSpan.OneSecond, PowerConsumptionTimeSpan.OneSecond, ((PWNRInterface)Interface).Calibration.OffsetNoise, ((PWNRInterface)Interface).Calibration.OffsetTotal, ((PWNRInterface)Interface).Calibration.GainA, ((PWNRInterface)Interface).Calibration.GainB);
+                    UInt16 tValue = (UInt16)CalcPulses.UncorrectPulses(HasValue, PowerConsumptionTimeSpan.OneSecond, PowerConsumptionTimeSpan.OneSecond, Interface.Calibration.OffsetNoise, Interface.Calibration.OffsetTotal, Interface.Calibration.GainA, Interface.Calibration.GainB);
 
                     this._hexSwitchValue = PWHexEncoding.UInt16ToHexString(tValue);
                 }
