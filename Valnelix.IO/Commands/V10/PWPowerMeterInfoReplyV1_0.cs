@@ -61,16 +61,16 @@ namespace Valnelix.IO.Commands.V10
                                                                PowerConsumptionTimeSpan.OneSecond,
                                                                PowerConsumptionTimeSpan.OneHour, test.Calibration);
 
-                    var correctedPulsesConv = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
+                    var watt1 = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
 
                     correctedPulses = CalcPulses.CorrectPulses((UInt16)candidateReturnValue[2],
                                                                PowerConsumptionTimeSpan.EightSeconds,
                                                                PowerConsumptionTimeSpan.OneHour, test.Calibration);
                     
-                    var correctedPulsesConv2 = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
+                    var watt8 = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
 
                     // The last argument is always 0 here.
-                    Result = new PWPowerMeterInfoResult(correctedPulsesConv, correctedPulsesConv2, (UInt32)candidateReturnValue[3], 0);
+                    Result = new PWPowerMeterInfoResult(watt1, watt8, (UInt32)candidateReturnValue[3], 0);
                     ReceivedProtocol.ReceivedMac = (UInt64)candidateReturnValue[0];
                 }
             }

@@ -77,12 +77,12 @@ namespace Valnelix.IO.Commands.V20
                     // Each pulse count is corrected from its own span (one or eight seconds) to a
                     // one-hour basis before conversion to watts.
                     correctedPulses = CalcPulses.CorrectPulses((short)parsedData[1], PowerConsumptionTimeSpan.OneSecond, PowerConsumptionTimeSpan.OneHour, targetModuleNR.Calibration);
-                    double pulses1s = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
+                    double watt1 = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
 
                     correctedPulses = CalcPulses.CorrectPulses((short)parsedData[2], PowerConsumptionTimeSpan.EightSeconds, PowerConsumptionTimeSpan.OneHour, targetModuleNR.Calibration);
-                    double pulses8s = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
+                    double watt8 = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
 
-                    this.Result = new PWPowerMeterInfoResult(pulses1s, pulses8s, (UInt32)parsedData[3], (UInt32)parsedData[4]);
+                    this.Result = new PWPowerMeterInfoResult(watt1, watt8, (UInt32)parsedData[3], (UInt32)parsedData[4]);
                     // ReceivedMac is set only when a result was produced.
                     this.ReceivedProtocol.ReceivedMac = (ulong)parsedData[0];
                 }
