@@ -45,8 +45,8 @@ namespace Valnelix.IO.Commands.V10
             {
                 if (module.Specialized != null && module.Specialized is PWNRInterface)
                 {
-                    var test = (PWNRInterface)module.Specialized;
-                    if (test.Calibration == null)
+                    var targetModuleNR = (PWNRInterface)module.Specialized;
+                    if (targetModuleNR.Calibration == null)
                     {
                         return;
                     }
@@ -59,13 +59,13 @@ namespace Valnelix.IO.Commands.V10
                     // watts.
                     correctedPulses = CalcPulses.CorrectPulses((UInt16)candidateReturnValue[1],
                                                                PowerConsumptionTimeSpan.OneSecond,
-                                                               PowerConsumptionTimeSpan.OneHour, test.Calibration);
+                                                               PowerConsumptionTimeSpan.OneHour, targetModuleNR.Calibration);
 
                     var watt1 = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
 
                     correctedPulses = CalcPulses.CorrectPulses((UInt16)candidateReturnValue[2],
                                                                PowerConsumptionTimeSpan.EightSeconds,
-                                                               PowerConsumptionTimeSpan.OneHour, test.Calibration);
+                                                               PowerConsumptionTimeSpan.OneHour, targetModuleNR.Calibration);
                     
                     var watt8 = CalcPulses.CorrectedPulsesToWatt(correctedPulses);
 
