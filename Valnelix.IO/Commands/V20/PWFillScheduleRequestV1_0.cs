@@ -63,10 +63,10 @@ namespace Valnelix.IO.Commands.V20
                 if (_switchValue > 0 && _switchValue < UInt16.MaxValue)
                 {
                     PWNRInterface Interface = (PWNRInterface)this.RequestProtocol.Sender.Specialized;
-                    Double HasValue = CalcPulses.WattToCorrectedPulses(_switchValue, PowerConsumptionTimeSpan.OneSecond);
+                    Double correctedPulses = CalcPulses.WattToCorrectedPulses(_switchValue, PowerConsumptionTimeSpan.OneSecond);
                     // Watts are turned into corrected pulses per second, then the calibration is
                     // undone to get the raw value the device compares against.
-                    UInt16 tValue = (UInt16)CalcPulses.UncorrectPulses(HasValue, PowerConsumptionTimeSpan.OneSecond, PowerConsumptionTimeSpan.OneSecond, Interface.Calibration.OffsetNoise, Interface.Calibration.OffsetTotal, Interface.Calibration.GainA, Interface.Calibration.GainB);
+                    UInt16 tValue = (UInt16)CalcPulses.UncorrectPulses(correctedPulses, PowerConsumptionTimeSpan.OneSecond, PowerConsumptionTimeSpan.OneSecond, Interface.Calibration.OffsetNoise, Interface.Calibration.OffsetTotal, Interface.Calibration.GainA, Interface.Calibration.GainB);
 
                     this._hexSwitchValue = PWHexEncoding.UInt16ToHexString(tValue);
                 }
