@@ -588,7 +588,7 @@ namespace Valnelix.IO.Ports
             if (!IsOpen) return;
             try
             {
-                Boolean timedOut = false;
+                Boolean readCompleted = false;
                 
                 IAsyncResult asyncResultRead = null;
                 // The write is not awaited. DataSent is raised from the callback, possibly on
@@ -607,9 +607,9 @@ namespace Valnelix.IO.Ports
                 // CommandTimeout of 0 the wait does not block, so unless a reply is already
                 // waiting the timeout event is raised at once. InfiniteTimeout (-1) waits for as
                 // long as the reply takes.
-                timedOut = asyncResultRead.AsyncWaitHandle.WaitOne(CommandTimeout, false);
+                readCompleted = asyncResultRead.AsyncWaitHandle.WaitOne(CommandTimeout, false);
 
-                if (timedOut == false)
+                if (readCompleted == false)
                 {
                     OnTimeoutOccured(this, new EthernetTimeoutOccuredEventArgs(tag, buffer));
                 }
