@@ -284,7 +284,7 @@ namespace Valnelix.IO.Network
 
         private PWStackStatusResult _requestStackResult = null;
 
-        private void SendStackStatusRequestHandler2(object Sender, ulong CommandHandle, PWCommandResultEventArgs e)
+        private void OpenStackStatusRequestHandler(object Sender, ulong CommandHandle, PWCommandResultEventArgs e)
         {
             try
             {
@@ -479,7 +479,7 @@ namespace Valnelix.IO.Network
                 _requestStackResult = null;
                 _requestStackEvent.Reset();
                 testingNetworkInterface.SendStackStatusRequest(portname,
-                    SendStackStatusRequestHandler2, PWRequestPriority.High);
+                    OpenStackStatusRequestHandler, PWRequestPriority.High);
 
                 // Waits at most 1000 ms, and the return value is not used. Success is judged only
                 // by whether a stack status result arrived.
