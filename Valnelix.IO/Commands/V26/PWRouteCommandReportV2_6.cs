@@ -29,27 +29,27 @@ namespace Valnelix.IO.Commands.V26
             {
                 // The header holds the command id, the destination length in bytes, a 16-bit value
                 // and the sender's mac.
-                object[] _params = PWCommandFactory.Instance.ParseData(ReceivedProtocol.Data, 
+                object[] header = PWCommandFactory.Instance.ParseData(ReceivedProtocol.Data, 
                     new object[] { (UInt16)0, (byte)0, (UInt16)0, (ulong)0 });
       
-                UInt16 commandId = (UInt16)_params[0];
-                ulong fromMac = (ulong)_params[3];
-                this.ReceivedProtocol.ReceivedMac = (ulong)_params[3];
+                UInt16 commandId = (UInt16)header[0];
+                ulong fromMac = (ulong)header[3];
+                this.ReceivedProtocol.ReceivedMac = (ulong)header[3];
 
                 // A byte count becomes a hex-character count, for example 12 bytes become 24
                 // characters.
-                var destLen = (byte)_params[1] * 2;
+                var destLen = (byte)header[1] * 2;
                 
                 if(destLen >= 20)
                 {
                     //part of the string has already been received and parsed
                     var additionalDataLen = destLen - 20;
-                    var _param2 = PWCommandFactory.Instance.ParseData(this.ReceivedProtocol.Data.Substring(26),
+                    var additionalData = PWCommandFactory.Instance.ParseData(this.ReceivedProtocol.Data.Substring(26),
                         new object[] { new PWStringData(additionalDataLen) });
 
                     //Additional data may be actual data (like groupMac contained in a message to Broadcast groups). But old (1.9.1?) firmware may contain additional data
                     //without the actual data part of the message having a length given.
-                    object[] _params3 = new object[] {(ushort)0, new PWStringData(0)};
+                    object[] payload = new object[] {(ushort)0, new PWStringData(0)};
 
                     // The 4 extra characters hold the 16-bit length field. When they are missing,
                     // the length is zero and the payload is empty.
@@ -57,21 +57,21 @@ namespace Valnelix.IO.Commands.V26
                     {
                        // Whatever follows the length field is taken as the payload, with its size
                        // derived from the data length rather than the length field.
-                       _params3[1] = new PWStringData((this.ReceivedProtocol.Data.Length - (26 + additionalDataLen + 4)));
-                        _params3 = PWCommandFactory.Instance.ParseData(this.ReceivedProtocol.Data.Substring(26 + additionalDataLen), _params3);
+                       payload[1] = new PWStringData((this.ReceivedProtocol.Data.Length - (26 + additionalDataLen + 4)));
+                        payload = PWCommandFactory.Instance.ParseData(this.ReceivedProtocol.Data.Substring(26 + additionalDataLen), payload);
                     }
                     else
                     {
-                        _params3[0] = (UInt16)0 ;
-                        ((PWStringData)_params3[1]).SetData("");
+                        payload[0] = (UInt16)0 ;
+                        ((PWStringData)payload[1]).SetData("");
                     }
 
                     // Routed application messages get a specialised result, which the star
                     // interface later recognises by a type cast.
                     if (commandId == 0x0135)
-                        this.Result = new PWRoutedApplicationMessageResult(fromMac, commandId, (UInt16)_params[2], (UInt16)_params3[0], (PWStringData)_param2[0], (PWStringData)_params3[1]);
+                        this.Result = new PWRoutedApplicationMessageResult(fromMac, commandId, (UInt16)header[2], (UInt16)payload[0], (PWStringData)additionalData[0], (PWStringData)payload[1]);
                     else
-                        this.Result = new PWRoutedCommandResult(fromMac, commandId, (UInt16)_params[2], (UInt16)_params3[0], (PWStringData)_param2[0], (PWStringData)_params3[1]);
+                        this.Result = new PWRoutedCommandResult(fromMac, commandId, (UInt16)header[2], (UInt16)payload[0], (PWStringData)additionalData[0], (PWStringData)payload[1]);
                 }
             }
             else
