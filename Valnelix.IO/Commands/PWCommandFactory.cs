@@ -127,26 +127,26 @@ namespace Valnelix.IO.Commands
 
             // Messages starting with "OTA" skip the length and checksum checks and always map to
             // IESWSendReply.
-            Boolean is12call = false;
+            Boolean isOta = false;
             if (command.StartsWith("OTA", StringComparison.OrdinalIgnoreCase))
             {
-                is12call = true;
+                isOta = true;
             }
             // Other command codes must be exactly 4 characters.
-            if (!is12call && command.Length != 4)
+            if (!isOta && command.Length != 4)
             {
                 throw new ArgumentException("Provided commandstring too short");
             }
             // The checksum covers the command code followed by the data; a mismatch is raised
             // before any type lookup.
-            if (!is12call && CRC16.GetCRC16(command + data) != checksum)
+            if (!isOta && CRC16.GetCRC16(command + data) != checksum)
             {
                 throw new CRCCheckException(checksum + ", expected: " + CRC16.GetCRC16(command + data));
             }
 
             // Retrieve Received command Interface based on commandnotation (not a full command imp, you should giveback that Handle is needed) 
             Type requestCommand;
-            if (!is12call)
+            if (!isOta)
             {
                 // A code with no known interface yields null and the packet is rejected below.
                 requestCommand = ProtocolDefinition.Instance.GetInterfaceFromCommandNumber(command);
@@ -181,30 +181,30 @@ namespace Valnelix.IO.Commands
         internal IReceivedProtocol CreateReceivableCommandV2(string command,string NCH, string data, string checksum, PWNetworkInterface NetworkInterface)
         {
 
-            Boolean is12call = false;
+            Boolean isOta = false;
             if (command.StartsWith("OTA", StringComparison.OrdinalIgnoreCase))
             {
-                is12call = true;
+                isOta = true;
             }
-            if (!is12call && command.Length != 4)
+            if (!isOta && command.Length != 4)
             {
                 throw new ArgumentException("Provided commandstring too short");
             }
             // Other messages must carry a handle of exactly 4 characters.
-            if (!is12call && NCH.Length != 4)
+            if (!isOta && NCH.Length != 4)
             {
                 throw new ArgumentException("Provided NCHstring too short");
             }
             // In this version the handle is part of the checksummed text: command, then handle,
             // then data.
-            if (!is12call && CRC16.GetCRC16(command + NCH + data) != checksum)
+            if (!isOta && CRC16.GetCRC16(command + NCH + data) != checksum)
             {
                 throw new CRCCheckException(checksum + ", expected: " + CRC16.GetCRC16(command + NCH + data));
             }
 
             // Retrieve Received command Interface based on commandnotation (not a full command imp, you should giveback that Handle is needed) 
             Type requestCommand;
-            if (!is12call)
+            if (!isOta)
             {
                 requestCommand = ProtocolDefinition.Instance.GetInterfaceFromCommandNumber(command);
             }
@@ -224,7 +224,7 @@ namespace Valnelix.IO.Commands
             //Assigning the command string to the command
             result.Command = command;
 
-            if (!is12call)
+            if (!isOta)
             {
                 // The 4 hex characters become a 16-bit handle.
                 result.NetworkHandle = PWHexEncoding.HexStringToUInt16(NCH);
