@@ -606,8 +606,7 @@ namespace Valnelix.IO.Network
         {
             get
             {
-                List<PWNetworkInterface> lvNetList = new List<PWNetworkInterface>(NetworkDictionary.Values);
-                return lvNetList;
+                return new List<PWNetworkInterface>(NetworkDictionary.Values);
             }
         }
 

@@ -115,8 +115,7 @@ namespace Valnelix.IO.Utilities
 		{
 			if (hex.Length > 2 || hex.Length <= 0)
 				throw new ArgumentException("hex must be 1 or 2 characters in length");
-			byte newByte = byte.Parse(hex, System.Globalization.NumberStyles.HexNumber, GlobalSettings.Culture);
-			return newByte;
+			return byte.Parse(hex, System.Globalization.NumberStyles.HexNumber, GlobalSettings.Culture);
 		}
 
 

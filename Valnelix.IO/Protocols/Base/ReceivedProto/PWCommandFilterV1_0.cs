@@ -98,8 +98,7 @@ namespace Valnelix.IO.Protocols.Base.ReceivedProto
 
         public bool WaitCommandAck(int pvTimeout)
         {
-            bool res = this._CommandAckDone.WaitOne(pvTimeout, false);
-            return res;
+            return this._CommandAckDone.WaitOne(pvTimeout, false);
         }
 
         public void FinalStateReached()
