@@ -47,13 +47,13 @@ namespace Valnelix.IO.Workers
 			foreach (Match m in lvMatches)
 			{
 				var Command = m.Groups["Command"].ToString();
-				var DestinationKey = m.Groups["NetworkHandle"].ToString();
+				var NetworkHandle = m.Groups["NetworkHandle"].ToString();
 				var Data = m.Groups["Data"].ToString();
 				var CRC = m.Groups["Checksum"].ToString();
 				IReceivedProtocol lvCmd = null;
 				try
 				{
-					lvCmd = PWCommandFactory.Instance.CreateReceivableCommandV2(Command, DestinationKey, Data, CRC, this._NetworkInterface);
+					lvCmd = PWCommandFactory.Instance.CreateReceivableCommandV2(Command, NetworkHandle, Data, CRC, this._NetworkInterface);
 				}
 				catch (Exception ex)
 				{
@@ -62,7 +62,7 @@ namespace Valnelix.IO.Workers
 				if (lvCmd != null)
 				{
 					// OTA lines skip the CRC check because their checksum is fixed.
-					if (CRC16.GetCRC16(Command + DestinationKey + Data) != CRC && !Command.StartsWith("ota", StringComparison.OrdinalIgnoreCase))
+					if (CRC16.GetCRC16(Command + NetworkHandle + Data) != CRC && !Command.StartsWith("ota", StringComparison.OrdinalIgnoreCase))
 					{
 						this._NetworkInterface.LogMessage("CRC check failed, command dropped", Valnelix.IO.DataTypes.PWMessageType.IOWarning);
 						// A frame that fails the CRC is still consumed so it is never matched
