@@ -296,7 +296,7 @@ namespace Valnelix.Dal
 
             if (data.Count > 0)
             {
-                Hashtable row = data[data.Count - 1] as Hashtable;
+                Hashtable row = data[data.Count - 1];
                 // Temp data is only fetched from the last averaged main bucket onward. The ld
                 // column can come back as text, for example from SQLite.
                 startdate = row["ld"] is DateTime ? (DateTime)row["ld"] : DateTime.Parse(row["ld"].ToString());
@@ -311,7 +311,7 @@ namespace Valnelix.Dal
 
             if (data.Count > 0)
             {
-                Hashtable row = data[data.Count - 1] as Hashtable;
+                Hashtable row = data[data.Count - 1];
                 startdate = row["ld"] is DateTime ? (DateTime)row["ld"] : DateTime.Parse(row["ld"].ToString());
             }
             List<Hashtable> tmpdata = PWSensorLog.GetData(_tmptablename, rooms, startdate, enddate, interval);
@@ -323,7 +323,7 @@ namespace Valnelix.Dal
             if (tempdata.Count == 0) { return data; }
             if (data.Count == 0) { return tempdata; }
 
-            Hashtable row = data[data.Count - 1] as Hashtable;
+            Hashtable row = data[data.Count - 1];
             DateTime last = row["ld"] is DateTime ? (DateTime)row["ld"] : DateTime.Parse(row["ld"].ToString());
             DateTime ld;
             foreach (Hashtable t in tempdata)

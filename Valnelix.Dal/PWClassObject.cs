@@ -2087,7 +2087,7 @@ namespace Valnelix.Dal {
                 {
                     // When nothing matches, a new unsaved object is returned with the searched
                     // value set, ready to be stored.
-                    retVal = Get(clss, (int)0);
+                    retVal = Get(clss, 0);
                     retVal[col] = val;
                     return retVal;
                 }
@@ -2111,7 +2111,7 @@ namespace Valnelix.Dal {
 
                 if (retVal == null)
                 {
-                    retVal = Get(clss, (int)0);
+                    retVal = Get(clss, 0);
                     retVal.Name = name;
                     return retVal;
                 }
@@ -2148,7 +2148,7 @@ namespace Valnelix.Dal {
                         }
                     }
                     if (retVal == null)
-                        retVal = Get(clss, (int)0);
+                        retVal = Get(clss, 0);
                     retVal.UUId = uuid.ToUpper();
 
                     return retVal;
@@ -2190,7 +2190,7 @@ namespace Valnelix.Dal {
         {
             PWClassObject retVal = GetFromHistoryCache(clss, id, date);
             if (retVal == null)
-                return Get(clss, (int)0);
+                return Get(clss, 0);
 
             return retVal;
         }
@@ -2199,7 +2199,7 @@ namespace Valnelix.Dal {
         {
             PWClassObject retVal = GetFromHistoryCache(clss, id, firstdate, lastdate);
             if (retVal == null)
-                return Get(clss, (int)0);
+                return Get(clss, 0);
 
             return retVal;
         }
@@ -2701,7 +2701,7 @@ namespace Valnelix.Dal {
             if (retVal.Count <= 0)
                 return 0;
 
-            return (int)retVal[0];
+            return retVal[0];
         }
 
         public Hashtable GetParent(Type related)
@@ -2939,7 +2939,7 @@ namespace Valnelix.Dal {
         public bool GetParameter(string name, bool dflt) {
             // Booleans are stored as 1/0 and read as "above 0". A stored false is never written,
             // because SetParameter(bool false) clears the key.
-            return GetParameter(name, (dflt) ? (Int32)1 : (Int32)0) > 0;
+            return GetParameter(name, (dflt) ? 1 : 0) > 0;
         }
         public DateTime GetParameter(string name, DateTime dflt) {
             string sv;
@@ -3017,7 +3017,7 @@ namespace Valnelix.Dal {
             }
         }
         public void SetParameter(string name, bool value) {
-            SetParameterIf(name, value ? (Int32) 1 : (Int32) 0, value);
+            SetParameterIf(name, value ? 1 : 0, value);
         }
 
         public void ClearParameter(string name) {

@@ -370,7 +370,7 @@ namespace Valnelix.Dal
         {
             // Reading also refreshes _lastSeenDate, which LastSeenSeconds relies on; until the
             // getter or setter has run, that field is DateTime.MinValue.
-            get { return (DateTime)(_lastSeenDate = (DateTime)this["LastSeenDate"]); }
+            get { return _lastSeenDate = (DateTime)this["LastSeenDate"]; }
             set { this["LastSeenDate"] = _lastSeenDate = value; }
         }
 

@@ -557,12 +557,12 @@ namespace Valnelix.Dal
                         {
                             try
                             {
-                                row[column] = (double)reader.GetDouble(idx);
+                                row[column] = reader.GetDouble(idx);
                                 continue;
                             }
                             catch
                             {
-                                row[column] = (double)0.0;
+                                row[column] = 0.0;
                                 continue;
                             }
                         }
@@ -570,12 +570,12 @@ namespace Valnelix.Dal
                         {
                             try
                             {
-                                row[column] = (int)reader.GetInt32(idx);
+                                row[column] = reader.GetInt32(idx);
                                 continue;
                             }
                             catch
                             {
-                                row[column] = (int)0;
+                                row[column] = 0;
                                 continue;
                             }
                         }
@@ -583,7 +583,7 @@ namespace Valnelix.Dal
                         {
                             try
                             {
-                                row[column] = (DateTime)reader.GetDateTime(idx);
+                                row[column] = reader.GetDateTime(idx);
                                 continue;
                             }
                             catch
@@ -614,7 +614,7 @@ namespace Valnelix.Dal
                             }
                             catch
                             {
-                                row[column] = (double)0.0;
+                                row[column] = 0.0;
                                 continue;
                             }
                         }
@@ -627,7 +627,7 @@ namespace Valnelix.Dal
                             }
                             catch
                             {
-                                row[column] = (int)0;
+                                row[column] = 0;
                                 continue;
                             }
                         }
@@ -648,12 +648,12 @@ namespace Valnelix.Dal
                         {
                             try
                             {
-                                row[column] = (Int16)reader.GetInt16(idx);
+                                row[column] = reader.GetInt16(idx);
                                 continue;
                             }
                             catch
                             {
-                                row[column] = (int)0;
+                                row[column] = 0;
                                 continue;
                             }
                         }
@@ -693,17 +693,17 @@ namespace Valnelix.Dal
                         if (ConvertNulls)
                         {
                             if (fieldtype == typeof(Int32) || fieldtype == typeof(Int64))
-                                val = (int)0;
+                                val = 0;
                             else if (fieldtype == typeof(DateTime))
                                 val = default(DateTime);
                             else if (fieldtype == typeof(string))
                                 val = "";
                             else if (fieldtype == typeof(double) || fieldtype == typeof(float))
-                                val = (double)0.0;
+                                val = 0.0;
                             else if (fieldtype == typeof(bool))
-                                val = (bool)false;
+                                val = false;
                             else
-                                val = (int)0;
+                                val = 0;
                         }
                         else
                         {

@@ -306,7 +306,7 @@ namespace Valnelix.Dal
                     // A row is complete only when all four slots are filled.
                     if (((int)lrow["C"]) == 4)
                     {
-                        allentries.Remove((ushort)logadr);
+                        allentries.Remove(logadr);
                     }
                 }
             }

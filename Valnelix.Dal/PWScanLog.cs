@@ -155,7 +155,7 @@ namespace Valnelix.Dal
                     else
                     {
 	                    List<int> roomids = mod.GetRelatedIds(typeof(PWRoom), logdate);
-	                    roomid = roomids.Count > 0 ? (int)roomids[0] : -1;
+	                    roomid = roomids.Count > 0 ? roomids[0] : -1;
                     }
 
                     rec["RoomID"] = roomid;
@@ -788,7 +788,7 @@ namespace Valnelix.Dal
                 {
                     // The buckets are keyed by week number alone, so the same week number in
                     // different years falls into the same bucket.
-                    int subid = (int)PWFormat.WeekNumber(logdate);
+                    int subid = PWFormat.WeekNumber(logdate);
                     PWFormattedMinutesData data;
                     if (!modsub.TryGetValue(subid, out data))
                     {
@@ -845,7 +845,7 @@ namespace Valnelix.Dal
             // which may differ from the culture start day used in FormatPercentageDataPerWeek.
             for (DateTime logdate = from; logdate < until; logdate = logdate.AddMinutes(interval))
             {
-                int subid = (int)PWFormat.WeekNumber(logdate);
+                int subid = PWFormat.WeekNumber(logdate);
                 if (!result.ContainsKey(subid))
                 {
                     result[subid] = new PWFormattedMinutesData(dtype, subid);

@@ -287,7 +287,7 @@ namespace Valnelix.Dal {
             List<Hashtable> data = GetData(_tablename, mods, startdate, enddate, interval);
             if (data.Count > 0)
             {
-                Hashtable last = (Hashtable)data[data.Count - 1];
+                Hashtable last = data[data.Count - 1];
                 // Depending on the database, the bucket column can come back as a DateTime or as
                 // text, so both are handled.
                 startdate = last["ld"] is DateTime ? (DateTime)last["ld"] : DateTime.Parse(last["ld"].ToString());
@@ -302,7 +302,7 @@ namespace Valnelix.Dal {
             List<Hashtable> data = GetData(_tablename, rooms, startdate, enddate, interval);
             if (data.Count > 0)
             {
-                Hashtable last = (Hashtable)data[data.Count - 1];
+                Hashtable last = data[data.Count - 1];
                 startdate = last["ld"] is DateTime ? (DateTime)last["ld"] : DateTime.Parse(last["ld"].ToString());
             }
 
@@ -321,7 +321,7 @@ namespace Valnelix.Dal {
             if (tempdata.Count == 0) return data;
             if (data.Count == 0) return tempdata;
 
-            Hashtable last = (Hashtable)data[data.Count - 1];
+            Hashtable last = data[data.Count - 1];
             DateTime lastdate = last["ld"] is DateTime ? (DateTime)last["ld"] : DateTime.Parse(last["ld"].ToString());
 
             foreach (Hashtable tmpd in tempdata)

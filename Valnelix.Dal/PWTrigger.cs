@@ -530,7 +530,7 @@ namespace Valnelix.Dal
             }
             set
             {
-                this["EventCount"] = (int)value;
+                this["EventCount"] = value;
             }
         }
 	}

@@ -151,7 +151,7 @@ namespace Valnelix.ExternalDevices.Systems.Modbus {
                 if (data.Length < 3) {
                     return null;
                 }
-                response.Status = (ReturnStatus)(byte)data[2];
+                response.Status = (ReturnStatus)data[2];
                 return response;
             }
             if (data.Length < 3) {
