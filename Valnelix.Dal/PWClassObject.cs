@@ -2713,8 +2713,7 @@ namespace Valnelix.Dal {
             string tablename = PWDataObject.GetTableName(related);
             string s = BuildQuery(tablename, id, null, null, null, 1);
 
-            Hashtable ht = FetchRow(s);
-            return ht;
+            return FetchRow(s);
         }
 
         public void UnrelateChilds(Type related)/*throws PWDataException*/

@@ -1162,8 +1162,7 @@ namespace Valnelix.Dal
                         values += ",'" + Escape(i.Value.ToString()) + "'";
                     }
                 }
-                string q = string.Format("INSERT INTO [{0}] ({1}) VALUES ({2})", tablename, names.Substring(1), values.Substring(1));
-                return q;
+                return string.Format("INSERT INTO [{0}] ({1}) VALUES ({2})", tablename, names.Substring(1), values.Substring(1));
             }
             catch (Exception)
             {
@@ -1238,8 +1237,7 @@ namespace Valnelix.Dal
                         values += ",'" + Escape(v.ToString()) + "'";
                     }
                 }
-                string q = string.Format("INSERT INTO [{0}] ({1}) VALUES ({2})", tablename, names.Substring(1), values.Substring(1));
-                return q;
+                return string.Format("INSERT INTO [{0}] ({1}) VALUES ({2})", tablename, names.Substring(1), values.Substring(1));
             }
             catch (Exception)
             {
@@ -1276,8 +1274,7 @@ namespace Valnelix.Dal
         {
             string query = "UPDATE [{0}] SET {1} WHERE [{2}]={3}";
             string values = BuildUpdateValues(row, key);
-            string q = string.Format(query, tablename, values, key, id);
-            return q;
+            return string.Format(query, tablename, values, key, id);
         }
 
         //

@@ -365,8 +365,7 @@ namespace Valnelix.Dal
             try
             {
                 query = BuildQuery(GetTableName(clss), null, whr, ordr, limit);
-                IDataReader dr = ReadQuery(query);
-                return dr;
+                return ReadQuery(query);
             }
             catch (Exception x)
             {

@@ -445,8 +445,7 @@ namespace Valnelix.Dal
 
         public List<PWModule> AssignableModules {
             get {
-                List<PWModule> list = PWModule.AppliancelessListFromNetwork(this);
-                return list;
+                return PWModule.AppliancelessListFromNetwork(this);
             }
         }
 

@@ -319,8 +319,7 @@ namespace Valnelix.Dal
                 );
 
             string select = string.Format("SELECT [RoomId] as rm, [{0}].[ID] AS id, [Name] AS nm, [SwitchOnDate] AS ond,[SwitchOffDate] as offd, [Minutes] as mn FROM [{0}],[{1}] WHERE {2} ORDER BY [Name],[SwitchOnDate]", PWModule._instance.TableName, tbl, where);
-            List<Hashtable> olddata = PWDBObject.FetchList(select);
-            return olddata;
+            return PWDBObject.FetchList(select);
         }
 		
         public static List<Hashtable> GetOnOffData(string tbl, IList<PWModule> mods, DateTime startdate, DateTime enddate)
@@ -338,8 +337,7 @@ namespace Valnelix.Dal
                 PWDBObject.SQLBetweenDates("SwitchOffDate", startdate, enddate)
                 );
             string select = string.Format("SELECT [RoomId] as rm, [{0}].[ID] AS id, [Name] AS nm, [SwitchOnDate] AS ond,[SwitchOffDate] as offd, [Minutes] as mn FROM [{0}],[{1}] WHERE {2} ORDER BY [Name],[SwitchOnDate]", PWModule._instance.TableName, tbl, where);
-            List<Hashtable> olddata = PWDBObject.FetchList(select);
-            return olddata;
+            return PWDBObject.FetchList(select);
         }
         #endregion
 

@@ -172,8 +172,7 @@ namespace Valnelix.Dal
         {
             // The address is matched against the MCMACAddress column, not the lnmc parameter
             // behind MacAddress.
-            PWStretch stretch = (PWStretch)PWClassObject.Get(typeof(PWStretch), "MCMACAddress", address);
-            return stretch;
+            return (PWStretch)PWClassObject.Get(typeof(PWStretch), "MCMACAddress", address);
         }
 
         #endregion

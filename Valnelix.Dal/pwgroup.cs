@@ -63,8 +63,7 @@ namespace Valnelix.Dal {
 		}
 		
 		public override int Store() {
-			int ret=base.Store();
-			return ret;
+			return base.Store();
 		}
 		
 		public override void Delete() {

@@ -272,8 +272,7 @@ namespace Valnelix.ExternalDevices.Helpers
             else
                 node.Attributes["guid"].InnerText = guid;
 
-            var modbusSetting = GetModBusSetting(node as XmlElement);
-            return modbusSetting;
+            return GetModBusSetting(node as XmlElement);
         }
 
 
@@ -744,8 +743,7 @@ namespace Valnelix.ExternalDevices.Helpers
             else
                 node.Attributes["guid"].InnerText = guid.Replace("-", "").ToUpper();
 
-            var ethernetSetting = GetEthernetSetting(node as XmlElement);
-            return ethernetSetting;
+            return GetEthernetSetting(node as XmlElement);
         }
 
         /// <summary>
