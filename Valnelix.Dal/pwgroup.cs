@@ -380,12 +380,12 @@ namespace Valnelix.Dal {
 				// Appliances marked SkipInTotals count only when no other appliance is online. For
 				// skipped 30 W and online 100 W the result is 100, and with the 100 W one offline
 				// it is 30. An empty group gives 0.
-				double total=0, selude=0;
+				double total=0, skippedTotal=0;
 				bool allskip=true;
                 foreach (PWAppliance a in this.Appliances)
-					if (a.SkipInTotals) selude+=a.CurrentUsage;
+					if (a.SkipInTotals) skippedTotal+=a.CurrentUsage;
 					else if (a.Online) {allskip=false; total+=a.CurrentUsage;}
-				return Math.Round(allskip? selude: total, 0);
+				return Math.Round(allskip? skippedTotal: total, 0);
             }
         }
 		
@@ -399,12 +399,12 @@ namespace Valnelix.Dal {
             get {
 				// Offline appliances count here, unlike current usage. Skipped ones count only
 				// when every appliance is skipped.
-				double total=0, selude=0;
+				double total=0, skippedTotal=0;
 				bool allskip=true;
                 foreach (PWAppliance a in this.Appliances)
-					if (a.SkipInTotals) selude+=a.TotalUsage;
+					if (a.SkipInTotals) skippedTotal+=a.TotalUsage;
 					else {allskip=false; total+=a.TotalUsage;}
-				return(Math.Round(allskip? selude: total, 2));
+				return(Math.Round(allskip? skippedTotal: total, 2));
             }
         }
         
@@ -416,12 +416,12 @@ namespace Valnelix.Dal {
         /// </summary>
         public double TotalUsageToday {
             get {
-				double total=0, selude=0;
+				double total=0, skippedTotal=0;
 				bool allskip=true;
                 foreach (PWAppliance a in this.Appliances)
-					if (a.SkipInTotals) selude+=a.TotalUsageToday;
+					if (a.SkipInTotals) skippedTotal+=a.TotalUsageToday;
 					else {allskip=false; total+=a.TotalUsageToday;}
-				return(Math.Round(allskip? selude: total, 2));
+				return(Math.Round(allskip? skippedTotal: total, 2));
             }
         }
 
