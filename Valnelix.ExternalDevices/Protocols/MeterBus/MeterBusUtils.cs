@@ -98,7 +98,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
             {
                 // The low three bits give a power of ten offset by -6. Example: VIF 0x03 gives
                 // 10^-3, so 12345 reads as 12.345.
-                int exposure = (temp & 0x07) - 6;
+                int exponent = (temp & 0x07) - 6;
                 Type val = record.Data.GetType();
 
                 deviceResponse.DataType = DataType.kWh;
@@ -109,11 +109,11 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                 // Value is set only for Int16, Int32 and Int64 data; for other types it keeps its
                 // earlier content.
                 if (val == typeof(Int64))
-                    deviceResponse.Value = ((Int64)record.Data * (Math.Pow(10, exposure))).ToString();
+                    deviceResponse.Value = ((Int64)record.Data * (Math.Pow(10, exponent))).ToString();
                 else if (val == typeof(Int32))
-                    deviceResponse.Value = ((Int32)record.Data * (Math.Pow(10, exposure))).ToString();
+                    deviceResponse.Value = ((Int32)record.Data * (Math.Pow(10, exponent))).ToString();
                 else if (val == typeof(Int16))
-                    deviceResponse.Value = ((Int16)record.Data * (Math.Pow(10, exposure))).ToString();
+                    deviceResponse.Value = ((Int16)record.Data * (Math.Pow(10, exponent))).ToString();
 
                 str += deviceResponse.Value;
                 return str + " KiloWatt / Hour (kWh)";
@@ -123,7 +123,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                 if ((temp & 0x78) == 0x28)
                 {
                     // Same scaling as energy. Example: VIF 0x2B gives 10^-3.
-                    int exposure = (temp & 0x07) - 6;
+                    int exponent = (temp & 0x07) - 6;
                     Type val = record.Data.GetType();
 
                     deviceResponse.DataType = DataType.kW;
@@ -132,11 +132,11 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                     string str = "Power: ";
 
                     if (val == typeof(Int64))
-                        deviceResponse.Value = ((Int64)record.Data * (Math.Pow(10, exposure))).ToString();
+                        deviceResponse.Value = ((Int64)record.Data * (Math.Pow(10, exponent))).ToString();
                     else if (val == typeof(Int32))
-                        deviceResponse.Value = ((Int32)record.Data * (Math.Pow(10, exposure))).ToString();
+                        deviceResponse.Value = ((Int32)record.Data * (Math.Pow(10, exponent))).ToString();
                     else if (val == typeof(Int16))
-                        deviceResponse.Value = ((Int16)record.Data * (Math.Pow(10, exposure))).ToString();
+                        deviceResponse.Value = ((Int16)record.Data * (Math.Pow(10, exponent))).ToString();
 
                     str += deviceResponse.Value;
                     return str + " KiloWatt (Kw)";
@@ -316,7 +316,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                                 // The low four bits give a power of ten offset by
                                                 // -9. Example: 0x4C gives 10^3, so 2 reads as 2000
                                                 // volt.
-                                                int exposure = (temp & 0x0F) - 9;
+                                                int exponent = (temp & 0x0F) - 9;
                                                 Type val = record.Data.GetType();
 
                                                 deviceResponse.DataType = DataType.V;
@@ -325,11 +325,11 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                                 string str = "Voltage: ";
 
                                                 if (val == typeof(Int64))
-                                                    deviceResponse.Value = ((Int64)record.Data * (Math.Pow(10, exposure))).ToString();
+                                                    deviceResponse.Value = ((Int64)record.Data * (Math.Pow(10, exponent))).ToString();
                                                 else if (val == typeof(Int32))
-                                                    deviceResponse.Value = ((Int32)record.Data * (Math.Pow(10, exposure))).ToString();
+                                                    deviceResponse.Value = ((Int32)record.Data * (Math.Pow(10, exponent))).ToString();
                                                 else if (val == typeof(Int16))
-                                                    deviceResponse.Value = ((Int16)record.Data * (Math.Pow(10, exposure))).ToString();
+                                                    deviceResponse.Value = ((Int16)record.Data * (Math.Pow(10, exponent))).ToString();
 
                                                 str += deviceResponse.Value;
                                                 return str + " Volt";
@@ -340,7 +340,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                                 {
                                                     // The low four bits give a power of ten offset by
                                                     // -12. Example: 0x5C gives 10^0.
-                                                    int exposure = (temp & 0x0F) - 12;
+                                                    int exponent = (temp & 0x0F) - 12;
                                                     Type val = record.Data.GetType();
 
                                                     deviceResponse.DataType = DataType.A;
@@ -351,11 +351,11 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                                     string str = "Electric Current: ";
 
                                                     if (val == typeof(Int64))
-                                                        deviceResponse.Value = ((Int64)record.Data * (Math.Pow(10, exposure))).ToString();
+                                                        deviceResponse.Value = ((Int64)record.Data * (Math.Pow(10, exponent))).ToString();
                                                     else if (val == typeof(Int32))
-                                                        deviceResponse.Value = ((Int32)record.Data * (Math.Pow(10, exposure))).ToString();
+                                                        deviceResponse.Value = ((Int32)record.Data * (Math.Pow(10, exponent))).ToString();
                                                     else if (val == typeof(Int16))
-                                                        deviceResponse.Value = ((Int16)record.Data * (Math.Pow(10, exposure))).ToString();
+                                                        deviceResponse.Value = ((Int16)record.Data * (Math.Pow(10, exponent))).ToString();
 
                                                     str += deviceResponse.Value;
                                                     return str + " Ampère";
