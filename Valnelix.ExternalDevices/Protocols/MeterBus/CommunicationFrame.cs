@@ -36,10 +36,10 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus {
                 data[1] = (byte)this.ControlFunction;
                 data[2] = (byte)this.Address;
 
-                byte[] datadata = new byte[2];
-                Array.Copy(data, 1, datadata, 0, datadata.Length);
+                byte[] checksumData = new byte[2];
+                Array.Copy(data, 1, checksumData, 0, checksumData.Length);
 
-                data[3] = MeterBusUtils.CalculateCheckSum(datadata);
+                data[3] = MeterBusUtils.CalculateCheckSum(checksumData);
                 data[4] = 0x16;
                 return data;
             } else if (this.Type == CommunicationFrameType.Control ||
@@ -57,13 +57,13 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus {
                 data[5] = (byte)this.Address;
                 data[6] = (byte)this.CommandInfo;
 
-                byte[] datadata = new byte[3 + this.UserData.Length];
+                byte[] checksumData = new byte[3 + this.UserData.Length];
                 // User data must be copied in before the checksum slice is taken. The checksum
                 // spans control, address, CI and user data, starting at index 4.
                 Array.Copy(this.UserData, 0, data, 7, this.UserData.Length);
-                Array.Copy(data, 4, datadata, 0, datadata.Length);
+                Array.Copy(data, 4, checksumData, 0, checksumData.Length);
 
-                data[data.Length - 2] = MeterBusUtils.CalculateCheckSum(datadata);
+                data[data.Length - 2] = MeterBusUtils.CalculateCheckSum(checksumData);
                 data[data.Length - 1] = 0x16;
                 return data;
             }

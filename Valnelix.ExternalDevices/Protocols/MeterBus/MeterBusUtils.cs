@@ -473,14 +473,14 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                 frame.Address = (MeterAddress)data[2];
 
                 // Get data for checksumtest
-                byte[] sumString = new byte[2];
+                byte[] checksumData = new byte[2];
                 // A short frame is start, control, address, checksum, 0x16, so the checksum covers
                 // only bytes 1 and 2.
-                Array.Copy(data, 1, sumString, 0, sumString.Length);
+                Array.Copy(data, 1, checksumData, 0, checksumData.Length);
 
                 // Check checksum bit
                 // Has to be done after Control & Address are set
-                if (data[data.Length - 2] != CalculateCheckSum(sumString))
+                if (data[data.Length - 2] != CalculateCheckSum(checksumData))
                     throw new InvalidFrameException("Checksum does not match data");
             }
 
@@ -525,12 +525,12 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                 Array.Copy(data, 7, frame.UserData, 0, data.Length - 9);
 
                 // Get data for checksumtest
-                byte[] sumString = new byte[userDataLength + 3];
+                byte[] checksumData = new byte[userDataLength + 3];
                 // The checksum covers C, A, CI and user data, that is L bytes starting at index 4.
-                Array.Copy(data, 4, sumString, 0, sumString.Length);
+                Array.Copy(data, 4, checksumData, 0, checksumData.Length);
 
                 // Check checksum bit
-                if (data[data.Length - 2] != CalculateCheckSum(sumString))
+                if (data[data.Length - 2] != CalculateCheckSum(checksumData))
                     throw new InvalidFrameException("Checksum does not match data");
 
             } // Unknown type
