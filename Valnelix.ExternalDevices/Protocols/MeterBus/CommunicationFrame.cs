@@ -25,7 +25,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus {
         /// </summary>
         public byte[] GetByteArray() {
             if (this.Type == CommunicationFrameType.SingleCharacter) {
-                return new byte[] { 0xE5 };
+                return new byte[] { (byte)CommunicationFrameType.SingleCharacter };
             }
 
             // A short frame is start, control, address, checksum, stop. The checksum covers only
