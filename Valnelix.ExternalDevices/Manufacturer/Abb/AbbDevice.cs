@@ -183,14 +183,14 @@ namespace Valnelix.ExternalDevices.Manufacturer.Abb
                     {
                         // A new response per record, so the line flags ORed in by the parsers do
                         // not carry over between records.
-                        ExternalDeviceResponse p = new ExternalDeviceResponse();
-                        LogText("\r\n" + AbbUtil.ParseResponseRecord(record, ref p), Color.Blue);
+                        ExternalDeviceResponse deviceResponse = new ExternalDeviceResponse();
+                        LogText("\r\n" + AbbUtil.ParseResponseRecord(record, ref deviceResponse), Color.Blue);
                         LogText(Conversion.ByteArrayToString(record.RawData), Color.Blue);
 
                         // Only records that set a Value raise ResponseParsed.
-                        if (p.Value != null)
+                        if (deviceResponse.Value != null)
                         {
-                            HandleExternalDeviceResponseParsedEvent(this, new ExternalDeviceResponseParsedEventArgs(p));
+                            HandleExternalDeviceResponseParsedEvent(this, new ExternalDeviceResponseParsedEventArgs(deviceResponse));
                         }
                     }
 
