@@ -96,7 +96,7 @@ namespace Valnelix.ExternalDevices.Manufacturer.Abb
             {
                 // frequency
                 // 1mHz x 10^E-3
-                int exp = (vifCode & 0x07) - 3;
+                int exponent = (vifCode & 0x07) - 3;
                 Type type = record.Data.GetType();
                 deviceResponse.DataType = DataType.Hz;
                 deviceResponse.LineType |= LineType.Total;
@@ -105,15 +105,15 @@ namespace Valnelix.ExternalDevices.Manufacturer.Abb
                 // not be raised.
                 if (type == typeof(Int64))
                 {
-                    deviceResponse.Value = ((Int64)record.Data * Math.Pow(10d, exp)).ToString();
+                    deviceResponse.Value = ((Int64)record.Data * Math.Pow(10d, exponent)).ToString();
                 }
                 else if (type == typeof(Int32))
                 {
-                    deviceResponse.Value = ((Int32)record.Data * Math.Pow(10d, exp)).ToString();
+                    deviceResponse.Value = ((Int32)record.Data * Math.Pow(10d, exponent)).ToString();
                 }
                 else if (type == typeof(Int16))
                 {
-                    deviceResponse.Value = ((Int16)record.Data * Math.Pow(10d, exp)).ToString();
+                    deviceResponse.Value = ((Int16)record.Data * Math.Pow(10d, exponent)).ToString();
                 }
                 result += deviceResponse.Value;
                 return result + " Hz";
