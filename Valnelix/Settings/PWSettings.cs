@@ -1559,16 +1559,16 @@ namespace Valnelix.Settings {
             get
             {
                 var opts = new List<string> { Language, "en" };
-                String gg = "";
+                String path = "";
                 foreach (String opt in opts)
                 {
-                    gg = String.Format(Constants.UPDATEMANUALPATH, ApplicationPath, opt);
-                    if (File.Exists(gg))
+                    path = String.Format(Constants.UPDATEMANUALPATH, ApplicationPath, opt);
+                    if (File.Exists(path))
                     {
-                        return new FileInfo(gg);
+                        return new FileInfo(path);
                     }
                 }
-                return new FileInfo(gg);
+                return new FileInfo(path);
             }
         }
 
@@ -1577,21 +1577,21 @@ namespace Valnelix.Settings {
             get
             {
                 var opts = new List<string> { Language, "en" };
-                String gg = "";
+                String path = "";
                 foreach (String opt in opts)
                 {
-                    gg = string.Format(@"{0}Licenses\license_{1}.pdf", ApplicationPath, opt);
-                    if (File.Exists(gg))
+                    path = string.Format(@"{0}Licenses\license_{1}.pdf", ApplicationPath, opt);
+                    if (File.Exists(path))
                     {
-                        return new FileInfo(gg);
+                        return new FileInfo(path);
                     }
-                    gg = string.Format(@"{0}Licenses\license_{1}.txt", ApplicationPath, opt);
-                    if (File.Exists(gg))
+                    path = string.Format(@"{0}Licenses\license_{1}.txt", ApplicationPath, opt);
+                    if (File.Exists(path))
                     {
-                        return new FileInfo(gg);
+                        return new FileInfo(path);
                     }
                 }
-                return new FileInfo(gg);
+                return new FileInfo(path);
             }
         }
 
