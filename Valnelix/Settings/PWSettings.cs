@@ -1836,7 +1836,7 @@ namespace Valnelix.Settings {
 
         public static Dictionary<String, Dictionary<String, String>> ProcessIniData(string data)
         {
-            var w = new Dictionary<String, Dictionary<String, String>>();
+            var sections = new Dictionary<String, Dictionary<String, String>>();
             String[] lines = data.Split(new[] {'\r', '\n'}, StringSplitOptions.RemoveEmptyEntries);
             String section = "";
             var dict = new Dictionary<String, String>();
@@ -1854,7 +1854,7 @@ namespace Valnelix.Settings {
                     case '[':
                         if (section != "")
                         {
-                            w[section] = dict;
+                            sections[section] = dict;
                             dict = new Dictionary<string, string>();
                         }
                         section = line.Substring(1).Split(']')[0].ToLower();
@@ -1869,9 +1869,9 @@ namespace Valnelix.Settings {
             }
             if (section != "")
             {
-                w[section] = dict;
+                sections[section] = dict;
             }
-            return w;
+            return sections;
         }
     }
 }
