@@ -66,26 +66,26 @@ namespace Valnelix.Dal
                     if (le.valid)
                     {
                         DateTime logdate = le.logDate.ToLocalTime();
-                        PWAppliance pso = mod.Appliance;
+                        PWAppliance appliance = mod.Appliance;
                         // When there is no current appliance, or the entry is older than the link,
                         // the appliance linked at the entry's time is used. Entries with no linked
                         // appliance, or one first seen after the entry, are skipped.
-                        if ((pso == null) || (logdate < mod.ApplianceLinkDate))
+                        if ((appliance == null) || (logdate < mod.ApplianceLinkDate))
                         {
-                            List<int> rpsms = mod.GetRelatedIds(typeof(PWAppliance), logdate);
-                            if (rpsms.Count == 0)
+                            List<int> applianceIds = mod.GetRelatedIds(typeof(PWAppliance), logdate);
+                            if (applianceIds.Count == 0)
                             {
                                 continue;
                             }
-                            pso = PWAppliance.GetFromHistory(rpsms[0], logdate);
-                            if ((pso == null) || (pso.Id == 0) || (pso.FirstSeenDate > logdate))
+                            appliance = PWAppliance.GetFromHistory(applianceIds[0], logdate);
+                            if ((appliance == null) || (appliance.Id == 0) || (appliance.FirstSeenDate > logdate))
                             {
                                 continue;
                             }
                         }
                         // Consumption entries count only for consumers and production entries only
                         // for producers.
-                        if (le.isProduction != pso.IsProducer)
+                        if (le.isProduction != appliance.IsProducer)
                         {
                             continue;
                         }
@@ -134,7 +134,7 @@ namespace Valnelix.Dal
                             {
                                 current.Store();
                                 double ttusage = current.TotalUsage;
-                                PWApplianceLog tt = PWApplianceLog.Get(logdate.Date, pso.Id, 1);
+                                PWApplianceLog tt = PWApplianceLog.Get(logdate.Date, appliance.Id, 1);
                                 string fieldname = String.Format("Usage_{0}", logdate.Hour);
                                 if (!tt.HasColumn(fieldname) || (Math.Abs(ttusage) > Math.Abs((double)tt[fieldname])))
                                 {
@@ -152,7 +152,7 @@ namespace Valnelix.Dal
                             // usage.
                             if (logdate.Minute == 0)
                             {
-                                PWApplianceLog tt = PWApplianceLog.Get(logdate.Date, pso.Id, 1);
+                                PWApplianceLog tt = PWApplianceLog.Get(logdate.Date, appliance.Id, 1);
                                 string fieldname = String.Format("Usage_{0}", logdate.Hour);
                                 if (!tt.HasColumn(fieldname) || (Math.Abs(le.usagekWh) > Math.Abs((double)tt[fieldname])))
                                 {
@@ -199,21 +199,21 @@ namespace Valnelix.Dal
                     if (le.valid)
                     {
                         DateTime logdate = le.logDate.ToLocalTime();
-                        PWAppliance pso = mod.ParentModule.Appliance;
-                        if ((pso == null) || (logdate < mod.ParentModule.ApplianceLinkDate))
+                        PWAppliance appliance = mod.ParentModule.Appliance;
+                        if ((appliance == null) || (logdate < mod.ParentModule.ApplianceLinkDate))
                         {
-                            List<int> rpsms = mod.ParentModule.GetRelatedIds(typeof(PWAppliance), logdate);
-                            if (rpsms.Count == 0)
+                            List<int> applianceIds = mod.ParentModule.GetRelatedIds(typeof(PWAppliance), logdate);
+                            if (applianceIds.Count == 0)
                             {
                                 continue;
                             }
-                            pso = PWAppliance.GetFromHistory(rpsms[0], logdate);
-                            if ((pso == null) || (pso.Id == 0) || (pso.FirstSeenDate > logdate))
+                            appliance = PWAppliance.GetFromHistory(applianceIds[0], logdate);
+                            if ((appliance == null) || (appliance.Id == 0) || (appliance.FirstSeenDate > logdate))
                             {
                                 continue;
                             }
                         }
-                        if (le.isProduction != pso.IsProducer)
+                        if (le.isProduction != appliance.IsProducer)
                         {
                             continue;
                         }
@@ -222,7 +222,7 @@ namespace Valnelix.Dal
                         {
                             continue;
                         }
-                        PWApplianceLog tt = PWApplianceLog.Get(logdate.Date, pso.Id, 1);
+                        PWApplianceLog tt = PWApplianceLog.Get(logdate.Date, appliance.Id, 1);
                         string fieldname = String.Format("Usage_{0}", logdate.Hour);
                         if (!tt.HasColumn(fieldname) || (Math.Abs(rte) > Math.Abs((double)tt[fieldname])))
                         {
