@@ -59,7 +59,7 @@ namespace Valnelix.Dal
         {
             try
             {
-                List<PWApplianceLog> tts = new List<PWApplianceLog>(4);
+                List<PWApplianceLog> applianceLogs = new List<PWApplianceLog>(4);
                 List<PWMinuteLog> mins = new List<PWMinuteLog>(4);
                 foreach (PowerLogEntry le in les)
                 {
@@ -134,15 +134,15 @@ namespace Valnelix.Dal
                             {
                                 current.Store();
                                 double ttusage = current.TotalUsage;
-                                PWApplianceLog tt = PWApplianceLog.Get(logdate.Date, appliance.Id, 1);
+                                PWApplianceLog applianceLog = PWApplianceLog.Get(logdate.Date, appliance.Id, 1);
                                 string fieldname = String.Format("Usage_{0}", logdate.Hour);
-                                if (!tt.HasColumn(fieldname) || (Math.Abs(ttusage) > Math.Abs((double)tt[fieldname])))
+                                if (!applianceLog.HasColumn(fieldname) || (Math.Abs(ttusage) > Math.Abs((double)applianceLog[fieldname])))
                                 {
-                                    tt.Set(fieldname, ttusage);
+                                    applianceLog.Set(fieldname, ttusage);
                                 }
-                                if (!tts.Contains(tt))
+                                if (!applianceLogs.Contains(applianceLog))
                                 {
-                                    tts.Add(tt);
+                                    applianceLogs.Add(applianceLog);
                                 }
                             }
                         }
@@ -152,14 +152,14 @@ namespace Valnelix.Dal
                             // usage.
                             if (logdate.Minute == 0)
                             {
-                                PWApplianceLog tt = PWApplianceLog.Get(logdate.Date, appliance.Id, 1);
+                                PWApplianceLog applianceLog = PWApplianceLog.Get(logdate.Date, appliance.Id, 1);
                                 string fieldname = String.Format("Usage_{0}", logdate.Hour);
-                                if (!tt.HasColumn(fieldname) || (Math.Abs(le.usagekWh) > Math.Abs((double)tt[fieldname])))
+                                if (!applianceLog.HasColumn(fieldname) || (Math.Abs(le.usagekWh) > Math.Abs((double)applianceLog[fieldname])))
                                 {
-                                    tt.Set(fieldname, le.usagekWh);
-                                    if (!tts.Contains(tt))
+                                    applianceLog.Set(fieldname, le.usagekWh);
+                                    if (!applianceLogs.Contains(applianceLog))
                                     {
-                                        tts.Add(tt);
+                                        applianceLogs.Add(applianceLog);
                                     }
                                 }
                             }
@@ -167,9 +167,9 @@ namespace Valnelix.Dal
                         }
                     }
                 }
-                foreach (PWApplianceLog ttt in tts)
+                foreach (PWApplianceLog applianceLog in applianceLogs)
                 {
-                    ttt.Store();
+                    applianceLog.Store();
                 }
                 foreach (PWMinuteLog min in mins)
                 {
@@ -193,7 +193,7 @@ namespace Valnelix.Dal
         {
             try
             {
-                List<PWApplianceLog> tts = new List<PWApplianceLog>(4);
+                List<PWApplianceLog> applianceLogs = new List<PWApplianceLog>(4);
                 foreach (PowerLogEntry le in les)
                 {
                     if (le.valid)
@@ -222,21 +222,21 @@ namespace Valnelix.Dal
                         {
                             continue;
                         }
-                        PWApplianceLog tt = PWApplianceLog.Get(logdate.Date, appliance.Id, 1);
+                        PWApplianceLog applianceLog = PWApplianceLog.Get(logdate.Date, appliance.Id, 1);
                         string fieldname = String.Format("Usage_{0}", logdate.Hour);
-                        if (!tt.HasColumn(fieldname) || (Math.Abs(rte) > Math.Abs((double)tt[fieldname])))
+                        if (!applianceLog.HasColumn(fieldname) || (Math.Abs(rte) > Math.Abs((double)applianceLog[fieldname])))
                         {
-                            tt.Set(fieldname, rte);
+                            applianceLog.Set(fieldname, rte);
                         }
-                        if (!tts.Contains(tt))
+                        if (!applianceLogs.Contains(applianceLog))
                         {
-                            tts.Add(tt);
+                            applianceLogs.Add(applianceLog);
                         }
                     }
                 }
-                foreach (PWApplianceLog ttt in tts)
+                foreach (PWApplianceLog applianceLog in applianceLogs)
                 {
-                    ttt.Store();
+                    applianceLog.Store();
                 }
                 PWModuleLog newrow = (store) ? new PWPowerModuleLog(mod.Id, (int)logaddress) : null;
                 return (newrow);
