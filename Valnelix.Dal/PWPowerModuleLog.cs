@@ -133,12 +133,12 @@ namespace Valnelix.Dal
                             if (logdate.Minute + modloginterval >= 60)
                             {
                                 current.Store();
-                                double ttusage = current.TotalUsage;
+                                double hourUsage = current.TotalUsage;
                                 PWApplianceLog applianceLog = PWApplianceLog.Get(logdate.Date, appliance.Id, 1);
                                 string fieldname = String.Format("Usage_{0}", logdate.Hour);
-                                if (!applianceLog.HasColumn(fieldname) || (Math.Abs(ttusage) > Math.Abs((double)applianceLog[fieldname])))
+                                if (!applianceLog.HasColumn(fieldname) || (Math.Abs(hourUsage) > Math.Abs((double)applianceLog[fieldname])))
                                 {
-                                    applianceLog.Set(fieldname, ttusage);
+                                    applianceLog.Set(fieldname, hourUsage);
                                 }
                                 if (!applianceLogs.Contains(applianceLog))
                                 {
