@@ -217,16 +217,16 @@ namespace Valnelix.Dal
                         {
                             continue;
                         }
-                        double rte;
-                        if (!mod.ParentModule.SetComboLogEntry(logdate, mod, le.usagekWh, out rte))
+                        double combinedUsage;
+                        if (!mod.ParentModule.SetComboLogEntry(logdate, mod, le.usagekWh, out combinedUsage))
                         {
                             continue;
                         }
                         PWApplianceLog applianceLog = PWApplianceLog.Get(logdate.Date, appliance.Id, 1);
                         string fieldname = String.Format("Usage_{0}", logdate.Hour);
-                        if (!applianceLog.HasColumn(fieldname) || (Math.Abs(rte) > Math.Abs((double)applianceLog[fieldname])))
+                        if (!applianceLog.HasColumn(fieldname) || (Math.Abs(combinedUsage) > Math.Abs((double)applianceLog[fieldname])))
                         {
-                            applianceLog.Set(fieldname, rte);
+                            applianceLog.Set(fieldname, combinedUsage);
                         }
                         if (!applianceLogs.Contains(applianceLog))
                         {
