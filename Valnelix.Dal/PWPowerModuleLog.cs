@@ -175,8 +175,7 @@ namespace Valnelix.Dal
                 {
                     min.Store();
                 }
-                PWModuleLog newrow = (store) ? new PWPowerModuleLog(mod.Id, (int)logaddress) : null;
-                return (newrow);
+                return (store) ? new PWPowerModuleLog(mod.Id, (int)logaddress) : null;
             }
             catch (Exception)
             {
@@ -238,8 +237,7 @@ namespace Valnelix.Dal
                 {
                     applianceLog.Store();
                 }
-                PWModuleLog newrow = (store) ? new PWPowerModuleLog(mod.Id, (int)logaddress) : null;
-                return (newrow);
+                return (store) ? new PWPowerModuleLog(mod.Id, (int)logaddress) : null;
             }
             catch (Exception)
             {
