@@ -605,9 +605,9 @@ namespace Valnelix.Dal
 
                     //set all the bins
 
-                    PWEnum.LogDataType tariffType = tariffIdx & (PWEnum.LogDataType)255;
+                    PWEnum.LogDataType tariffType = tariffIdx & PWEnum.LogDataType.ValuesMask;
                     PWTariff tariff = PWTariff.GetByDate(currdate, tariffType);
-                    PWTariff scsptariff = PWTariff.GetByDate(currdate, tariffIdx | (PWEnum.LogDataType)256);
+                    PWTariff scsptariff = PWTariff.GetByDate(currdate, tariffIdx | PWEnum.LogDataType.ForceProduction);
 
                     Boolean isoffpeak;
                     // Hours outside the tariff's peak hours on a peak date count as off-peak; a

@@ -102,7 +102,7 @@ namespace Valnelix.Tests.Dal
                 tar.EndDate = new DateTime(2024, 3, 5);
                 tar.Status = 1;
                 tar.Store();
-                Assert.Equal(new[] { tar.Id }, PWTariff.GetByPeriod(new DateTime(2024, 3, 1), new DateTime(2024, 3, 10), (PWEnum.LogDataType)1).Select(t => t.Id));
+                Assert.Equal(new[] { tar.Id }, PWTariff.GetByPeriod(new DateTime(2024, 3, 1), new DateTime(2024, 3, 10), PWEnum.LogDataType.ElectricityUsage).Select(t => t.Id));
             }
             finally { DalDatabase.Close(file); }
         }
