@@ -607,7 +607,7 @@ namespace Valnelix.Dal
 
                     PWEnum.LogDataType tariffType = tariffIdx & PWEnum.LogDataType.ValuesMask;
                     PWTariff tariff = PWTariff.GetByDate(currdate, tariffType);
-                    PWTariff scsptariff = PWTariff.GetByDate(currdate, tariffIdx | PWEnum.LogDataType.ForceProduction);
+                    PWTariff productionTariff = PWTariff.GetByDate(currdate, tariffIdx | PWEnum.LogDataType.ForceProduction);
 
                     Boolean isoffpeak;
                     // Hours outside the tariff's peak hours on a peak date count as off-peak; a
@@ -636,11 +636,11 @@ namespace Valnelix.Dal
 
                         if (isoffpeak)
                         {
-                            PWApplianceLog.AddToData(fdl, tariff, scsptariff, l, 0, cons);
+                            PWApplianceLog.AddToData(fdl, tariff, productionTariff, l, 0, cons);
                         }
                         else
                         {
-                            PWApplianceLog.AddToData(fdl, tariff, scsptariff, l, cons, 0);
+                            PWApplianceLog.AddToData(fdl, tariff, productionTariff, l, cons, 0);
                         }
 
                         PWApplianceLog.AddToList(fdl, l);
