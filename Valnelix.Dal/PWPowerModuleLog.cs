@@ -315,7 +315,7 @@ namespace Valnelix.Dal
             set
             {
                 int LogInterval = Module.GetLogInterval();
-                double maxPowerOutage=0.001*((double)LogInterval/60);
+                double maxPowerOutage=Constant.MINIMAL_LOG_VALUE*((double)LogInterval/60);
                 int cnt = value.Count;
                 for (int i = 0; i < cnt; i++)
                 {
@@ -356,7 +356,7 @@ namespace Valnelix.Dal
                     usagekWh = ukwh;
                 }
                 // Values between 0 and 0.001 kWh are treated as invalid, except for an exact 0.
-                valid = (usagekWh == 0) || (usagekWh >= 0.001);
+                valid = (usagekWh == 0) || (usagekWh >= Constant.MINIMAL_LOG_VALUE);
             }
 
             /// <summary>

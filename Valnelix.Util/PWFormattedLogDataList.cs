@@ -45,16 +45,16 @@ namespace Valnelix.Util
 			// Thresholds are 0.001 for consumption and 0.002 for production per hour, scaled by
 			// the period in minutes. QuarterHour gives 0.00025 and 0.0005; Day gives 0.024 and
 			// 0.048.
-			minimalconsvalue = 0.001 * ((int)resolution / 60.0);
-			minimalprodvalue = 0.002 * ((int)resolution / 60.0);
+			minimalconsvalue = Constant.MINIMAL_LOG_VALUE * ((int)resolution / 60.0);
+			minimalprodvalue = Constant.MINIMAL_PRODUCTION_LOG_VALUE * ((int)resolution / 60.0);
 		}
 
 		public PWFormattedLogDataList(PWEnum.LogPeriodType res, PWEnum.LogViewType vtp, PWEnum.LogDataType dtp) : base(res, vtp, dtp)
 		{
 			list = new List<PWFormattedLogData>();
 			indexes = new Dictionary<DateTime, PWFormattedLogData>();
-			minimalconsvalue = 0.001 * ((int)resolution / 60.0);
-			minimalprodvalue = 0.002 * ((int)resolution / 60.0);
+			minimalconsvalue = Constant.MINIMAL_LOG_VALUE * ((int)resolution / 60.0);
+			minimalprodvalue = Constant.MINIMAL_PRODUCTION_LOG_VALUE * ((int)resolution / 60.0);
 		}
 		
 		/// <summary>
