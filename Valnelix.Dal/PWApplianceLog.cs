@@ -1444,7 +1444,7 @@ namespace Valnelix.Dal
 
                     // Hours below 1 Wh are left out of the sum, but the day still counts in the
                     // divisor, so low hours pull the average down.
-                    if ( (double) avg >= Constant.MINIMAL_LOG_VALUE )
+                    if ( avg >= Constant.MINIMAL_LOG_VALUE )
                         ret[i][j] += avg;
                     }
 
