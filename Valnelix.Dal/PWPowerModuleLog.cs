@@ -315,14 +315,14 @@ namespace Valnelix.Dal
             set
             {
                 int LogInterval = Module.GetLogInterval();
-                double maxPowerOutage=Constant.MINIMAL_LOG_VALUE*((double)LogInterval/60);
+                double minimalUsage=Constant.MINIMAL_LOG_VALUE*((double)LogInterval/60);
                 int cnt = value.Count;
                 for (int i = 0; i < cnt; i++)
                 {
                     PowerLogEntry ple=value[i] as PowerLogEntry;
                     double usage=Math.Abs(ple.usagekWh);
-                    if( usage >= 0 && usage< maxPowerOutage){
-                        ple.usagekWh = maxPowerOutage;
+                    if( usage >= 0 && usage< minimalUsage){
+                        ple.usagekWh = minimalUsage;
                     }else{
                         ple.usagekWh = usage;
                     }
