@@ -215,7 +215,7 @@ namespace Valnelix.Dal
                 for ( int i = 0; i < 24; i++ )
                     {
                     if ( !data.ContainsKey ( _usagecols[i] ) )
-                            this[_usagecols[i]] = 1e-09;
+                            this[_usagecols[i]] = Constant.EMPTY_LOG_VALUE;
                     }
                 }
 
@@ -677,8 +677,8 @@ namespace Valnelix.Dal
                 // Per hour, hu sums only the consumption (values >= 0) and hp only the production
                 // (values < 0). The other side gets 1e-09 per row so that the sums are never
                 // exactly zero. Argument 1 is not used in the template.
-                fragment.Append ( ',' ).AppendFormat ( "SUM(IIF({0}>=0,{0},{2})) AS hu", usage, 1.0000000000000002e-06, 1e-09 ).Append ( hx ).ToString ();
-                fragment.Append ( ',' ).AppendFormat ( "SUM(IIF({0}<0,{0},{2})) AS hp", usage, 1.0000000000000002e-06, 1e-09 ).Append ( hx ).ToString ();
+                fragment.Append ( ',' ).AppendFormat ( "SUM(IIF({0}>=0,{0},{2})) AS hu", usage, 1.0000000000000002e-06, Constant.EMPTY_LOG_VALUE ).Append ( hx ).ToString ();
+                fragment.Append ( ',' ).AppendFormat ( "SUM(IIF({0}<0,{0},{2})) AS hp", usage, 1.0000000000000002e-06, Constant.EMPTY_LOG_VALUE ).Append ( hx ).ToString ();
                 }
 
             String fragmentstr = fragment.ToString ();
@@ -965,7 +965,7 @@ namespace Valnelix.Dal
                         PWFormattedLogData data;
                         if ( !datacache[tarifftype].TryGetValue ( ldi + x, out data ) )
                             {
-                            data = new PWFormattedLogData ( rawtarifftype, 1e-100 );
+                            data = new PWFormattedLogData ( rawtarifftype, Constant.NONE_LOG_VALUE );
                             data.date = lastdate.AddHours ( x );
                             data.index = x;
 
@@ -1072,7 +1072,7 @@ namespace Valnelix.Dal
                     {
                     if ( !datacache[tarifftype].TryGetValue ( ldi, out data ) )
                         {
-                        data = new PWFormattedLogData ( rawtarifftype, 1e-100 );
+                        data = new PWFormattedLogData ( rawtarifftype, Constant.NONE_LOG_VALUE );
                         data.date = lastdate;
 
                         PWTariff tar = PWTariff.GetByDate ( data.date, rawtarifftype );
@@ -1083,7 +1083,7 @@ namespace Valnelix.Dal
 
                         // 2e-09 marks a filler day with a non-zero but negligible usage, so it
                         // costs almost nothing and stays below the minimal consumption value.
-                        AddToData ( ret, tar, tar, data, 2e-09, 0 );
+                        AddToData ( ret, tar, tar, data, Constant.UNEXISTING_LOG_VALUE, 0 );
 
                         datacache[tarifftype].Add ( ldi, data );
                         }
@@ -1173,13 +1173,13 @@ namespace Valnelix.Dal
                     {
                     if ( !datacache[tarifftype].TryGetValue ( ldi, out data ) )
                         {
-                        data = new PWFormattedLogData ( rawtarifftype, 1e-100 );
+                        data = new PWFormattedLogData ( rawtarifftype, Constant.NONE_LOG_VALUE );
                         data.date = lastdate;
 
                         PWTariff tar = PWTariff.GetByDate ( data.date, rawtarifftype );
                         data.index = ldi;
 
-                        AddToData ( ret, tar, tar, data, 2e-09, 0 );
+                        AddToData ( ret, tar, tar, data, Constant.UNEXISTING_LOG_VALUE, 0 );
 
                         datacache[tarifftype].Add ( ldi, data );
                         }
@@ -1265,13 +1265,13 @@ namespace Valnelix.Dal
                     {
                     if ( !datacache[tarifftype].TryGetValue ( ldi, out data ) )
                         {
-                        data = new PWFormattedLogData ( rawtarifftype, 1e-100 );
+                        data = new PWFormattedLogData ( rawtarifftype, Constant.NONE_LOG_VALUE );
                         data.date = lastdate;
 
                         PWTariff tar = PWTariff.GetByDate ( data.date, rawtarifftype );
                         data.index = ldi;
 
-                        AddToData ( ret, tar, tar, data, 2e-09, 0 );
+                        AddToData ( ret, tar, tar, data, Constant.UNEXISTING_LOG_VALUE, 0 );
 
                         datacache[tarifftype].Add ( ldi, data );
                         }
@@ -1353,13 +1353,13 @@ namespace Valnelix.Dal
                     {
                     if ( !datacache[tarifftype].TryGetValue ( ldi, out data ) )
                         {
-                        data = new PWFormattedLogData ( rawtarifftype, 1e-100 );
+                        data = new PWFormattedLogData ( rawtarifftype, Constant.NONE_LOG_VALUE );
                         data.date = lastdate;
 
                         PWTariff tar = PWTariff.GetByDate ( data.date, rawtarifftype );
                         data.index = ldi;
 
-                        AddToData ( ret, tar, tar, data, 2e-09, 0 );
+                        AddToData ( ret, tar, tar, data, Constant.UNEXISTING_LOG_VALUE, 0 );
 
                         datacache[tarifftype].Add ( ldi, data );
                         }

@@ -36,7 +36,7 @@ namespace Valnelix.Dal
                 {
                     // New minute columns default to 1e-09 rather than 0; CheckForHoles and
                     // CorrectHoles treat exactly this value as a missing reading.
-                    ForceQuery(string.Format("ALTER TABLE [{0}_{1}] ADD COLUMN [Usage_{2:00}] DOUBLE DEFAULT {3}", _tablename, interval, i, 1e-09));
+                    ForceQuery(string.Format("ALTER TABLE [{0}_{1}] ADD COLUMN [Usage_{2:00}] DOUBLE DEFAULT {3}", _tablename, interval, i, Constant.EMPTY_LOG_VALUE));
                 }
             }
             return true;
@@ -250,7 +250,7 @@ namespace Valnelix.Dal
         public double Get(int minute)
         {
             // An off-mark minute returns 2e-09, which is neither 0 nor the 1e-09 missing marker.
-            if (minute % Interval != 0) return 2e-09;
+            if (minute % Interval != 0) return Constant.UNEXISTING_LOG_VALUE;
             string col = _mincols[minute];
 
             // A column not present in the row reads as 0, not as missing.
@@ -534,8 +534,8 @@ namespace Valnelix.Dal
                     // Each interval column yields two sums per hour and tariff index: mu from
                     // values of zero or more and mp from negative values, with 1e-09 in place of
                     // the other sign.
-                    sb.Append(',').AppendFormat(@"SUM(IIF({0}>=0,{0},{1})) AS mu", colj, 1e-09).Append(i);
-                    sb.Append(',').AppendFormat(@"SUM(IIF({0}<0,{0},{1})) AS mp", colj, 1e-09).Append(i); 
+                    sb.Append(',').AppendFormat(@"SUM(IIF({0}>=0,{0},{1})) AS mu", colj, Constant.EMPTY_LOG_VALUE).Append(i);
+                    sb.Append(',').AppendFormat(@"SUM(IIF({0}<0,{0},{1})) AS mp", colj, Constant.EMPTY_LOG_VALUE).Append(i); 
                     // effectivelly strip out a production that cannot be used as Capacity value
                 }
                 string cols = sb.ToString();
@@ -596,7 +596,7 @@ namespace Valnelix.Dal
                     {
                         for (int j = 0; j < 60; j += interval)
                         {
-                            PWFormattedLogData l = new PWFormattedLogData(tariffIdx, 1e-100);
+                            PWFormattedLogData l = new PWFormattedLogData(tariffIdx, Constant.NONE_LOG_VALUE);
                             l.date = slog.AddMinutes(j);
                             l.index = j;
                             PWApplianceLog.AddToList(fdl, l);
@@ -632,7 +632,7 @@ namespace Valnelix.Dal
                         double pro = (double)tab["mp" + j.ToString()];
                         // With usage 3 and pro 1e-09, cons is 3; with usage 1e-09 and pro -2, cons
                         // is 2.
-                        double cons = usage > 1e-09 ? pro > 1e-09 ? usage - pro : usage : -pro;
+                        double cons = usage > Constant.EMPTY_LOG_VALUE ? pro > Constant.EMPTY_LOG_VALUE ? usage - pro : usage : -pro;
 
                         if (isoffpeak)
                         {
@@ -658,7 +658,7 @@ namespace Valnelix.Dal
                     DateTime stop = allign ? end.Date.AddDays(1).AddMinutes(1) : end.AddHours(1).AddMinutes(1);
                     for (DateTime d = end.AddMinutes(interval); d < stop; d = d.AddMinutes(interval))
                     {
-                        PWFormattedLogData l = new PWFormattedLogData(PWEnum.LogDataType.ElectricityUsage, 1e-100);
+                        PWFormattedLogData l = new PWFormattedLogData(PWEnum.LogDataType.ElectricityUsage, Constant.NONE_LOG_VALUE);
                         l.date = d;
                         l.index = d.Minute;
                         PWApplianceLog.AddToList(fdl, l);
@@ -711,10 +711,10 @@ namespace Valnelix.Dal
             for (int i = interval; i < 60; i += interval)
             {
                 string cn = string.Format(@"[Usage_{0:00}]", i);
-                sb.Append(string.Format(@" OR {0} = {1}", cn, 1e-09));
+                sb.Append(string.Format(@" OR {0} = {1}", cn, Constant.EMPTY_LOG_VALUE));
             }
             const string SQLQRY = "SELECT [ApplianceID] AS id, [LogDate] AS ld FROM [{0}_{1}] WHERE [ApplianceID]>0 AND ( [Usage_00]={2} {3} )";
-            string qry = string.Format(SQLQRY, _tablename, interval, 1e-09, sb.ToString());
+            string qry = string.Format(SQLQRY, _tablename, interval, Constant.EMPTY_LOG_VALUE, sb.ToString());
             List<Hashtable> lst = FetchList(qry);
 
             if (lst.Count > 0)
@@ -757,7 +757,7 @@ namespace Valnelix.Dal
                 {
                     double usage = (double)seld.Get(i);
 
-                    if (usage == 1e-09)
+                    if (usage == Constant.EMPTY_LOG_VALUE)
                     {
                         minutes.Add(i);
                     }
@@ -771,12 +771,12 @@ namespace Valnelix.Dal
                         prevld = PWMinuteLog.Get(-applid, logdate.AddHours(-1), interval);
                         // A neighbour hour that does not exist counts as missing, so the gap
                         // beside it is not filled.
-                        prevvalues[60 - interval] = prevld._newRow ? 1e-09 : (double)prevld.Get(60 - interval);
+                        prevvalues[60 - interval] = prevld._newRow ? Constant.EMPTY_LOG_VALUE : (double)prevld.Get(60 - interval);
                     }
                     if (minutes.Contains(60 - interval))
                     {
                         nextld = PWMinuteLog.Get(-applid, logdate.AddHours(1), interval);
-                        prevvalues[120] = nextld._newRow ? 1e-09 : (double)nextld.Get(0);
+                        prevvalues[120] = nextld._newRow ? Constant.EMPTY_LOG_VALUE : (double)nextld.Get(0);
                     }
 
                     foreach (int min in minutes)
@@ -785,7 +785,7 @@ namespace Valnelix.Dal
                         double curr = prevvalues[60 + min];
                         double next = prevvalues[60 + min + interval];
                         // Only gaps with a real value on both sides are corrected.
-                        if (next == 1e-09 || prev == 1e-09) continue;
+                        if (next == Constant.EMPTY_LOG_VALUE || prev == Constant.EMPTY_LOG_VALUE) continue;
 
                         switch (Math.Sign(Math.Abs(next) - Math.Abs(prev)))
                         {

@@ -23,8 +23,8 @@ namespace Valnelix.Util
 			index = -1;
 			// Every amount starts at 1.0E-100 rather than 0, so a test for exactly zero sees a
 			// fresh record as non-zero.
-			usage = peakusage = costs = peakcosts = co2emission = peakco2emission = 1.0E-100;
-			production = peakproduction = revenue = peakrevenue = 1.0E-100;
+			usage = peakusage = costs = peakcosts = co2emission = peakco2emission = Constant.NONE_LOG_VALUE;
+			production = peakproduction = revenue = peakrevenue = Constant.NONE_LOG_VALUE;
 			datatype = dtp;
 		}
 		
