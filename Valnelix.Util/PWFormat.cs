@@ -71,15 +71,14 @@ namespace Valnelix.Util
 
 		public static System.DateTime UnixDateSecondsToUTCDateTime(double sec)
 		{
-			DateTime dt =  new DateTime(1970, 1, 1,0,0,0, System.DateTimeKind.Utc);
-			return dt.AddSeconds(sec);
+			return Constant.UNIX_EPOCH.AddSeconds(sec);
 		}
 
 		public static int UtcDateTimeToUnixDateSeconds(System.DateTime utcDateTime)
 		{
 			if(utcDateTime.Kind != System.DateTimeKind.Utc)
 				utcDateTime = utcDateTime.ToUniversalTime();
-			DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
+			DateTime dt = Constant.UNIX_EPOCH;
 			// Dates before the epoch give 0. An Unspecified kind is converted as if it were local
 			// time.
 			return (int)Math.Max((utcDateTime - dt).TotalSeconds, 0);
