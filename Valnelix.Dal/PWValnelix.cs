@@ -3522,32 +3522,32 @@ namespace Valnelix.Dal
 
                                     case "Room":
                                     {
-                                        PWClassObject r2;
+                                        PWClassObject existingRoom;
                                         if (!settings.IgnoreUuid)
-                                            r2 = PWClassObject.GetByUuid(typeof(PWRoom), uuid);
+                                            existingRoom = PWClassObject.GetByUuid(typeof(PWRoom), uuid);
                                         else
-                                            r2 = PWClassObject.GetByName(typeof(PWRoom), name);
-                                        if(r2.Id>0)
+                                            existingRoom = PWClassObject.GetByName(typeof(PWRoom), name);
+                                        if(existingRoom.Id>0)
                                         {
                                             // With merging off, a duplicate room is neither
                                             // created nor mapped, so rows that refer to it are
                                             // dropped by RenumberColumn.
                                             if(settings.MergeDuplicateRooms)
                                             {
-                                                transtbl[typeof(PWRoom)][id] = r2.Id;
+                                                transtbl[typeof(PWRoom)][id] = existingRoom.Id;
                                             }
                                             continue;
                                         }
                                        
                                         // Create new
-                                        var r3 = PWRoom.Get(0);
-                                        r3.Name = r3.NameExists(name)? r3.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
-                                        r3.UUId=uuid;
-                                        r3.Store();
+                                        var room = PWRoom.Get(0);
+                                        room.Name = room.NameExists(name)? room.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
+                                        room.UUId=uuid;
+                                        room.Store();
                                         
-                                        newid = r3.Id;
-                                        r3.Store(row);
-                                        r3.Load(newid);
+                                        newid = room.Id;
+                                        room.Store(row);
+                                        room.Load(newid);
 
                                         transtbl[typeof(PWRoom)][id] = newid;
                                     }
@@ -3555,29 +3555,29 @@ namespace Valnelix.Dal
 
                                     case "Group":
                                     {
-                                        PWClassObject gr2;
+                                        PWClassObject existingGroup;
                                         if (!settings.IgnoreUuid)
-                                            gr2 = PWClassObject.GetByUuid(typeof(PWGroup), uuid);
+                                            existingGroup = PWClassObject.GetByUuid(typeof(PWGroup), uuid);
                                         else
-                                            gr2 = PWClassObject.GetByName(typeof(PWGroup), name);
-                                        if(gr2.Id>0)
+                                            existingGroup = PWClassObject.GetByName(typeof(PWGroup), name);
+                                        if(existingGroup.Id>0)
                                         {
                                             if(settings.MergeDuplicateGroups)
                                             {
-                                                transtbl[typeof(PWGroup)][id]=gr2.Id;
+                                                transtbl[typeof(PWGroup)][id]=existingGroup.Id;
                                             }
                                             continue;
                                         }
 
                                         // Create new
-                                        var gr3 = PWGroup.Get(0);
-                                        gr3.Name = gr3.NameExists(name)? gr3.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
-                                        gr3.UUId=uuid;
-                                        gr3.Store();
+                                        var group = PWGroup.Get(0);
+                                        group.Name = group.NameExists(name)? group.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
+                                        group.UUId=uuid;
+                                        group.Store();
                                         
-                                        newid = gr3.Id;
-                                        gr3.Store(row);
-                                        gr3.Load(newid);
+                                        newid = group.Id;
+                                        group.Store(row);
+                                        group.Load(newid);
 
                                         transtbl[typeof(PWGroup)][id] = newid;
                                     }
@@ -3594,24 +3594,24 @@ namespace Valnelix.Dal
                                             continue;
                                         }
 
-                                        PWClassObject a3;
+                                        PWClassObject appliance;
                                         if (!settings.IgnoreUuid)
-                                            a3 = PWClassObject.GetByUuid(typeof(PWAppliance), uuid);
+                                            appliance = PWClassObject.GetByUuid(typeof(PWAppliance), uuid);
                                         else
-                                            a3 = PWAppliance.Get(0);
-                                        if (a3.Id > 0)
+                                            appliance = PWAppliance.Get(0);
+                                        if (appliance.Id > 0)
                                         {
-                                            transtbl[typeof(PWAppliance)][id] = a3.Id;
+                                            transtbl[typeof(PWAppliance)][id] = appliance.Id;
                                             continue;
                                         }
 
-                                        a3.Name = a3.NameExists(name)? a3.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
-                                        a3.UUId=uuid;
-                                        a3.Store();
+                                        appliance.Name = appliance.NameExists(name)? appliance.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
+                                        appliance.UUId=uuid;
+                                        appliance.Store();
 
-                                        newid = a3.Id;
-                                        a3.Store(row);
-                                        a3.Load(newid);
+                                        newid = appliance.Id;
+                                        appliance.Store(row);
+                                        appliance.Load(newid);
 
                                         transtbl[typeof(PWAppliance)][id] = newid;
                                     }
@@ -3619,24 +3619,24 @@ namespace Valnelix.Dal
 
                                     case "Schedule":
                                     {
-                                        PWClassObject s2;
+                                        PWClassObject schedule;
                                         if (!settings.IgnoreUuid)
-                                            s2 = PWClassObject.GetByUuid(typeof(PWSchedule), uuid);
+                                            schedule = PWClassObject.GetByUuid(typeof(PWSchedule), uuid);
                                         else
-                                            s2 = PWSchedule.GetByName(name);
-                                        if(s2.Id>0)
+                                            schedule = PWSchedule.GetByName(name);
+                                        if(schedule.Id>0)
                                         {
-                                            transtbl[typeof(PWSchedule)][id]=s2.Id;
+                                            transtbl[typeof(PWSchedule)][id]=schedule.Id;
                                             continue;
                                         }
 
-                                        s2.Name=s2.NameExists(name)? s2.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
-                                        s2.UUId=uuid;
-                                        s2.Store();
+                                        schedule.Name=schedule.NameExists(name)? schedule.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
+                                        schedule.UUId=uuid;
+                                        schedule.Store();
                                         
-                                        newid = s2.Id;
-                                        s2.Store(row);
-                                        s2.Load(newid);
+                                        newid = schedule.Id;
+                                        schedule.Store(row);
+                                        schedule.Load(newid);
 
                                         transtbl[typeof(PWSchedule)][id] = newid;
                                     }
@@ -3644,24 +3644,24 @@ namespace Valnelix.Dal
 
                                     case "ScheduleItem":
                                     {
-                                        PWClassObject si2;
+                                        PWClassObject scheduleItem;
                                         if (!settings.IgnoreUuid)
-                                            si2 = PWClassObject.GetByUuid(typeof(PWScheduleItem), uuid);
+                                            scheduleItem = PWClassObject.GetByUuid(typeof(PWScheduleItem), uuid);
                                         else
-                                            si2 = PWClassObject.GetByName(typeof(PWScheduleItem),name);
-                                        if(si2.Id>0)
+                                            scheduleItem = PWClassObject.GetByName(typeof(PWScheduleItem),name);
+                                        if(scheduleItem.Id>0)
                                         {
-                                            transtbl[typeof(PWScheduleItem)][id]=si2.Id;
+                                            transtbl[typeof(PWScheduleItem)][id]=scheduleItem.Id;
                                             continue;
                                         }
 
-                                        si2.Name=si2.NameExists(name)? si2.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
-                                        si2.UUId=uuid;
-                                        si2.Store();
+                                        scheduleItem.Name=scheduleItem.NameExists(name)? scheduleItem.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
+                                        scheduleItem.UUId=uuid;
+                                        scheduleItem.Store();
                                         
-                                        newid = si2.Id;
-                                        si2.Store(row);
-                                        si2.Load(newid);
+                                        newid = scheduleItem.Id;
+                                        scheduleItem.Store(row);
+                                        scheduleItem.Load(newid);
 
                                         transtbl[typeof(PWScheduleItem)][id] = newid;
                                     }
@@ -3669,24 +3669,24 @@ namespace Valnelix.Dal
 
                                     case "Trigger":
                                     {
-                                        PWClassObject t1;
+                                        PWClassObject trigger;
                                         if (!settings.IgnoreUuid)
-                                            t1 = PWClassObject.GetByUuid(typeof(PWTrigger), uuid);
+                                            trigger = PWClassObject.GetByUuid(typeof(PWTrigger), uuid);
                                         else
-                                            t1 = PWTrigger.GetByName(name);
-                                        if(t1.Id>0)
+                                            trigger = PWTrigger.GetByName(name);
+                                        if(trigger.Id>0)
                                         {
-                                            transtbl[typeof(PWTrigger)][id]=t1.Id;
+                                            transtbl[typeof(PWTrigger)][id]=trigger.Id;
                                             continue;
                                         }
 
-                                        t1.Name=t1.NameExists(name)? t1.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
-                                        t1.UUId=uuid;
-                                        t1.Store();
+                                        trigger.Name=trigger.NameExists(name)? trigger.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
+                                        trigger.UUId=uuid;
+                                        trigger.Store();
                                         
-                                        newid = t1.Id;
-                                        t1.Store(row);
-                                        t1.Load(newid);
+                                        newid = trigger.Id;
+                                        trigger.Store(row);
+                                        trigger.Load(newid);
 
                                         transtbl[typeof(PWTrigger)][id] = newid;
                                     }
@@ -3697,21 +3697,21 @@ namespace Valnelix.Dal
                                         // A tariff matches an existing one by start date, end date
                                         // and type. The first match is reused without renaming.
                                         var type = row["Type"].GetType();
-                                        var b = PWTariff.GetByPeriod((DateTime)row["StartDate"],(DateTime)row["EndDate"],(Valnelix.Util.PWEnum.LogDataType)(int)(double)row["Type"]);
-                                        if(b.Count>0)
+                                        var existingTariffs = PWTariff.GetByPeriod((DateTime)row["StartDate"],(DateTime)row["EndDate"],(Valnelix.Util.PWEnum.LogDataType)(int)(double)row["Type"]);
+                                        if(existingTariffs.Count>0)
                                         {
                                             // does not need to be renamed
-                                            transtbl[typeof(PWTariff)][id] = b[0].Id;
+                                            transtbl[typeof(PWTariff)][id] = existingTariffs[0].Id;
                                             continue;
                                         }
-                                        var t3 = PWTariff.Get(0);
-                                        t3.Name=t3.NameExists(name)? t3.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
-                                        t3.UUId=uuid;
-                                        t3.Store();
+                                        var tariff = PWTariff.Get(0);
+                                        tariff.Name=tariff.NameExists(name)? tariff.FindNextName(settings.DuplicateNamePrefix + name + settings.DuplicateNamePostfix): name;
+                                        tariff.UUId=uuid;
+                                        tariff.Store();
                                         
-                                        newid = t3.Id;
-                                        t3.Store(row);
-                                        t3.Load(newid);
+                                        newid = tariff.Id;
+                                        tariff.Store(row);
+                                        tariff.Load(newid);
 
                                         transtbl[typeof(PWTariff)][id] = newid;
                                     }
