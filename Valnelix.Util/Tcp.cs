@@ -5,7 +5,7 @@ namespace Valnelix.Util
 {
 	public static class Tcp
 	{
-		private static byte[] _randBytes = {0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff,
+		private static byte[] _pingPayload = {0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff,
 											0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff,
 											0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff,
 											0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff};
@@ -32,7 +32,7 @@ namespace Valnelix.Util
 			int timeout = 500;
 			// Sends a 32-byte payload with a 500 ms timeout and DontFragment set. Any status other
 			// than Success, including TimedOut, returns false.
-			PingReply reply = pingSender.Send(ipaddress, timeout, _randBytes, options);
+			PingReply reply = pingSender.Send(ipaddress, timeout, _pingPayload, options);
 
 			return reply.Status == IPStatus.Success;
 		}
