@@ -15,10 +15,10 @@ namespace Valnelix.Util
 		{
 			Hashtable res = new Hashtable();
 
-			string[] x = System.IO.File.ReadAllLines(inifile);
+			string[] lines = System.IO.File.ReadAllLines(inifile);
 
 			string section="";
-			foreach(string line1 in x)
+			foreach(string line1 in lines)
 			{
 				string line = line1.Trim();
 				if(line.Length == 0)
@@ -32,9 +32,9 @@ namespace Valnelix.Util
 						section = line.Substring(1).Split(new char[]{']'})[0].ToLower()+".";
 						break;
 					default:
-						string[] xx = line.Split(new char[]{'='},2);
-						string key = section + xx[0].Trim().ToLower();
-						string strvalue = xx.Length > 1 ? xx[1].Trim() : "";
+						string[] kv = line.Split(new char[]{'='},2);
+						string key = section + kv[0].Trim().ToLower();
+						string strvalue = kv.Length > 1 ? kv[1].Trim() : "";
 						
 						int intvalue;
 						if(Int32.TryParse(strvalue, out intvalue))
