@@ -1797,12 +1797,12 @@ namespace Valnelix.Dal
                 }
 
                 // A legacy Country row replaces any DataCountry row and passes its value on.
-                var e2007 = PWDBObject.FetchRow("SELECT * FROM [PersonalInfo] WHERE [Name]='Country'");
-                if (e2007 != null)
+                var countryRow = PWDBObject.FetchRow("SELECT * FROM [PersonalInfo] WHERE [Name]='Country'");
+                if (countryRow != null)
                 {
                     PWDBObject.ForceQuery("DELETE FROM [PersonalInfo] WHERE [Name]='Country'");
                     PWDBObject.ForceQuery("DELETE FROM [PersonalInfo] WHERE [Name]='DataCountry'");
-                    PWDBObject.ForceQuery(string.Format("INSERT INTO [PersonalInfo] ([Name],[Type],[Required],[Value],[XmlOrder]) VALUES ('DataCountry','S',TRUE,'{0}',22)",PWDBObject.Escape(e2007["Value"].ToString())));
+                    PWDBObject.ForceQuery(string.Format("INSERT INTO [PersonalInfo] ([Name],[Type],[Required],[Value],[XmlOrder]) VALUES ('DataCountry','S',TRUE,'{0}',22)",PWDBObject.Escape(countryRow["Value"].ToString())));
                 }
                 else if (PWDBObject.FetchRow("SELECT * FROM [PersonalInfo] WHERE [Name]='DataCountry'") != null)
                 {
