@@ -1519,11 +1519,11 @@ namespace Valnelix.Dal
                                 {
                                     // The list is grouped by ModuleID, so a change of id marks the
                                     // next module for progress.
-                                    int nxm = (int)row["M"];
-                                    if (nxm != moduleid)
+                                    int rowModuleId = (int)row["M"];
+                                    if (rowModuleId != moduleid)
                                     {
                                         _busyCallback(_step++, "Cleaning up database");
-                                        moduleid = nxm;
+                                        moduleid = rowModuleId;
                                     }
                                     string ins = string.Format("INSERT INTO [Sense_Log] ([ModuleID],[LogDate],[Temperature],[Humidity],[RoomID],[ChangedDate]) VALUES ({0},{1},{2},{3},{4},{5})",
                                         moduleid, PWDBObject.ToSQLDateTime((DateTime)row["L"]),
