@@ -3172,7 +3172,7 @@ namespace Valnelix.Dal
         /// </summary>
         public static int Import(string csvfile, ImportSettings settings,ProgressHandler handler,ProgressMessageHandler msghandler)
         {
-            bool olaz = PWClassObject.DisableLazyWrite;
+            bool oldDisableLazyWrite = PWClassObject.DisableLazyWrite;
             // Lazy writes are off during the import so that Store assigns ids at once. The old
             // setting is restored in finally.
             PWClassObject.DisableLazyWrite=true;
@@ -3777,7 +3777,7 @@ namespace Valnelix.Dal
             {
                 if(fl!=null)
                     fl.Close();
-                PWClassObject.DisableLazyWrite=olaz;
+                PWClassObject.DisableLazyWrite=oldDisableLazyWrite;
             }
         }
     }
