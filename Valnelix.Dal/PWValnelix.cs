@@ -3006,8 +3006,7 @@ namespace Valnelix.Dal
                             continue;
                         }
                            
-                        string qx = PWDBObject.BuildInsert(tablename,row,(string)null);
-                        PWDBObject.ExecuteQuery(qx);
+                        PWDBObject.ExecuteQuery(PWDBObject.BuildInsert(tablename,row,(string)null));
                     }
                 }
                 PWDBObject.ExecuteQuery("END TRANSACTION");
