@@ -118,8 +118,7 @@ namespace Valnelix.Dal
                                              ToSQLDate ( logdate ),
                                              appid ) );
 
-                String insert = BuildInsert ( desttbl, row );
-                ExecuteQuery ( insert );
+                ExecuteQuery ( BuildInsert ( desttbl, row ) );
                 }
 
             // Totals depend on the rows just merged, so a recalculation is requested afterwards.

@@ -2785,8 +2785,7 @@ namespace Valnelix.Dal {
             Invalidated = true;
             Flush();
 
-            string query = "DELETE FROM [" + tableName + "] WHERE [ID]=" + Id;
-            PWDBObject.ExecuteQuery(query);
+            PWDBObject.ExecuteQuery("DELETE FROM [" + tableName + "] WHERE [ID]=" + Id);
 
             Dictionary<Type, Relation> list = GetRelationList();
             if (list != null) {

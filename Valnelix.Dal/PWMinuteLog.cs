@@ -542,8 +542,7 @@ namespace Valnelix.Dal
 
                 // MIN_DBL is passed as a fifth format argument that the query text never
                 // references.
-                string qry = string.Format(QRY_COLS, cols, _tablename, interval, whr, MIN_DBL);
-                return FetchList(qry);
+                return FetchList(string.Format(QRY_COLS, cols, _tablename, interval, whr, MIN_DBL));
             }
         }
 

@@ -392,8 +392,7 @@ namespace Valnelix.Dal
                                 PWDataObject._propgressCallback(busyc, busyc);
                             }
                             doneaddrs.Add((int)lrow["LogAddress"]);
-                            string insertsql = PWDBObject.BuildInsert(dsttbl, lrow);
-                            PWDBObject.ExecuteQuery(insertsql);
+                            PWDBObject.ExecuteQuery(PWDBObject.BuildInsert(dsttbl, lrow));
                         }
                     }
                 }

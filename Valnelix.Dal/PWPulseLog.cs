@@ -226,8 +226,7 @@ namespace Valnelix.Dal
                 : string.Format(@"DATEADD('n',ROUND(DATEDIFF('n',{1},[LogDate])/{0})*{0},{1})", interval, ToSQLDate(Constant.VALNELIX_MINDATE));
 
             // SQLite hands the rounded date back as text; TYPES gives it (and the sum) its type, as callers read them.
-            string qry = string.Format((IsSqlite ? "TYPES DATETIME,DOUBLE;" : "") + @"SELECT {0} AS ld, SUM([PulseCount]) AS pl FROM [{1}] WHERE {2} GROUP BY {0} ORDER BY {0}", colj, tbl, whr);
-            return FetchList(qry);
+            return FetchList(string.Format((IsSqlite ? "TYPES DATETIME,DOUBLE;" : "") + @"SELECT {0} AS ld, SUM([PulseCount]) AS pl FROM [{1}] WHERE {2} GROUP BY {0} ORDER BY {0}", colj, tbl, whr));
         }
     }
 }

@@ -119,8 +119,7 @@ namespace Valnelix.Dal
 		#region AssignData
 		public static void AssignData(PWModule mod, PWRoom room, DateTime startdate, DateTime enddate)
 		{
-			string where = string.Format("UPDATE [{0}] SET [RoomID]={1} WHERE [ModuleID]={2} AND {3}", _tablename, room.Id, mod.Id, PWDBObject.SQLBetweenDateTimes("SwitchOnDate", startdate, enddate));
-			PWDBObject.ExecuteQuery(where);
+			PWDBObject.ExecuteQuery(string.Format("UPDATE [{0}] SET [RoomID]={1} WHERE [ModuleID]={2} AND {3}", _tablename, room.Id, mod.Id, PWDBObject.SQLBetweenDateTimes("SwitchOnDate", startdate, enddate)));
 		}
 
         public static void AssignData()

@@ -473,8 +473,7 @@ namespace Valnelix.Dal
         {
             get
             {
-                string[] lst = this["PeakDaysOfWeek"].ToString().ToLower().Split(',');
-                return new List<string>(lst);
+                return new List<string>(this["PeakDaysOfWeek"].ToString().ToLower().Split(','));
             }
             set
             {
@@ -494,8 +493,7 @@ namespace Valnelix.Dal
 
         public bool IsPeakDate(DateTime date)
         {
-            DayOfWeek dow = date.DayOfWeek;
-            return this.PeakDaysOfWeek.Contains(dow);
+            return this.PeakDaysOfWeek.Contains(date.DayOfWeek);
         }
 
         public bool IsPeakTime(DateTime time)

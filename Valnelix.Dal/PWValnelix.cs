@@ -1987,8 +1987,7 @@ namespace Valnelix.Dal
                 }
 
                 // Clean up
-                string cmd = string.Format("DELETE FROM [{0}] WHERE [{1}UUID]=''", tbl, reltbl);
-                PWDBObject.ForceQuery(cmd);
+                PWDBObject.ForceQuery(string.Format("DELETE FROM [{0}] WHERE [{1}UUID]=''", tbl, reltbl));
             }
             catch (Exception)
             {

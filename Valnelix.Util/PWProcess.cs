@@ -378,8 +378,7 @@ namespace Valnelix.Util
             Process proc = GetRegistration(appid);
             if (proc == null) return false;
             // A missing flag reads as 0; an unexpected value type throws here.
-            int val = (int)GetRegisterValue(appid, "Stop", 0);
-            return (val > 0);
+            return ((int)GetRegisterValue(appid, "Stop", 0) > 0);
         }
 
         public static Process StartProgram(ProcessStartInfo si)
