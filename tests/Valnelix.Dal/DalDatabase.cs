@@ -15,7 +15,7 @@ namespace Valnelix.Tests.Dal
 
     internal static class DalDatabase
     {
-        /// <summary>The template the 004 build writes to bin/&lt;Configuration&gt;/DB/empty.db3.</summary>
+        /// <summary>The template the Valnelix.Dal build writes to bin/&lt;Configuration&gt;/DB/empty.db3.</summary>
         public static string Template
         {
             get
