@@ -616,7 +616,7 @@ namespace Valnelix.Dal
             get
             {
                 // A module of type 1001 always excludes its appliance from totals.
-                return this.ID > 0 && (this.Module !=null && this.Module.Type == 1001 || (int)this["SkipInTotals"] > 0);
+                return this.ID > 0 && (this.Module !=null && this.Module.Type == PWModule.TYPE_EMETER || (int)this["SkipInTotals"] > 0);
             }
             set
             {

@@ -364,7 +364,7 @@ namespace Valnelix.Dal
                 foreach (PWModule obj in _modules)
                 {
                     // Only modules of type 5 count toward the averages.
-                    if (obj.Type != 5) continue;
+                    if (obj.Type != PWModule.TYPE_SENSE) continue;
                     // A module counts as offline once it has been silent for more than two log
                     // intervals. LastSeenSeconds is converted to minutes before the comparison.
                     if (obj.LastSeenSeconds / 60 > obj.GetLogInterval() * 2) continue; // usually skipped 2 logtipes, then it should be considered offline

@@ -3746,7 +3746,7 @@ namespace Valnelix.Dal
                 {
                     // Type 1009 modules hold lists of other module ids. Ids not imported in this
                     // run are left out of the rebuilt list.
-                    if(module.Type==1009)
+                    if(module.Type==PWModule.TYPE_COMBIMETER)
                     {
                         IList<int> moduleids = module.CombinedModuleIds;
                         module.ClearCombinedModuleList();
