@@ -440,7 +440,7 @@ namespace Valnelix.Dal
           appl.DoNotSwitchOff = true;
           break;
         case (int)PWEnum.ModuleActLikeType.ModuleMeterpwo:
-        case 1005:
+        case PWModule.TYPE_PULSEMETER:
           appl.TariffType = (int)PWEnum.LogDataType.ElectricityUsage;
           appl.DoNotSwitchOff = true;
           break;

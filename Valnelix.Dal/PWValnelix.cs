@@ -2600,7 +2600,7 @@ namespace Valnelix.Dal
                 dbttimestamp="2012-01-03";
                 dbgWrite("DAL: Updating database to version {0}",dbttimestamp);
 
-                foreach(PWModule module in PWModule.ListByType(1004))
+                foreach(PWModule module in PWModule.ListByType(PWModule.TYPE_MODBUSMETER))
                 {
                     // Vendor names in HardwareVersion are shortened: "legrand" to "lgr", "janitza"
                     // to "jnz", "valnelix" to "plu". The result is lower case.
