@@ -2589,7 +2589,7 @@ namespace Valnelix.Dal
                 dbgWrite("DAL: Updating database to version {0}",dbttimestamp);
 
                 // Correct triggers. Due to an error triggers have been stored to the daily log.
-                foreach(PWModule module in PWModule.ListByType(5))
+                foreach(PWModule module in PWModule.ListByType(PWModule.TYPE_SENSE))
                 {
                     PWTrigger.CorrectTrigger(module);
                 }
