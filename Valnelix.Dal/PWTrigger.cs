@@ -194,25 +194,25 @@ namespace Valnelix.Dal
         public static PWTrigger CorrectTrigger(PWModule mod)
         {
             if (mod.SenseBoundaryAction == "") return null;
-            PWTrigger ToverH = PWTrigger.GetByModule(mod, 1);
-            PWTrigger HoverT = PWTrigger.GetByModule(mod, 3);
+            PWTrigger humidityTrigger = PWTrigger.GetByModule(mod, 1);
+            PWTrigger temperatureTrigger = PWTrigger.GetByModule(mod, 3);
             if (mod.SenseBoundaryIsTemperature == true)
             {
                 // An existing humidity trigger is switched to mask 3 rather than a new one being
                 // created, so the trigger keeps its id and group link.
-                if (HoverT.Id == 0)
+                if (temperatureTrigger.Id == 0)
                 {
-                    if (ToverH.Id != 0)
+                    if (humidityTrigger.Id != 0)
                     {
-                        ToverH.PortMask = 3;
-                        ToverH.Store();
-                        if (ToverH.BroadcastGroup != null)
+                        humidityTrigger.PortMask = 3;
+                        humidityTrigger.Store();
+                        if (humidityTrigger.BroadcastGroup != null)
                         {
                             // The group is told its send set again because the port mask in its
                             // broadcast string changed.
-                            ToverH.BroadcastGroup.SetSendGroup();
+                            humidityTrigger.BroadcastGroup.SetSendGroup();
                         }
-                        return ToverH;
+                        return humidityTrigger;
                     }
                     else
                     {
@@ -221,22 +221,22 @@ namespace Valnelix.Dal
                 }
                 else
                 {
-                    return HoverT;
+                    return temperatureTrigger;
                 }
             }
             else if (mod.SenseBoundaryIsHumidity == true)
             {
-                if (ToverH.Id == 0)
+                if (humidityTrigger.Id == 0)
                 {
-                    if (HoverT.Id != 0)
+                    if (temperatureTrigger.Id != 0)
                     {
-                        HoverT.PortMask = 1;
-                        HoverT.Store();
-                        if (HoverT.BroadcastGroup != null)
+                        temperatureTrigger.PortMask = 1;
+                        temperatureTrigger.Store();
+                        if (temperatureTrigger.BroadcastGroup != null)
                         {
-                            HoverT.BroadcastGroup.SetSendGroup();
+                            temperatureTrigger.BroadcastGroup.SetSendGroup();
                         }
-                        return HoverT;
+                        return temperatureTrigger;
                     }
                     else
                     {
@@ -245,7 +245,7 @@ namespace Valnelix.Dal
                 }
                 else
                 {
-                    return ToverH;
+                    return humidityTrigger;
                 }
             }
             else
