@@ -107,9 +107,9 @@ namespace Valnelix.Dal
                     // is still in the history.
                     while (_modlogrowcachehistory.Count > MaxCacheSize)
                     {
-                        ulong dummy = _modlogrowcachehistory[0];
+                        ulong oldestId = _modlogrowcachehistory[0];
                         _modlogrowcachehistory.RemoveAt(0);
-                        _modlogrowcache.Remove(dummy);
+                        _modlogrowcache.Remove(oldestId);
                     }
                     _modlogrowcache[Id] = row;
                     _modlogrowcachehistory.Add(Id);
