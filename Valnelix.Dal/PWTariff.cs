@@ -129,7 +129,7 @@ namespace Valnelix.Dal
         {
             get
             {
-                int dummy;
+                int typeCode;
                 lock (_tarifflist)
                 {
                     if (_tarifflist.Count == 0)
@@ -138,7 +138,7 @@ namespace Valnelix.Dal
                         {
                             // Only type keys that parse as integers below 4096 are kept. Any other
                             // key is not offered as a tariff type.
-                            if (int.TryParse(item.Key.ToString(), out dummy) && dummy < 1 << 12)
+                            if (int.TryParse(item.Key.ToString(), out typeCode) && typeCode < 1 << 12)
                             {
                                 _tarifflist.Add(item);
                             }
