@@ -71,15 +71,15 @@ namespace Valnelix.ExternalDevices.Generic.Ethernet
             request.Tag = tag;
             request.Address = address;
             request.Function = ModBusFunction.ReadHoldingRegisters;
-            byte[] temp;
+            byte[] offsetBytes;
             // BitConverter gives the bytes in machine order, and on the little-endian platforms
             // .NET Framework runs on, index 0 is the low byte. Taking index 1 then 0 writes the
             // low 16 bits big-endian as the protocol expects. For example an offset of 0x0102
             // becomes 0x01, 0x02. Any bits above 16 are dropped.
-            temp = BitConverter.GetBytes(offset);
-            byte[] temp2 = BitConverter.GetBytes(length);
+            offsetBytes = BitConverter.GetBytes(offset);
+            byte[] lengthBytes = BitConverter.GetBytes(length);
             // The payload is the starting register followed by the register count, each two bytes.
-            request.Data = new byte[4] { temp[1], temp[0], temp2[1], temp2[0] };
+            request.Data = new byte[4] { offsetBytes[1], offsetBytes[0], lengthBytes[1], lengthBytes[0] };
 
             // Send
             return SendSlaveRequest(request);
