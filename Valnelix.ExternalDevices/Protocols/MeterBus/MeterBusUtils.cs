@@ -92,13 +92,13 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
             #endregion
 
             // Clear all values except first bit which is an extension bit
-            byte temp = (byte)(vif & 0x7F);
+            byte vifCode = (byte)(vif & 0x7F);
             // Flag bits 6 to 3
-            if ((temp & 0x78) == 0x00)
+            if ((vifCode & 0x78) == 0x00)
             {
                 // The low three bits give a power of ten offset by -6. Example: VIF 0x03 gives
                 // 10^-3, so 12345 reads as 12.345.
-                int exponent = (temp & 0x07) - 6;
+                int exponent = (vifCode & 0x07) - 6;
                 Type val = record.Data.GetType();
 
                 deviceResponse.DataType = DataType.kWh;
@@ -120,10 +120,10 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
             }
             else
             {
-                if ((temp & 0x78) == 0x28)
+                if ((vifCode & 0x78) == 0x28)
                 {
                     // Same scaling as energy. Example: VIF 0x2B gives 10^-3.
-                    int exponent = (temp & 0x07) - 6;
+                    int exponent = (vifCode & 0x07) - 6;
                     Type val = record.Data.GetType();
 
                     deviceResponse.DataType = DataType.kW;
@@ -144,22 +144,22 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                 else
                 {
                     // Bits 0 and 1 select the duration unit: seconds, minutes, hours or days.
-                    if ((temp & 0x7C) == 0x20)
+                    if ((vifCode & 0x7C) == 0x20)
                     {
                         // Duration
-                        if ((temp & 0x03) == 0x00)
+                        if ((vifCode & 0x03) == 0x00)
                             return "On time (duration in seconds): " + record.Data.ToString();
                         else
                         {
-                            if ((temp & 0x03) == 0x01)
+                            if ((vifCode & 0x03) == 0x01)
                                 return "On time (duration in minutes): " + record.Data.ToString();
                             else
                             {
-                                if ((temp & 0x03) == 0x02)
+                                if ((vifCode & 0x03) == 0x02)
                                     return "On time (duration in hours): " + record.Data.ToString();
                                 else
                                 {
-                                    if ((temp & 0x03) == 0x03)
+                                    if ((vifCode & 0x03) == 0x03)
                                         return "On time (duration in days): " + record.Data.ToString();
                                     else
                                         return "On time (duration): " + record.Data.ToString();
@@ -170,13 +170,13 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                     else
                     {
                         // Time points
-                        if ((temp & 0x7E) == 0x6C)
+                        if ((vifCode & 0x7E) == 0x6C)
                         {
-                            if ((temp & 0x01) == 0x00)
+                            if ((vifCode & 0x01) == 0x00)
                                 return "Time point (date only): " + record.Data.ToString();
                             else
                             {
-                                if ((temp & 0x01) == 0x01)
+                                if ((vifCode & 0x01) == 0x01)
                                 {
                                     string s = "Time point (date / time): ";
 
@@ -210,12 +210,12 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                         else
                         {
                             // Fabrication No
-                            if (temp == 0x78)
+                            if (vifCode == 0x78)
                                 return "Fabrication No: " + record.Data.ToString();
                             else
                             {
                                 // Bus Adress
-                                if (temp == 0x7A)
+                                if (vifCode == 0x7A)
                                 {
                                     deviceResponse.Address = Convert.ToByte(record.Data);
                                     return "Bus address: " + record.Data.ToString();
@@ -235,7 +235,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                             if (vif == 0xFF)
                                                 return string.Empty;
                                             else
-                                                return "Unknown VIF (0x" + temp.ToString("X2") + ")";
+                                                return "Unknown VIF (0x" + vifCode.ToString("X2") + ")";
                                         }
                                     }
                                 }
@@ -253,54 +253,54 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
         public static string GetValueInformationExtension(byte vife, DataRecord record, ref ExternalDeviceResponse deviceResponse)
         {
             // Clear first bit, removing the Extension flag
-            byte temp = (byte)(vife & 0x7F);
+            byte vifeCode = (byte)(vife & 0x7F);
 
-            if (temp == 0x0A)
+            if (vifeCode == 0x0A)
                 return "Manufacturer: " + record.Data.ToString();
             else
             {
-                if (temp == 0x0C)
+                if (vifeCode == 0x0C)
                     return "Version: " + record.Data.ToString();
                 else
                 {
-                    if (temp == 0x0E)
+                    if (vifeCode == 0x0E)
                         return "Firmware Version: " + record.Data.ToString();
                     else
                     {
-                        if (temp == 0x17)
+                        if (vifeCode == 0x17)
                             return "Status Flags: " + record.Data.ToString();
                         else
                         {
-                            if (temp == 0x1A)
+                            if (vifeCode == 0x1A)
                                 return "Digital Output (binary): " + record.Data.ToString();
                             else
                             {
-                                if (temp == 0x1B)
+                                if (vifeCode == 0x1B)
                                     return "Digital Input (binary): " + record.Data.ToString();
                                 else
                                 {
-                                    if (temp == 0x1C)
+                                    if (vifeCode == 0x1C)
                                         return "Baud rate: " + record.Data.ToString();
                                     else
                                     {
                                         // Bits 0 and 1 select the interval unit, as for the VIF
                                         // durations.
-                                        if ((temp & 0x7c) == 0x24)
+                                        if ((vifeCode & 0x7c) == 0x24)
                                         {
                                             // Duration
-                                            if ((temp & 0x03) == 0x00)
+                                            if ((vifeCode & 0x03) == 0x00)
                                                 return "Interval length in seconds: " + record.Data.ToString();
                                             else
                                             {
-                                                if ((temp & 0x03) == 0x01)
+                                                if ((vifeCode & 0x03) == 0x01)
                                                     return "Interval length in minutes: " + record.Data.ToString();
                                                 else
                                                 {
-                                                    if ((temp & 0x03) == 0x02)
+                                                    if ((vifeCode & 0x03) == 0x02)
                                                         return "Interval length in hours: " + record.Data.ToString();
                                                     else
                                                     {
-                                                        if ((temp & 0x03) == 0x03)
+                                                        if ((vifeCode & 0x03) == 0x03)
                                                             return "Interval length in days: " + record.Data.ToString();
                                                         else
                                                             return "Interval length: " + record.Data.ToString();
@@ -311,12 +311,12 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                         else
                                         {
                                             // Voltage
-                                            if ((temp & 0x70) == 0x40)
+                                            if ((vifeCode & 0x70) == 0x40)
                                             {
                                                 // The low four bits give a power of ten offset by
                                                 // -9. Example: 0x4C gives 10^3, so 2 reads as 2000
                                                 // volt.
-                                                int exponent = (temp & 0x0F) - 9;
+                                                int exponent = (vifeCode & 0x0F) - 9;
                                                 Type val = record.Data.GetType();
 
                                                 deviceResponse.DataType = DataType.V;
@@ -336,11 +336,11 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                             }
                                             else
                                             {
-                                                if ((temp & 0x70) == 0x50)
+                                                if ((vifeCode & 0x70) == 0x50)
                                                 {
                                                     // The low four bits give a power of ten offset by
                                                     // -12. Example: 0x5C gives 10^0.
-                                                    int exponent = (temp & 0x0F) - 12;
+                                                    int exponent = (vifeCode & 0x0F) - 12;
                                                     Type val = record.Data.GetType();
 
                                                     deviceResponse.DataType = DataType.A;
@@ -362,30 +362,30 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                                 }
                                                 else
                                                 {
-                                                    if (temp == 0x61)
+                                                    if (vifeCode == 0x61)
                                                         return "Cumulating Counter: " + record.Data.ToString();
                                                     else
                                                     {
-                                                        if (temp == 0x16)
+                                                        if (vifeCode == 0x16)
                                                             return "Password: " + record.Data.ToString();
                                                         else
                                                         {
-                                                            if (temp == 0x27)
+                                                            if (vifeCode == 0x27)
                                                                 return "Per measurement (interval): " + record.Data.ToString();
                                                             else
                                                             {
-                                                                if (temp == 0x39)
+                                                                if (vifeCode == 0x39)
                                                                     return "Start date(/time) of: " + record.Data.ToString();
                                                                 else
                                                                 {
                                                                     // Bit 0 chooses end (0) or begin (1).
-                                                                    if ((temp & 0x7A) == 0x6A)
+                                                                    if ((vifeCode & 0x7A) == 0x6A)
                                                                     {
-                                                                        if ((temp & 0x01) == 0x00)
+                                                                        if ((vifeCode & 0x01) == 0x00)
                                                                             return "Date(/time) of end: " + record.Data.ToString();
                                                                         else
                                                                         {
-                                                                            if ((temp & 0x01) == 0x01)
+                                                                            if ((vifeCode & 0x01) == 0x01)
                                                                                 return "Date(/time) of begin: " + record.Data.ToString();
                                                                             else
                                                                                 return "Date(/time): " + record.Data.ToString();
@@ -397,18 +397,18 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                                                             return string.Empty;
                                                                         else
                                                                         {
-                                                                            if (temp == 0x00)
+                                                                            if (vifeCode == 0x00)
                                                                                 return "None";
                                                                             else
                                                                             {
-                                                                                if (temp == 0x15)
+                                                                                if (vifeCode == 0x15)
                                                                                     return string.Empty;
                                                                                 else
                                                                                 {
-                                                                                    if (temp == 0x18)
+                                                                                    if (vifeCode == 0x18)
                                                                                         return "Data error";
                                                                                     else
-                                                                                        return "Unknown VIFE (0x" + temp.ToString("X2") + ")";
+                                                                                        return "Unknown VIFE (0x" + vifeCode.ToString("X2") + ")";
                                                                                 }
                                                                             }
                                                                         }
