@@ -99,7 +99,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                 // The low three bits give a power of ten offset by -6. Example: VIF 0x03 gives
                 // 10^-3, so 12345 reads as 12.345.
                 int exponent = (vifCode & 0x07) - 6;
-                Type val = record.Data.GetType();
+                Type type = record.Data.GetType();
 
                 deviceResponse.DataType = DataType.kWh;
                 deviceResponse.LineType |= LineType.OneDimensional;
@@ -108,11 +108,11 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
 
                 // Value is set only for Int16, Int32 and Int64 data; for other types it keeps its
                 // earlier content.
-                if (val == typeof(Int64))
+                if (type == typeof(Int64))
                     deviceResponse.Value = ((Int64)record.Data * (Math.Pow(10, exponent))).ToString();
-                else if (val == typeof(Int32))
+                else if (type == typeof(Int32))
                     deviceResponse.Value = ((Int32)record.Data * (Math.Pow(10, exponent))).ToString();
-                else if (val == typeof(Int16))
+                else if (type == typeof(Int16))
                     deviceResponse.Value = ((Int16)record.Data * (Math.Pow(10, exponent))).ToString();
 
                 str += deviceResponse.Value;
@@ -124,18 +124,18 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                 {
                     // Same scaling as energy. Example: VIF 0x2B gives 10^-3.
                     int exponent = (vifCode & 0x07) - 6;
-                    Type val = record.Data.GetType();
+                    Type type = record.Data.GetType();
 
                     deviceResponse.DataType = DataType.kW;
                     deviceResponse.LineType |= LineType.OneDimensional;
 
                     string str = "Power: ";
 
-                    if (val == typeof(Int64))
+                    if (type == typeof(Int64))
                         deviceResponse.Value = ((Int64)record.Data * (Math.Pow(10, exponent))).ToString();
-                    else if (val == typeof(Int32))
+                    else if (type == typeof(Int32))
                         deviceResponse.Value = ((Int32)record.Data * (Math.Pow(10, exponent))).ToString();
-                    else if (val == typeof(Int16))
+                    else if (type == typeof(Int16))
                         deviceResponse.Value = ((Int16)record.Data * (Math.Pow(10, exponent))).ToString();
 
                     str += deviceResponse.Value;
@@ -317,18 +317,18 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                                 // -9. Example: 0x4C gives 10^3, so 2 reads as 2000
                                                 // volt.
                                                 int exponent = (vifeCode & 0x0F) - 9;
-                                                Type val = record.Data.GetType();
+                                                Type type = record.Data.GetType();
 
                                                 deviceResponse.DataType = DataType.V;
                                                 deviceResponse.LineType |= LineType.OneDimensional;
 
                                                 string str = "Voltage: ";
 
-                                                if (val == typeof(Int64))
+                                                if (type == typeof(Int64))
                                                     deviceResponse.Value = ((Int64)record.Data * (Math.Pow(10, exponent))).ToString();
-                                                else if (val == typeof(Int32))
+                                                else if (type == typeof(Int32))
                                                     deviceResponse.Value = ((Int32)record.Data * (Math.Pow(10, exponent))).ToString();
-                                                else if (val == typeof(Int16))
+                                                else if (type == typeof(Int16))
                                                     deviceResponse.Value = ((Int16)record.Data * (Math.Pow(10, exponent))).ToString();
 
                                                 str += deviceResponse.Value;
@@ -341,7 +341,7 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
                                                     // The low four bits give a power of ten offset by
                                                     // -12. Example: 0x5C gives 10^0.
                                                     int exponent = (vifeCode & 0x0F) - 12;
-                                                    Type val = record.Data.GetType();
+                                                    Type type = record.Data.GetType();
 
                                                     deviceResponse.DataType = DataType.A;
                                                     // This assigns LineType instead of adding to it,
@@ -350,11 +350,11 @@ namespace Valnelix.ExternalDevices.Protocols.MeterBus
 
                                                     string str = "Electric Current: ";
 
-                                                    if (val == typeof(Int64))
+                                                    if (type == typeof(Int64))
                                                         deviceResponse.Value = ((Int64)record.Data * (Math.Pow(10, exponent))).ToString();
-                                                    else if (val == typeof(Int32))
+                                                    else if (type == typeof(Int32))
                                                         deviceResponse.Value = ((Int32)record.Data * (Math.Pow(10, exponent))).ToString();
-                                                    else if (val == typeof(Int16))
+                                                    else if (type == typeof(Int16))
                                                         deviceResponse.Value = ((Int16)record.Data * (Math.Pow(10, exponent))).ToString();
 
                                                     str += deviceResponse.Value;
