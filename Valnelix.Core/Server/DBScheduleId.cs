@@ -13,7 +13,7 @@ namespace Valnelix.Core.Server {
                 if (_object != null)return _object;
                 // The lookup result is cached in _object, so later reads return the same record
                 // without querying again; a null result is retried next time.
-                return _object = (PWClassObject)PWSchedule.Get((int)_id);
+                return _object = PWSchedule.Get(_id);
             }
         }
         public override PteDBObject NewPteObject {

@@ -283,7 +283,7 @@ namespace Valnelix.Core.Server
                             if (!(iarg is PWFloat))
                                 appliance = PWAppliance.GetByName(iarg.ToString());
                             if (appliance == null || appliance.Id == 0)
-                                appliance = PWAppliance.Get((int)new PWFloat(iarg).Int);
+                                appliance = PWAppliance.Get(new PWFloat(iarg).Int);
                         }
                         return Box(appliance);
                     }
@@ -308,7 +308,7 @@ namespace Valnelix.Core.Server
                             if (!(iarg is PWFloat))
                                 gr = PWGroup.GetByName(iarg.ToString());
                             if (gr == null || gr.Id == 0)
-                                gr = PWGroup.Get((int)new PWFloat(iarg).Int);
+                                gr = PWGroup.Get(new PWFloat(iarg).Int);
                         }
                         return Box(gr);
                     }
@@ -337,7 +337,7 @@ namespace Valnelix.Core.Server
                             if (mod == null || mod.Id == 0)
                                 mod = PWModule.GetByAddress(iarg.ToString());
                             if (mod == null || mod.Id == 0)
-                                mod = PWModule.Get((int)new PWFloat(iarg).Int);
+                                mod = PWModule.Get(new PWFloat(iarg).Int);
                         }
                         return Box(mod);
                     }
@@ -362,7 +362,7 @@ namespace Valnelix.Core.Server
                             if (!(iarg is PWFloat))
                                 network = PWClassObject.GetByName(typeof(PWNetwork), iarg.ToString()) as PWNetwork;
                             if (network == null || network.Id == 0)
-                                network = PWNetwork.Get((int)new PWFloat(iarg).Int);
+                                network = PWNetwork.Get(new PWFloat(iarg).Int);
                         }
                         return Box(network);
                     }
@@ -387,7 +387,7 @@ namespace Valnelix.Core.Server
                             if (!(iarg is PWFloat))
                                 room = PWClassObject.GetByName(typeof(PWRoom), iarg.ToString()) as PWRoom;
                             if (room == null || room.Id == 0)
-                                room = PWRoom.Get((int)new PWFloat(iarg).Int);
+                                room = PWRoom.Get(new PWFloat(iarg).Int);
                         }
                         return Box(room);
                     }
@@ -412,7 +412,7 @@ namespace Valnelix.Core.Server
                             if (!(iarg is PWFloat))
                                 schedule = PWClassObject.GetByName(typeof(PWSchedule), iarg.ToString()) as PWSchedule;
                             if (schedule == null || schedule.Id == 0)
-                                schedule = PWSchedule.Get((int)new PWFloat(iarg).Int);
+                                schedule = PWSchedule.Get(new PWFloat(iarg).Int);
                         }
                         return Box(schedule);
                     }
@@ -446,7 +446,7 @@ namespace Valnelix.Core.Server
                                 if (!(iarg is PWFloat))
                                     tariff = PWClassObject.GetByName(typeof(PWTariff), iarg.ToString()) as PWTariff;
                                 if (tariff == null || tariff.Id == 0)
-                                    tariff = PWTariff.Get((int)new PWFloat(iarg).Int);
+                                    tariff = PWTariff.Get(new PWFloat(iarg).Int);
                             }
                         }
                         return Box(tariff);

@@ -78,7 +78,7 @@ namespace Valnelix.Core.Threads
             {
                 //wait a bit longer at start up for system to settle
                 if (!_doCheckUpdate)
-                    Wait((int)Constant.UPLOAD_DATA_DELAY_MINUTES * 60000);
+                    Wait(Constant.UPLOAD_DATA_DELAY_MINUTES * 60000);
                 while (!_stopThread)
                 {
                     //wait until we should perform another update request
@@ -100,7 +100,7 @@ namespace Valnelix.Core.Threads
 
                     if (_stopThread)
                         return;
-                    Wait((int)Constant.UPLOAD_DATA_INTERVAL_MINUTES * 60000);
+                    Wait(Constant.UPLOAD_DATA_INTERVAL_MINUTES * 60000);
                 }
             }
             catch (Exception) { }

@@ -104,7 +104,7 @@ namespace Valnelix.Core.Threads
                         int index = (int)last.DayOfWeek * 24 * 4 + last.Hour * 4 + last.Minute / 15;
                         double val = sched.ScheduleValues[index];
 
-                        if (val != (double)lastVal)
+                        if (val != lastVal)
                         {
                             //event handlers
                             sched.DoEvent("edge", last, val, (val - lastVal));
