@@ -2178,8 +2178,7 @@ namespace Valnelix.Core
             if (netw == null) return null;
             PWNetworkInterface ionetw = PWIO.GetInterface(netw);
             if (ionetw == null) return null;
-            PWModuleInterface module = ionetw.GetModuleByMacId(mod.MACId);
-            return module;
+            return ionetw.GetModuleByMacId(mod.MACId);
         }
 
         internal static PWModule GetModule(PWModuleInterface iomod)
@@ -2281,8 +2280,7 @@ namespace Valnelix.Core
             if (mod.RealType != PWModule.TYPE_STZE) { throw new PWException(String.Format("EnOceanEnableTeachMode: {0}, Wrong module type {1}, expected {2}", mod.Name, mod.RealType, PWModule.TYPE_STZE)); }
             PWModuleInterface iofm = GetInterface(mod);
             if (iofm == null) { return null; }
-            PWStealthZEInterface iozec1 = iofm.Specialized as PWStealthZEInterface;
-            return iozec1;
+            return iofm.Specialized as PWStealthZEInterface;
         }
         
         internal static bool EnOceanSetTeachMode(PWModule mod, bool enable)

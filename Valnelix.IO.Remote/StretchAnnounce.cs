@@ -198,8 +198,7 @@ namespace Valnelix.IO.Remote
 		public static Dictionary<string, StretchInfo> RequestPublic(string msg, int timeoutsec)
 		{
 			//just for compatibility, does not do anything any longer
-			Dictionary<string, StretchInfo> discoveredSLPs = new Dictionary<string, StretchInfo>();
-            return discoveredSLPs;
+			return new Dictionary<string, StretchInfo>();
 		}
 
         public static StretchInfo RequestPrivate(string mcmac, int timeoutsec)

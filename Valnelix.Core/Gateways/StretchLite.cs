@@ -177,8 +177,7 @@ namespace Valnelix.Core.Gateways
         {
             get
             {
-                string s = _gateway.GetParameter("devc", "");
-                return s;
+                return _gateway.GetParameter("devc", "");
             }
             set
             {

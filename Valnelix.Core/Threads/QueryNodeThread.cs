@@ -1191,8 +1191,7 @@ namespace Valnelix.Core.Threads
 
 				cmd = new ApiCommand(ApiCommand.APICOMMAND.SET_TIME_BROADCAST, mod);
 				cmd.ApiHandle = iomod_nc.SendSetTimeBroadcastIntervalRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, (byte)PWSettings.TimeSyncInterval, true);
-				bool res = cmd.Wait(3000);
-				return res;
+				return cmd.Wait(3000);
 			}
 			catch
 			{
