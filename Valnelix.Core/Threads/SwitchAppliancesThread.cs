@@ -202,10 +202,10 @@ namespace Valnelix.Core.Threads {
             return swat._switchGroup(mac, port, switchon, delay);
         }
 
-        internal static bool xIsEcho(PWNetwork netw, string mac, uint port, bool switchon) {
+        internal static bool IsSelfSent(PWNetwork netw, string mac, uint port, bool switchon) {
             var swat = StartThread(netw);
             if (swat == null) return false;
-            return swat.xIsEcho(mac, port, switchon);
+            return swat.IsSelfSent(mac, port, switchon);
         }
 
         internal static void SwitchGroup(string mac, uint port, bool switchon, int delay) {
@@ -272,7 +272,7 @@ namespace Valnelix.Core.Threads {
             Start(new object[] {netw});
         }
 
-        internal bool xIsEcho(string mac, uint port, bool switchon) {
+        internal bool IsSelfSent(string mac, uint port, bool switchon) {
             lock (_selfsent) {
                 var selfsent = new Dictionary<string, DateTime>(_selfsent);
                 foreach (var kv in selfsent)
