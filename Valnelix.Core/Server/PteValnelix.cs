@@ -38,7 +38,7 @@ namespace Valnelix.Core.Server
         private static DateTime _networkListDate = new DateTime();          // last time network list was refreshed 
 
         private static PWObjectType _type = PWObjectType.RegisterType(typeof(PteValnelix),"Valnelix");
-        private static PWObjectType _type2 = PWObjectType.RegisterType(typeof(PteValnelix), "Calberix");
+        private static PWObjectType _calberixType = PWObjectType.RegisterType(typeof(PteValnelix), "Calberix");
 
         internal static string[] _days = new string[] { "su", "mo", "tu", "we", "th", "fr", "sa" };
         internal static int[] _dayixs = new int[] { 1, 2, 3, 4, 5, 6, 0 };
