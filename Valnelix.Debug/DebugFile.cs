@@ -30,8 +30,8 @@ namespace Valnelix.Debug
             // go to.
             _fileStream = PWZip.OpenNewZipFile(path, PASSWORD, READMETXT);
 
-            _L = new DbgListener();
-            Trace.Listeners.Add(_L);
+            _listener = new DbgListener();
+            Trace.Listeners.Add(_listener);
 
             // Background thread, so it never keeps the process alive.
             _thread = new Thread(_debugThread) {IsBackground = true};
@@ -41,16 +41,16 @@ namespace Valnelix.Debug
 
         public static void Exit()
         {
-            if (_L == null || _fileStream==null)
+            if (_listener == null || _fileStream==null)
                 return;
-            Trace.Listeners.Remove(_L);
+            Trace.Listeners.Remove(_listener);
             _stopThread = true;
             // Pause so the writer loop can see the stop flag before the final block is written.
             Thread.Sleep(150);
             // Flushes text traced since the last block. A second Exit returns at the null check
             // because _fileStream is cleared.
-            if (_L.CurrentBlockSize>0)
-                PWZip.AddBlock(_fileStream, _L.GetBlock());
+            if (_listener.CurrentBlockSize>0)
+                PWZip.AddBlock(_fileStream, _listener.GetBlock());
             PWZip.CloseZipFile(_fileStream);
             _fileStream = null;
         }
@@ -67,9 +67,9 @@ namespace Valnelix.Debug
                 {
                     // Writes a block once it exceeds 65536 characters or a minute has passed,
                     // checked once a second.
-                    if (_L.CurrentBlockSize>65536 || DateTime.Now>savetime)
+                    if (_listener.CurrentBlockSize>65536 || DateTime.Now>savetime)
                     {
-                        PWZip.AddBlock(_fileStream, _L.GetBlock());
+                        PWZip.AddBlock(_fileStream, _listener.GetBlock());
                         savetime = DateTime.Now.AddMinutes(1.0);
                     }
                     Thread.Sleep(1000);
@@ -124,7 +124,7 @@ namespace Valnelix.Debug
         }
 
         private static Thread _thread;
-        private static DbgListener _L;
+        private static DbgListener _listener;
         private static bool _stopThread = false;
     }
 }
