@@ -137,31 +137,31 @@ namespace Valnelix.Core.Meters
             _module = mod;
 
             BusAddress = (byte)_module.GetParameter("mbad", 0);
-            ModBusSettings setttings = new ModBusSettings("");
-            Settings = setttings;
+            ModBusSettings settings = new ModBusSettings("");
+            Settings = settings;
 
-            setttings.Guid = mod.GetParameter("mese", "");
-            setttings.Remarks = mod.CustomInfo;
+            settings.Guid = mod.GetParameter("mese", "");
+            settings.Remarks = mod.CustomInfo;
 
-            setttings.Model = mod.GetParameter("modl", ""); // Was mbmd but changed to store the name as Modl and keep the modbus-model getting on connect
+            settings.Model = mod.GetParameter("modl", ""); // Was mbmd but changed to store the name as Modl and keep the modbus-model getting on connect
             // Migrates the old "mbmd" parameter into "modl" once and clears it, so the migration
             // does not repeat.
-            if (setttings.Model == "")
+            if (settings.Model == "")
             {
-                setttings.Model = mod.GetParameter("mbmd", "");
-                mod.SetParameter("modl", setttings.Model);
+                settings.Model = mod.GetParameter("mbmd", "");
+                mod.SetParameter("modl", settings.Model);
                 mod.SetParameter("mbmd", "");
             }
 
             // Missing parameters default to register 0, length 0, multiplier 1.0 and type
             // "double".
-            setttings.SetEnergyUsage((ushort)_module.GetParameter("reeu", 0), (ushort)_module.GetParameter("leeu", 0), _module.GetParameter("mueu", 1.0), Utils.Conversions.Conversion.GetType(_module.GetParameter("dteu", "double")));
-            setttings.SetPowerUsage((ushort)_module.GetParameter("repu", 0), (ushort)_module.GetParameter("lepu", 0), _module.GetParameter("mupu", 1.0), Utils.Conversions.Conversion.GetType(_module.GetParameter("dtpu", "double")));
-            setttings.SetEnergyProduction((ushort)_module.GetParameter("reep", 0), (ushort)_module.GetParameter("leep", 0), _module.GetParameter("muep", 1.0), Utils.Conversions.Conversion.GetType(_module.GetParameter("dtep", "double")));
-            setttings.SetPowerProduction((ushort)_module.GetParameter("repp", 0), (ushort)_module.GetParameter("lepp", 0), _module.GetParameter("mupp", 1.0), Utils.Conversions.Conversion.GetType(_module.GetParameter("dtpp", "double")));
+            settings.SetEnergyUsage((ushort)_module.GetParameter("reeu", 0), (ushort)_module.GetParameter("leeu", 0), _module.GetParameter("mueu", 1.0), Utils.Conversions.Conversion.GetType(_module.GetParameter("dteu", "double")));
+            settings.SetPowerUsage((ushort)_module.GetParameter("repu", 0), (ushort)_module.GetParameter("lepu", 0), _module.GetParameter("mupu", 1.0), Utils.Conversions.Conversion.GetType(_module.GetParameter("dtpu", "double")));
+            settings.SetEnergyProduction((ushort)_module.GetParameter("reep", 0), (ushort)_module.GetParameter("leep", 0), _module.GetParameter("muep", 1.0), Utils.Conversions.Conversion.GetType(_module.GetParameter("dtep", "double")));
+            settings.SetPowerProduction((ushort)_module.GetParameter("repp", 0), (ushort)_module.GetParameter("lepp", 0), _module.GetParameter("mupp", 1.0), Utils.Conversions.Conversion.GetType(_module.GetParameter("dtpp", "double")));
             // The flag is true only for a positive production multiplier; 0 or negative gives
             // false.
-            mod.SetParameter("bipm", (setttings.EnergyProductionMultiplier > 0));
+            mod.SetParameter("bipm", (settings.EnergyProductionMultiplier > 0));
         }
 
         public void RefreshSettings(ModBusSettings setting)
