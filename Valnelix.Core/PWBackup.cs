@@ -106,7 +106,7 @@ namespace Valnelix.Core
             _errmessage = "";
             // Progress is forwarded from the zip layer only while a listener is attached, and the
             // handler is detached afterwards.
-            if (h != null)
+            if (_progressHandlers != null)
             {
                 PWZip.onProgress += new PWZip.ProgressHandler(PWZip_onProgress);
             }
@@ -146,12 +146,12 @@ namespace Valnelix.Core
             }
             finally
             {
-                if (h != null)
+                if (_progressHandlers != null)
                 {
                     PWZip.onProgress -= new PWZip.ProgressHandler(PWZip_onProgress);
                     // A final 100 percent report is always sent, so listeners see completion on
                     // success, error or abort.
-                    h(0, 0, 100);
+                    _progressHandlers(0, 0, 100);
                 }
             }
         }
@@ -234,37 +234,37 @@ namespace Valnelix.Core
             // CompareExchange, retrying if another thread changed it meanwhile.
             add
             {
-                ProgressHandler h2;
-                ProgressHandler curr = h;
+                ProgressHandler expected;
+                ProgressHandler curr = _progressHandlers;
                 do
                 {
-                    h2 =  curr;
-                    ProgressHandler h3 = (ProgressHandler)System.Delegate.Combine(h2, value);
-                    curr = System.Threading.Interlocked.CompareExchange<ProgressHandler>(ref h, h3, h2);
-                } while ((object)curr != (object)h2);
+                    expected =  curr;
+                    ProgressHandler updated = (ProgressHandler)System.Delegate.Combine(expected, value);
+                    curr = System.Threading.Interlocked.CompareExchange<ProgressHandler>(ref _progressHandlers, updated, expected);
+                } while ((object)curr != (object)expected);
             }
             remove
             {
-                ProgressHandler h2;
-                ProgressHandler curr = h;
+                ProgressHandler expected;
+                ProgressHandler curr = _progressHandlers;
                 do
                 {
-                    h2 = curr;
-                    ProgressHandler h3 = (ProgressHandler)System.Delegate.Remove(h2, value);
-                    curr = System.Threading.Interlocked.CompareExchange<ProgressHandler>(ref h, h3, h2);
-                } while ((object)curr != (object)h2);
+                    expected = curr;
+                    ProgressHandler updated = (ProgressHandler)System.Delegate.Remove(expected, value);
+                    curr = System.Threading.Interlocked.CompareExchange<ProgressHandler>(ref _progressHandlers, updated, expected);
+                } while ((object)curr != (object)expected);
             }
         }
-        private static ProgressHandler h;
+        private static ProgressHandler _progressHandlers;
         /// <summary>
         /// The zip layer supplies progress before length, while listeners get length first, so the
         /// arguments are swapped here.
         /// </summary>
         private static void PWZip_onProgress(int progress, int length, int pct)
         {
-            if (h != null)
+            if (_progressHandlers != null)
             {
-                h(length, progress, pct);
+                _progressHandlers(length, progress, pct);
             }
         }
         #endregion
