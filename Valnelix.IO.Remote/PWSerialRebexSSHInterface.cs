@@ -3,7 +3,7 @@ using Valnelix.IO.Network;
 namespace Valnelix.IO.Remote
 {
     /// <summary>
-    /// The stick of a remote gateway for ports "newssh://user:password@host:port|device" (003 PWIO
+    /// The stick of a remote gateway for ports "newssh://user:password@host:port|device" (Valnelix.Core's PWIO
     /// registers the prefix; StretchInfo gives it to the "smile" user). The same SSH transport as
     /// "ssh://".
     /// </summary>

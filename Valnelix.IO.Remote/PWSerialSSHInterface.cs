@@ -11,7 +11,7 @@ using Valnelix.IO.Network;
 namespace Valnelix.IO.Remote
 {
     /// <summary>
-    /// The stick of a remote gateway, for ports "ssh://user:password@host:port|device" (003 PWIO
+    /// The stick of a remote gateway, for ports "ssh://user:password@host:port|device" (Valnelix.Core's PWIO
     /// registers the prefix). It logs in with SSH and opens a shell; a gateway whose login runs
     /// the stick client shows the client's marker at once, otherwise the shell prompt appears and
     /// "pwstick2cli device" starts the client. From then on the stick's frames travel as lines

@@ -11,7 +11,7 @@ namespace Valnelix.Core.Threads
     /// The serial port the P1 and P0 meter threads read, with the SerialPort members they use.
     /// Under Mono a SerialPort raises no DataReceived events and a pseudo-terminal refuses its
     /// modem-line ioctl, so on Unix a reader thread raises DataReceived, and a terminal that
-    /// SerialPort can't open is read as 007's PWSerialPortInterface reads it. Elsewhere this is
+    /// SerialPort can't open is read as Valnelix.IO's PWSerialPortInterface reads it. Elsewhere this is
     /// the plain SerialPort.
     /// </summary>
     internal sealed class SerialLine

@@ -122,7 +122,7 @@ namespace Valnelix.Tests.IORemote
         }
 
         /// <summary>
-        /// As 003 does: ShellConnection logs in and runs commands (TestStretchLogin); the "ssh://"
+        /// As Valnelix.Core does: ShellConnection logs in and runs commands (TestStretchLogin); the "ssh://"
         /// port type that PWIO registers opens the stick's network through the gateway, and a plug
         /// answers through it.
         /// </summary>
