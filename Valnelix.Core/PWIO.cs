@@ -1266,7 +1266,7 @@ namespace Valnelix.Core
                     // A non-zero log index in the info reply means the erase did not take
                     // effect. The flag stays set so the clear is retried.
                     PWModuleInfoResult info = cmd.ApiResult as PWModuleInfoResult;
-                    if (info != null) mod.LogAddress = (int)((uint)((int)info.Flash - 0x044000) >> 5);
+                    if (info != null) mod.LogAddress = (int)((uint)((int)info.Flash - Constant.MIN_LOG_FLASH) >> 5);
                     if (mod.LogAddress > 0)
                     {
                         if (tracing)

@@ -33,7 +33,7 @@ namespace Valnelix.PWChart
             
             // The 1e-100 value marks this as a placeholder that CleanupValues turns into a gap
             // instead of a zero bar.
-            _nulldata = new PWFormattedLogData(PWEnum.LogDataType.ElectricityUsage, 1e-100);
+            _nulldata = new PWFormattedLogData(PWEnum.LogDataType.ElectricityUsage, Constant.NONE_LOG_VALUE);
             _nulldatalist = new PWFormattedLogDataList(PWEnum.LogPeriodType.Hour, PWEnum.LogDataType.ElectricityUsage, 1);
             
             _nullonoffdata = new PWFormattedOnOffData(PWEnum.LogDataType.ScanOnOff);
@@ -436,7 +436,7 @@ namespace Valnelix.PWChart
 				double val = values[i];
 				// Placeholder entries carry 1e-100 rather than 0, so real zeros still draw as
 				// zero-height bars. Only those near-zero markers become NoValue and show as gaps.
-				if (val != 0.0 && Math.Abs(val) < 1.0E-50)
+				if (val != 0.0 && Math.Abs(val) < Constant.NON_LOG_VALUE_HIGH)
 					values[i] = PWGraph.NoValue;
 			}
 			return values;
@@ -487,12 +487,12 @@ namespace Valnelix.PWChart
             
             int maxslbl = 0;
             
-            bool haspeak = (list.totalpeakusage + list.totalpeakcosts + list.totalpeakemission + list.totalpeakproduction + list.totalpeakrevenue) > 1.0E-50;
-            bool haspeakusage = (list.totalpeakusage + list.totalpeakcosts + list.totalpeakemission) > 1.0E-50;
-            bool haspeakproduction = (list.totalpeakproduction + list.totalpeakrevenue) > 1.0E-50;
+            bool haspeak = (list.totalpeakusage + list.totalpeakcosts + list.totalpeakemission + list.totalpeakproduction + list.totalpeakrevenue) > Constant.NON_LOG_VALUE_HIGH;
+            bool haspeakusage = (list.totalpeakusage + list.totalpeakcosts + list.totalpeakemission) > Constant.NON_LOG_VALUE_HIGH;
+            bool haspeakproduction = (list.totalpeakproduction + list.totalpeakrevenue) > Constant.NON_LOG_VALUE_HIGH;
 
-            bool showproduction = list.totalproduction + list.totalpeakproduction > 1.0E-50;
-            bool showusage = (!showproduction || (list.totalusage + list.totalpeakusage) > 1.0E-50);
+            bool showproduction = list.totalproduction + list.totalpeakproduction > Constant.NON_LOG_VALUE_HIGH;
+            bool showusage = (!showproduction || (list.totalusage + list.totalpeakusage) > Constant.NON_LOG_VALUE_HIGH);
  
             DateTime d1 = DateTime.MinValue;           
             
@@ -1377,13 +1377,13 @@ namespace Valnelix.PWChart
                 // If one side is empty, it gets a single placeholder dated like the other side's
                 // last entry. This lets the alignment loops below index both lists at 0 and at
                 // their ends.
-                alist.list.Add(new PWFormattedLogData(alist.datatype, 1e-100) { index = clist.list[cn-1].index, date = clist.list[cn-1].date } );
+                alist.list.Add(new PWFormattedLogData(alist.datatype, Constant.NONE_LOG_VALUE) { index = clist.list[cn-1].index, date = clist.list[cn-1].date } );
                 an = alist.list.Count;
             }
 
             if (cn == 0 && an > 0)
             {
-                clist.list.Add(new PWFormattedLogData(clist.datatype, 1e-100) { index = alist.list[an-1].index, date = alist.list[an-1].date } );
+                clist.list.Add(new PWFormattedLogData(clist.datatype, Constant.NONE_LOG_VALUE) { index = alist.list[an-1].index, date = alist.list[an-1].date } );
                 cn = clist.list.Count;
             }
             
@@ -1395,7 +1395,7 @@ namespace Valnelix.PWChart
             while (i < cn && clist.CompareLogDate(clist.list[i].date, alist.list[i].date) < 0)
             {
                 PWFormattedLogData e = clist.list[i];
-                alist.list.Insert(i, new PWFormattedLogData(dt, 1e-100) { date = e.date, index = e.index } );
+                alist.list.Insert(i, new PWFormattedLogData(dt, Constant.NONE_LOG_VALUE) { date = e.date, index = e.index } );
                 i++;
             }
             an = alist.list.Count;
@@ -1408,7 +1408,7 @@ namespace Valnelix.PWChart
             while (i >= 0 && clist.CompareLogDate(clist.list[i].date, lastd) > 0)
             {
                 PWFormattedLogData e = clist.list[i];
-                alist.list.Insert(an, new PWFormattedLogData(dt, 1e-100) { date = e.date, index = e.index } );
+                alist.list.Insert(an, new PWFormattedLogData(dt, Constant.NONE_LOG_VALUE) { date = e.date, index = e.index } );
                 i--;
             }
             an = alist.list.Count;
@@ -1420,7 +1420,7 @@ namespace Valnelix.PWChart
             while (clist.CompareLogDate(alist.list[i].date, clist.list[i].date) < 0)
             {
                 PWFormattedLogData e = alist.list[i];
-                clist.list.Insert(i, new PWFormattedLogData(dt, 1e-100) { date = e.date, index = e.index } );
+                clist.list.Insert(i, new PWFormattedLogData(dt, Constant.NONE_LOG_VALUE) { date = e.date, index = e.index } );
                 i++;
             }
             cn = clist.list.Count;
@@ -1430,7 +1430,7 @@ namespace Valnelix.PWChart
             while (clist.CompareLogDate(alist.list[i].date, lastd) > 0)
             {
                 PWFormattedLogData e = alist.list[i];
-                clist.list.Insert(cn, new PWFormattedLogData(dt, 1e-100) { date = e.date, index = e.index } );
+                clist.list.Insert(cn, new PWFormattedLogData(dt, Constant.NONE_LOG_VALUE) { date = e.date, index = e.index } );
                 i--;
             }
             cn = clist.list.Count;

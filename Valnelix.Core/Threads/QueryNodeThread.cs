@@ -1282,7 +1282,7 @@ namespace Valnelix.Core.Threads
 							// The flash pointer minus 0x044000, shifted right by 5 (divided by
 							// 32), gives the log address. For example, 0x044100 gives 0x100 >> 5 =
 							// 8. The cast to uint makes the shift logical.
-							mod.LogAddress = (int)((uint)((int)mod_info.Flash - 0x044000) >> 5);
+							mod.LogAddress = (int)((uint)((int)mod_info.Flash - Constant.MIN_LOG_FLASH) >> 5);
 							if (mod.FirstSeenLogAddress < 0)
 							{
 								mod.FirstSeenLogAddress = (mod.LastCompleteAddress > 0) ? mod.LastCompleteAddress : mod.LogAddress;

@@ -327,7 +327,7 @@ namespace Valnelix.Core.Threads
             for (int ix = 0; ix < ldata.Count && !PWProcess.IsTerminating; ix++)
             {
                 PWLogDataFlashEntry logE = ldata[ix];
-                laddress = (int)((uint)((int)logE.FlashAddress - 0x00044000) >> 5);
+                laddress = (int)((uint)((int)logE.FlashAddress - Constant.MIN_LOG_FLASH) >> 5);
                 if (laddress >= mod.FirstSeenLogAddress)
                 {
                     PWModuleLog.LogEntry le = mod.CreateLogEntry();
