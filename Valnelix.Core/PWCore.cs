@@ -1402,11 +1402,11 @@ namespace Valnelix.Core
             var appl = AddNewAppliance();
             switch (mod.Type)
             {
-                case 1001: appl.Type = "pwcentral"; break;
-                case 1002: appl.Type = "pwcentralwater"; break;
-                case 1003: appl.Type = "pwcentralgas"; break;
-                case 1004:
-                case 1009: appl.Type = "submeter"; break;
+                case PWModule.TYPE_EMETER: appl.Type = "pwcentral"; break;
+                case PWModule.TYPE_WMETER: appl.Type = "pwcentralwater"; break;
+                case PWModule.TYPE_GMETER: appl.Type = "pwcentralgas"; break;
+                case PWModule.TYPE_SUBMETER:
+                case PWModule.TYPE_COMBIMETER: appl.Type = "submeter"; break;
             }
             appl.CurrentUsage = mod.PowerUsage;
             appl.PoweredOn = mod.RelayClosed;
@@ -2146,11 +2146,11 @@ namespace Valnelix.Core
                     case (int)PWModuleType.SEDSwitch: tps = new string[] {"bcst=Broadcast"}; break;
                     case (int)PWModuleType.StealthZE: tps = new string[] { "rprt=Report", "bcst=Broadcast" }; break;
                     case (int)PWModuleType.SEDScan: tps = new string[] { "bcst=Broadcast"}; break;
-                    case 1001:
-                    case 1002:
-                    case 1003: tps = new string[] {"pwr0=Zero usage","pwru=Power usage","onln=Online status", "mesg=Message" }; break;
-                    case 1004: tps = new string[] { "pwr0=Zero usage", "pwru=Power usage", "onln=Online status" }; break;
-                    case 1009: tps = new string[] { "swtc=Switching", "pwr0=Zero usage", "pwru=Power usage", "onln=Online status" }; break;
+                    case PWModule.TYPE_EMETER:
+                    case PWModule.TYPE_WMETER:
+                    case PWModule.TYPE_GMETER: tps = new string[] {"pwr0=Zero usage","pwru=Power usage","onln=Online status", "mesg=Message" }; break;
+                    case PWModule.TYPE_SUBMETER: tps = new string[] { "pwr0=Zero usage", "pwru=Power usage", "onln=Online status" }; break;
+                    case PWModule.TYPE_COMBIMETER: tps = new string[] { "swtc=Switching", "pwr0=Zero usage", "pwru=Power usage", "onln=Online status" }; break;
                     // EnOcean module types as stored (PWModule.TYPE_ENOCEAN...): the gateway and
                     // switches, then the sensors.
                     case PWModule.TYPE_ENOCEAN:

@@ -303,7 +303,7 @@ namespace Valnelix.Core
             if (enmod.Id <= 0)
             {
                 enmod.Name = enmod.MACAddress;
-                enmod.Type = 2000;
+                enmod.Type = PWModule.TYPE_ENOCEAN;
                 enmod.FirstSeenDate = DateTime.Now;
             }
             enmod.LastSeenDate = DateTime.Now;
@@ -361,7 +361,7 @@ namespace Valnelix.Core
                                         if (!enmod.ZECommands.ContainsKey(cmdval))
                                         {
                                             enmod.Subtype = "switch";
-                                            enmod.Type = 2001;
+                                            enmod.Type = PWModule.TYPE_ENOCEAN_SWITCH;
                                             byte ondata, offdata, port;
                                             // Values 16 and 48 belong to the first rocker and map
                                             // to port 1 with 16 as on and 48 as off. Values 80 and
@@ -398,7 +398,7 @@ namespace Valnelix.Core
                                 value = data.Substring(2, 2);
                                 if (enmod.ZECommands == null) enmod.ZECommands = new Dictionary<int, PWZECmdEntry>();
                                 enmod.Subtype = "contact";
-                                enmod.Type = 2003;
+                                enmod.Type = PWModule.TYPE_ENOCEAN_CONTACT;
                                 cmdval = (int)PWBin.HexStringToUInt32(value);
                                 // Only values with bit 3 set raise an event. Parse-table entries
                                 // are created only for 8 and 9, where 8 is stored as state 1 and 9
@@ -434,7 +434,7 @@ namespace Valnelix.Core
                                     DateTime now = DateTime.Now;
                                     switch (enmod.Type)
                                     {
-                                        case 2002:
+                                        case PWModule.TYPE_ENOCEAN_CO2T:
                                             // Humidity is kept only when db0 is above 50 and is
                                             // otherwise reported as 0. For example, db0 = 100
                                             // gives 50.0 and db0 = 40 gives 0.
@@ -454,7 +454,7 @@ namespace Valnelix.Core
                                             if (IsTracing(PWSettings.TraceFlags.Enocean))
                                                 Tracing.Trace(mod.Network.Name, enmod.Name, "{0}-{1}: Report: tem={2}, hum={3}, co2={4}", enmod.Type, enmod.RoomName, enmod.Temperature, enmod.Humidity, enmod.CO2ppm);
                                             break;
-                                        case 2005:
+                                        case PWModule.TYPE_ENOCEAN_T:
                                             // The temperature is inverted and scaled onto a 0–40
                                             // range. db1 = 255 gives 0.0, db1 = 0 gives 255/256*40
                                             // = 39.84, which rounds to 39.8, and db1 = 128 gives
@@ -479,7 +479,7 @@ namespace Valnelix.Core
                                     int type = (db3 & 3) << 5 | db2 >> 3;
                                     if (func == 9 && type == 4)
                                     {
-                                        enmod.Type = 2002;
+                                        enmod.Type = PWModule.TYPE_ENOCEAN_CO2T;
                                         enmod.Subtype = "CO2";
                                         enmod.Store();
                                         enmod.Flush();
@@ -634,9 +634,9 @@ namespace Valnelix.Core
                     }
                     // A generic child that sends a broadcast is promoted to type 2001, the same
                     // type the F6 rocker handling assigns.
-                    if (mod.Type == 2000)
+                    if (mod.Type == PWModule.TYPE_ENOCEAN)
                     {
-                        mod.Type = 2001;
+                        mod.Type = PWModule.TYPE_ENOCEAN_SWITCH;
                         mod.Store();
                     }
                     PWTrigger trigger = CheckTrigger(mod, port);
@@ -858,7 +858,7 @@ namespace Valnelix.Core
                         {
                             switch (mod.Type)
                             {
-                                case 3:
+                                case PWModule.TYPE_SWITCH:
                                     // Type 3 only clears the pending flag when its wake-up
                                     // interval is already 0. Its parameters are sent through the
                                     // sleep behaviour above.
@@ -1044,11 +1044,11 @@ namespace Valnelix.Core
                     mod.IsPendingDelete = true;
                     PWCore.LeaveNetwork(mod);
                     return;
-                case 2:
-                case 3:
+                case PWModule.TYPE_NR:
+                case PWModule.TYPE_SWITCH:
                 case PWModule.TYPE_SENSE:
                 case PWModule.TYPE_SCAN:
-                case 100:
+                case PWModule.TYPE_LGZED:
                     AcceptModulesThread.RemoveAllowed(mod.Network, mod.MACAddress);
                     // A pending reset is turned into a pending leave of an already reset module.
                     // The leave is sent and the method returns without the setup below.
@@ -1076,9 +1076,9 @@ namespace Valnelix.Core
                     }
                     if (!mod.IsSED) PWCore.QueryModule(mod);
                     return;
-                case 2000:
-                case 2001:
-                case 2002:
+                case PWModule.TYPE_ENOCEAN:
+                case PWModule.TYPE_ENOCEAN_SWITCH:
+                case PWModule.TYPE_ENOCEAN_CO2T:
                     PWModule parent = mod.ZEParentModule;
                     if (parent != null) PWCore.EnOceanRemoveId(parent, mod);
                     return;
@@ -1091,7 +1091,7 @@ namespace Valnelix.Core
             if (mod.Type < 1000) return;
             try
             {
-                if (mod.Type == 1004)
+                if (mod.Type == PWModule.TYPE_MODBUSMETER)
                 {
                     XmlDocument doc = new XmlDocument();
                     // The XmlResolver is cleared so loading the configuration file resolves no
@@ -1378,16 +1378,16 @@ namespace Valnelix.Core
                 string name;
                 switch (mod.Type)
                 {
-                    case 3:
-                    case 2001:
+                    case PWModule.TYPE_SWITCH:
+                    case PWModule.TYPE_ENOCEAN_SWITCH:
                         // Trigger names are translation keys with a {0} placeholder filled in by
                         // the trigger creation. The second port gets the R, 2 or B variant.
                         name = port == 1u ? "{Switch_{0}_L}" : "{Switch_{0}_R}";
                         break;
-                    case 2003:
+                    case PWModule.TYPE_ENOCEAN_CONTACT:
                         name = port == 1u ? "{Contact_{0}_1}" : "{Contact_{0}_2}";
                         break;
-                    case 100:
+                    case PWModule.TYPE_LGZED:
                         name = port == 1u ? "{Switch_{0}_T}" : "{Switch_{0}_B}";
                         break;
                     case PWModule.TYPE_SENSE:
@@ -1667,7 +1667,7 @@ namespace Valnelix.Core
             mod.Status = 0;
             if (thirdparty)
             {
-                mod.Type = 100;
+                mod.Type = PWModule.TYPE_LGZED;
                 if (newmodule)
                     dbgWrite("New Legrand member {0}:{1}-{2}:{3}", netw.Name, mod.Id, mod.MACAddress, mod.Type);
                 else
@@ -1833,7 +1833,7 @@ namespace Valnelix.Core
                                 else
                                 {
                                     dbgWrite("Allowed unknown 3rd party member {0}:{1}-{2}:{3}", netw.Name, item.Key, mod.MACAddress, mod.Type);
-                                    mod.Type = 100;
+                                    mod.Type = PWModule.TYPE_LGZED;
                                     mod.Status = 1;
                                 }
                             }
@@ -1847,7 +1847,7 @@ namespace Valnelix.Core
                             else
                             {
                                 dbgWrite("Allowed 3rd party member {0}:{1}-{2}:{3}", netw.Name, item.Key, mod.MACAddress, mod.Type);
-                                mod.Type = 100;
+                                mod.Type = PWModule.TYPE_LGZED;
                                 mod.Status = 1;
                                 AddModuleToNetwork(netw, mod);
                             }
@@ -2312,7 +2312,7 @@ namespace Valnelix.Core
                     if (otherchild.Id <= 0)
                     {
                         otherchild.Name = otherchild.MACAddress;
-                        otherchild.Type = 2000;
+                        otherchild.Type = PWModule.TYPE_ENOCEAN;
                         otherchild.FirstSeenDate = DateTime.Now;
                         otherchild.Store();
                     }

@@ -615,9 +615,9 @@ namespace Valnelix.Core
 
             foreach (PWModule module in new List<PWModule>(mods))
             {
-                if (module.Type == 0 && PWSettings.NoMCUpdate)
+                if (module.Type == PWModule.TYPE_MC && PWSettings.NoMCUpdate)
                     mods.Remove(module);
-                if (module.Type == 1 && PWSettings.NoNCUpdate)
+                if (module.Type == PWModule.TYPE_NC && PWSettings.NoNCUpdate)
                     mods.Remove(module);
             }
 

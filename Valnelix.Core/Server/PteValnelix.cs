@@ -911,7 +911,7 @@ namespace Valnelix.Core.Server
                                         if (nw.MC.Id == 0)
                                         {
                                             PWModule mc = PWModule.GetByAddress(addr);
-                                            mc.Type = 0;
+                                            mc.Type = PWModule.TYPE_MC;
                                             mc.MACAddress = str;
                                             mc.Store();
                                             nw.MC = mc;

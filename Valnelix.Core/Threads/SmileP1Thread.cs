@@ -351,9 +351,9 @@ namespace Valnelix.Core.Threads
             var type = xpar.SelectSingleNode("type").InnerText;
             // The module type follows the last log type seen: 1001 electricity, 1002 water, 1003
             // gas.
-            if (type.StartsWith("gas")) mod.Type = 1003;
-            else if (type.StartsWith("electricity")) mod.Type = 1001;
-            else if (type.StartsWith("water")) mod.Type = 1002;
+            if (type.StartsWith("gas")) mod.Type = PWModule.TYPE_GMETER;
+            else if (type.StartsWith("electricity")) mod.Type = PWModule.TYPE_EMETER;
+            else if (type.StartsWith("water")) mod.Type = PWModule.TYPE_WMETER;
 
             var unit = xpar.SelectSingleNode("unit").InnerText.ToLower();
             if (string.IsNullOrEmpty(mod.Name)) mod.Name = type;
@@ -422,9 +422,9 @@ namespace Valnelix.Core.Threads
           foreach (XmlNode xpar in xpars)
           {
             var type = xpar.SelectSingleNode("type").InnerText;
-            if (type.StartsWith("gas")) mod.Type = 1003;
-            else if (type.StartsWith("electricity")) mod.Type = 1001;
-            else if (type.StartsWith("water")) mod.Type = 1002;
+            if (type.StartsWith("gas")) mod.Type = PWModule.TYPE_GMETER;
+            else if (type.StartsWith("electricity")) mod.Type = PWModule.TYPE_EMETER;
+            else if (type.StartsWith("water")) mod.Type = PWModule.TYPE_WMETER;
             
             var unit = xpar.SelectSingleNode("unit").InnerText.ToLower();
             // Point values are converted to W, e.g. 1.2 kW becomes 1200.
