@@ -171,9 +171,9 @@ namespace Valnelix.Core.Threads
     private bool _setWakeUpTime = true;
     internal NodeInfoThread(PWNetwork netw, bool noappliances, bool setwakeuptime)
     {
-      object[] daptr = new object[] { netw, noappliances };
+      object[] args = new object[] { netw, noappliances };
       _setWakeUpTime = setwakeuptime;
-      Start(daptr);
+      Start(args);
     }
     #endregion
     #region Threading
