@@ -993,13 +993,13 @@ namespace Valnelix.Core
                         String path = ApplicationDataPath + PWSettings.DatabaseSubpath;
                         if (!File.Exists(path))
                         {
-                            var path1 = path;
+                            var db3path = path;
                             // When the default database is missing, a SQLite file with the same
                             // name and .db3 is preferred over making a new one.
-                            path1 = path1.Substring(0, path1.LastIndexOf('.')) + ".db3";
-                            if (File.Exists(path1))
+                            db3path = db3path.Substring(0, db3path.LastIndexOf('.')) + ".db3";
+                            if (File.Exists(db3path))
                             {
-                                _applicationDBFile = new FileInfo(path1);
+                                _applicationDBFile = new FileInfo(db3path);
                                 return _applicationDBFile;
                             }
                             else
