@@ -1785,15 +1785,15 @@ namespace Valnelix.Core
 
                 // if the NC node isn't even talking at protocol 3, return an empty list
                 if (iofm == null) return retval;
-                PWNCInterface iofm3 = (iofm.Specialized as PWNCInterface);
+                PWNCInterface ncInterface = (iofm.Specialized as PWNCInterface);
                 // The coordinator interface may only become typed after its info is known, so up
                 // to 3 extra queries are made.
-                for (int tries = 0; (tries < 3) && (iofm3 == null); tries++)
+                for (int tries = 0; (tries < 3) && (ncInterface == null); tries++)
                 {
                     QueryNodeThread.QueryNodeDirect(netw.NC, 4, 5);
-                    iofm3 = (iofm.Specialized as PWNCInterface);
+                    ncInterface = (iofm.Specialized as PWNCInterface);
                 }
-                if (iofm3 == null) return retval;
+                if (ncInterface == null) return retval;
                 ApiCommand Cmd = null;
                 // The table request is repeated for up to 300 s while the coordinator stays
                 // online, with 1 s between failed attempts.
@@ -1805,7 +1805,7 @@ namespace Valnelix.Core
 
                     ApiCommand.CancelAll(netw);
                     Cmd = new ApiCommand(ApiCommand.APICOMMAND.REQUEST_NC_TABLE, netw.NC);
-                    Cmd.ApiHandle = iofm3.SendPopulateModulesRequest(Cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
+                    Cmd.ApiHandle = ncInterface.SendPopulateModulesRequest(Cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
                     Cmd.WaitAndRetry(20000, 0);
                     if ( !Cmd.IsSuccess) System.Threading.Thread.Sleep(1000);
                 } while (!Cmd.IsSuccess && (netw.NC.Online && (endTime>DateTime.Now)));
@@ -2112,10 +2112,10 @@ namespace Valnelix.Core
         internal static bool AddToBroadcastGroup(PWModule mod, String grpmac, PWPortMask ports)
         {
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.ADD_TO_BROADCAST_GROUP, mod);
-            PWNRInterface iofm3 = cmd.IOModule.Specialized as PWNRInterface;
-            if (iofm3 == null) return false;
+            PWNRInterface nrInterface = cmd.IOModule.Specialized as PWNRInterface;
+            if (nrInterface == null) return false;
             ulong longgrpmac = PWHexEncoding.HexStringToUInt64(grpmac);
-            cmd.ApiHandle = iofm3.SendAddToBroadcastGroupRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, longgrpmac, 0, ports);
+            cmd.ApiHandle = nrInterface.SendAddToBroadcastGroupRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, longgrpmac, 0, ports);
             cmd.WaitAndRetry(3000, 2);
             return cmd.IsSuccess;
         }
@@ -2123,10 +2123,10 @@ namespace Valnelix.Core
         internal static bool RemoveFromBroadcastGroup(PWModule mod, String grpmac)
         {
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.REMOVE_FROM_BROADCAST_GROUP, mod);
-            PWNRInterface iofm3 = cmd.IOModule.Specialized as PWNRInterface;
-            if (iofm3 == null) return false;
+            PWNRInterface nrInterface = cmd.IOModule.Specialized as PWNRInterface;
+            if (nrInterface == null) return false;
             ulong longgrpmac = PWHexEncoding.HexStringToUInt64(grpmac);
-            cmd.ApiHandle = iofm3.SendRemoveFromBroadcastGroupRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, longgrpmac, 0);
+            cmd.ApiHandle = nrInterface.SendRemoveFromBroadcastGroupRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, longgrpmac, 0);
             cmd.WaitAndRetry(3000, 2);
             return cmd.IsSuccess;
         }
@@ -2139,9 +2139,9 @@ namespace Valnelix.Core
             // An interface without a typed part is queried once to obtain it.
             if (cmd.IOModule.Specialized == null)
                 QueryNodeThread.QueryNodeInfoDirect(mod, 5, 2);
-            PWNRInterface iofm3 = cmd.IOModule.Specialized as PWNRInterface;
-            if (iofm3 == null) return false;
-            cmd.ApiHandle = iofm3.SendClearGroupMacTableRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, 0);
+            PWNRInterface nrInterface = cmd.IOModule.Specialized as PWNRInterface;
+            if (nrInterface == null) return false;
+            cmd.ApiHandle = nrInterface.SendClearGroupMacTableRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, 0);
             cmd.WaitAndRetry(3000, 2);
             return cmd.IsSuccess;
         }
