@@ -11,37 +11,37 @@ namespace Valnelix.Debug
     {
         public override void Write(string message)
         {
-            lock (Q)
+            lock (Entries)
             {
-                Q.Enqueue(message);
+                Entries.Enqueue(message);
 
-                while (Q.Count > _maxList)
+                while (Entries.Count > _maxList)
                 {
                     // keep list at a max length
-                    Q.Dequeue();
+                    Entries.Dequeue();
                 }
             }
         }
 
         public override void WriteLine(string message)
         {
-            lock (Q)
+            lock (Entries)
             {
-                Q.Enqueue(message);
+                Entries.Enqueue(message);
 
-                while (Q.Count > _maxList)
+                while (Entries.Count > _maxList)
                 {
                     // keep list at a max length
-                    Q.Dequeue();
+                    Entries.Dequeue();
                 }
             }
         }
 
         /// <summary>
-        /// Readers must lock Q, as the writers do. The extra 10 slots cover the brief overshoot
+        /// Readers must lock Entries, as the writers do. The extra 10 slots cover the brief overshoot
         /// before trimming.
         /// </summary>
-        public Queue<string> Q = new Queue<string>(_maxList + 10);
+        public Queue<string> Entries = new Queue<string>(_maxList + 10);
 
         private static int _maxList = 500;
     }
