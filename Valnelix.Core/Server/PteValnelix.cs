@@ -1075,11 +1075,11 @@ namespace Valnelix.Core.Server
             double currentData = 0;
             double currentPeakData = 0;
             double currentPrice = 0;
-            double currentPrice2 = 0;
+            double currentPeakPrice = 0;
             double outputdata = 0;
             double outputPeakData = 0;
             double outputRevenue = 0;
-            double outputRevenue2 = 0;
+            double outputPeakRevenue = 0;
             int valCount = 0;
             double val = 0;
             double usage = 0;
@@ -1106,7 +1106,7 @@ namespace Valnelix.Core.Server
 
             outputdata += ((double)row["p"] + (double)row["pp"]);
             currentPrice += (((double)row["u"] - (double)row["p"]) * ptrf.Tariff);
-            currentPrice2 += (((double)row["up"] - (double)row["pp"]) * ptrf.PeakTariff);
+            currentPeakPrice += (((double)row["up"] - (double)row["pp"]) * ptrf.PeakTariff);
 
             if (list.Count > 0)
             {  // data found
@@ -1117,11 +1117,11 @@ namespace Valnelix.Core.Server
                 fstats["TotalUsage"] += Math.Round(currentData, 3);
                 fstats["TotalPeakUsage"] += Math.Round(currentPeakData, 3);
                 fstats["TotalCosts"] += Math.Round(currentPrice, 2);
-                fstats["TotalPeakCosts"] += Math.Round(currentPrice2, 2);
+                fstats["TotalPeakCosts"] += Math.Round(currentPeakPrice, 2);
                 fstats["TotalProduction"] += Math.Round(outputdata, 3);
                 fstats["TotalPeakProduction"] += Math.Round(outputPeakData, 3);
                 fstats["TotalRevenue"] += Math.Round(outputRevenue, 2);
-                fstats["TotalPeakRevenue"] += Math.Round(outputRevenue2, 2);
+                fstats["TotalPeakRevenue"] += Math.Round(outputPeakRevenue, 2);
                 fstats["TotalCO2"] += Math.Round(currentData * ptrf.CO2PerkWh, 3);
                 fstats["TotalPeakCO2"] += Math.Round(currentPeakData * ptrf.CO2PerkWh, 3);
                 fstats["DataCount"] += valCount;
@@ -1160,11 +1160,11 @@ namespace Valnelix.Core.Server
             double currentData = 0;
             double currentPeakData = 0;
             double currentPrice = 0;
-            double currentPrice2 = 0;
+            double currentPeakPrice = 0;
             double outputdata = 0;
             double outputPeakData = 0;
             double outputRevenue = 0;
-            double outputRevenue2 = 0;
+            double outputPeakRevenue = 0;
             int valCount = 0;
             double val = 0;
 
@@ -1211,11 +1211,11 @@ namespace Valnelix.Core.Server
                 outputPeakData += eat;
                 if (netUse < 0)
                 {
-                    outputRevenue2 += eat * ptrf2.PeakTariff;
+                    outputPeakRevenue += eat * ptrf2.PeakTariff;
                 }
                 else
                 {
-                    currentPrice2 += netUse * ptrf.PeakTariff;
+                    currentPeakPrice += netUse * ptrf.PeakTariff;
                 }
             }
             else
@@ -1242,11 +1242,11 @@ namespace Valnelix.Core.Server
                 fstats["TotalUsage"] += Math.Round(currentData, 3);
                 fstats["TotalPeakUsage"] += Math.Round(currentPeakData, 3);
                 fstats["TotalCosts"] += Math.Round(currentPrice, 2);
-                fstats["TotalPeakCosts"] += Math.Round(currentPrice2, 2);
+                fstats["TotalPeakCosts"] += Math.Round(currentPeakPrice, 2);
                 fstats["TotalProduction"] += Math.Round(outputdata, 3);
                 fstats["TotalPeakProduction"] += Math.Round(outputPeakData, 3);
                 fstats["TotalRevenue"] += Math.Round(outputRevenue, 2);
-                fstats["TotalPeakRevenue"] += Math.Round(outputRevenue2, 2);
+                fstats["TotalPeakRevenue"] += Math.Round(outputPeakRevenue, 2);
                 fstats["TotalCO2"] += Math.Round(currentData * ptrf.CO2PerkWh, 3);
                 fstats["TotalPeakCO2"] += Math.Round(currentPeakData * ptrf.CO2PerkWh, 3);
                 fstats["DataCount"] += valCount;
