@@ -1063,7 +1063,7 @@ namespace Valnelix.Core.Server
             int mType = (int)row["ti"];
 
             PWTariff ptrf = PWTariff.GetByDate(mDate, (PWEnum.LogDataType)mType);
-            PWTariff ptrf2 = PWTariff.GetByDate(mDate, (PWEnum.LogDataType)(mType + (int)PWEnum.LogDataType.ForceProduction));
+            PWTariff productionTariff = PWTariff.GetByDate(mDate, (PWEnum.LogDataType)(mType + (int)PWEnum.LogDataType.ForceProduction));
 
             PWArray list = new PWArray();
             list.Set("Date", mDate);
@@ -1148,7 +1148,7 @@ namespace Valnelix.Core.Server
             int mType = (int)row["ti"];
 
             PWTariff ptrf = PWTariff.GetByDate(mDate, (PWEnum.LogDataType)mType);
-            PWTariff ptrf2 = null;
+            PWTariff productionTariff = null;
 
             PWArray list = new PWArray();
             list.Set("Date", mDate);
@@ -1192,26 +1192,26 @@ namespace Valnelix.Core.Server
             }
 
             double use = (double)row["u"];
-            double eat = (double)row["p"];
-            double netUse = use - eat;
+            double produced = (double)row["p"];
+            double netUse = use - produced;
 
             if (netUse < 0)
             {
-                ptrf2 = PWTariff.GetByDate(mDate, (PWEnum.LogDataType)(mType + (int)PWEnum.LogDataType.ForceProduction));
-                if (ptrf2.Id == 0)
+                productionTariff = PWTariff.GetByDate(mDate, (PWEnum.LogDataType)(mType + (int)PWEnum.LogDataType.ForceProduction));
+                if (productionTariff.Id == 0)
                 {
-                    ptrf2 = ptrf;
+                    productionTariff = ptrf;
                 }
-                list.Set("ProductionTariff", ptrf2);
+                list.Set("ProductionTariff", productionTariff);
             }
 
-            if (netUse > 0 && ptrf.IsPeakTime(mDate) || netUse < 0 && ptrf2.IsPeakTime(mDate))
+            if (netUse > 0 && ptrf.IsPeakTime(mDate) || netUse < 0 && productionTariff.IsPeakTime(mDate))
             {
                 currentPeakData += netUse;
-                outputPeakData += eat;
+                outputPeakData += produced;
                 if (netUse < 0)
                 {
-                    outputPeakRevenue += eat * ptrf2.PeakTariff;
+                    outputPeakRevenue += produced * productionTariff.PeakTariff;
                 }
                 else
                 {
@@ -1221,10 +1221,10 @@ namespace Valnelix.Core.Server
             else
             {
                 currentData += netUse;
-                outputdata += eat;
+                outputdata += produced;
                 if (netUse < 0)
                 {
-                    outputRevenue += eat * ptrf2.Tariff;
+                    outputRevenue += produced * productionTariff.Tariff;
                 }
                 else
                 {
