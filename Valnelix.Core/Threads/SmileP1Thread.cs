@@ -645,8 +645,8 @@ namespace Valnelix.Core.Threads
               do
               {
                 DateTime time;
-                var data2 = RequestLogData(gway, dti, out time);
-                ProcessLog(data2);
+                var logdata = RequestLogData(gway, dti, out time);
+                ProcessLog(logdata);
 
                 // Each request moves forward to the returned start date or to the next day, so the
                 // loop always moves ahead until it passes the newest log date.
