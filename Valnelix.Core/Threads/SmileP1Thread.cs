@@ -142,15 +142,15 @@ namespace Valnelix.Core.Threads
     {
       try
       {
-        foreach (var smiley in data)
+        foreach (var moduleLogs in data)
         {
-          var mod = smiley.Key;
+          var mod = moduleLogs.Key;
           SortedDictionary<DateTime, double> usages = null;
           // Zero means no recognised log type; only the last recognised key in a module's sorted
           // type list decides the type used below.
           PWEnum.LogDataType type = 0;  //match type of data later, may default to no processing
 
-          foreach (var meterRead in smiley.Value)
+          foreach (var meterRead in moduleLogs.Value)
           if (meterRead.Value.Count > 0)
           {
             switch (meterRead.Key)
