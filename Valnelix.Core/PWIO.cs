@@ -1346,7 +1346,7 @@ namespace Valnelix.Core
             dbgWrite("{0}:{1} Clock set. type={2}", mod.Network.Name, mod.MACAddress, mod.Type);
         }
 
-        internal static void SetSleepBehaviour(PWModule mod, int awaketime, int nextwakeup, int wakupinterval, bool now)
+        internal static void SetSleepBehaviour(PWModule mod, int awaketime, int nextwakeup, int wakeupinterval, bool now)
         {
             lock (_setSleepBehaviourList)
             {
@@ -1362,12 +1362,12 @@ namespace Valnelix.Core
             PWModuleInterface iomod = GetInterface(mod);
             if (iomod == null || !(iomod.Specialized is PWSleepyEndDeviceInterface)) return;
             if (IsTracing(PWSettings.TraceFlags.Valnelix))
-                Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: Setting sleep behaviour: wu={2}, nwu={3}, wui={4}", mod.Type, ModuleLabel(mod), awaketime, nextwakeup, wakupinterval);
-            TraceSED(mod, "{0}|{1}|SetSleep|{2}|{3}|{4}\r\n", PWFormat.ISODateTimeString(DateTime.Now), mod.Name, awaketime, nextwakeup, wakupinterval);
+                Tracing.Trace(mod.Network.Name, mod.Name, "{0}-{1}: Setting sleep behaviour: wu={2}, nwu={3}, wui={4}", mod.Type, ModuleLabel(mod), awaketime, nextwakeup, wakeupinterval);
+            TraceSED(mod, "{0}|{1}|SetSleep|{2}|{3}|{4}\r\n", PWFormat.ISODateTimeString(DateTime.Now), mod.Name, awaketime, nextwakeup, wakeupinterval);
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.SET_SLEEP_BEHAVIOR, mod);
             cmd.RealTimeHandler = new ApiCommand.ApiCommandHandler(SetSleepHandler);
             cmd.Retries = 2;
-            cmd.ApiHandle = (iomod.Specialized as PWSleepyEndDeviceInterface).SendSetSleepBehaviourRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.High, (byte)awaketime, (ushort)nextwakeup, (ushort)wakupinterval);
+            cmd.ApiHandle = (iomod.Specialized as PWSleepyEndDeviceInterface).SendSetSleepBehaviourRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.High, (byte)awaketime, (ushort)nextwakeup, (ushort)wakeupinterval);
         }
 
         internal static PWTrigger CheckTrigger(PWModule mod, uint port)

@@ -357,7 +357,7 @@ namespace Valnelix.Core
             
             if (mods != null)
             {
-                var moduls = new List<PWModule>();
+                var modules = new List<PWModule>();
                 
                 foreach (PWModule mod in mods)
                 {
@@ -375,7 +375,7 @@ namespace Valnelix.Core
                     }
 
                     // skip node as online or offline based on filter...
-                    moduls.Add(mod);
+                    modules.Add(mod);
                 }
                              
             }

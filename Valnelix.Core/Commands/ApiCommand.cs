@@ -436,7 +436,7 @@ namespace Valnelix.Core.Commands
                 }
                 Dictionary<PWNetworkInterface, Double> interfaceDurations = new Dictionary<PWNetworkInterface, Double>(PWIO.OpenNetworkInterfaces.Count);
                 Double remainingQueueTime = 0;
-                int totaalcount = 0;
+                int totalcount = 0;
                 try
                 {
                     List<ApiCommand> oldCommand = new List<ApiCommand>();
@@ -460,7 +460,7 @@ namespace Valnelix.Core.Commands
                                     }
                                 }
 
-                                totaalcount++;
+                                totalcount++;
 
                                 // Commands with no recorded process time are assumed to take 800
                                 // ms.
@@ -491,7 +491,7 @@ namespace Valnelix.Core.Commands
                 }
                 catch (Exception) { }
                 // AllPendingCount only changes as a side effect of reading RemainingQueueTime.
-                _allpendingcount = totaalcount;
+                _allpendingcount = totalcount;
                 // Converts milliseconds to seconds.
                 return remainingQueueTime / 1000;
             }

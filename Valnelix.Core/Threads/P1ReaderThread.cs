@@ -401,7 +401,7 @@ namespace Valnelix.Core.Threads
             Valnelix.Util.PWEnum.SwitchState switchstate = Valnelix.Util.PWEnum.SwitchState.Unknown;
 
             PWCustomMeter p1met;
-            var secmetters = new List<PWModule>();
+            var secmeters = new List<PWModule>();
 
             MatchCollection M;
             foreach (var kvp in patterns)
@@ -481,8 +481,8 @@ namespace Valnelix.Core.Threads
                                 if (p1met != null && Double.TryParse(m.Groups[5].Value, System.Globalization.NumberStyles.Any, PWDBObject.NFI, out f))
                                 {
                                     p1met.TotalUsage = f;
-                                    if (!secmetters.Contains(p1met.Module))
-                                        secmetters.Add(p1met.Module);
+                                    if (!secmeters.Contains(p1met.Module))
+                                        secmeters.Add(p1met.Module);
                                     p1met.LastTelegram = m.Value;
                                     PWCustomMeter.ProcessMeter(p1met, false);
                                 }
@@ -508,8 +508,8 @@ namespace Valnelix.Core.Threads
                                 if (p1met != null && Double.TryParse(m.Groups[5].Value, System.Globalization.NumberStyles.Any, PWDBObject.NFI, out f))
                                 {
                                     p1met.TotalUsage = f;
-                                    if (!secmetters.Contains(p1met.Module))
-                                        secmetters.Add(p1met.Module);
+                                    if (!secmeters.Contains(p1met.Module))
+                                        secmeters.Add(p1met.Module);
                                     PWCustomMeter.ProcessMeter(p1met, false);
                                 }
                                 break;
@@ -557,7 +557,7 @@ namespace Valnelix.Core.Threads
                     if (longmessage.Length > 0)
                         Tracing.Trace(label, " --> ", "P1 long message: {0}", longmessage);
 
-                    foreach (PWModule m in secmetters)
+                    foreach (PWModule m in secmeters)
                         Tracing.Trace(label, " --> ", "P1: Sec-Meter={0}, Timestamp={1}, Total={2}", m.Name, m.LastInfoDate, m.TotalUsage);
                 }
 

@@ -381,17 +381,17 @@ namespace Valnelix.Core.Threads {
             // Individual commands wait 2 seconds plus one per broadcast, e.g. three broadcasts
             // give a 5 second delay, so broadcasts go first.
             int delay = usedports > 0 ? 2 + usedports : 0;
-            var switchned = new List<PWAppliance>();
+            var switched = new List<PWAppliance>();
             foreach (PWAppliance appl in apps2switch) {
                 // Appliances already in the requested state are switched last, after those that
                 // actually change.
                 if (appl.PoweredOn == switchon) {
-                    switchned.Add(appl);
+                    switched.Add(appl);
                     continue;
                 }
                 _switchAppliance(appl, switchon, delay);
             }
-            foreach (PWAppliance appl in switchned)
+            foreach (PWAppliance appl in switched)
                 _switchAppliance(appl, switchon, delay);
         }
 
