@@ -1147,8 +1147,8 @@ namespace Valnelix.PWChart
 			// per point, so every 5th label is shown.
 			if (plotwidth / n < 20)
 			{
-				double w1 = (double)plotwidth / (double)n;
-				lx.setLabelStep((int)(20 / w1));
+				double pointwidth = (double)plotwidth / (double)n;
+				lx.setLabelStep((int)(20 / pointwidth));
 			}
 			
 			LineLayer max = c.addLineLayer();
@@ -1340,8 +1340,8 @@ namespace Valnelix.PWChart
 			lx.setLabelStyle("Tahoma", 8, colorscheme["labels"], 90);
 			if (plotwidth / n < 20)
 			{
-				double w1 = (double)plotwidth / (double)n;
-				lx.setLabelStep((int)(20 / w1));
+				double pointwidth = (double)plotwidth / (double)n;
+				lx.setLabelStep((int)(20 / pointwidth));
 			}
             
             return c;
