@@ -273,8 +273,7 @@ namespace Valnelix.Core
         public static string RestoreBackup(string plufilename, string dbfilename)
         {
             // 1st stage: check plufilename,
-            string sdt = CheckBackup(plufilename);
-            string pass = sdt;
+            string pass = CheckBackup(plufilename);
 
             // 3rd stage: overwrite dbfilename with dbfile from backup
             FileInfo dat = new FileInfo(dbfilename);
