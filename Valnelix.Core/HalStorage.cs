@@ -26,11 +26,11 @@ namespace Valnelix.Core
                 IList<PWNetwork> lnws = PWNetwork.List;
                 List<PWNetworkData> ncdatas = new List<PWNetworkData>(lnws.Count);
                 PWNetworkData ncdata;
-                foreach (PWNetwork lmod in lnws)
+                foreach (PWNetwork lnw in lnws)
                 {
                     ncdata = new PWNetworkData();
-                    ncdata.BaseVersion = new PWSimpleVersion(lmod.MC.ProtocolVersion);
-                    ncdata.MacId = lmod.MACId;
+                    ncdata.BaseVersion = new PWSimpleVersion(lnw.MC.ProtocolVersion);
+                    ncdata.MacId = lnw.MACId;
                     ncdatas.Add(ncdata);
                 }
                 return ncdatas;
@@ -51,10 +51,10 @@ namespace Valnelix.Core
                 return new List<PWModuleData>();
             }
             IList<PWModule> lmods = lnw.Modules;
-            List<PWModuleData> ncdatas = new List<PWModuleData>(lmods.Count);
+            List<PWModuleData> moddatas = new List<PWModuleData>(lmods.Count);
             try
             {
-                PWModuleData ncdata;
+                PWModuleData moddata;
                 PWModuleType rt;
                 foreach (PWModule lmod in lmods)
                 {
@@ -63,45 +63,45 @@ namespace Valnelix.Core
                     {
                         continue;
                     }
-                    ncdata = new PWModuleData();
-                    ncdata.MacId = lmod.MACId;
-                    ncdata.NetworkMacId = netwuid;
+                    moddata = new PWModuleData();
+                    moddata.MacId = lmod.MACId;
+                    moddata.NetworkMacId = netwuid;
                     rt = (PWModuleType)lmod.RealType;
                     // Only modules with a non-negative real type are returned.
                     if ((int)rt >= 0)
                     {
-                        ncdata.Properties.Add("MAC", lmod.MACAddress);
-                        ncdata.Properties.Add("Moment", DateTime.Now);
-                        ncdata.Properties.Add("NodeType", rt);
-                        ncdata.Properties.Add("Timestamp", lmod.FirmwareVersion);
-                        ncdata.Properties.Add("YearMonthMinute", new Valnelix.IO.DataTypes.PWClockInfo(lmod.LogDate));
-                        ncdata.Properties.Add("PN", lmod.HardwareVersion);
-                        ncdata.Properties.Add("Hz", (PWBasicModuleHz)lmod.Hz);
+                        moddata.Properties.Add("MAC", lmod.MACAddress);
+                        moddata.Properties.Add("Moment", DateTime.Now);
+                        moddata.Properties.Add("NodeType", rt);
+                        moddata.Properties.Add("Timestamp", lmod.FirmwareVersion);
+                        moddata.Properties.Add("YearMonthMinute", new Valnelix.IO.DataTypes.PWClockInfo(lmod.LogDate));
+                        moddata.Properties.Add("PN", lmod.HardwareVersion);
+                        moddata.Properties.Add("Hz", (PWBasicModuleHz)lmod.Hz);
                         // Calibration gains and offsets are only sent for ZigBee modules with a
                         // power meter.
                         if (lmod.HasPowerMeter && lmod.IsZigBee)
                         {
-                            ncdata.Properties.Add("GainA", (float)lmod.GainA);
-                            ncdata.Properties.Add("GainB", (float)lmod.GainB);
-                            ncdata.Properties.Add("OffsetNoise", (float)lmod.OffsetNoise);
-                            ncdata.Properties.Add("OffsetTotal", (float)lmod.OffsetTotal);
+                            moddata.Properties.Add("GainA", (float)lmod.GainA);
+                            moddata.Properties.Add("GainB", (float)lmod.GainB);
+                            moddata.Properties.Add("OffsetNoise", (float)lmod.OffsetNoise);
+                            moddata.Properties.Add("OffsetTotal", (float)lmod.OffsetTotal);
                         }
                         switch (rt)
                         {
                             case PWModuleType.SEDSense:
                                 {
-                                    ncdata.Properties.Add("AutoRemove", true);
+                                    moddata.Properties.Add("AutoRemove", true);
                                     break;
                                 }
                         }
-                        ncdatas.Add(ncdata);
+                        moddatas.Add(moddata);
                     }
                 }
             }
             catch (Exception)
             {
             }
-            return ncdatas;
+            return moddatas;
         }
 
         #endregion
