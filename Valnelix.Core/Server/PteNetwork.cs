@@ -38,9 +38,9 @@ namespace Valnelix.Core.Server
         {
         }
 
-        public PteNetwork(PWNetwork mod)
+        public PteNetwork(PWNetwork netw)
         {
-            _value = new DBNetworkId(mod.Id, mod.Name);
+            _value = new DBNetworkId(netw.Id, netw.Name);
         }
 
         public PteNetwork(DBObjectId oid)

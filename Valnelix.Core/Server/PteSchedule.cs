@@ -61,36 +61,36 @@ namespace Valnelix.Core.Server {
 			switch ( name ) {
 			case "appliances":
 				if ( _appliances == null ) {
-					var scheds = PWAppliance.ToList ( sched.GetRelatedIds ( typeof ( PWAppliance ) ) );
-					_appliances = new PWArray ( scheds.Count );
-					foreach ( PWAppliance s in scheds )
+					var related = PWAppliance.ToList ( sched.GetRelatedIds ( typeof ( PWAppliance ) ) );
+					_appliances = new PWArray ( related.Count );
+					foreach ( PWAppliance s in related )
 						_appliances [ s.Id.ToString ( ) ] = new PteAppliance ( s );
 				}
 				return _appliances;
 
 			case "assignedappliances":
 				if ( _assignedappliances == null ) {
-					var scheds = sched.AssignedAppliances;
-					_assignedappliances = new PWArray ( scheds.Count );
-					foreach ( PWAppliance s in scheds )
+					var related = sched.AssignedAppliances;
+					_assignedappliances = new PWArray ( related.Count );
+					foreach ( PWAppliance s in related )
 						_assignedappliances [ s.Id.ToString ( ) ] = new PteAppliance ( s );
 				}
 				return _assignedappliances;
 
 			case "groups":
 				if ( _groups == null ) {
-					var scheds = PWGroup.ToList ( sched.GetRelatedIds ( typeof ( PWGroup ) ) );
-					_groups = new PWArray ( scheds.Count );
-					foreach ( PWGroup s in scheds )
+					var related = PWGroup.ToList ( sched.GetRelatedIds ( typeof ( PWGroup ) ) );
+					_groups = new PWArray ( related.Count );
+					foreach ( PWGroup s in related )
 						_groups [ s.Id.ToString ( ) ] = new PteGroup ( s );
 				}
 				return _groups;
 
 			case "rooms":
 				if ( _rooms == null ) {
-					var scheds = PWRoom.ToList ( sched.GetRelatedIds ( typeof ( PWRoom ) ) );
-					_rooms = new PWArray ( scheds.Count );
-					foreach ( PWRoom s in scheds )
+					var related = PWRoom.ToList ( sched.GetRelatedIds ( typeof ( PWRoom ) ) );
+					_rooms = new PWArray ( related.Count );
+					foreach ( PWRoom s in related )
 						_rooms [ s.Id.ToString ( ) ] = new PteRoom ( s );
 				}
 				return _rooms;

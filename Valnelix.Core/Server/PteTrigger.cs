@@ -12,7 +12,7 @@ namespace Valnelix.Core.Server
     static PWObjectType _type = PWObjectType.RegisterType(typeof(PteTrigger), "Trigger");
     public static void Init() { }
 
-    public PteTrigger(PWTrigger room) { this._value = new DBTriggerId(room.Id, room.Name); }
+    public PteTrigger(PWTrigger trigger) { this._value = new DBTriggerId(trigger.Id, trigger.Name); }
     public PteTrigger(DBObjectId oid)
     {
       if (!(oid is DBTriggerId)) { throw new PteException("Invalid cast to type '{0}'", Info.TypeName); }

@@ -327,16 +327,16 @@ namespace Valnelix.Core.Server
                         {
                             if (UseUUIds)
                             {
-                                foreach (PWNetwork grp in nl)
+                                foreach (PWNetwork netw in nl)
                                 {
-                                    _networkList[grp.UUId] = new PteNetwork(grp);
+                                    _networkList[netw.UUId] = new PteNetwork(netw);
                                 }
                             }
                             else
                             {
-                                foreach (PWNetwork grp in nl)
+                                foreach (PWNetwork netw in nl)
                                 {
-                                    _networkList[grp.Id.ToString()] = new PteNetwork(grp);
+                                    _networkList[netw.Id.ToString()] = new PteNetwork(netw);
                                 }
                             }
                             _networkListDate = DateTime.Now;
@@ -521,16 +521,16 @@ namespace Valnelix.Core.Server
                         {
                             if (UseUUIds)
                             {
-                                foreach (PWTariff rm in tl)
+                                foreach (PWTariff tar in tl)
                                 {
-                                    _tariffList[rm.UUId] = new PteTariff(rm);
+                                    _tariffList[tar.UUId] = new PteTariff(tar);
                                 }
                             }
                             else
                             {
-                                foreach (PWTariff rm in tl)
+                                foreach (PWTariff tar in tl)
                                 {
-                                    _tariffList[rm.Id.ToString()] = new PteTariff(rm);
+                                    _tariffList[tar.Id.ToString()] = new PteTariff(tar);
                                 }
                             }
                             _tariffListDate = DateTime.Now;
@@ -545,16 +545,16 @@ namespace Valnelix.Core.Server
                         {
                             if (UseUUIds)
                             {
-                                foreach (PWTrigger rm in trgl)
+                                foreach (PWTrigger trg in trgl)
                                 {
-                                    _triggerList[rm.UUId] = new PteTrigger(rm);
+                                    _triggerList[trg.UUId] = new PteTrigger(trg);
                                 }
                             }
                             else
                             {
-                                foreach (PWTrigger rm in trgl)
+                                foreach (PWTrigger trg in trgl)
                                 {
-                                    _triggerList[rm.Id.ToString()] = new PteTrigger(rm);
+                                    _triggerList[trg.Id.ToString()] = new PteTrigger(trg);
                                 }
                             }
                             _triggerListDate = DateTime.Now;
