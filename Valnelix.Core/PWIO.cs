@@ -1692,19 +1692,19 @@ namespace Valnelix.Core
         {
             try
             {
-                PWNetwork netlist;
+                PWNetwork netw;
                 // Only networks with Id > 0 are cached. Unknown ones are looked up again on every
                 // call, and any exception yields null.
-                if (!_networkconversiontable.TryGetValue(ionetw, out netlist) || netlist.Id == 0)
+                if (!_networkconversiontable.TryGetValue(ionetw, out netw) || netw.Id == 0)
                 {
                     String ha = PWHexEncoding.UInt64ToHexString(ionetw.MacId);
-                    netlist = PWNetwork.GetByAddress(ha);
-                    if (netlist.Id > 0)
+                    netw = PWNetwork.GetByAddress(ha);
+                    if (netw.Id > 0)
                     {
-                        _networkconversiontable.Add(ionetw, netlist);
+                        _networkconversiontable.Add(ionetw, netw);
                     }
                 }
-                return netlist;
+                return netw;
             }
             catch (Exception) { }
             return null;
