@@ -1636,8 +1636,8 @@ namespace Valnelix.Core
 
         internal static void ionetw_ModuleJoinedNetwork(object sender, PWModuleJoinedNetworkEventArgs e)
         {
-            PWModuleInterface ionetw = e.Module;
-            PWModule mod = PWModule.GetByAddress(PWBin.UInt64ToHexString(ionetw.MacId));
+            PWModuleInterface iomod = e.Module;
+            PWModule mod = PWModule.GetByAddress(PWBin.UInt64ToHexString(iomod.MacId));
             PWNetwork netw = GetNetwork(e.Module.NetworkInterface);
             ProcessModule(netw, mod);
             if (PWModuleInterface.IsThirdParty(mod.MACId))
@@ -1646,7 +1646,7 @@ namespace Valnelix.Core
                 mod.CallUpdateHandler(false);
             }
             else
-                QueryNodeThread.QueryNodeDirectNoWait(mod, ionetw);
+                QueryNodeThread.QueryNodeDirectNoWait(mod, iomod);
         }
 
         private static void ProcessModule(PWNetwork netw, PWModule mod)
@@ -1945,14 +1945,14 @@ namespace Valnelix.Core
             try
             {
                 if (netw == null || netw.Id == 0) return false;
-                PWModuleInterface ionetw = GetInterface(netw.NC);
-                if (ionetw == null) return false;
-                PWNCInterface iofm = ionetw.Specialized as PWNCInterface;
+                PWModuleInterface ionc = GetInterface(netw.NC);
+                if (ionc == null) return false;
+                PWNCInterface iofm = ionc.Specialized as PWNCInterface;
                 if (iofm == null) return false;
                 // Without module info the coordinator is queried first, and the request is
                 // abandoned if that fails.
                 if (iofm.Module.ModuleInfo == null)
-                    if (!QueryNodeThread.QueryNodeDirect(netw.NC, ionetw, 4000, 3))
+                    if (!QueryNodeThread.QueryNodeDirect(netw.NC, ionc, 4000, 3))
                         return false;
                 if (allow && PWSettings.F_LegrandZed) PWCore.dbgWrite("**** SendAllowModulesToJoinRequest[{0}] 3rd party {1}", netw, Allow3rdPartyNodes ? "allowed" : "ignored");
                 ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.ALLOW_NODES_TO_JOIN, netw.NC);

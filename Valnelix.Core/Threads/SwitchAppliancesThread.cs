@@ -511,8 +511,8 @@ namespace Valnelix.Core.Threads {
                                         PWCore.dbgWrite("Queing {0}", command.Name);
                                         switch (command.Command) {
                                             case ApiCommand.APICOMMAND.SET_RELAY:
-                                                PWNRInterface module1 = command.IOModule.Specialized as PWNRInterface;
-                                                if (module1 == null) {
+                                                PWNRInterface iomod_nr = command.IOModule.Specialized as PWNRInterface;
+                                                if (iomod_nr == null) {
                                                     command.ForceState(PWCommandState.Error);
                                                     continue;
                                                 }
@@ -520,20 +520,20 @@ namespace Valnelix.Core.Threads {
                                                 command.PostTimeHandler = ProcessCommandResult;
                                                 // The pending list entry and result handler are set
                                                 // before sending, so a fast reply still finds them.
-                                                command.ApiHandle = module1.SendSetRelayPositionRequest(command, ApiCommand.ApiResultHandler, command.Priority, !((SwitchCommand)command).SwitchOn);
+                                                command.ApiHandle = iomod_nr.SendSetRelayPositionRequest(command, ApiCommand.ApiResultHandler, command.Priority, !((SwitchCommand)command).SwitchOn);
                                                 break;
                                             case ApiCommand.APICOMMAND.SET_RELAY_BROADCAST:
                                                 SwitchBroadcastCommand comm2 = (SwitchBroadcastCommand)command;
                                                 lock (_commands) _commands.Add(command);
-                                                PWNetworkInterface module2 = command.IOModule.NetworkInterface;
+                                                PWNetworkInterface ionetw = command.IOModule.NetworkInterface;
                                                 ulong macid = PWHexEncoding.HexStringToUInt64(comm2.BroadcastMac);
                                                 uint port = comm2.BroadcastPort;
                                                 // The request takes a relay-open flag, so switching
                                                 // on sends false; the same inversion is used for
                                                 // single relays.
                                                 bool switchon = !comm2.SwitchOn;
-                                                PWIO.dbgWrite("******************** Broadcast received: {0}:{1:X16}:{2}:{3}", module2.PortName, macid, port, switchon );
-                                                command.ApiHandle = module2.SendSetBroadcastGroupRelayPositionRequest(command, ApiCommand.ApiResultHandler, command.Priority, macid, switchon, port == 1 ? PWPortMask.Port1 : PWPortMask.Port2);
+                                                PWIO.dbgWrite("******************** Broadcast received: {0}:{1:X16}:{2}:{3}", ionetw.PortName, macid, port, switchon );
+                                                command.ApiHandle = ionetw.SendSetBroadcastGroupRelayPositionRequest(command, ApiCommand.ApiResultHandler, command.Priority, macid, switchon, port == 1 ? PWPortMask.Port1 : PWPortMask.Port2);
                                                 // The recorded byte is the inverse of the sent
                                                 // relay-open flag, so it equals 1 for a switch-on,
                                                 // the same encoding IsEcho(string, uint, bool)
