@@ -280,18 +280,18 @@ namespace Valnelix.Core.Server
                         DateTime start = ((PWDateTime)arr[1]).DateTime;                     // Startdate
                         DateTime end = (arr.Count > 2) ? ((PWDateTime)arr[2]).DateTime : start;         // End date
                         int gran = (arr.Count > 3) ? ((PWFloat)arr[3]).Int : 1;               // Interval
-                        List<PWAppliance> indices = new List<PWAppliance>(arrarr.Count);
+                        List<PWAppliance> appliances = new List<PWAppliance>(arrarr.Count);
                         foreach (PWArrayElement pwel in arrarr)
                         {
                             if (pwel.Value is PteAppliance)
                             {
-                                if (!indices.Contains(((PteAppliance)pwel.Value).Object as PWAppliance))
+                                if (!appliances.Contains(((PteAppliance)pwel.Value).Object as PWAppliance))
                                 {
-                                    indices.Add(((PteAppliance)pwel.Value).Object as PWAppliance);
+                                    appliances.Add(((PteAppliance)pwel.Value).Object as PWAppliance);
                                 }
                             }
                         }
-                        return GetLogData(indices,gran, start, end);
+                        return GetLogData(appliances,gran, start, end);
 
                     case "messages":
                         return _messageList;
