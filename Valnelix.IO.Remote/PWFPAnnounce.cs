@@ -211,15 +211,15 @@ namespace Valnelix.IO.Remote
             {
 
                 // Start thread to catch the announce
-                Thread proc = new Thread(_ListnerThread);
-                proc.IsBackground = true;
+                Thread listenerThread = new Thread(_ListnerThread);
+                listenerThread.IsBackground = true;
                 Flag receivedFlag = new Flag();
                 Flag stopFlag = new Flag();
 
                 // Interface specific UDP port
                 Socket listenerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
-                proc.Start(new object[] { localip, listenerSocket, receivedFlag, stopFlag });
+                listenerThread.Start(new object[] { localip, listenerSocket, receivedFlag, stopFlag });
 
                 Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
@@ -244,10 +244,10 @@ namespace Valnelix.IO.Remote
                     IPEndPoint ep = new IPEndPoint(localip, 0);
                     socket.Bind(ep);
                     socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(broadcast, localip));
-                    IPEndPoint ep2 = new IPEndPoint(broadcast, MulticastPort);
+                    IPEndPoint multicastEndPoint = new IPEndPoint(broadcast, MulticastPort);
                     for (int count = 0; !stopFlag.Value && count < 10; count++)
                     {
-                        socket.SendTo(sendbuf, ep2);
+                        socket.SendTo(sendbuf, multicastEndPoint);
                         Thread.Sleep(900 + _random.Next(100));
                     }
                     receivedFlag.Value = true;
@@ -271,8 +271,8 @@ namespace Valnelix.IO.Remote
                     listenerSocket.Close();
                 }
 
-                DateTime t2 = DateTime.Now.AddSeconds(stopFlag.Value ? 30 : 5);
-                while (proc.IsAlive && t2 > DateTime.Now)
+                DateTime until = DateTime.Now.AddSeconds(stopFlag.Value ? 30 : 5);
+                while (listenerThread.IsAlive && until > DateTime.Now)
                 {
                     Thread.Sleep(100);
                 }
@@ -280,7 +280,7 @@ namespace Valnelix.IO.Remote
                 socket.Close();
                 listenerSocket.Close();
                 Thread.Sleep(100);
-                proc.Abort();
+                listenerThread.Abort();
             }
             catch (Exception)
             {
@@ -333,21 +333,21 @@ namespace Valnelix.IO.Remote
                             Thread.Sleep(100); continue;
                         }
 
-                        string read1 = Encoding.ASCII.GetString(buf, 0, num).Trim();
+                        string received = Encoding.ASCII.GetString(buf, 0, num).Trim();
 
                         if (PWSettings.TraceToWindow && num > 0)
                         {
-                            Tracing.Trace(localip.ToString(), " <-- ", "MCAST: received {0}", read1);
+                            Tracing.Trace(localip.ToString(), " <-- ", "MCAST: received {0}", received);
                         }
 
                         // Only PWFP
-                        if (!read1.Contains("PWFP-"))
+                        if (!received.Contains("PWFP-"))
                         {
                             Thread.Sleep(5000);
                             continue;
                         }
 
-                        PWFPInfo minfo = new PWFPInfo(read1);
+                        PWFPInfo minfo = new PWFPInfo(received);
 
                         if (minfo.Name.Length <= 3 || minfo.IPAddress.Substring(0, 3) != lip.Substring(0, 3))
                         {
