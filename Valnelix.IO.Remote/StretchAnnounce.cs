@@ -361,7 +361,7 @@ namespace Valnelix.IO.Remote
                 recvSocket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(mcastAddress, host));
                 IPEndPoint localEndPoint = new IPEndPoint(mcastAddress, MulticastPort);
                 
-                EndPoint tmpRemoteEP = (EndPoint)new IPEndPoint(IPAddress.Any, 0);
+                EndPoint tmpRemoteEP = new IPEndPoint(IPAddress.Any, 0);
                 do
                 {
                     int count = recvSocket.ReceiveFrom(input, ref tmpRemoteEP);
