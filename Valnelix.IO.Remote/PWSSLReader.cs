@@ -112,7 +112,7 @@ namespace Valnelix.IO.Remote
 					if (_buffer.Length % 2 == 0)
 					{
 						// remove cr/nl, only hexchars remain
-						_buffer = _buffer.ToString().Replace("\r\n", "").Replace("0A0A", "0D0A");
+						_buffer = _buffer.Replace("\r\n", "").Replace("0A0A", "0D0A");
 						_lastdata = DateTime.Now;
 
 						// result should have two bytes packet start and a line-end

@@ -111,7 +111,7 @@ namespace Valnelix.IO.Remote
                     ascii += System.Convert.ToChar(tmp);
                     hexmsg = hexmsg.Substring(2, hexmsg.Length - 2);
                 }
-                return ascii.ToString();
+                return ascii;
             }
             catch (Exception) { }
             return null;
