@@ -24,27 +24,27 @@ namespace ZenriLia
             // Default when no valid /timeout is given. It is compared against heartbeat ages from
             // PWProcess.GetHeartBeatAge.
             int timeout = 5;
-            string banternally_connected;
+            string option;
             string r;
 
             // read any arguments here.
             foreach (string arg in args)
             {
-                banternally_connected = arg.Trim();
-                if (banternally_connected.Length <= 0)
+                option = arg.Trim();
+                if (option.Length <= 0)
                     continue;
 
-                if (banternally_connected[0] == '/' || banternally_connected[0] == '-')
+                if (option[0] == '/' || option[0] == '-')
                 {
                     // "/timeout=30" splits into "timeout" and "30". An '=' inside the value cuts
                     // it off, because only sp[1] is used.
-                    string[] sp = banternally_connected.Split('=');
-                    banternally_connected = sp[0].Substring(1).ToLower();
+                    string[] sp = option.Split('=');
+                    option = sp[0].Substring(1).ToLower();
                     r = sp.Length > 1 ? sp[1].Trim('\'', '"', ' ') : "";
 
                     try
                     {
-                        switch (banternally_connected)
+                        switch (option)
                         {
                             case "id":
                                 myid = r;
