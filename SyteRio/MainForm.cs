@@ -311,7 +311,7 @@ namespace SyteRio
     private void btImport_Click(object sender, EventArgs e)
     {
       PWPopupFrm frm = new ImportForm();
-      bool b = frm.ShowDialog(this) == DialogResult.OK;
+      frm.ShowDialog(this);
     }
 
     private void tbTop_DoubleClick(object sender, EventArgs e)

@@ -210,7 +210,7 @@ namespace SyteRio
             // the main form's has started: only the main thread's exit ends the program.
             if (System.Threading.Thread.CurrentThread != _mainThread) return;
             // MainForm.Instance may be null or already closed; the exception is ignored.
-            try { ((Form)MainForm.Instance).Close(); }
+            try { MainForm.Instance.Close(); }
             catch { }
             try
             {
