@@ -130,19 +130,19 @@ namespace ValdeTor.Pages
 			string text = this.tbMac.Text;
 			// -2 marks a third-party entry and -1 a regular one. The same encoding is used by
 			// AddMac and in the item Tag strings.
-			int num = (this.ckAllow3rdPartyNodes.Checked ? -2 : -1);
+			int type = (this.ckAllow3rdPartyNodes.Checked ? -2 : -1);
 			// A scanned code of 40 or more chars carries the module type in chars 6 to 11 and the
 			// full address in its last 16 chars.
 			if (text.Length >= 40)
 			{
 				string mac = text.Substring(6, 6);
-				num = PWModule.GetModuleType(mac);
+				type = PWModule.GetModuleType(mac);
 				// Types 0 and 1 are refused here.
-				if (num == 0 || num == 1)
+				if (type == 0 || type == 1)
 				{
 					PWType pWType;
-					string str = (PWModule.TypeList.TryGetValue(PWModule.GetModuleTypeName(num, mac), out pWType) ? pWType.Title : PWModule.TypeList["unknown"].Title);
-					PWMessageBox.Show(this, this._F("{Modules of type '{0}' cannot be added.}", new object[] { str }), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+					string typeTitle = (PWModule.TypeList.TryGetValue(PWModule.GetModuleTypeName(type, mac), out pWType) ? pWType.Title : PWModule.TypeList["unknown"].Title);
+					PWMessageBox.Show(this, this._F("{Modules of type '{0}' cannot be added.}", new object[] { typeTitle }), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					this.tbMac.Text = "";
 					return;
 				}
@@ -154,7 +154,7 @@ namespace ValdeTor.Pages
 			{
 				return;
 			}
-			if (this.AddMac(text, num))
+			if (this.AddMac(text, type))
 			{
 				this.tbMac.Text = "";
 			}
@@ -210,7 +210,7 @@ namespace ValdeTor.Pages
 			{
 				listViewItems.Add(selectedItem);
 			}
-			DialogResult none = DialogResult.None;
+			DialogResult answer = DialogResult.None;
 			foreach (ListViewItem listViewItem in listViewItems)
 			{
 				PWModule module = Util.GetModule(listViewItem);
@@ -228,8 +228,8 @@ namespace ValdeTor.Pages
 				{
 					// The previous answer is passed in so it can carry over to the next module.
 					// Cancel stops the remaining deletions.
-					none = Util.DeleteModule(module, none);
-					if (none == DialogResult.Cancel)
+					answer = Util.DeleteModule(module, answer);
+					if (answer == DialogResult.Cancel)
 					{
 						break;
 					}
@@ -252,7 +252,7 @@ namespace ValdeTor.Pages
 			{
 				return false;
 			}
-			bool flag;
+			bool shown;
 			try
 			{
 				ListViewItem listViewItem = null;
@@ -270,11 +270,11 @@ namespace ValdeTor.Pages
 					mod.HasLeft = false;
 					AcceptModulesThread.RemoveAllowed(this.Network, mod.MACAddress);
 					listViewItem.Remove();
-					flag = false;
+					shown = false;
 				}
 				else if (mod.Type == 0 || mod.Type >= 1000 || mod.Network == null || mod.Network != this.Network || mod.HasLeft)
 				{
-					flag = false;
+					shown = false;
 				}
 				else
 				{
@@ -283,12 +283,12 @@ namespace ValdeTor.Pages
 					if (mod.IsPendingDelete)
 					{
 						listViewItem.ForeColor = Color.Gray;
-						flag = true;
+						shown = true;
 					}
 					else
 					{
 						listViewItem.ForeColor = (mod.Online ? Color.Green : Color.Black);
-						flag = true;
+						shown = true;
 					}
 				}
 			}
@@ -296,7 +296,7 @@ namespace ValdeTor.Pages
 			{
 				return true;
 			}
-			return flag;
+			return shown;
 		}
 
 		internal bool AddMac(string mac)
@@ -324,94 +324,94 @@ namespace ValdeTor.Pages
 				mac = PWFormat.ToMac(baseMac, mac);
 				type = -2;
 			}
-			string str = PWFormat.ToMac(baseMac, mac);
-			PWModule byAddress = PWModule.GetByAddress(str);
+			string fullMac = PWFormat.ToMac(baseMac, mac);
+			PWModule module = PWModule.GetByAddress(fullMac);
 			// The type is stored only for a full 16-char address, and any negative type is stored
 			// as -1.
 			if (mac.Length == 16)
 			{
-				byAddress.Type = (type < 0 ? -1 : type);
-				byAddress.Store();
+				module.Type = (type < 0 ? -1 : type);
+				module.Store();
 			}
-			if (byAddress.Id == 0)
+			if (module.Id == 0)
 			{
 				// The items are copied first because the loop below may remove entries.
-				List<ListViewItem> listViewItems1 = new List<ListViewItem>(this.lvMACs.Items.Count);
-				foreach (ListViewItem item1 in this.lvMACs.Items)
+				List<ListViewItem> items = new List<ListViewItem>(this.lvMACs.Items.Count);
+				foreach (ListViewItem item in this.lvMACs.Items)
 				{
-					listViewItems1.Add(item1);
+					items.Add(item);
 				}
-				ListViewItem listViewItem2 = null;
-				foreach (ListViewItem listViewItem3 in listViewItems1)
+				ListViewItem placeholder = null;
+				foreach (ListViewItem entry in items)
 				{
 					// The entry's type comes from its module (Type 100 counts as -2, anything else
 					// as -1) or from the Tag string. Only entries of the same type are compared.
-					int num1 = (listViewItem3.Tag is PWModule ? ((listViewItem3.Tag as PWModule).Type == 100 ? -2 : -1) : int.Parse(listViewItem3.Tag.ToString()));
-					if (num1 != type)
+					int entryType = (entry.Tag is PWModule ? ((entry.Tag as PWModule).Type == 100 ? -2 : -1) : int.Parse(entry.Tag.ToString()));
+					if (entryType != type)
 					{
 						continue;
 					}
-					string text1 = (listViewItem3.Tag is PWModule ? (listViewItem3.Tag as PWModule).MACAddress : listViewItem3.Text);
+					string entryMac = (entry.Tag is PWModule ? (entry.Tag as PWModule).MACAddress : entry.Text);
 					// These three lines build a 16-char pattern from the base address around the
-					// item's leading chars. Example for a 10-char text1: base[0..6] + text1[0..4]
+					// item's leading chars. Example for a 10-char entryMac: base[0..6] + entryMac[0..4]
 					// + base[10..16] gives 6+4+6 = 16 chars.
-					string str2 = baseMac.Substring(0, 16 - text1.Length);
-					str2 = string.Concat(str2, text1.Substring(0, text1.Length - Math.Min(text1.Length, 6)));
-					str2 = string.Concat(str2, baseMac.Substring(16 + (text1.Length - Math.Min(text1.Length, 6)) - text1.Length));
-					if (!PWFormat.MatchMac((text1.Length > 6 ? str2 : baseMac), listViewItem3.Text, mac))
+					string pattern = baseMac.Substring(0, 16 - entryMac.Length);
+					pattern = string.Concat(pattern, entryMac.Substring(0, entryMac.Length - Math.Min(entryMac.Length, 6)));
+					pattern = string.Concat(pattern, baseMac.Substring(16 + (entryMac.Length - Math.Min(entryMac.Length, 6)) - entryMac.Length));
+					if (!PWFormat.MatchMac((entryMac.Length > 6 ? pattern : baseMac), entry.Text, mac))
 					{
 						continue;
 					}
-					PWModule byAddress2 = PWModule.GetByAddress(text1);
+					PWModule entryModule = PWModule.GetByAddress(entryMac);
 					// A stored module that matches takes over. The first unstored match is kept as
 					// a placeholder and any later unstored duplicates are removed.
-					if (byAddress2.Id != 0)
+					if (entryModule.Id != 0)
 					{
-						byAddress = byAddress2;
+						module = entryModule;
 					}
-					else if (listViewItem2 == null)
+					else if (placeholder == null)
 					{
-						listViewItem2 = listViewItem3;
+						placeholder = entry;
 					}
 					else
 					{
-						listViewItem3.Remove();
+						entry.Remove();
 					}
 				}
 				// With no stored module and no placeholder, a new entry is added whose Tag is the
 				// type as a string. LoadModules and RefreshModules rely on that Tag. If a stored
 				// module was found, its placeholder is removed.
-				if (byAddress == null || byAddress.Id == 0)
+				if (module == null || module.Id == 0)
 				{
-					if (listViewItem2 == null)
+					if (placeholder == null)
 					{
-						ListViewItem tag = this.lvMACs.AddItem(null, null, mac, "type_-1");
-						tag.Tag = type.ToString();
+						ListViewItem newItem = this.lvMACs.AddItem(null, null, mac, "type_-1");
+						newItem.Tag = type.ToString();
 					}
 				}
-				else if (listViewItem2 != null)
+				else if (placeholder != null)
 				{
-					listViewItem2.Remove();
+					placeholder.Remove();
 				}
 				// Entries of 7 or more chars are registered as the full address; shorter ones are
 				// registered as typed.
-				AcceptModulesThread.AddAllowed(this.Network, (mac.Length >= 7 ? str : mac), false);
+				AcceptModulesThread.AddAllowed(this.Network, (mac.Length >= 7 ? fullMac : mac), false);
 			}
 			else
 			{
 				// A ZigBee module registered to another network, and not found on this one, is
 				// moved only if the user agrees.
-				if (byAddress.IsZigBee && byAddress.Network != null && byAddress.Network != this.Network && !PWCore.TestNodeOnNetwork(this.Network, byAddress))
+				if (module.IsZigBee && module.Network != null && module.Network != this.Network && !PWCore.TestNodeOnNetwork(this.Network, module))
 				{
-					string str3 = (byAddress.Appliance != null ? string.Format("{0} ({1})", byAddress.Name, byAddress.Appliance.Name) : byAddress.Name);
-					if (PWMessageBox.Show(this, this._F("{Module '{0}' belongs to network '{1}'. Move to network '{2}'?}", new object[] { str3, byAddress.Network.Name, this.Network.Name }), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != DialogResult.Yes)
+					string moduleName = (module.Appliance != null ? string.Format("{0} ({1})", module.Name, module.Appliance.Name) : module.Name);
+					if (PWMessageBox.Show(this, this._F("{Module '{0}' belongs to network '{1}'. Move to network '{2}'?}", new object[] { moduleName, module.Network.Name, this.Network.Name }), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != DialogResult.Yes)
 					{
 						return false;
 					}
 				}
-				ListViewItem listViewItem4 = Util.AddModuleItem(this.lvMACs, byAddress);
-				listViewItem4.Tag = byAddress;
-				AcceptModulesThread.AddAllowed(this.Network, byAddress.MACAddress, false);
+				ListViewItem moduleItem = Util.AddModuleItem(this.lvMACs, module);
+				moduleItem.Tag = module;
+				AcceptModulesThread.AddAllowed(this.Network, module.MACAddress, false);
 			}
 			return true;
 		}
