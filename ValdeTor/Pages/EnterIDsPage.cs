@@ -456,13 +456,13 @@ namespace ValdeTor.Pages
 					// Status mirrors the current Online flag.
 					pWModule.Status = (pWModule.Online ? 1 : 0);
 					pWModule.Store();
-					ListViewItem tag = Util.AddModuleItem(this.lvMACs, pWModule);
-					tag.Tag = pWModule;
+					ListViewItem moduleItem = Util.AddModuleItem(this.lvMACs, pWModule);
+					moduleItem.Tag = pWModule;
 					AcceptModulesThread.AddAllowed(this.Network, pWModule.MACAddress);
 				}
-				foreach (ListViewItem listViewItem1 in listViewItems)
+				foreach (ListViewItem typedItem in listViewItems)
 				{
-					this.AddMac(listViewItem1.Text, int.Parse(listViewItem1.Tag.ToString()));
+					this.AddMac(typedItem.Text, int.Parse(typedItem.Tag.ToString()));
 				}
 			}
 			catch (Exception exception)
@@ -475,7 +475,7 @@ namespace ValdeTor.Pages
 		{
 			PWCore.dbgWrite("RefreshModules()");
 			List<ListViewItem> listViewItems = new List<ListViewItem>();
-			int num1 = 0;
+			int onlineCount = 0;
 			foreach (ListViewItem listViewItem in this.lvMACs.Items)
 			{
 				PWModule module = Util.GetModule(listViewItem);
@@ -517,16 +517,16 @@ namespace ValdeTor.Pages
 					{
 						continue;
 					}
-					num1++;
+					onlineCount++;
 				}
 			}
-			foreach (ListViewItem listViewItem1 in listViewItems)
+			foreach (ListViewItem dropped in listViewItems)
 			{
-				AcceptModulesThread.RemoveAllowed(this.Network, listViewItem1.Text);
-				listViewItem1.Remove();
+				AcceptModulesThread.RemoveAllowed(this.Network, dropped.Text);
+				dropped.Remove();
 			}
-			this.lbModuleCount.Text = this._F("{{0} Modules, {1} online}", new object[] { this.lvMACs.Items.Count, num1 });
-			return num1;
+			this.lbModuleCount.Text = this._F("{{0} Modules, {1} online}", new object[] { this.lvMACs.Items.Count, onlineCount });
+			return onlineCount;
 		}
 
 		private void tmStatus_Tick(object sender, EventArgs e)
@@ -575,30 +575,28 @@ namespace ValdeTor.Pages
 						{
 							break;
 						}
-						DialogResult none = DialogResult.None;
+						DialogResult answerForAll = DialogResult.None;
 						foreach (PWModule wrongNetworkModule in this._invthrd.WrongNetworkModules)
 						{
-							string str = (wrongNetworkModule.Appliance != null ? string.Format("{0} ({1})", wrongNetworkModule.Name, wrongNetworkModule.Appliance.Name) : wrongNetworkModule.Name);
-							DialogResult dialogResult = (none == DialogResult.None ? PWMessageBox.Show(this, this._F("{Network '{0}' contains module '{1}' which is member of network '{2}'. Update?}", new object[] { this.Network.Name, str, wrongNetworkModule.Network.Name }), MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation) : none);
-							DialogResult dialogResult1 = dialogResult;
+							string moduleName = (wrongNetworkModule.Appliance != null ? string.Format("{0} ({1})", wrongNetworkModule.Name, wrongNetworkModule.Appliance.Name) : wrongNetworkModule.Name);
+							DialogResult answer = (answerForAll == DialogResult.None ? PWMessageBox.Show(this, this._F("{Network '{0}' contains module '{1}' which is member of network '{2}'. Update?}", new object[] { this.Network.Name, moduleName, wrongNetworkModule.Network.Name }), MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation) : answerForAll);
 							// Holding Shift applies this answer to the remaining modules.
 							if ((Control.ModifierKeys & Keys.Shift) != Keys.None)
 							{
-								none = dialogResult1;
+								answerForAll = answer;
 							}
-							if (dialogResult1 == DialogResult.Cancel)
+							if (answer == DialogResult.Cancel)
 							{
 								this.Wizard.Close();
 								return;
 							}
 							else
 							{
-								DialogResult dialogResult2 = dialogResult1;
-								if (dialogResult2 == DialogResult.Yes)
+								if (answer == DialogResult.Yes)
 								{
 									PWCore.AddModuleToNetwork(this.Network, wrongNetworkModule);
 								}
-								else if (dialogResult2 == DialogResult.No)
+								else if (answer == DialogResult.No)
 								{
 									PWCore.RemoveRegistration(this.Network, wrongNetworkModule);
 								}
@@ -671,7 +669,7 @@ namespace ValdeTor.Pages
 			}
 			if (!e.Cancel)
 			{
-				int num = 0;
+				int outdatedCount = 0;
 				foreach (PWModule module in this.Network.Modules)
 				{
 					// This counts online modules of type 1 to 99 whose protocol version is below
@@ -680,9 +678,9 @@ namespace ValdeTor.Pages
 					{
 						continue;
 					}
-					num++;
+					outdatedCount++;
 				}
-				if (num > 0)
+				if (outdatedCount > 0)
 				{
 					PWMessageBox.Show(this, "{Firmware update required. Use update wizard.}", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				}
