@@ -216,20 +216,20 @@ namespace ObteRen.Pages
                 // _lastupdateditem is kept even when null, so CheckWorkingModules skips scrolling
                 // for modules without a row.
                 ListViewItem item = this._lastupdateditem = Valnelix.UI.Util.RefreshModuleItem(this.lvModules, mod);
-                FirmwareUpdate dl = PWPortal.GetFirmwareUpdate(mod);
-                if ((item != null) && (dl != null))
+                FirmwareUpdate update = PWPortal.GetFirmwareUpdate(mod);
+                if ((item != null) && (update != null))
                 {
                     // Only "online" and "waiting" change the colour; other phases keep the row's
                     // current colour but still show their phase as the status text.
-                    if (dl.Phase == "online")
+                    if (update.Phase == "online")
                     {
                         item.ForeColor = Color.Green;
                     }
-                    else if (dl.Phase == "waiting")
+                    else if (update.Phase == "waiting")
                     {
                         item.ForeColor = Color.Black;
                     }
-                    item.SubItems["status"].Text = base._T("{" + dl.Phase + "}");
+                    item.SubItems["status"].Text = base._T("{" + update.Phase + "}");
                 }
             }
             catch
@@ -241,15 +241,15 @@ namespace ObteRen.Pages
         {
             if (base.Visible && (RefreshedModules.Count != 0))
             {
-                List<PWModule> list2;
+                List<PWModule> modules;
                 // The shared list is copied and cleared under the lock, and the rows are updated
                 // outside it, so the lock is not held during UI work.
                 lock (RefreshedModules)
                 {
-                    list2 = new List<PWModule>(RefreshedModules);
+                    modules = new List<PWModule>(RefreshedModules);
                     RefreshedModules.Clear();
                 }
-                foreach (PWModule module in list2)
+                foreach (PWModule module in modules)
                 {
                     // Only updates for this page's network are shown; updates for other networks
                     // are dropped from the shared list anyway.
@@ -263,16 +263,16 @@ namespace ObteRen.Pages
 
         private void tmStatus_Tick(object sender, EventArgs e)
         {
-            int num;
-            bool flag;
+            int leftToDo;
+            bool ignored;
             // When skipped here the timer is not stopped, so polling resumes by itself once the
             // page is visible again and no modal box is open.
             if (!base.Visible || PWMessageBox.IsShowingModal)
             {
                 return;
             }
-            FirmwareUpdate dl = null,
-            dl2 = null;
+            FirmwareUpdate mcUpdate = null,
+            ncUpdate = null;
             // The timer is stopped for the whole tick and restarted only at the end. Message boxes
             // shown below pump messages, and a running timer would otherwise re-enter this method
             // while a dialog is open. Paths that close the window return early and leave it
@@ -293,17 +293,17 @@ namespace ObteRen.Pages
                 case STAGE.START:
                     base.Wizard.EnabledNavigationButtons = Valnelix.UI.Wizard.Forms.WizardForm.NavigationButtons.Previous;
                     base.Wizard.Status = "{Activating firmware on nodes...}";
-                    dl2 = PWPortal.GetFirmwareUpdate(base.Network.NC);
+                    ncUpdate = PWPortal.GetFirmwareUpdate(base.Network.NC);
                     // Starting is refused only when the coordinator is neither up to date nor
                     // ready for activation or reset. A missing update record lets it pass.
-                    if ((dl2 != null) && !dl2.IsUpToDate && !dl2.ReadyForActivate && !dl2.ReadyForReset)
+                    if ((ncUpdate != null) && !ncUpdate.IsUpToDate && !ncUpdate.ReadyForActivate && !ncUpdate.ReadyForReset)
                     {
                         PWMessageBox.Show(this, base._F("{NC '{0}' is not updated. Exit}", new object[] { base.Network.NC.Name }), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         ((MainForm) base.Wizard).CloseWindow();
                         return;
                     }
-                    dl = PWPortal.GetFirmwareUpdate(base.Network.MC);
-                    if ((dl != null) && !dl.IsUpToDate && !dl.ReadyForActivate && !dl.ReadyForReset)
+                    mcUpdate = PWPortal.GetFirmwareUpdate(base.Network.MC);
+                    if ((mcUpdate != null) && !mcUpdate.IsUpToDate && !mcUpdate.ReadyForActivate && !mcUpdate.ReadyForReset)
                     {
                         PWMessageBox.Show(this, base._F("{MC '{0}' is not updated. Exit}", new object[] { base.Network.MC.Name }), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         ((MainForm) base.Wizard).CloseWindow();
@@ -345,12 +345,12 @@ namespace ObteRen.Pages
                         // 4000 ms later while the SEDs are still working.
                         if (OTAThread.HasTimedOut(base.Network))
                         {
-                            num = OTAThread.GetModulesToLeftToDo(base.Network);
+                            leftToDo = OTAThread.GetModulesToLeftToDo(base.Network);
                             OTAThread.StopThread(base.Network);
                             // For this prompt the default answer, used after the 600 timeout, is
                             // Retry. Ignore falls through with the stage unchanged, so a later
                             // tick starts the range-extender update.
-                            switch (PWMessageBox.Show(this, base._F("{'{0}' SEDs of network '{1}' not activated or reset. Retry, Ignore or Exit?}", new object[] { num, base.Network.NC.Name }), MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Exclamation, 600, DialogResult.Retry))
+                            switch (PWMessageBox.Show(this, base._F("{'{0}' SEDs of network '{1}' not activated or reset. Retry, Ignore or Exit?}", new object[] { leftToDo, base.Network.NC.Name }), MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Exclamation, 600, DialogResult.Retry))
                             {
                                 case DialogResult.Abort:
                                     ((MainForm) base.Wizard).CloseWindow();
@@ -380,14 +380,14 @@ namespace ObteRen.Pages
                 case STAGE.ACTIVATE_NC:
                     if (OTAThread.IsThreadRunning(base.Network))
                     {
-                        // flag becomes true only when the user chooses Ignore; only then does the
+                        // ignored becomes true only when the user chooses Ignore; only then does the
                         // code fall through to starting the coordinator.
-                        flag = false;
+                        ignored = false;
                         if (OTAThread.HasTimedOut(base.Network))
                         {
-                            num = OTAThread.GetModulesToLeftToDo(base.Network) - 2;
+                            leftToDo = OTAThread.GetModulesToLeftToDo(base.Network) - 2;
                             OTAThread.StopThread(base.Network);
-                            switch (PWMessageBox.Show(this, base._F("{'{0}' modules of network '{1}' not activated or reset. Retry, Ignore or Exit?}", new object[] { num, base.Network.NC.Name }), MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Exclamation, 600, DialogResult.Retry))
+                            switch (PWMessageBox.Show(this, base._F("{'{0}' modules of network '{1}' not activated or reset. Retry, Ignore or Exit?}", new object[] { leftToDo, base.Network.NC.Name }), MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Exclamation, 600, DialogResult.Retry))
                             {
                                 case DialogResult.Abort:
                                     ((MainForm) base.Wizard).CloseWindow();
@@ -401,11 +401,11 @@ namespace ObteRen.Pages
                                     break;
 
                                 default:
-                                    flag = true;
+                                    ignored = true;
                                     break;
                             }
                         }
-                        if (!flag)
+                        if (!ignored)
                         {
                             break;
                         }
@@ -415,21 +415,21 @@ namespace ObteRen.Pages
                         // Even when the thread ends without timing out, the range extenders are
                         // counted again. Any extender still ready but not activated or reset
                         // counts as left to do, for example 2 of 5 pending gives 2.
-                        num = 0;
+                        leftToDo = 0;
                         List<PWModule> list = new List<PWModule>(this._nrs);
                         foreach (PWModule module in list)
                         {
-                            FirmwareUpdate update3 = PWPortal.GetFirmwareUpdate(module);
-                            if ((update3 != null) && ((update3.ReadyForActivate && !update3.IsActivated) || (update3.ReadyForReset && !update3.IsReset)))
+                            FirmwareUpdate update = PWPortal.GetFirmwareUpdate(module);
+                            if ((update != null) && ((update.ReadyForActivate && !update.IsActivated) || (update.ReadyForReset && !update.IsReset)))
                             {
-                                num++;
+                                leftToDo++;
                             }
                         }
-                        if (num > 0)
+                        if (leftToDo > 0)
                         {
-                            flag = false;
+                            ignored = false;
                             DialogResult result = DialogResult.Retry;
-                            switch (PWMessageBox.Show(this, base._F("{'{0}' modules of network '{1}' not activated or reset. Retry, Ignore or Exit?}", new object[] { num, base.Network.NC.Name }), MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Exclamation, 600, result))
+                            switch (PWMessageBox.Show(this, base._F("{'{0}' modules of network '{1}' not activated or reset. Retry, Ignore or Exit?}", new object[] { leftToDo, base.Network.NC.Name }), MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Exclamation, 600, result))
                             {
                                 case DialogResult.Abort:
                                     ((MainForm) base.Wizard).CloseWindow();
@@ -447,17 +447,17 @@ namespace ObteRen.Pages
                                     // HasTimedOut, do not report this range-extender failure
                                     // again.
                                     OTAThread.ClearTimeout(base.Network);
-                                    flag = true;
+                                    ignored = true;
                                     break;
                             }
-                            if (!flag)
+                            if (!ignored)
                             {
                                 break;
                             }
                         }
                     }
-                    dl2 = PWPortal.GetFirmwareUpdate(base.Network.NC);
-                    if ((dl2 != null) && (dl2.ReadyForActivate || dl2.ReadyForReset))
+                    ncUpdate = PWPortal.GetFirmwareUpdate(base.Network.NC);
+                    if ((ncUpdate != null) && (ncUpdate.ReadyForActivate || ncUpdate.ReadyForReset))
                     {
                         // The coordinator thread is started only when it has something to activate
                         // or reset, but the stage moves on to 5 in any case.
@@ -476,13 +476,13 @@ namespace ObteRen.Pages
                     }
                     else
                     {
-                        dl2 = PWPortal.GetFirmwareUpdate(base.Network.NC);
+                        ncUpdate = PWPortal.GetFirmwareUpdate(base.Network.NC);
                         // A coordinator failure is reported only when the thread timed out and the
                         // coordinator is neither up to date, activated nor reset. Otherwise the
                         // main plug is started.
-                        if ((((dl2 != null) && OTAThread.HasTimedOut(base.Network)) && (!dl2.IsUpToDate && !dl2.IsActivated)) && !dl2.IsReset)
+                        if ((((ncUpdate != null) && OTAThread.HasTimedOut(base.Network)) && (!ncUpdate.IsUpToDate && !ncUpdate.IsActivated)) && !ncUpdate.IsReset)
                         {
-                            switch (PWMessageBox.Show(this, base._F("{NC '{0}' of network '{1}' not activated or reset. Retry, Ignore or Exit?}", new object[] { dl2.Module.Name, base.Network.Name }), MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Exclamation))
+                            switch (PWMessageBox.Show(this, base._F("{NC '{0}' of network '{1}' not activated or reset. Retry, Ignore or Exit?}", new object[] { ncUpdate.Module.Name, base.Network.Name }), MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Exclamation))
                             {
                                 case DialogResult.Abort:
                                     ((MainForm) base.Wizard).CloseWindow();
@@ -505,8 +505,8 @@ namespace ObteRen.Pages
                         }
                         else
                         {
-                            dl = PWPortal.GetFirmwareUpdate(base.Network.MC);
-                            if ((dl != null) && (dl.ReadyForReset || dl.ReadyForActivate))
+                            mcUpdate = PWPortal.GetFirmwareUpdate(base.Network.MC);
+                            if ((mcUpdate != null) && (mcUpdate.ReadyForReset || mcUpdate.ReadyForActivate))
                             {
                                 OTAThread.StartThread(base.Network, null, null, OTAThread.OTASTAGE.UpdateMc);
                             }
@@ -532,10 +532,10 @@ namespace ObteRen.Pages
                             }
                             break;
                         }
-                        dl = PWPortal.GetFirmwareUpdate(base.Network.MC);
-                        if ((((dl != null) && OTAThread.HasTimedOut(base.Network)) && (!dl.IsUpToDate && !dl.IsActivated)) && !dl.IsReset)
+                        mcUpdate = PWPortal.GetFirmwareUpdate(base.Network.MC);
+                        if ((((mcUpdate != null) && OTAThread.HasTimedOut(base.Network)) && (!mcUpdate.IsUpToDate && !mcUpdate.IsActivated)) && !mcUpdate.IsReset)
                         {
-                            switch (PWMessageBox.Show(this, base._F("{MC '{0}' of network '{1}' not activated or reset. Retry, Ignore or Exit?}", new object[] { dl.Module.Name, base.Network.Name }), MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Exclamation))
+                            switch (PWMessageBox.Show(this, base._F("{MC '{0}' of network '{1}' not activated or reset. Retry, Ignore or Exit?}", new object[] { mcUpdate.Module.Name, base.Network.Name }), MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Exclamation))
                             {
                                 case DialogResult.Abort:
                                     ((MainForm) base.Wizard).CloseWindow();
