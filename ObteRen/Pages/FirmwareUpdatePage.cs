@@ -372,7 +372,7 @@ namespace ObteRen.Pages
                         _status++;
                     break;
                 case 6:
-                    int cnt2 = 0;
+                    int readyCount = 0;
                     foreach (PWModule mod in ModulesToUpdate)
                     {
                         PWCore_onModuleInfoUpdate(mod);
@@ -380,10 +380,10 @@ namespace ObteRen.Pages
                         FirmwareUpdate firmwareupdate = PWPortal.GetFirmwareUpdate(mod);
                         if (firmwareupdate == null || (!firmwareupdate.ReadyForReset && !firmwareupdate.ReadyForActivate))
                             continue;
-                        cnt2++;
+                        readyCount++;
                     }
                     tmStatus.Interval = 1000;
-                    if (cnt2 == 0)
+                    if (readyCount == 0)
                     {
                         Wizard.Status = "{No update required.}";
 
