@@ -387,13 +387,13 @@ namespace ZenmeVio.Controls
             }
 
             // One extra pixel per hour column for the gaps, plus one for the closing edge.
-            int crossmendline = _showTotals ? 24 + 2 : 24 + 1;
+            int gapWidth = _showTotals ? 24 + 2 : 24 + 1;
             int matrixheight = _showTotals ? 2 : 1;
 
             theMatrix = new Rectangle(
                 Padding.Left + xoffset + 14,
                 Padding.Top + yoffset + 14,
-                columncount * schemaPartsPerHour * schemaPartWidth + crossmendline,
+                columncount * schemaPartsPerHour * schemaPartWidth + gapWidth,
                 schemaPartHeight * rowcount + matrixheight);
         }
 
