@@ -208,13 +208,13 @@ namespace LanmeNex.Pages
 
       foreach (object item in cbModuleTypeDefinition.Items)
       {
-        EthernetSettings us = item as EthernetSettings;
+        EthernetSettings candidate = item as EthernetSettings;
 
-        if (us == null)
+        if (candidate == null)
           continue;
 
-        string uname = us.Name.Replace(" ", "").Replace("-", "").ToLower();
-        if (us.Guid == setting.Guid || uname == name)
+        string candidateName = candidate.Name.Replace(" ", "").Replace("-", "").ToLower();
+        if (candidate.Guid == setting.Guid || candidateName == name)
         {
           cbModuleTypeDefinition.SelectedItem = item;
           UpdateFields(item as EthernetSettings);

@@ -214,14 +214,14 @@ namespace LanmeNex.Pages
         {
             TreeNode tn = Dragging.GetTargetNode(tvEthernetModules, e);
             if (tn == null || !(tn.Tag is EthernetDevice)) return;
-            EthernetDevice nt = tn.Tag as EthernetDevice;
+            EthernetDevice target = tn.Tag as EthernetDevice;
             TreeNode n = Dragging.GetDraggedNode(e);
             ModBusDevice md=null;
             if (n != null)
             {
                 md = n.Tag as ModBusDevice;
                 // Dropping onto its own module changes nothing.
-                if (md.Parent == nt) return;
+                if (md.Parent == target) return;
                 EthernetDevice ed = md.Parent;
                 ed.ModBusDevices.Remove(md);
                 WizardUtils.SetEthernetDeviceElement(ed, MetersXmlDoc);
@@ -235,9 +235,9 @@ namespace LanmeNex.Pages
             // list leaves it unchanged.
             ModulelessMeters.ModBusDevices.Remove(md);
             WizardUtils.SetEthernetDeviceElement(ModulelessMeters, MetersXmlDoc);
-            nt.ModBusDevices.Add(md);
-            md.Parent = nt;
-            WizardUtils.SetEthernetDeviceElement(nt, MetersXmlDoc);
+            target.ModBusDevices.Add(md);
+            md.Parent = target;
+            WizardUtils.SetEthernetDeviceElement(target, MetersXmlDoc);
             BuildList();
         }
         #endregion
