@@ -184,8 +184,8 @@ namespace NorlaVan
 
         internal static List<string> ReadGatewaysFromdatabase()
         {
-            List<string> ndcoms;
-            ndcoms = new List<string>();
+            List<string> connectionStrings;
+            connectionStrings = new List<string>();
             try
             {
                 if (!PWCore.IsOpen) PWCore.InitDatabase();
@@ -195,13 +195,13 @@ namespace NorlaVan
                 {
                     Valnelix.Core.Gateways.StretchLite stick;
                     stick = Valnelix.Core.Gateways.StretchLite.Get(pwDev);
-                    if (!pwDev.Ignore && !(ndcoms.Contains(stick.ConnectionString)) && stick.Network != null) ndcoms.Add(stick.ConnectionString);
+                    if (!pwDev.Ignore && !(connectionStrings.Contains(stick.ConnectionString)) && stick.Network != null) connectionStrings.Add(stick.ConnectionString);
                 }
             }
             catch (Exception)
             {
             }
-            return ndcoms;
+            return connectionStrings;
         }
 
         internal static void CloseNetwork(string mac)
