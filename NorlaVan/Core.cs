@@ -48,7 +48,7 @@ namespace NorlaVan
             PWNetworks.Instance.LogMessage += Instance_OnLogMessage;
             PWNetworks.Instance.AnnounceAwake += Instance_AnnounceAwake;
             // The remote sticks' port types (the ssh:// ports of /comport and the database's
-            // gateways), as 003 PWIO.Init registers them; NorlaVan does not run PWIO.
+            // gateways), as Valnelix.Core's PWIO.Init registers them; NorlaVan does not run PWIO.
             Valnelix.IO.Communication.PWSerialPortFactory.Register("ssh://", typeof(Valnelix.IO.Remote.PWSerialSSHInterface));
             Valnelix.IO.Communication.PWSerialPortFactory.Register("newssh://", typeof(Valnelix.IO.Remote.PWSerialRebexSSHInterface));
             _initDone = true;

@@ -17,7 +17,7 @@ using Xunit;
 namespace Valnelix.Tests.LanmeNex
 {
     /// <summary>
-    /// The jobs of 018, each through the wizard's own pages. The Dal keeps one static connection,
+    /// The jobs of LanmeNex, each through the wizard's own pages. The Dal keeps one static connection,
     /// so these tests share the Dal tests' collection.
     /// </summary>
     [Collection("Valnelix.Dal")]
