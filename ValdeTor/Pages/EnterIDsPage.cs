@@ -91,11 +91,11 @@ namespace ValdeTor.Pages
 					Util.onModuleInfoUpdate += new Util.ModuleInfoUpdateHandler(this.PWCore_onModuleInfoUpdate);
 					this.stage = 0;
 					this.Wizard.EnabledNavigationButtons = WizardForm.NavigationButtons.Cancel;
-					foreach (PWModule pWModule in this.Network.Modules)
+					foreach (PWModule module in this.Network.Modules)
 					{
-						if (pWModule.Type > 1)
+						if (module.Type > 1)
 						{
-							pWModule.ClearOnline();
+							module.ClearOnline();
 						}
 					}
 					this.lvMACs.Items.Clear();
@@ -140,8 +140,8 @@ namespace ValdeTor.Pages
 				// Types 0 and 1 are refused here.
 				if (type == 0 || type == 1)
 				{
-					PWType pWType;
-					string typeTitle = (PWModule.TypeList.TryGetValue(PWModule.GetModuleTypeName(type, mac), out pWType) ? pWType.Title : PWModule.TypeList["unknown"].Title);
+					PWType moduleType;
+					string typeTitle = (PWModule.TypeList.TryGetValue(PWModule.GetModuleTypeName(type, mac), out moduleType) ? moduleType.Title : PWModule.TypeList["unknown"].Title);
 					PWMessageBox.Show(this, this._F("{Modules of type '{0}' cannot be added.}", new object[] { typeTitle }), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					this.tbMac.Text = "";
 					return;
@@ -425,7 +425,7 @@ namespace ValdeTor.Pages
 				PWMessageBox.Show(this, this._F("{Your license does not allow more than {0} nodes.}", new object[] { PWApplication.F_MaxAllowedModules }), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				this._warning25Given = true;
 			}
-			List<ListViewItem> listViewItems = new List<ListViewItem>();
+			List<ListViewItem> typedItems = new List<ListViewItem>();
 			// Typed entries not yet stored (string Tag) are kept and re-added after the rebuild.
 			lock (this.lvMACs.Items)
 			{
@@ -435,32 +435,31 @@ namespace ValdeTor.Pages
 					{
 						continue;
 					}
-					listViewItems.Add(listViewItem);
+					typedItems.Add(listViewItem);
 				}
 			}
 			this.lvMACs.Items.Clear();
 			try
 			{
-				List<PWModule> pWModules = new List<PWModule>(this.Network.Modules);
-				foreach (PWModule pWModule in pWModules)
+				List<PWModule> modules = new List<PWModule>(this.Network.Modules);
+				foreach (PWModule module in modules)
 				{
-					if (pWModule == null || pWModule.IsPendingDelete || pWModule.IsDeleted || pWModule.HasLeft)
+					if (module == null || module.IsPendingDelete || module.IsDeleted || module.HasLeft)
 					{
 						continue;
 					}
-					int type = pWModule.Type;
-					if (type == 0)
+					if (module.Type == 0)
 					{
 						continue;
 					}
 					// Status mirrors the current Online flag.
-					pWModule.Status = (pWModule.Online ? 1 : 0);
-					pWModule.Store();
-					ListViewItem moduleItem = Util.AddModuleItem(this.lvMACs, pWModule);
-					moduleItem.Tag = pWModule;
-					AcceptModulesThread.AddAllowed(this.Network, pWModule.MACAddress);
+					module.Status = (module.Online ? 1 : 0);
+					module.Store();
+					ListViewItem moduleItem = Util.AddModuleItem(this.lvMACs, module);
+					moduleItem.Tag = module;
+					AcceptModulesThread.AddAllowed(this.Network, module.MACAddress);
 				}
-				foreach (ListViewItem typedItem in listViewItems)
+				foreach (ListViewItem typedItem in typedItems)
 				{
 					this.AddMac(typedItem.Text, int.Parse(typedItem.Tag.ToString()));
 				}
