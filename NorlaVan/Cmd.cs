@@ -262,7 +262,7 @@ namespace NorlaVan
             Cmd cmd = new Cmd("ModuleInfo", mod, retries);
             // High priority puts this request ahead of the low-priority info requests sent by
             // RequestModuleInfo.
-            cmd.handle = mod.IoMod.SendModuleInfoRequest((object)cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.High);
+            cmd.handle = mod.IoMod.SendModuleInfoRequest(cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.High);
             return cmd;
        }
 
@@ -270,7 +270,7 @@ namespace NorlaVan
         {
             Core._status = string.Format("Requesting info for {0}", mod.Name);
             Cmd cmd = new Cmd("ModuleInfo", mod, retries);
-            cmd.handle = mod.IoMod.SendModuleInfoRequest((object)cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.Low);
+            cmd.handle = mod.IoMod.SendModuleInfoRequest(cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.Low);
             return cmd;
         }
 
@@ -292,7 +292,7 @@ namespace NorlaVan
                 return null;
             // The retries argument is not used; this request always gets 2 retries.
             Cmd cmd = new Cmd("ModuleCalibrationInfo", mod, 2);
-            cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendModuleCalibrationInfoRequest((object)cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.Normal);
+            cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendModuleCalibrationInfoRequest(cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.Normal);
             return cmd;
         }
         internal static Cmd RequestModuleCalibrationInfoAndWait(Module mod, int retries)
@@ -300,7 +300,7 @@ namespace NorlaVan
             if ((mod.IoMod.Specialized as PWNRInterface) == null)
                 return null;
             Cmd cmd = new Cmd("ModuleCalibrationInfo", mod, 2);
-            cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendModuleCalibrationInfoRequest((object)cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.Low);
+            cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendModuleCalibrationInfoRequest(cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.Low);
             cmd.Wait(3000);
             return cmd;
         }
@@ -310,7 +310,7 @@ namespace NorlaVan
             if ((mod.IoMod.Specialized as PWNRInterface) == null)
                 return null;
             Cmd cmd = new Cmd("ModuleFeatureSet", mod, 2);
-            cmd.handle = mod.IoMod.SendGetFeatureSetRequest((object)cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.Low);
+            cmd.handle = mod.IoMod.SendGetFeatureSetRequest(cmd, new PWCommandResultHandler(ApiResultHandler), PWRequestPriority.Low);
             cmd.Wait(3000);
             return cmd;
         }
@@ -320,7 +320,7 @@ namespace NorlaVan
             if ((mod.IoMod.Specialized as PWNRInterface) == null)
                 return null;
             Cmd cmd = new Cmd("ModulePowerInfo", mod, retries);
-            cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendPowerMeterInfoRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Normal);
+            cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendPowerMeterInfoRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Normal);
             return cmd;
         }
         internal static Cmd RequestModulePowerInfoAndWait(Module mod, int retries)
@@ -328,7 +328,7 @@ namespace NorlaVan
             if ((mod.IoMod.Specialized as PWNRInterface) == null)
                 return null;
             Cmd cmd = new Cmd("ModulePowerInfo", mod, retries);
-            cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendPowerMeterInfoRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low);
+            cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendPowerMeterInfoRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low);
             cmd.Wait(3000);
 
             return cmd;
@@ -344,12 +344,12 @@ namespace NorlaVan
             if ((mod.IoMod.Specialized as PWNCInterface) != null)
             {
                 cmd = new Cmd("RTCClockInfo", mod, retries);
-                cmd.handle = (mod.IoMod.Specialized as PWNCInterface).SendGetRTCClockInfoRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low);
+                cmd.handle = (mod.IoMod.Specialized as PWNCInterface).SendGetRTCClockInfoRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low);
             }
             else
             {
                 cmd = new Cmd("ModuleClockInfo", mod, retries);
-                cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendGetClockInfoRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low);
+                cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendGetClockInfoRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low);
             }
             cmd.Wait(3000);
 
@@ -364,12 +364,12 @@ namespace NorlaVan
             if ((mod.IoMod.Specialized as PWNCInterface) != null)
             {
                 cmd = new Cmd("RTCClockInfo", mod, retries);
-                cmd.handle = (mod.IoMod.Specialized as PWNCInterface).SendGetRTCClockInfoRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low);
+                cmd.handle = (mod.IoMod.Specialized as PWNCInterface).SendGetRTCClockInfoRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low);
             }
             else
             {
                 cmd = new Cmd("ModuleClockInfo", mod, retries);
-                cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendGetClockInfoRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low);
+                cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendGetClockInfoRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low);
             }
             return cmd;
         }
@@ -381,7 +381,7 @@ namespace NorlaVan
                 return null;
             Cmd cmd = new Cmd("SwitchModule", mod, retries);
             // The relay flag is passed inverted, so on=true sends false.
-            cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendSetRelayPositionRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.High, !on);
+            cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendSetRelayPositionRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.High, !on);
             return cmd;
         }
 
@@ -390,7 +390,7 @@ namespace NorlaVan
             Core._status = string.Format("Requesting Reset for {0}", mod.Name);
             Cmd cmd = new Cmd("ResetModule", mod, retries);
             // The delay is truncated to a byte, so values above 255 wrap.
-            cmd.handle = mod.IoMod.SendResetRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low, (byte)delay);
+            cmd.handle = mod.IoMod.SendResetRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low, (byte)delay);
             return cmd;
         }
 
@@ -402,7 +402,7 @@ namespace NorlaVan
                 return null;
             // Only awake is passed through; the interval argument is unused and fixed values 1 and
             // 2 are sent instead.
-            cmd.handle = module.SendSetSleepBehaviourRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Normal, (byte)awake, (ushort)1, (ushort)2);
+            cmd.handle = module.SendSetSleepBehaviourRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Normal, (byte)awake, (ushort)1, (ushort)2);
             return cmd;
         }
 
@@ -433,11 +433,11 @@ namespace NorlaVan
             // The index is shifted left by two before being cast to ushort, so index 5 becomes
             // address 20 and indexes of 16384 or more wrap.
             if (mod.IoMod.Specialized is PWNRInterface)
-                cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendPowerMeterLogRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Normal, (ushort)(index << 2));
+                cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendPowerMeterLogRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Normal, (ushort)(index << 2));
             else if (mod.IoMod.Specialized is PWSenseInterface)
-                cmd.handle = (mod.IoMod.Specialized as PWSenseInterface).SendSenseLogRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Normal, (ushort)(index << 2));
+                cmd.handle = (mod.IoMod.Specialized as PWSenseInterface).SendSenseLogRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Normal, (ushort)(index << 2));
             else if (mod.IoMod.Specialized is PWScanInterface)
-                cmd.handle = (mod.IoMod.Specialized as PWScanInterface).SendScanLogRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Normal, (ushort)(index << 2));
+                cmd.handle = (mod.IoMod.Specialized as PWScanInterface).SendScanLogRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Normal, (ushort)(index << 2));
             else
                 return null;
 
@@ -452,7 +452,7 @@ namespace NorlaVan
             Cmd cmd = new Cmd("ModuleLogErase", mod, retries);
             // Erasing is done by setting the current year, month and flash address, with the final
             // flag set to true.
-            cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendSetYearMonthAndFlashAddressRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.High, new PWClockInfo(DateTime.Now), true);
+            cmd.handle = (mod.IoMod.Specialized as PWNRInterface).SendSetYearMonthAndFlashAddressRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.High, new PWClockInfo(DateTime.Now), true);
             return cmd;
         }
 
@@ -478,7 +478,7 @@ namespace NorlaVan
         {
             PWNCInterface ncmod = ionetw.NCModule.Specialized as PWNCInterface;
             Cmd cmd = new Cmd("NodeList", ionetw.NCModule, 5);
-            cmd.handle = ncmod.SendPopulateModulesRequest((object)cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low);
+            cmd.handle = ncmod.SendPopulateModulesRequest(cmd, new PWCommandResultHandler(Cmd.ApiResultHandler), PWRequestPriority.Low);
 
 
             List<Module> list = new List<Module>();
