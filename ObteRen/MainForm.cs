@@ -156,8 +156,8 @@ namespace ObteRen
             {
                 int result = 0;
                 // Iterates a copy because entries are removed from _instances inside the loop.
-                List<MainForm> tst = new List<MainForm>(_instances);
-                foreach (MainForm f in tst)
+                List<MainForm> windows = new List<MainForm>(_instances);
+                foreach (MainForm f in windows)
                 {
                     try
                     {
@@ -215,8 +215,8 @@ namespace ObteRen
 
         public static void CloseAll()
         {
-            List<MainForm> tst = new List<MainForm>(_instances);
-            foreach (MainForm f in tst)
+            List<MainForm> windows = new List<MainForm>(_instances);
+            foreach (MainForm f in windows)
             {
                 try
                 {
