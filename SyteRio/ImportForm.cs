@@ -407,22 +407,22 @@ namespace SyteRio
 				PWSettings.DatabasePath = pTargetDb;
 				PWCore.InitDatabase();
 
-				PWValnelix.ImportSettings ii = new PWValnelix.ImportSettings();
-				ii.NetworksIgnoreDuplicates = rdNetworksIgnoreDuplicates.Checked;
-				ii.NetworksMergeModules = ckNetworksMergeModules.Checked;
+				PWValnelix.ImportSettings importSettings = new PWValnelix.ImportSettings();
+				importSettings.NetworksIgnoreDuplicates = rdNetworksIgnoreDuplicates.Checked;
+				importSettings.NetworksMergeModules = ckNetworksMergeModules.Checked;
 
-				ii.ModulesIgnoreDuplicates = rdModulesIgnoreDuplicates.Checked;
+				importSettings.ModulesIgnoreDuplicates = rdModulesIgnoreDuplicates.Checked;
 
-				ii.IgnoreUuid = ckIgnoreUuid.Checked;
-				ii.IgnoreAppliancelessModules = ckIgnoreModulelessAppliances.Checked;
+				importSettings.IgnoreUuid = ckIgnoreUuid.Checked;
+				importSettings.IgnoreAppliancelessModules = ckIgnoreModulelessAppliances.Checked;
 
-				ii.MergeDuplicateRooms = ckMergeDuplicateRooms.Checked;
-				ii.MergeDuplicateGroups = ckMergeDuplicateGroups.Checked;
+				importSettings.MergeDuplicateRooms = ckMergeDuplicateRooms.Checked;
+				importSettings.MergeDuplicateGroups = ckMergeDuplicateGroups.Checked;
 
-				ii.DuplicateNamePostfix = tbPostfix.Text.Trim();
-				ii.DuplicateNamePrefix = tbPrefix.Text.Trim();
+				importSettings.DuplicateNamePostfix = tbPostfix.Text.Trim();
+				importSettings.DuplicateNamePrefix = tbPrefix.Text.Trim();
 
-				PWValnelix.Import(exfn, ii, new PWValnelix.ProgressHandler(PWBackup_onProgress), new PWValnelix.ProgressMessageHandler(ProgressMessageHandler));
+				PWValnelix.Import(exfn, importSettings, new PWValnelix.ProgressHandler(PWBackup_onProgress), new PWValnelix.ProgressMessageHandler(ProgressMessageHandler));
 
 				PWCore.Close();
 				// The database is reopened once so that any version upgrade runs on the merged
