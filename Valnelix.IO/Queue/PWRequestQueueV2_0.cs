@@ -300,7 +300,8 @@ namespace Valnelix.IO.Queue
                         if (l[i] != null)
                         {
                             l[i].Stop();
-                            _Pool.Remove(l[i]);
+                            lock (_lock)
+                                _Pool.Remove(l[i]);
                         }
                     }
                 }
@@ -348,7 +349,7 @@ namespace Valnelix.IO.Queue
                         if (cantAssignUntil >= 0) return false;
 
                         if (_Pool == null) return false;
-                        for (int i = 0; i < _Max; i++)
+                        for (int i = 0; i < _Pool.Count; i++)
                         {
                             // A thread counts as busy while running a command or when it is not
                             // running at all, so a stopped thread is never picked.
@@ -366,7 +367,7 @@ namespace Valnelix.IO.Queue
                 {
                     // If no idle thread is found the command is dropped silently; callers check
                     // CanAssignCommand under the same pool lock first.
-                    for (i = 0; i < _Max; i++)
+                    for (i = 0; i < _Pool.Count; i++)
                     {
                         if (_Pool[i].Active == false)
                         {
