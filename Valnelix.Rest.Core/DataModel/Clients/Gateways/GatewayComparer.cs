@@ -23,7 +23,7 @@ namespace Valnelix.Rest.Core.DataModel.Clients.Gateways
         /// Initializes a new instance of the GatewayComparer class.
         /// </summary>
         public GatewayComparer()
-            : this("Id", ListSortDirection.Ascending)
+            : this("Name", ListSortDirection.Ascending)
         {
         }
 
@@ -62,6 +62,8 @@ namespace Valnelix.Rest.Core.DataModel.Clients.Gateways
                     case "CreatedDate":
                         // Throws when either CreatedDate has no value.
                         return item1.CreatedDate.Value.CompareTo(item2.CreatedDate.Value);
+                    case "Name":
+                        return string.Compare(item1.Name, item2.Name);
                     case "ShortId":
                         return string.Compare(item1.ShortId, item2.ShortId);
                     case "VendorName":
@@ -86,6 +88,8 @@ namespace Valnelix.Rest.Core.DataModel.Clients.Gateways
                         return item2.Id.CompareTo(item1.Id);
                     case "CreatedDate":
                         return item2.CreatedDate.Value.CompareTo(item1.CreatedDate.Value);
+                    case "Name":
+                        return string.Compare(item2.Name, item1.Name);
                     case "ShortId":
                         return string.Compare(item2.ShortId, item1.ShortId);
                     case "VendorName":
