@@ -161,9 +161,10 @@ namespace Valnelix.Core.Threads
               // Production is subtracted from the series already in usages, so
               // electricity_consumed must have been seen first; keys are sorted, and
               // "electricity_consumed" sorts before "electricity_produced". With no consumed
-              // series, usages is null and the exception ends all processing silently.
+              // series, production alone is taken as negative usage.
               case "electricity_produced":
                 type = PWEnum.LogDataType.ElectricityProduction;
+                if (usages == null) usages = new SortedDictionary<DateTime, double>();
                 foreach (var p in meterRead.Value)
                   if (usages.ContainsKey(p.Key))
                     usages[p.Key] = usages[p.Key] - p.Value;

@@ -126,6 +126,30 @@ namespace Valnelix.Tests.Core.Threads
             }
         }
 
+        // A P1 gateway whose electricity meter logs production but no consumption: the hourly
+        // logs of the gas meter after it are still stored.
+        [Fact]
+        public void SmileP1StoresLogsAfterProductionOnlyMeter()
+        {
+            using (GatewayStandIn gateway = new GatewayStandIn("p1b2c3d5") { FirmwareVersion = "1.5.0" })
+            {
+                gateway.AddSampleHouse(2);
+                gateway.Modules[0].Services[0].Logs.RemoveAll(l => l.Type == "electricity_consumed");
+                GatewayModule gasModule = gateway.Modules[1];
+                gateway.Start();
+                CoreThreads.Open(_dir, false);
+                PWGateway gway = PWCore.ResolveGateway(gateway.ShortId, "127.0.0.1:" + gateway.Port);
+                PWCore.StartSmileThread(gway);
+
+                // Yesterday noon: the gas meter reads 0.125 m3 in that hour.
+                DateTime noon = DateTime.Today.AddDays(-1).AddHours(12);
+                PWModule gas = null;
+                Assert.True(CoreThreads.WaitFor(() => (gas = PWModule.GetByUuid(gasModule.Id)).Id > 0 && gas.Appliance != null
+                    && PWApplianceLog.Get(noon.Date, gas.Appliance.Id, gas.Appliance.TariffType).HasColumn("Usage_12")
+                    && Math.Abs((double)PWApplianceLog.Get(noon.Date, gas.Appliance.Id, gas.Appliance.TariffType)["Usage_12"] - 0.125) < 1e-6, 30));
+            }
+        }
+
         // A Modbus gateway and meter as the meter wizard adds them; ModbusThread reads the
         // meter's registers into the meter's totals and power.
         [Fact]
