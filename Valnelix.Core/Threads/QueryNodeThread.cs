@@ -1008,7 +1008,7 @@ namespace Valnelix.Core.Threads
 											if (iomod_nc != null)
 											{
 												PWClockInfo clock = new PWClockInfo(DateTime.Now.ToUniversalTime());
-												cmd.ApiHandle = iomod_nc.SendSetRTCClockInfoRequest(this, ApiCommand.ApiResultHandler, PWRequestPriority.Low, clock);
+												cmd.ApiHandle = iomod_nc.SendSetRTCClockInfoRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Low, clock);
 											}
 											break;
 										case ApiCommand.APICOMMAND.SET_TIME_BROADCAST:
