@@ -40,7 +40,7 @@ namespace Valnelix.Core.Server
         case "gettariff":
           DateTime dtsTarif = ((PWDateTime)expr.Expect1Arg(_type.Name + "." + name, typeof(PWDateTime))).DateTime;
           return !tar.IsPeakTime(dtsTarif) ? tar.Tariff : tar.PeakTariff;
-        case "haspeaktariff": return tar.LastPeakHour >= tar.FirstPeakHour; 
+        case "haspeaktariff": return tar.HasPeakTariff && tar.LastPeakHour >= tar.FirstPeakHour; 
         case "ispeaktime": 
           DateTime dtsPeak = ((PWDateTime)expr.Expect1Arg(_type.Name + "." + name, typeof(PWDateTime))).DateTime;
           return tar.IsPeakTime(dtsPeak); 

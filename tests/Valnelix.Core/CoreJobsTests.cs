@@ -337,6 +337,27 @@ namespace Valnelix.Tests.Core
             }
         }
 
+        // A page script gives a tariff peak hours, then turns them off with start hour -1:
+        // it has a peak tariff only in between.
+        [Fact]
+        public void ScriptPeakTariffOnAndOff()
+        {
+            Open(NewDatabase("peak.db3"));
+            try
+            {
+                PWCore.AddNewTariff();
+                string www = Path.Combine(Bin, "www");
+                var parser = new PWPteParser(null, www, Path.Combine(www, "index.pte"), "test");
+                parser.Parse("<% foreach valnelix.tariffs as $t %><% $t.setpeakstarthour(7) %><% $t.setpeakendhour(22) %><%= $t.haspeaktariff %>"
+                    + "<% $t.setpeakstarthour(-1) %>/<%= $t.haspeaktariff %><% /foreach %>");
+                Assert.Equal("true/false", parser.Flush().ToLower());
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+        }
+
         // The licence check stays in force. Without a licence hash it ends in code 2; with
         // a stored hash and the portal out of reach (its address points at a closed port here) it
         // ends in code 5, and the stored features stand: nothing is granted.
