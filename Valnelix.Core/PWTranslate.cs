@@ -342,6 +342,7 @@ namespace Valnelix.Core {
                                 InitLanguageFromDB(nspace, lang);
                             } else {
                                 _translationtable = new Dictionary<string, Dictionary<string, string>>();
+                                _translationSourceIsDB = false;
                                 string translationData = PWSettings.TranslationData;
                                 string[] trec = translationData.Split(new string[] { "\nINSERT INTO " }, StringSplitOptions.RemoveEmptyEntries);
                                 Regex commap = new Regex("[(|,]\\[([^\\]]*)\\]");

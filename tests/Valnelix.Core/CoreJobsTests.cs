@@ -358,6 +358,31 @@ namespace Valnelix.Tests.Core
             }
         }
 
+        // Translations read from the database, then from the built-in data once the setting
+        // turns back: the tables are read once, not again on each later text.
+        [Fact]
+        public void TranslationsReadOnceAfterSourceTurnsBack()
+        {
+            Open(NewDatabase("translate.db3"));
+            bool useDb = PWCore.UseDbForTranslations;
+            try
+            {
+                PWCore.UseDbForTranslations = true;
+                PWTranslate.T("{Tariff}");
+                PWCore.UseDbForTranslations = false;
+                PWTranslate.T("{Tariff}");
+                Dictionary<string, string> types = PWTranslate.GetListByForm("ApplianceTypes");
+                Assert.Equal("Miscellaneous", types["zz_misc"]);
+                PWTranslate.T("{Tariff}");
+                Assert.Same(types, PWTranslate.GetListByForm("ApplianceTypes"));
+            }
+            finally
+            {
+                PWCore.UseDbForTranslations = useDb;
+                PWCore.Exit();
+            }
+        }
+
         // The licence check stays in force. Without a licence hash it ends in code 2; with
         // a stored hash and the portal out of reach (its address points at a closed port here) it
         // ends in code 5, and the stored features stand: nothing is granted.
