@@ -10,9 +10,9 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Backups
 		private ListSortDirection _direction;
 
 		/// <summary>
-		/// Sorts by "Id" ascending by default.
+		/// Sorts by "Name" ascending by default.
 		/// </summary>
-		public BackupComparer() : this("Id", ListSortDirection.Ascending)
+		public BackupComparer() : this("Name", ListSortDirection.Ascending)
 		{}
 
 		public BackupComparer(string property) : this(property, ListSortDirection.Ascending)
@@ -58,6 +58,9 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Backups
 					case "DeletedDate":
 						return Nullable.Compare(item1.DeletedDate, item2.DeletedDate);
 
+					case "Name":
+						return string.Compare(item1.Name, item2.Name);
+
 					case "FileSize":
 						return item1.FileSize.CompareTo(item2.FileSize);
 
@@ -84,6 +87,9 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Backups
 
 						case "DeletedDate":
 							return Nullable.Compare(item2.DeletedDate, item1.DeletedDate);
+
+						case "Name":
+							return string.Compare(item2.Name, item1.Name);
 
 						case "FileSize":
 							return item2.FileSize.CompareTo(item1.FileSize);
