@@ -24,7 +24,7 @@ namespace Valnelix.Core
 				{
 					// With no stream given, name is taken as a file path; it is then cut to the
 					// bare file name, which is what the Name column shows.
-					filestream = File.OpenWrite(name);
+					filestream = File.Create(name);
 					if (filestream == null)
 						return;
 					name = Path.GetFileNameWithoutExtension(name);
@@ -73,7 +73,7 @@ namespace Valnelix.Core
 			{
 				if (filestream == null)
 				{
-					filestream = File.OpenWrite(name);
+					filestream = File.Create(name);
 					if (filestream == null)
 						return;
 					name = Path.GetFileNameWithoutExtension(name);
@@ -188,7 +188,7 @@ namespace Valnelix.Core
 			{
 				if (filestream == null)
 				{
-					filestream = File.OpenWrite(name);
+					filestream = File.Create(name);
 					if (filestream == null)
 						return;
 					name = Path.GetFileNameWithoutExtension(name);

@@ -226,6 +226,28 @@ namespace Valnelix.Tests.Core
             }
         }
 
+        // An export by file name over an older, longer export keeps nothing of the old file.
+        [Fact]
+        public void ExportReplacesLongerFile()
+        {
+            Open(NewDatabase("export2.db3"));
+            try
+            {
+                DateTime day = DateTime.Today.AddDays(-2);
+                string climate = Path.Combine(_dir, "climate.csv"), onoff = Path.Combine(_dir, "onoff.csv");
+                File.WriteAllText(climate, new string('x', 4000));
+                File.WriteAllText(onoff, new string('x', 4000));
+                PWExport.SaveClimateCSV(null, day, day.AddDays(1), PWEnum.LogPeriodType.Hour, new List<PWRoom>(), new List<PWModule>(), climate);
+                PWExport.SaveOnOffCSV(null, day, day.AddDays(1), new List<PWRoom>(), new List<PWModule>(), onoff);
+                Assert.DoesNotContain("x", File.ReadAllText(climate));
+                Assert.DoesNotContain("x", File.ReadAllText(onoff));
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+        }
+
         private static HttpWebResponse Get(string url, string host, string user, string password)
         {
             var req = (HttpWebRequest)WebRequest.Create(url);
