@@ -435,10 +435,10 @@ namespace Valnelix.Core
                                     switch (enmod.Type)
                                     {
                                         case PWModule.TYPE_ENOCEAN_CO2T:
-                                            // Humidity is kept only when db0 is above 50 and is
-                                            // otherwise reported as 0. For example, db0 = 100
-                                            // gives 50.0 and db0 = 40 gives 0.
-                                            enmod.Humidity = db0 > 50 ? Math.Round(db0 * 0.5, 1) : 0d;
+                                            // Humidity is kept only when db3 is above 50 and is
+                                            // otherwise reported as 0. For example, db3 = 100
+                                            // gives 50.0 and db3 = 40 gives 0.
+                                            enmod.Humidity = db3 > 50 ? Math.Round(db3 * 0.5, 1) : 0d;
                                             // CO2 is db2 in steps of 10 ppm, so db2 = 45 gives
                                             // 450. Temperature is db1 in steps of 0.2, so db1 =
                                             // 110 gives 22.0.

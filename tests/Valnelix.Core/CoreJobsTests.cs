@@ -248,6 +248,27 @@ namespace Valnelix.Tests.Core
             }
         }
 
+        // A data telegram of an EnOcean CO2 sensor (humidity 60 %, 450 ppm, 22.0 degrees) as the
+        // bridge passes it on, with the sensor's flags in its last data byte.
+        [Fact]
+        public void EnOceanCO2SensorReport()
+        {
+            Open(NewDatabase("enocean.db3"));
+            try
+            {
+                PWModule bridge = PWCore.AddNewModule(PWModule.TYPE_STZE, "000D6F0000AABBCE");
+                PWModule sensor = PWCore.AddNewModule(PWModule.TYPE_ENOCEAN_CO2T, "EN0181A2B3");
+                PWCore.processEnOceanFrame(bridge, "55000A07" + "A5782D6E0E" + "0181A2B3" + "00" + "01FFFFFFFF3000");
+                Assert.Equal(60.0, sensor.Humidity);
+                Assert.Equal(450.0, sensor.CO2ppm);
+                Assert.Equal(22.0, sensor.Temperature);
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+        }
+
         private static HttpWebResponse Get(string url, string host, string user, string password)
         {
             var req = (HttpWebRequest)WebRequest.Create(url);
