@@ -2330,6 +2330,7 @@ namespace Valnelix.Core
         internal static bool EnOceanAddId(PWModule mod, PWModule enmod)
         {
             PWStealthZEInterface io = EnOceanGetInterface(mod);
+            if (io == null) return false;
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.ZE_ADDID, mod);
             // The EnOcean id is the hex part after "EN" in the child's address, with or without a
             // parent prefix.
@@ -2345,6 +2346,7 @@ namespace Valnelix.Core
             if (mod != null)
             {
                 PWStealthZEInterface io = EnOceanGetInterface(mod);
+                if (io == null) return false;
                 ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.ZE_REMOVEID, mod);
                 UInt32 enid = PWBin.HexStringToUInt32(enmod.MACAddress.Split(new string[] { "EN"}, StringSplitOptions.None)[1]);
                 io.SendEnOceanDeleteFromIdTableRequest(cmd, new PWCommandResultHandler(Valnelix.Core.Threads.ProcessApiResultThread.ApiResultHandler), PWRequestPriority.Normal, enid);
@@ -2390,6 +2392,7 @@ namespace Valnelix.Core
         internal static bool EnOceanAddCommand(PWModule mod, PWZECmdEntry entry)
         {
             PWStealthZEInterface io = EnOceanGetInterface(mod);
+            if (io == null) return false;
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.ZE_ADDCMD, mod);
             UInt32 enid = PWBin.HexStringToUInt32(entry.mac.Split(new string[] { "EN"}, StringSplitOptions.None)[1]);
             io.SendEnOceanAddToParseTableRequest(cmd, new PWCommandResultHandler(Valnelix.Core.Threads.ProcessApiResultThread.ApiResultHandler), PWRequestPriority.Low, enid, entry.data, entry.dataMask, entry.status, entry.statusMask, entry.delay, entry.portId, entry.broadcastStatus);
@@ -2400,6 +2403,7 @@ namespace Valnelix.Core
         internal static bool EnOceanRemoveCommand(PWModule mod, PWZECmdEntry entry)
         {
             PWStealthZEInterface io = EnOceanGetInterface(mod);
+            if (io == null) return false;
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.ZE_REMOVECMD, mod);
             io.SendEnOceanDeleteFromParseTableRequest(cmd, new PWCommandResultHandler(Valnelix.Core.Threads.ProcessApiResultThread.ApiResultHandler), PWRequestPriority.Low, (byte)entry.index);
             if (!cmd.WaitAndRetry(2000, 1)) return false;
@@ -2409,6 +2413,7 @@ namespace Valnelix.Core
         internal static bool EnOceanClearIds(PWModule mod)
         {
             PWStealthZEInterface io = EnOceanGetInterface(mod);
+            if (io == null) return false;
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.ZE_CLEARIDS, mod);
             io.SendEnOceanClearIdTableRequest(cmd, new PWCommandResultHandler(Valnelix.Core.Threads.ProcessApiResultThread.ApiResultHandler), PWRequestPriority.Normal);
             if (!cmd.WaitAndRetry(2000, 1)) return false;
@@ -2419,6 +2424,7 @@ namespace Valnelix.Core
         internal static bool EnOceanClearCmds(PWModule mod)
         {
             PWStealthZEInterface io = EnOceanGetInterface(mod);
+            if (io == null) return false;
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.ZE_CLEARCMDS, mod);
             io.SendEnOceanClearParseTableRequest(cmd, new PWCommandResultHandler(Valnelix.Core.Threads.ProcessApiResultThread.ApiResultHandler), PWRequestPriority.Normal);
             if (!cmd.WaitAndRetry(2000, 1)) return false;
@@ -2430,17 +2436,19 @@ namespace Valnelix.Core
 
         internal static PWEnum.PowerUpRelayState GetPowerUpRelayState(PWModule mod)
         {
-            PWNRInterface io = GetInterface(mod).Specialized as PWNRInterface; 
+            PWModuleInterface iomod = GetInterface(mod);
+            PWNRInterface io = (iomod == null) ? null : iomod.Specialized as PWNRInterface;
             if (io == null) return PWEnum.PowerUpRelayState.Open;
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.GET_POWERUP_RELAY_STATE, mod);
             cmd.ApiHandle = io.GetInitialRelaisStateRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal);
-            cmd.WaitAndRetry(2000, 1);
+            if (!cmd.WaitAndRetry(2000, 1)) return PWEnum.PowerUpRelayState.Open;
             return mod.PowerUpRelayState = (PWEnum.PowerUpRelayState)((PWCircleGetSetInitialRelaisStateResult)cmd.ApiResult).InitialRelaisState;
         }
 
         internal static bool SetPowerUpRelayState(PWModule mod, PWEnum.PowerUpRelayState state)
         {
-            PWNRInterface io = GetInterface(mod).Specialized as PWNRInterface;
+            PWModuleInterface iomod = GetInterface(mod);
+            PWNRInterface io = (iomod == null) ? null : iomod.Specialized as PWNRInterface;
             if (io == null) return false;
             ApiCommand cmd = new ApiCommand(ApiCommand.APICOMMAND.SET_POWERUP_RELAY_STATE, mod);
             cmd.ApiHandle = io.SetInitialRelaisStateRequest(cmd, ApiCommand.ApiResultHandler, PWRequestPriority.Normal, (PWInitialRelaisStateType)(byte)(int)state);

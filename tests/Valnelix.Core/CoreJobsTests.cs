@@ -269,6 +269,29 @@ namespace Valnelix.Tests.Core
             }
         }
 
+        // Requests to modules whose stick is not connected fail instead of throwing.
+        [Fact]
+        public void ModuleWithoutInterfaceFails()
+        {
+            Open(NewDatabase("offline.db3"));
+            try
+            {
+                PWModule plug = PWCore.AddNewModule(PWModule.TYPE_NR, "000D6F0000AABBCF");
+                PWModule bridge = PWCore.AddNewModule(PWModule.TYPE_STZE, "000D6F0000AABBD0");
+                PWModule sensor = PWCore.AddNewModule(PWModule.TYPE_ENOCEAN_CO2T, "EN0181A2B4");
+                Assert.Equal(PWEnum.PowerUpRelayState.Open, PWCore.GetPowerUpRelayState(plug));
+                Assert.False(PWCore.SetPowerUpRelayState(plug, PWEnum.PowerUpRelayState.Closed));
+                Assert.False(PWCore.EnOceanAddId(bridge, sensor));
+                Assert.False(PWCore.EnOceanRemoveId(bridge, sensor));
+                Assert.False(PWCore.EnOceanClearIds(bridge));
+                Assert.False(PWCore.EnOceanClearCmds(bridge));
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+        }
+
         private static HttpWebResponse Get(string url, string host, string user, string password)
         {
             var req = (HttpWebRequest)WebRequest.Create(url);

@@ -180,6 +180,7 @@ namespace Valnelix.Tests.Core.Threads
                 _stick.Find(ClockPlug).Answering = false;
                 Assert.True(CoreThreads.WaitFor(() => !silent.Online, 40));
                 Assert.All(Plugs.Where(m => m != silent), m => Assert.True(m.Online));
+                Assert.Equal(Valnelix.Util.PWEnum.PowerUpRelayState.Open, PWCore.GetPowerUpRelayState(silent));
 
                 PWAppliance appl = PWModule.GetByAddress(RelayPlug).Appliance;
                 PWCore.SwitchAppliance(appl, false);
