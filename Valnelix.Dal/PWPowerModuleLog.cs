@@ -309,9 +309,10 @@ namespace Valnelix.Dal
                 }
                 return (log);
             }
-            // Writes the entries into the four slots of the row. Magnitudes below 0.001 kWh per
-            // hour of interval are raised to that floor. For example, a 15-minute interval gives
-            // 0.00025. Production entries are stored negative.
+            // Writes the entries into the four slots of the row. Valid readings above 0 and below
+            // 0.001 kWh per hour of interval are raised to that floor. For example, a 15-minute
+            // interval gives 0.00025. Zero readings and placeholder entries are written as they are.
+            // Production entries are stored negative.
             set
             {
                 int LogInterval = Module.GetLogInterval();
@@ -321,7 +322,7 @@ namespace Valnelix.Dal
                 {
                     PowerLogEntry ple=value[i] as PowerLogEntry;
                     double usage=Math.Abs(ple.usagekWh);
-                    if( usage >= 0 && usage< minimalUsage){
+                    if( ple.valid && usage > 0 && usage< minimalUsage){
                         ple.usagekWh = minimalUsage;
                     }else{
                         ple.usagekWh = usage;

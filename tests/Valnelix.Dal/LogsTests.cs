@@ -181,5 +181,28 @@ namespace Valnelix.Tests.Dal
             }
             finally { DalDatabase.Close(file); }
         }
+
+        [Fact]
+        public void PowerLogKeepsZeroReadingsAndPlaceholdersOfShortIntervals()
+        {
+            string file = DalDatabase.Copy();
+            try
+            {
+                DalDatabase.Open(file);
+                var mod = NewModule(PWModule.TYPE_NR, "000D6F0000112211");
+                mod.LogInterval = 15;
+                mod.Store();
+                var zero = new PWPowerModuleLog.PowerLogEntry { logDate = DateTime.UtcNow.Date, usagekWh = 0, valid = true };
+                var missing = new PWPowerModuleLog.PowerLogEntry();
+                missing.SetNonexisting();
+                mod.ProcessEntries(new List<PWModuleLog.LogEntry> { zero, missing }, 7, true);
+
+                var row = PWDBObject.FetchRow("SELECT * FROM [Module_Data_Buffer] WHERE [LogAddress]=7");
+                Assert.True(new PWPowerModuleLog.PowerLogEntry(row, 0).valid);
+                Assert.Equal(0.0, (double)row["UsagekWh0"]);
+                Assert.Equal(0.000000002, (double)row["UsagekWh1"], 12);
+            }
+            finally { DalDatabase.Close(file); }
+        }
     }
 }
