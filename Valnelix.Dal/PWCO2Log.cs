@@ -129,9 +129,7 @@ namespace Valnelix.Dal
                         info.maxhumidity = data.humidity;
 
                     info.averagehumidity += data.humidity;
-                    // Humidity also increments dataTcount, so the temperature average divides the
-                    // temperature sum by the count of temperature plus humidity values.
-                    info.dataTcount++;
+                    info.dataHcount++;
                 }
             }
 
@@ -234,9 +232,9 @@ namespace Valnelix.Dal
                 current = current.AddMinutes(interval);
             }
 
-            // Humidity has no average computed here.
             if (info.dataTcount > 0) info.averagetemperature /= info.dataTcount;
             if (info.dataCcount > 0) info.averageco2ppm /= info.dataCcount;
+            if (info.dataHcount > 0) info.averagehumidity /= info.dataHcount;
 
             return info;
         }
@@ -328,6 +326,7 @@ namespace Valnelix.Dal
 
             if (info.dataTcount > 0) info.averagetemperature /= info.dataTcount;
             if (info.dataCcount > 0) info.averageco2ppm /= info.dataCcount;
+            if (info.dataHcount > 0) info.averagehumidity /= info.dataHcount;
 
             return info;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Valnelix.Dal;
@@ -201,6 +202,28 @@ namespace Valnelix.Tests.Dal
                 Assert.True(new PWPowerModuleLog.PowerLogEntry(row, 0).valid);
                 Assert.Equal(0.0, (double)row["UsagekWh0"]);
                 Assert.Equal(0.000000002, (double)row["UsagekWh1"], 12);
+            }
+            finally { DalDatabase.Close(file); }
+        }
+
+        static Hashtable SensorRow(DateTime ld, double temperature, double co2, double humidity)
+        {
+            return new Hashtable { { "ld", ld }, { "val1", temperature }, { "val2", co2 }, { "val3", humidity } };
+        }
+
+        [Fact]
+        public void CO2LogAveragesEachValueOverItsOwnCount()
+        {
+            string file = DalDatabase.Copy();
+            try
+            {
+                DalDatabase.Open(file);
+                var day = new DateTime(2024, 3, 4);
+                var rows = new List<Hashtable> { SensorRow(day.AddHours(1), 20, 400, 50), SensorRow(day.AddHours(2), 22, 600, 60) };
+                var info = PWCO2Log.FormatData(rows, day, day, PWEnum.LogPeriodType.Hour, PWEnum.LogViewType.Climate, PWEnum.LogDataType.Climate);
+                Assert.Equal(21.0, info.averagetemperature, 6);
+                Assert.Equal(55.0, info.averagehumidity, 6);
+                Assert.Equal(500.0, info.averageco2ppm, 6);
             }
             finally { DalDatabase.Close(file); }
         }
