@@ -157,7 +157,7 @@ namespace Valnelix.Dal
             DateTime firstday = from.Date;
 
             //Go back till first day of the week
-            while (firstday.DayOfWeek > CultureInfo.CurrentUICulture.DateTimeFormat.FirstDayOfWeek)
+            while (firstday.DayOfWeek != CultureInfo.CurrentUICulture.DateTimeFormat.FirstDayOfWeek)
                 firstday = firstday.AddDays(-1);
 
             info.firstdate = firstday;

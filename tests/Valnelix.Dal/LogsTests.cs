@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Valnelix.Dal;
 using Valnelix.Util;
 using Xunit;
@@ -226,6 +228,27 @@ namespace Valnelix.Tests.Dal
                 Assert.Equal(500.0, info.averageco2ppm, 6);
             }
             finally { DalDatabase.Close(file); }
+        }
+
+        [Fact]
+        public void CO2LogWeeksStartOnTheCulturesFirstDay()
+        {
+            string file = DalDatabase.Copy();
+            CultureInfo ui = Thread.CurrentThread.CurrentUICulture;
+            try
+            {
+                DalDatabase.Open(file);
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo("nl-NL"); // weeks start on Monday
+                var sunday = new DateTime(2024, 3, 10);
+                var rows = new List<Hashtable> { SensorRow(sunday.AddHours(12), 20, 400, 50) };
+                var info = PWCO2Log.FormatData(rows, sunday, sunday.AddDays(7), PWEnum.LogPeriodType.Week, PWEnum.LogViewType.Climate, PWEnum.LogDataType.Climate);
+                Assert.Equal(new DateTime(2024, 3, 4), info.firstdate);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = ui;
+                DalDatabase.Close(file);
+            }
         }
     }
 }
