@@ -66,7 +66,7 @@ namespace Valnelix.Util
 			switch(resolution)
 			{
 				case PWEnum.LogPeriodType.Week:
-					return (dt1.Year * 100 + PWFormat.WeekNumber(dt1)) - (dt2.Year * 100 + PWFormat.WeekNumber(dt2));
+					return PWFormat.WeekNumber(dt1) - PWFormat.WeekNumber(dt2);
 				case PWEnum.LogPeriodType.Month:
 					return (dt1.Year * 100 + dt1.Month) - (dt2.Year * 100 + dt2.Month);
 				default:
