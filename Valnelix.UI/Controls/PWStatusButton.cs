@@ -61,6 +61,11 @@ namespace Valnelix.UI.Controls
 
                 status = value;
 
+                // Before any tick the image set is still empty: the first tick's set-up is run
+                // now, and the lookup below shows the image it may have hidden.
+                if (imageList.Count == 0)
+                    tmBlink_Tick(this, EventArgs.Empty);
+
                 // Images are looked up by enum name. None has no entry, so it shows no image.
                 if (imageList.ContainsKey(status.ToString()))
                     this.StatusImage = (System.Drawing.Image)imageList[status.ToString()];
@@ -73,9 +78,8 @@ namespace Valnelix.UI.Controls
 
         private void tmBlink_Tick(object sender, EventArgs e)
         {
-            // The image set is filled only on the first tick, so before blinking starts
-            // StatusImage stays null. Height is read only once here; later resizing does not
-            // change the set.
+            // The image set is filled on the first tick or the first status set, whichever comes
+            // first. Height is read only once here; later resizing does not change the set.
             if (imageList.Count == 0)
             { 
                 // create image list based on button size

@@ -238,6 +238,20 @@ namespace Valnelix.Tests.UI
             }
         }
 
+        // A status button shows the image of the status it is given, blinking or not.
+        [Fact]
+        public void StatusButtonShowsStatusWithoutBlinking()
+        {
+            UiHelper.RunUi(() =>
+            {
+                var button = new PWStatusButton { Size = new System.Drawing.Size(140, 70) };
+                button.Status = PWStatusButton.ButtonStatus.Ok;
+                Assert.NotNull(button.StatusImage);
+                button.Status = PWStatusButton.ButtonStatus.None;
+                Assert.Null(button.StatusImage);
+            });
+        }
+
         // An object renamed in place to a name no other object has is stored.
         [Fact]
         public void AfterLabelEditStoresUniqueName()
