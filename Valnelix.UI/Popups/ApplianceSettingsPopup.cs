@@ -491,7 +491,7 @@ namespace Valnelix.UI.Popups {
                     if (tbSchedule.Text != (appl.ActiveSchedule.Id > 0 ? appl.ActiveSchedule.Schedule.Name : "")) {
                         tbSchedule.Text = "";
                     }
-                    if (ckHazardousState.SelectedValue.ToString() != appl.JpHazardousState) {
+                    if (ckHazardousState.SelectedValue != null && ckHazardousState.SelectedValue.ToString() != appl.JpHazardousState) {
                         ckHazardousState.SelectedValue = "X";
                     }
                 }

@@ -238,6 +238,49 @@ namespace Valnelix.Tests.UI
             }
         }
 
+        // Several appliances edited together in one popup take the type chosen for them.
+        [Fact]
+        public void ApplianceSettingsPopupSavesSeveralAppliances()
+        {
+            string db = UiHelper.OpenNewDatabase(_dir);
+            try
+            {
+                PWCore.AddNewTariff();
+                PWAppliance first = PWCore.AddNewAppliance(), second = PWCore.AddNewAppliance();
+                first.Store();
+                second.Store();
+                bool saved = false;
+                UiHelper.RunUi(() =>
+                {
+                    var main = new PWForm { Name = "MainForm", Size = new System.Drawing.Size(800, 600) };
+                    main.Show();
+                    Valnelix.UI.Util.Init(main);
+                    SettingsPopup popup = new ApplianceSettingsPopup(new System.Collections.Generic.List<PWAppliance> { first, second });
+                    UiHelper.Script(
+                        () => UiHelper.Ctl<Control>(popup, "pnMain").Enabled,
+                        () =>
+                        {
+                            UiHelper.Ctl<PWComboBox>(popup, "cbType").SelectedValue = "lamp";
+                            UiHelper.Ctl<PWTextButton>(popup, "btSave").PerformClick();
+                            return true;
+                        });
+                    saved = SettingsPopup.ShowSettings(main, null, popup);
+                    Valnelix.UI.Util.Exit();
+                    main.Close();
+                });
+                Assert.True(saved);
+
+                PWCore.Exit();
+                UiHelper.Reopen(db);
+                Assert.Equal("lamp", PWAppliance.Get(first.Id).Type);
+                Assert.Equal("lamp", PWAppliance.Get(second.Id).Type);
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+        }
+
         // A status button shows the image of the status it is given, blinking or not.
         [Fact]
         public void StatusButtonShowsStatusWithoutBlinking()
