@@ -478,13 +478,13 @@ namespace ValdeTor.Pages
 			tar.Name = _T("{Tariff 1}");
 
 			// This is the same check tmStatus_Tick uses, so the two must change together. A peak
-			// tariff needs a positive price, a start hour and an end index above the start index.
+			// tariff needs a positive price, a start hour and an end index not below the start index.
 			if (dtEndDate.Value <= dtStartDate.Value ||
 				tbTariff.Value <= 0 ||
 				(ckPeak.Checked && (
 					tbPeakTariff.Value <= 0 ||
 					cbPeakStart.SelectedIndex < 0 ||
-					cbPeakEnd.SelectedIndex <= cbPeakStart.SelectedIndex)))
+					cbPeakEnd.SelectedIndex < cbPeakStart.SelectedIndex)))
 			{
 				return false;
 			}
@@ -554,7 +554,7 @@ namespace ValdeTor.Pages
 				(ckPeak.Checked && (
 					tbPeakTariff.Value <= 0 ||
 					cbPeakStart.SelectedIndex < 0 ||
-					cbPeakEnd.SelectedIndex <= cbPeakStart.SelectedIndex)))
+					cbPeakEnd.SelectedIndex < cbPeakStart.SelectedIndex)))
 			{
 				Wizard.EnabledNavigationButtons = WizardForm.NavigationButtons.Cancel;
 			}

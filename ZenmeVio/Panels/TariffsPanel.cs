@@ -475,7 +475,7 @@ namespace ZenmeVio.Panels
         }
         /// <summary>
         /// Polled every 200 ms: Save is enabled only with a selection, a type, a positive price
-        /// and, when split, a positive peak price and an end index above the start index.
+        /// and, when split, a positive peak price and an end index not below the start index.
         /// </summary>
         private void tmStatus_Tick(object sender, EventArgs e)
         {
@@ -486,7 +486,7 @@ namespace ZenmeVio.Panels
                 tbTariff.Value > 0 &&
                 (ckPeak.Checked == false ||
                  (tbPeakTariff.Value > 0 && (cbPeakStart.SelectedIndex > -1) &&
-                 (cbPeakEnd.SelectedIndex > cbPeakStart.SelectedIndex))))
+                 (cbPeakEnd.SelectedIndex >= cbPeakStart.SelectedIndex))))
                 btSave.Enabled = true; else btSave.Enabled = false;
         }
         #region Designer generated code

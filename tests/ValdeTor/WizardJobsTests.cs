@@ -197,10 +197,17 @@ namespace Valnelix.Tests.ValdeTor
                     WizardHarness.Pump(400);
                     Assert.Equal(Nav.Cancel, w.Buttons);
                     WizardHarness.Field<PWNumberBox>(w.Page, "tbTariff").Value = 0.22;
+                    // A peak of one hour, 07:00 to 08:00: the same index in both lists.
+                    WizardHarness.Field<CheckBox>(w.Page, "ckPeak").Checked = true;
+                    WizardHarness.Field<PWNumberBox>(w.Page, "tbPeakTariff").Value = 0.30;
+                    WizardHarness.Field<PWComboBox>(w.Page, "cbPeakStart").SelectedIndex = 7;
+                    WizardHarness.Field<PWComboBox>(w.Page, "cbPeakEnd").SelectedIndex = 7;
                     WizardHarness.Pump(400);
                     Assert.True((w.Buttons & Nav.Next) != 0);
                     Assert.Equal("UsageDataPage", w.Next());
-                    Assert.Equal(0.22, PWTariff.GetByDate(DateTime.Now, PWEnum.LogDataType.ElectricityUsage).Tariff, 6);
+                    PWTariff usageTariff = PWTariff.GetByDate(DateTime.Now, PWEnum.LogDataType.ElectricityUsage);
+                    Assert.Equal(0.22, usageTariff.Tariff, 6);
+                    Assert.Equal(new[] { 7, 7 }, new[] { usageTariff.FirstPeakHour, usageTariff.LastPeakHour });
                     Assert.Equal(0.22, PWTariff.GetByDate(DateTime.Now, PWEnum.LogDataType.ElectricityProduction).Tariff, 6);
 
                     // The portal is out of reach: sharing starts off, the choice is kept and the
