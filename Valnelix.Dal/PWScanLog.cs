@@ -666,10 +666,8 @@ namespace Valnelix.Dal
         {
             int interval = (int)PWEnum.LogPeriodType.Week;
             DateTime newfrom = from.Date;
-            // The start steps back to the first day of the week of the UI culture. When
-            // FirstDayOfWeek is Monday and from is a Sunday (value 0), the loop does not step
-            // back.
-            while ((int)newfrom.DayOfWeek > (int)System.Globalization.CultureInfo.CurrentUICulture.DateTimeFormat.FirstDayOfWeek)
+            // The start steps back to the first day of the week of the UI culture.
+            while ((int)newfrom.DayOfWeek != (int)System.Globalization.CultureInfo.CurrentUICulture.DateTimeFormat.FirstDayOfWeek)
             {
                 newfrom = newfrom.AddDays(-1);
             }

@@ -470,7 +470,7 @@ namespace Valnelix.Dal {
             int interval = 10080;
             PWFormattedEnvironmentDataList info = new PWFormattedEnvironmentDataList(dtype, 10);
             DateTime firstdate = from.Date;
-            while (firstdate.DayOfWeek > System.Globalization.CultureInfo.CurrentUICulture.DateTimeFormat.FirstDayOfWeek) firstdate = firstdate.AddDays(-1);
+            while (firstdate.DayOfWeek != System.Globalization.CultureInfo.CurrentUICulture.DateTimeFormat.FirstDayOfWeek) firstdate = firstdate.AddDays(-1);
             info.firstdate = firstdate;
             info.lastdate = until;
             info.viewtype = vtype;

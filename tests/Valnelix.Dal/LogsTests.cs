@@ -243,6 +243,8 @@ namespace Valnelix.Tests.Dal
                 var rows = new List<Hashtable> { SensorRow(sunday.AddHours(12), 20, 400, 50) };
                 var info = PWCO2Log.FormatData(rows, sunday, sunday.AddDays(7), PWEnum.LogPeriodType.Week, PWEnum.LogViewType.Climate, PWEnum.LogDataType.Climate);
                 Assert.Equal(new DateTime(2024, 3, 4), info.firstdate);
+                var none = new List<Hashtable>();
+                Assert.Equal(new DateTime(2024, 3, 4), PWSenseLog.FormatDataPerWeek(none, sunday, sunday.AddDays(7), PWEnum.LogViewType.Climate, PWEnum.LogDataType.Climate).firstdate);
             }
             finally
             {
