@@ -1972,8 +1972,10 @@ namespace Valnelix.Core
             PWNetworkInterface ionetw = GetInterface( netw );
             PWModule ncmod = netw.NC;
             // Check if the target protocol is available on the network
+            int attempts = 0;
             while (!QueryNodeThread.QueryNodeDirect(netw.MC, ionetw))
             {
+                if (++attempts == 10) return false;
                 System.Threading.Thread.Sleep(500);
             }
 

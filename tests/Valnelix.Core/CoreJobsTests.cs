@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -285,6 +286,26 @@ namespace Valnelix.Tests.Core
                 Assert.False(PWCore.EnOceanRemoveId(bridge, sensor));
                 Assert.False(PWCore.EnOceanClearIds(bridge));
                 Assert.False(PWCore.EnOceanClearCmds(bridge));
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+        }
+
+        // Restarting a stick that is not connected gives up instead of polling it forever.
+        [Fact]
+        public void RestartMCWithoutStickFails()
+        {
+            Open(NewDatabase("restart.db3"));
+            try
+            {
+                PWNetwork netw = PWNetwork.Get(0);
+                netw.MC = PWCore.AddNewModule(PWModule.TYPE_MC, "000D6F0000AABBD1");
+                MethodInfo restart = typeof(PWCore).Assembly.GetType("Valnelix.Core.PWIO").GetMethod("RestartMC", BindingFlags.NonPublic | BindingFlags.Static);
+                Task<object> run = Task.Run(() => restart.Invoke(null, new object[] { netw }));
+                Assert.True(run.Wait(30000));
+                Assert.Equal(false, run.Result);
             }
             finally
             {
