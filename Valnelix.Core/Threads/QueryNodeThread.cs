@@ -358,7 +358,7 @@ namespace Valnelix.Core.Threads
 				// The worker does not send this before EventTime. With delay 0 it is due at once.
 				cmd.EventTime = DateTime.Now.AddSeconds(delay);
 				cmd.Retries = 0;
-				qnt._newcommands.Add(cmd);
+				lock (qnt._newcommands) qnt._newcommands.Add(cmd);
 				// Kick wakes the worker so it does not sit out its wait.
 				qnt.Kick();
 				return cmd;
