@@ -909,7 +909,15 @@ namespace Valnelix.Core.Commands
                     else
                         return false;
                 }
-                catch (Exception ) { return false; }
+                catch (Exception )
+                {
+                    // A final result still ends the command in its state when handling it failed.
+                    if (!IsPreFinished) return false;
+                    if (Prestate != PWCommandState.Success && FollowUp != null)
+                        FollowUp.Cancel();
+                    State = Prestate;
+                    return true;
+                }
                 finally
                 {
                     // The real-time handler runs for every result, including retries and

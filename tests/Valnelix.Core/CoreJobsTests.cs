@@ -12,6 +12,8 @@ using System.Threading.Tasks;
 using Valnelix.Core;
 using Valnelix.Core.Server;
 using Valnelix.Dal;
+using Valnelix.IO.DataTypes;
+using Valnelix.IO.Results;
 using Valnelix.Settings;
 using Valnelix.Util;
 using Xunit;
@@ -306,6 +308,28 @@ namespace Valnelix.Tests.Core
                 Task<object> run = Task.Run(() => restart.Invoke(null, new object[] { netw }));
                 Assert.True(run.Wait(30000));
                 Assert.Equal(false, run.Result);
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+        }
+
+        // An error result that carries no message (as the IO filters give a request of the wrong
+        // protocol) still ends its command, in the error state.
+        [Fact]
+        public void ErrorResultWithoutMessageEndsCommand()
+        {
+            Open(NewDatabase("result.db3"));
+            try
+            {
+                PWModule plug = PWCore.AddNewModule(PWModule.TYPE_NR, "000D6F0000AABBD2");
+                const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+                Type api = typeof(PWCore).Assembly.GetType("Valnelix.Core.Commands.ApiCommand");
+                object cmd = Activator.CreateInstance(api, any, null, new object[] { Enum.Parse(api.GetNestedType("APICOMMAND", any), "INFO"), plug }, null);
+                object result = Activator.CreateInstance(typeof(PWCommandResultEventArgs), any, null, new object[] { cmd, (ushort)0, (ushort)1, (ushort)0, PWCommandState.Error, null, null }, null);
+                Assert.Equal(true, api.GetMethod("PreHandle", any).Invoke(cmd, new[] { result }));
+                Assert.Equal(PWCommandState.Error, api.GetField("State", any).GetValue(cmd));
             }
             finally
             {
