@@ -86,15 +86,15 @@ namespace Valnelix.Dal
 
             PWEnum.LogViewType vtype = info.viewtype;
 
+            // Converts in place before the figures are taken, so all temperature statistics and
+            // the stored entry are in Fahrenheit when the flag is set, in every view.
+            if (UseFahrenheit && !double.IsNaN(data.temperature))
+                data.temperature = data.temperature*1.8 + 32.0;
+
             if (vtype == PWEnum.LogViewType.Climate)
             {
                 if (!double.IsNaN(data.temperature))
                 {
-                    // Converts in place before the figures are taken, so all temperature
-                    // statistics and the stored entry are in Fahrenheit when the flag is set.
-                    if (UseFahrenheit)
-                        data.temperature = data.temperature*1.8 + 32.0;
-
                     // maxvalue and minvalue span both temperature and humidity so one chart axis
                     // fits both series.
                     info.maxvalue = Math.Max(info.maxvalue, data.temperature);

@@ -427,16 +427,16 @@ namespace Valnelix.Dal {
         {
             if (data==null) return;
             PWEnum.LogViewType viewtype = info.viewtype;
+            if (UseFahrenheit && !double.IsNaN(data.temperature))
+            {
+                data.temperature = (data.temperature * 1.8) + 32;
+            }
             switch (viewtype)
             {
                 case PWEnum.LogViewType.Climate: // Sense (no meas/accu)
 
                     if (!double.IsNaN(data.temperature))
                     {
-                        if (UseFahrenheit)
-                        {
-                            data.temperature = (data.temperature * 1.8) + 32;
-                        }
                         info.maxvalue = Math.Max(info.maxvalue, data.temperature);
                         info.minvalue = Math.Min(info.minvalue, data.temperature);
                         if (data.temperature < info.mintemperature)

@@ -231,6 +231,25 @@ namespace Valnelix.Tests.Dal
         }
 
         [Fact]
+        public void SensorLogsGiveFahrenheitInEveryView()
+        {
+            PWDBObject.GetFlagHandler fahrenheit = name => name == "UseFahrenheit";
+            PWDBObject.GetFlagEvent += fahrenheit;
+            try
+            {
+                var day = new DateTime(2024, 3, 4);
+                var row = SensorRow(day.AddHours(1), 20, 400, 50);
+                row["tem"] = 20.0; row["hum"] = 50.0; // as PWSenseLog reads them
+                var rows = new List<Hashtable> { row };
+                var co2 = PWCO2Log.FormatData(rows, day, day, PWEnum.LogPeriodType.Hour, PWEnum.LogViewType.CO2T, PWEnum.LogDataType.Climate);
+                Assert.Equal(68.0, co2.list.Single(d => d.logdate == day.AddHours(1)).temperature, 6);
+                var sense = PWSenseLog.FormatData(rows, day, day, PWEnum.LogPeriodType.Hour, PWEnum.LogViewType.CO2T, PWEnum.LogDataType.Climate);
+                Assert.Equal(68.0, sense.list.Single(d => d.logdate == day.AddHours(1)).temperature, 6);
+            }
+            finally { PWDBObject.GetFlagEvent -= fahrenheit; }
+        }
+
+        [Fact]
         public void CO2LogWeeksStartOnTheCulturesFirstDay()
         {
             string file = DalDatabase.Copy();
