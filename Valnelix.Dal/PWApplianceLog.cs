@@ -609,7 +609,7 @@ namespace Valnelix.Dal
                 // a pwcentral type.
                 foreach ( PWAppliance appl in appls )
                     {
-                        if(appl.TariffType != tarifftype)
+                        if(tarifftype > 0 && appl.TariffType != tarifftype)
                             continue;
 
                     // determine if we need to skip appliances to avoid double counting
@@ -630,7 +630,7 @@ namespace Valnelix.Dal
 
                 foreach ( PWAppliance appl in appls )
                     {
-                        if(appl.TariffType != tarifftype)
+                        if(tarifftype > 0 && appl.TariffType != tarifftype)
                             continue;
 
                         // The exact type pwcentral is left out unless all appliances are pwcentral

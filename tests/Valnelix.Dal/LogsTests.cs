@@ -88,6 +88,29 @@ namespace Valnelix.Tests.Dal
             finally { DalDatabase.Close(file); }
         }
 
+        [Fact]
+        public void DayLogsOfSeveralAppliancesWithoutTariffFilter()
+        {
+            string file = DalDatabase.Copy();
+            try
+            {
+                DalDatabase.Open(file);
+                var day = new DateTime(2024, 2, 1);
+                var appls = new List<PWAppliance>();
+                foreach (string name in new[] { "Boiler", "Dryer" })
+                {
+                    var appl = PWAppliance.Get(0);
+                    appl.Name = name;
+                    appl.Store();
+                    PWApplianceLog.SetData(appl, day, Enumerable.Repeat(0.5, 24).ToList());
+                    appls.Add(appl);
+                }
+                // 0 asks for every tariff type, as a single appliance gets.
+                Assert.Equal(1.0, (double)PWApplianceLog.GetData(appls, day, day, 0).Single()["hu12"], 6);
+            }
+            finally { DalDatabase.Close(file); }
+        }
+
         static PWModule NewModule(int type, string mac)
         {
             var mod = PWModule.Get(0);
