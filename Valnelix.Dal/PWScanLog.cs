@@ -781,8 +781,8 @@ namespace Valnelix.Dal
                 int minutes = (int)(double)row["mn"];
                 while (minutes > 0)
                 {
-                    // The buckets are keyed by week number alone, so the same week number in
-                    // different years falls into the same bucket.
+                    // The buckets are keyed by PWFormat.WeekNumber, which holds the year
+                    // (year*100+week), so weeks of different years stay apart in calendar order.
                     int subid = PWFormat.WeekNumber(logdate);
                     PWFormattedMinutesData data;
                     if (!modsub.TryGetValue(subid, out data))
