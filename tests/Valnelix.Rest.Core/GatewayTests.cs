@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using Valnelix.Rest.Core;
+using Valnelix.Rest.Core.DataModel.DirectObjects.Modules;
 using Valnelix.Rest.Core.DataModel.Logs;
 using Valnelix.Rest.Core.DataModel.Services.Meters;
 using Valnelix.Rest.Core.Helpers;
@@ -129,6 +132,22 @@ namespace Valnelix.Tests.RestCore
         {
             // Every client signs out in its finalizer; without a portal address that must not throw.
             Assert.False(Connect().Unauthenticate());
+        }
+    }
+
+    /// <summary>
+    /// Modules as the gateway sends them: the firmware version is a date, or no text at all.
+    /// </summary>
+    public class ModuleTests
+    {
+        [Fact]
+        public void SortsByFirmwareVersionWithAModuleThatHasNone()
+        {
+            var modules = new List<Module> { new Module { _FirmwareVersion = "2011-06-27T10:52:18+02:00" }, new Module(), new Module { _FirmwareVersion = "2010-01-05T09:00:00+01:00" } };
+            modules.Sort(new ModuleComparer("FirmwareVersion"));
+            Assert.Equal(new[] { null, "2010-01-05T09:00:00+01:00", "2011-06-27T10:52:18+02:00" }, modules.Select(m => m._FirmwareVersion));
+            modules.Sort(new ModuleComparer("FirmwareVersion", ListSortDirection.Descending));
+            Assert.Equal(new[] { "2011-06-27T10:52:18+02:00", "2010-01-05T09:00:00+01:00", null }, modules.Select(m => m._FirmwareVersion));
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Modules
 			{
 				if (_direction == ListSortDirection.Ascending)
 				{
-					// The created, modified and FirmwareVersion cases read .Value, and the Name case calls
+					// The created and modified cases read .Value, and the Name case calls
 					// CompareTo on item1's value, so both items need those fields set.
 					switch (_property)
 					{
@@ -85,7 +85,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Modules
 						case "VendorModel":
 							return string.Compare(item1.VendorModel, item2.VendorModel);
 						case "FirmwareVersion":
-							return item1.FirmwareVersion.Value.CompareTo(item2.FirmwareVersion.Value);
+							return Nullable.Compare(item1.FirmwareVersion, item2.FirmwareVersion);
 						case "HardwareVersion":
 							return string.Compare(item1.HardwareVersion, item2.HardwareVersion);
 					}
@@ -111,7 +111,7 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Modules
 						case "VendorModel":
 							return string.Compare(item2.VendorModel, item1.VendorModel);
 						case "FirmwareVersion":
-							return item2.FirmwareVersion.Value.CompareTo(item1.FirmwareVersion.Value);
+							return Nullable.Compare(item2.FirmwareVersion, item1.FirmwareVersion);
 						case "HardwareVersion":
 							return string.Compare(item2.HardwareVersion, item1.HardwareVersion);
 					}
