@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Valnelix.Rest.Core;
 using Valnelix.Rest.Core.DataModel.DirectObjects.Modules;
 using Valnelix.Rest.Core.DataModel.Logs;
@@ -148,6 +150,23 @@ namespace Valnelix.Tests.RestCore
             Assert.Equal(new[] { null, "2010-01-05T09:00:00+01:00", "2011-06-27T10:52:18+02:00" }, modules.Select(m => m._FirmwareVersion));
             modules.Sort(new ModuleComparer("FirmwareVersion", ListSortDirection.Descending));
             Assert.Equal(new[] { "2011-06-27T10:52:18+02:00", "2010-01-05T09:00:00+01:00", null }, modules.Select(m => m._FirmwareVersion));
+        }
+
+        [Fact]
+        public void AFirmwareVersionSetUnderOneCultureReadsBackUnderAnother()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                var module = new Module();
+                var system = new Valnelix.Rest.Core.DataModel.System.System();
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+                module.FirmwareVersion = system.Date = new DateTime(2011, 6, 5, 10, 52, 18);
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("nl-NL");
+                Assert.Equal(new DateTime(2011, 6, 5, 10, 52, 18), module.FirmwareVersion);
+                Assert.Equal(new DateTime(2011, 6, 5, 10, 52, 18), system.Date);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
     }
 }

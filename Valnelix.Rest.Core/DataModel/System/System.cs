@@ -36,11 +36,11 @@ namespace Valnelix.Rest.Core.DataModel.System
         [global::System.Xml.Serialization.XmlElementAttribute("date")]
         public string _Date { get; set; }
         /// <summary>
-        /// Parsed and formatted with the current culture, so the same text can read differently on
-        /// machines with other regional settings.
+        /// Parsed with the current culture, so the same text can read differently on machines with
+        /// other regional settings; written as round-trip ISO 8601 text, which reads alike on all.
         /// </summary>
         [global::System.Xml.Serialization.XmlIgnore()]
-        public global::System.DateTime? Date { get { if (!string.IsNullOrEmpty(_Date)) { return global::System.DateTime.Parse(_Date); } return null; } set { if (value == null) { _Date = null; } else { _Date = value.ToString(); } } }
+        public global::System.DateTime? Date { get { if (!string.IsNullOrEmpty(_Date)) { return global::System.DateTime.Parse(_Date); } return null; } set { if (value == null) { _Date = null; } else { _Date = value.Value.ToString("o"); } } }
 
         [global::System.Xml.Serialization.XmlElement("time")]
         public string _Time { get; set; }

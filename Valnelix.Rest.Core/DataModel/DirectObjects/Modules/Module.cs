@@ -61,9 +61,9 @@ namespace Valnelix.Rest.Core.DataModel.DirectObjects.Modules
                     return;
                 }
 
-                // Written with the current culture's DateTime format, so parsing it under another
-                // culture may fail or read day and month swapped.
-                _FirmwareVersion = value.ToString();
+                // Round-trip ISO 8601 text, like the other dates, which DateTime.Parse reads under
+                // any culture.
+                _FirmwareVersion = value.Value.ToString("o");
             }
         }
 
