@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Net;
 using System.Net.Cache;
@@ -354,6 +355,24 @@ namespace Valnelix.Rest.Core
 				}
 				
 				HandleNextRequest();
+			}
+		}
+
+		private void DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+		{
+			// A file download ends with the same status texts as a data download.
+			string status = e.Error != null ? "Downloading data failed" : "Downloading data completed";
+			if (e.Error != null)
+				Console.WriteLine("Failed while downloading file:\r\n{0}", e.Error);
+
+			if (_StatusChanged != null)
+			{
+				_StatusChanged(this, 0, 0, status);
+			}
+
+			if (_DownloadStatusChanged != null)
+			{
+				_DownloadStatusChanged(this, 0, 0, status);
 			}
 		}
 

@@ -102,6 +102,7 @@ namespace Valnelix.Rest.Core {
 			client.OpenWriteCompleted           += OpenWriteCompleted;
 			client.DownloadProgressChanged      += DownloadProgressChanged;
 			client.DownloadDataCompleted        += DownloadDataCompleted;
+			client.DownloadFileCompleted        += DownloadFileCompleted;
 			client.UploadProgressChanged        += UploadProgressChanged;
 			client.UploadDataCompleted          += UploadDataCompleted;
 			return client;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -127,6 +128,26 @@ namespace Valnelix.Tests.RestCore
         {
             _gateway.FirmwareVersion = "2.1";
             Assert.Equal(new Version(2, 1), Connect().FirmwareVersion);
+        }
+
+        [Fact]
+        public void AnAsyncFileDownloadReportsItsEndAndItsFailure()
+        {
+            Smile smile = Connect();
+            string file = Path.GetTempFileName();
+            var ends = new List<string>();
+            var done = new AutoResetEvent(false);
+            smile.DownloadStatusChanged += (s, current, total, status) => { if (status.EndsWith("completed") || status.EndsWith("failed")) { ends.Add(status); done.Set(); } };
+            try
+            {
+                smile.DownloadFileAsync("modules", file);
+                Assert.True(done.WaitOne(10000));
+                Assert.Contains(_gateway.Modules[0].Id, File.ReadAllText(file));
+                smile.DownloadFileAsync("no/such/file", file);
+                Assert.True(done.WaitOne(10000));
+                Assert.Equal(new[] { "Downloading data completed", "Downloading data failed" }, ends);
+            }
+            finally { File.Delete(file); }
         }
 
         [Fact]
