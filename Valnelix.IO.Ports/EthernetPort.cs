@@ -183,9 +183,8 @@ namespace Valnelix.IO.Ports
 
         /// <summary>
         /// The defaults are set after the chained constructor has stored the host and port. Only
-        /// this parameterless path allocates buffers and sets NewLine. The other constructors leave
-        /// NewLine null and CommandTimeout at 0, and the buffer-size getters then report 4096 and
-        /// 2048.
+        /// this parameterless path allocates buffers. The other constructors leave CommandTimeout
+        /// at 0, and the buffer-size getters then report 4096 and 2048.
         /// </summary>
         public EthernetPort()
             : this("localhost", 80)
@@ -207,6 +206,7 @@ namespace Valnelix.IO.Ports
             /// Required for Windows.Forms Class Composition Designer support
             ///
             container.Add(this);
+            NewLine = "\n";
 
             InitializeComponent();
         }
@@ -220,6 +220,7 @@ namespace Valnelix.IO.Ports
         {
             Hostname = hostname;
             Port = port;
+            NewLine = "\n";
         }
 
         #region Member variables and properties

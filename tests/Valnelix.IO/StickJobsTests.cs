@@ -1,9 +1,12 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using StickStandIn;
 using Valnelix.IO.DataTypes;
 using Valnelix.IO.Network;
+using Valnelix.IO.Ports;
 using Valnelix.IO.Results;
 using Valnelix.IO.Results.Flash;
 using Xunit;
@@ -238,6 +241,32 @@ namespace Valnelix.Tests.IO
             Assert.Equal(PWCommandState.Timeout, lost.CommandState);
             Assert.True(nextDone.WaitOne(20000));
             Assert.Equal(PWCommandState.Success, next.CommandState);
+        }
+    }
+
+    public class EthernetPortTests
+    {
+        [Fact]
+        public void ReadLine_OnAPortMadeWithAHost_StopsAtTheNewLine()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                EthernetPort port = new EthernetPort("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+                port.Open();
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    peer.GetStream().Write(new byte[] { (byte)'o', (byte)'k', (byte)'\n', (byte)'x' }, 0, 4);
+                    port.ReadTimeout = 3000;
+                    Assert.Equal("ok\n", port.ReadLine());
+                    port.Close();
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }
