@@ -375,14 +375,13 @@ namespace Valnelix.Net
 		abstract public bool ParseFastScript(string script);
 
 		/// <summary>
-		/// Clears the shared session dictionary in place, so other parsers holding the same session
-		/// see it empty too. Disposes the timer and leaves _timeout null.
+		/// Leaves the shared session dictionary to the session's later requests. Disposes the timer
+		/// and leaves _timeout null.
 		/// </summary>
 		virtual public void Exit()
 		{
 			_timeout.Elapsed -= _timeout_Elapsed;
 			_context = null;
-			_sessionvars.Clear();
 			_timeout.Dispose();
 			_timeout = null;
 			_thread = null; // exit thread

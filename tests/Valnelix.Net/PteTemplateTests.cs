@@ -23,12 +23,12 @@ namespace Valnelix.Tests.Net
             Directory.Delete(_root, true);
         }
 
-        private string Render(string template)
+        private string Render(string template, string session = null)
         {
             string path = Path.Combine(_root, "page.pte");
             File.WriteAllText(path, template);
             Valnelix.Net.Parser.ClearCache("/page.pte");
-            PteParser pte = new PteParser(null, Guid.NewGuid().ToString("N"), _root, path, null);
+            PteParser pte = new PteParser(null, session ?? Guid.NewGuid().ToString("N"), _root, path, null);
             string cache = pte.SetCache(path, "s", pte.Preprocess(File.ReadAllText(path)));
             pte.Run(cache);
             return pte.Flush();
@@ -77,6 +77,23 @@ namespace Valnelix.Tests.Net
         {
             Assert.EndsWith("Missing closing /IF, /WHILE or /FOREACH", Render("<% if (1 == 1) %>x"));
             Assert.Contains("outside WHILE or FOREACH", Assert.ThrowsAny<Exception>(() => Render("<% break; %>")).Message);
+        }
+
+        private class PlainParser : Valnelix.Net.Parser
+        {
+            public PlainParser(string sessionid) : base(null, sessionid, "", "") { }
+            public override bool RunScript(string script) { _sessionvars["user"] = script; return true; }
+            public override bool ParseFastScript(string script) { return false; }
+        }
+
+        [Fact]
+        public void SessionVariables_LiveOnAcrossRequests()
+        {
+            string session = Guid.NewGuid().ToString("N");
+            new PlainParser(session).Run("ann");
+            Assert.Equal("ann", Render("<%= request.session[\"user\"] %>", session));
+            Render("<% request.session[\"user\"] = \"bob\"; %>", session);
+            Assert.Equal("bob", Render("<%= request.session[\"user\"] %>", session));
         }
     }
 }
