@@ -351,9 +351,9 @@ namespace ZenmeVio.Panels
             tvAppliances.GroupAppliancesPerType = !ckFlatTree.Checked;
             // The choice is saved so the next first Init restores it.
             PWSetting.GetByName("ExtraShowFlatTree").Bool = tvAppliances.Flat;
-            if (_loadedAppliances != null) tvAppliances.LoadAppliances(_loadedAppliances, "appliances");
-            if (_loadedRooms != null) tvAppliances.LoadRooms(_loadedRooms, "rooms", _roomsPerType);
-            if (_loadedGroups != null) tvAppliances.LoadGroups(_loadedGroups, "groups", true);
+            if (_loadedAppliances != null) tvAppliances.LoadAppliances(_loadedAppliances, "Appliances");
+            if (_loadedRooms != null) tvAppliances.LoadRooms(_loadedRooms, "Rooms", _roomsPerType);
+            if (_loadedGroups != null) tvAppliances.LoadGroups(_loadedGroups, "Groups", true);
         }
 
         private bool tvAppliances_OnBeforeShowSettings(TreeNode targetnd)

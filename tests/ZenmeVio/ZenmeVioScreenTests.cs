@@ -328,6 +328,14 @@ namespace Valnelix.Tests.ZenmeVio
             PWAppliance appl = PlugAppliance(2);
             SimulatedModule plug = Plugs.ElementAt(2);
             Assert.True(ZenmeVioFixture.WaitFor(() => _z.Ui(() => Node(tree.Nodes, appl) != null)), "tree not loaded");
+
+            // The flat-tree box lays the loaded appliances out again under the same section.
+            var flat = _z.Find<PWCheckBox>(extra, "ckFlatTree");
+            Func<string[]> sections = () => _z.Ui(() => tree.Nodes.Cast<TreeNode>().Select(n => n.Text + "|" + n.Tag).ToArray());
+            string[] loaded = sections();
+            _z.Ui(() => flat.Checked = !flat.Checked);
+            Assert.Equal(loaded, sections());
+            _z.Ui(() => flat.Checked = !flat.Checked);
             _z.Ui(() => Select(tree, appl));
 
             foreach (bool on in new[] { !plug.RelayOn, plug.RelayOn })
