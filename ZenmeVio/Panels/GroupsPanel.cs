@@ -1151,11 +1151,9 @@ namespace ZenmeVio.Panels
         switch (e.KeyData)
         {
           case Keys.Delete:
-            // Each pass reads SelectedItems[0] rather than lvi. Deleting a trigger can change the
-            // selection while the loop is running.
             foreach (ListViewItem lvi in lvTriggers.SelectedItems)
             {
-              PWTrigger trg = (lvTriggers.SelectedItems[0].Tag as PWTrigger);
+              PWTrigger trg = (lvi.Tag as PWTrigger);
               if (trg != null)
               {
                 if (trg.BroadcastGroup != null)

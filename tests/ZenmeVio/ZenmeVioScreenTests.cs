@@ -458,6 +458,29 @@ namespace Valnelix.Tests.ZenmeVio
             Assert.Equal("Upstairs_Den", PWRoom.Get(den.Id).Name);
         }
 
+        // Settings, groups: Delete on two selected triggers asks for each in turn; the one
+        // answered No stays, the other is deleted.
+        [Fact]
+        public void DeleteAsksForEachSelectedTrigger()
+        {
+            PWTrigger[] triggers = new[] { "01", "02" }.Select(n => PWTrigger.CreateFromModule(
+                PWCore.AddNewModule(PWModule.TYPE_SWITCH, "000D6F00001A2B" + n), 1, "Switch " + n)).ToArray();
+            Page("groups");
+            GroupsPanel groups = _z.Find<GroupsPanel>();
+            var list = _z.Find<PWObjectListView>(groups, "lvTriggers");
+            _z.Ui(() =>
+            {
+                _z.Find<PWImageControl>(groups, "btRefreshTriggerList").PerformClick();
+                foreach (PWTrigger t in triggers)
+                    list.GetItem(t).Selected = true;
+            });
+            _z.Post(() => typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(list, new object[] { new KeyEventArgs(Keys.Delete) }));
+            string no = _z.Answer("btNo"), yes = _z.Answer("btYes");
+            Assert.NotEqual(no, yes);
+            Assert.True(ZenmeVioFixture.WaitFor(() => triggers.All(t => t.IsDeleted == yes.Contains(t.Name))));
+        }
+
         /// <summary>
         /// Types the file name over the proposed one in Mono's save dialog and presses Save.
         /// </summary>
