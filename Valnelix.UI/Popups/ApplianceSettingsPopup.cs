@@ -684,7 +684,7 @@ namespace Valnelix.UI.Popups {
                         appl.NotInNetwork = ckNotInNetwork.Checked;
                     }
                     // The blank multi-edit entry has no text, so the room stays as it is.
-                    if (cbRoom.SelectedIndex >= 0 && cbRoom.SelectedText.Trim() != "") {
+                    if (cbRoom.SelectedIndex >= 0 && cbRoom.Text.Trim() != "") {
                         appl.Room = cbRoom.SelectedValue as PWRoom;
                     }
                     if (ckSkipInTotals.CheckState != CheckState.Indeterminate) {

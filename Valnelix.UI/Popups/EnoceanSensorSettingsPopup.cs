@@ -176,7 +176,7 @@ namespace Valnelix.UI.Popups
       
       // Room is only written when the combo has a selection with non-blank text, so otherwise the
       // stored room is left unchanged.
-      if (this.cbRoom.SelectedIndex >= 0 && this.cbRoom.SelectedText.Trim() != "")
+      if (this.cbRoom.SelectedIndex >= 0 && this.cbRoom.Text.Trim() != "")
         _module.Room = this.cbRoom.SelectedValue as PWRoom;
       
       _module.Store();

@@ -238,7 +238,7 @@ namespace Valnelix.Tests.UI
             }
         }
 
-        // Several appliances edited together in one popup take the type chosen for them.
+        // Several appliances edited together in one popup take the type and room chosen for them.
         [Fact]
         public void ApplianceSettingsPopupSavesSeveralAppliances()
         {
@@ -247,6 +247,7 @@ namespace Valnelix.Tests.UI
             {
                 PWCore.AddNewTariff();
                 PWAppliance first = PWCore.AddNewAppliance(), second = PWCore.AddNewAppliance();
+                PWRoom kitchen = PWCore.AddNewRoom("Kitchen", null);
                 first.Store();
                 second.Store();
                 bool saved = false;
@@ -261,6 +262,7 @@ namespace Valnelix.Tests.UI
                         () =>
                         {
                             UiHelper.Ctl<PWComboBox>(popup, "cbType").SelectedValue = "lamp";
+                            UiHelper.Ctl<PWComboBox>(popup, "cbRoom").SelectedValue = kitchen;
                             UiHelper.Ctl<PWTextButton>(popup, "btSave").PerformClick();
                             return true;
                         });
@@ -274,6 +276,29 @@ namespace Valnelix.Tests.UI
                 UiHelper.Reopen(db);
                 Assert.Equal("lamp", PWAppliance.Get(first.Id).Type);
                 Assert.Equal("lamp", PWAppliance.Get(second.Id).Type);
+                Assert.Equal(kitchen.Id, PWAppliance.Get(first.Id).RoomId);
+                Assert.Equal(kitchen.Id, PWAppliance.Get(second.Id).RoomId);
+            }
+            finally
+            {
+                PWCore.Exit();
+            }
+        }
+
+        // An EnOcean sensor's room picked in its popup is saved.
+        [Fact]
+        public void EnoceanSensorPopupSavesRoom()
+        {
+            string db = UiHelper.OpenNewDatabase(_dir);
+            try
+            {
+                PWModule sensor = StoredModule(PWModule.TYPE_ENOCEAN_T, "EN0180A1B2");
+                PWRoom hall = PWCore.AddNewRoom("Hall", null);
+                Assert.True(ShowAndSave(sensor, p => UiHelper.Ctl<PWComboBox>(p, "cbRoom").SelectedValue = hall, p => { }));
+
+                PWCore.Exit();
+                UiHelper.Reopen(db);
+                Assert.Equal(hall.Id, PWModule.Get(sensor.Id).RoomId);
             }
             finally
             {
