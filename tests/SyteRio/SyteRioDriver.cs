@@ -59,9 +59,22 @@ namespace Valnelix.Tests.SyteRio
                         {
                             foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList())
                                 f.Close();
-                            // Mono's message loop sees that its main form has closed only when a
-                            // message wakes it; a timer keeps waking it until Main returns.
-                            new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
+                            // Mono's message loop ends on a quit message posted to its main form,
+                            // which is lost once the form's window is gone (as after a close that a
+                            // dialog's loop handled): once it is, a timer hands the loop a hidden
+                            // form with a window and asks it to quit, until Main returns.
+                            var wake = new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
+                            wake.Tick += delegate
+                            {
+                                if (!form.IsDisposed) return;
+                                object thread = typeof(Application).GetNestedType("MWFThread", BindingFlags.NonPublic)
+                                    .GetProperty("Current").GetValue(null, null);
+                                var context = (ApplicationContext)thread.GetType().GetProperty("Context").GetValue(thread, null);
+                                var quit = new Form();
+                                if (context == null || quit.Handle == IntPtr.Zero) return;
+                                context.MainForm = quit;
+                                context.ExitThread();
+                            };
                         }));
                     }
                     catch (InvalidOperationException) { }
